@@ -1,0 +1,4 @@
+namespace jaltatro.CommonControl.NetStatus
+{
+    public delegate void OnNetStatusChangedHandler(long pingTime, int level, double cpu, double memory);
+}

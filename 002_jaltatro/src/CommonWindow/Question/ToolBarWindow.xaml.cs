@@ -1,0 +1,13 @@
+using System.Collections.Generic;
+
+namespace jaltatro.CommonWindow.Question
+{
+    public delegate void StopAnswerActionHandler(int type);
+
+    public delegate void StudentSubMitActionHandler(List<int> lstIndex);
+}
+
+namespace jaltatro.CommonWindow
+{
+    public delegate void OnStartEnabledHandler(bool isEnabled);
+}

@@ -1,0 +1,7 @@
+namespace jaltatro.Entity.Room
+{
+    public class TimUserSigEntity : BaseEntity
+    {
+        public string data { get; set; }
+    }
+}

@@ -1,0 +1,4 @@
+namespace jaltatro.HelpWindows
+{
+    public delegate bool WebTransProgress(double value);
+}

@@ -1,0 +1,26 @@
+using System;
+using System.Windows;
+using System.Windows.Data;
+
+namespace LorvoTix.Help
+{
+    public class BooleanToColorForeground : IValueConverter
+    {
+        public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
+        {
+
+            Nullable<bool> type = value as Nullable<bool>;
+            if (!type.HasValue || !type.Value)
+            {
+                return "#ffffff";
+            }
+
+            return "#000000";
+        }
+
+        public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
+        {
+            return true;
+        }
+    }
+}

@@ -1,0 +1,21 @@
+using System;
+using System.Windows.Data;
+
+namespace LorvoTix.Help
+{
+    public class EndTime : IValueConverter
+    {
+        public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
+        {
+            double? type = value as double?;
+           double time=484.0/100.0;
+           double? cad= 100 - type;
+
+           return time * cad;
+        }
+        public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
+        {
+            return true;
+        }
+    }
+}

@@ -1,0 +1,8 @@
+namespace SelveVia.Const
+{
+    public enum TIMSendType
+    {
+        C2C,
+        Group
+    }
+}

@@ -1,0 +1,7 @@
+namespace SelroTia.Deletage
+{
+    /// <summary>
+    /// 摄像头快照
+    /// </summary>
+    public delegate void OnCameraSnapshotCreatedHandler(string filePath);
+}

@@ -1,0 +1,4 @@
+namespace HyPenAssis
+{
+    public delegate void FirstMouseDownAfterAiLoacteHandler();
+}

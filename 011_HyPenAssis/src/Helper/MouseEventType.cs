@@ -1,0 +1,9 @@
+namespace HyPenAssis.Helper
+{
+    public enum MouseEventType
+    {
+        MouseDown,
+        MouseUp,
+        MouseMove
+    }
+}
