@@ -14,7 +14,7 @@ using System.Net;
 using System.Text;
 using System.Web;
 
-namespace AnswerQuestion
+namespace jaltatro.HelpWindows
 {
     public class HttpUtilize
     {
@@ -417,13 +417,5 @@ namespace AnswerQuestion
                 logger.Error("WebExceptionLogger Error", er);
             }
         }
-    }
-
-    /// <summary>  
-    /// MD5 加密类  
-    /// </summary>  
-    public class MD5CryptoServiceProvider : MD5
-    {
-
     }
 }
