@@ -4,6 +4,10 @@ using System.Text;
 
 namespace JalbeLio
 {
+    public delegate void TPrintfMessage(int id, string message);
+
+    public delegate int TWPFCallBack(IntPtr pic, int size, int stride);
+
     /// <summary>
     /// 调用动态链接库的api的集合
     /// </summary>
