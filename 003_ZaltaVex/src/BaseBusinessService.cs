@@ -4,6 +4,7 @@ using log4net;
 using System;
 using System.Collections.Specialized;
 using System.Linq;
+using System.Security.Cryptography;
 using System.Text;
 using System.Threading.Tasks;
 using jaltatro.HelpWindows;

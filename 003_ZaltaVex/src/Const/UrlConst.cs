@@ -79,7 +79,7 @@ namespace ZaltaVex.Const {
 
         public static void InitUrlConst(BusinessPlatform platform) {
             switch (platform) {
-                case BusinessPlatform.DRAMERO:
+                case BusinessPlatform.XSJY:
                     URL_LOGIN = URL_LOGIN_DRAMERO;
                     URL_START_CLASS_STATE = URL_START_CLASS_STATE_DRAMERO;
                     URL_END_CLASS_STATE = URL_END_CLASS_STATE_DRAMERO;
@@ -88,7 +88,7 @@ namespace ZaltaVex.Const {
                     URL_SCREENSHOT_UPLOAD = URL_SCREENSHOT_UPLOAD_DRAMERO;
                     break;
 
-                case BusinessPlatform.GALNEVEL:
+                case BusinessPlatform.XTYK:
                     URL_LOGIN = URL_LOGIN_GALNEVEL;
                     URL_START_CLASS_STATE = URL_START_CLASS_STATE_GALNEVEL;
                     URL_END_CLASS_STATE = URL_END_CLASS_STATE_GALNEVEL;
@@ -97,7 +97,7 @@ namespace ZaltaVex.Const {
                     URL_SCREENSHOT_UPLOAD = URL_SCREENSHOT_UPLOAD_GALNEVEL;
                     break;
 
-                case BusinessPlatform.ZENDALIA:
+                case BusinessPlatform.YJZS:
                     URL_LOGIN = URL_LOGIN_ZENDALIA;
                     URL_START_CLASS_STATE = URL_START_CLASS_STATE_ZENDALIA;
                     URL_END_CLASS_STATE = URL_END_CLASS_STATE_ZENDALIA;
@@ -116,11 +116,11 @@ namespace ZaltaVex.Const {
     /// 业务平台枚举
     /// </summary>
     public enum BusinessPlatform {
-        DRAMERO,
+        XSJY,
 
-        GALNEVEL,
+        XTYK,
 
-        ZENDALIA,
+        YJZS,
 
         EVTEMEX,
 

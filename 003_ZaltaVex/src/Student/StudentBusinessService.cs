@@ -1,6 +1,7 @@
 using System.Collections.Specialized;
 using System.IO;
 using System.Linq;
+using System.Security.Cryptography;
 using System.Text;
 using ZaltaVex.Const;
 using ZaltaVex.ParamEntity;

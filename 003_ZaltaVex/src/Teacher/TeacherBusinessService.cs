@@ -3,7 +3,6 @@ using System;
 using System.Threading.Tasks;
 using ZaltaVex.Const;
 using ZaltaVex.ParamEntity;
-using jaltatro.Entity.XTYK;
 using jaltatro.HelpWindows;
 using Newtonsoft.Json;
 using System.Collections.Specialized;

@@ -41,7 +41,7 @@ namespace SelveVia.BWebSocket
         public BaseContent MessageUserOnLine(string userCode, string userName, string avatar, int userRole)
         {
 
-            BaseContent baseContent = new BaseContent(groupId, user);
+            BaseContent baseContent = new BaseContent(groupId, new User());
             baseContent.user.userCode = userCode;
             baseContent.user.userName = userName;
             baseContent.user.avatar = avatar;
@@ -56,7 +56,7 @@ namespace SelveVia.BWebSocket
         /// <returns></returns>
         public Device MessageUserSendDevice(int cam, int mic, string userCode, string userName, string avatar, int userRole)
         {
-            Device device = new Device(groupId, user);
+            Device device = new Device(groupId, new User());
             device.user.userCode = userCode;
             device.user.userName = userName;
             device.user.avatar = avatar;

@@ -20,6 +20,10 @@ namespace SelveVia.Const
         /// <summary>
         /// 失败
         /// </summary>
-        Failed
+        Failed,
+        /// <summary>
+        /// 登录TIM失败
+        /// </summary>
+        TimLoginFailed
     }
 }

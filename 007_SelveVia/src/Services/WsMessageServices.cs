@@ -99,7 +99,7 @@ namespace SelveVia.Services
                 // appKey "k" and requestTime 1000 the hashed text is "k1000". The same requestTime
                 // goes into the payload, so both values travel together.
                 string sign = MD5.GetMd5String(appParam.appKey + requestTime);
-                // Unlike RespMessageWhithUid, this payload carries no uid field.
+                // Unlike RespMessageWithUid, this payload carries no uid field.
                 return await httpHelper.PostInvoker<BaseEntity>(serverUrl, url, new
                 {
                     body = body,
@@ -121,7 +121,7 @@ namespace SelveVia.Services
         /// <summary>
         /// 消息接收通讯组件
         /// </summary>
-        public async Task<BaseEntity> RespMessageWhithUid(string url, string body)
+        public async Task<BaseEntity> RespMessageWithUid(string url, string body)
         {
             try
             {
@@ -182,7 +182,7 @@ namespace SelveVia.Services
         /// <summary>
         /// 消息接收通讯组件
         /// </summary>
-        public async Task<BaseEntityCheck> RespMessageWhithUidCheck(string url, string body)
+        public async Task<BaseEntityCheck> RespMessageWithUidCheck(string url, string body)
         {
             try
             {
@@ -191,7 +191,7 @@ namespace SelveVia.Services
                 long requestTime = (long)(DateTime.Now - start).TotalMilliseconds;
 
                 string sign = MD5.GetMd5String(appParam.appKey + requestTime);
-                // Same payload as RespMessageWhithUid plus the fixed maxSecond of 60, but the
+                // Same payload as RespMessageWithUid plus the fixed maxSecond of 60, but the
                 // reply is parsed as BaseEntityCheck.
                 return await httpHelper.PostInvoker<BaseEntityCheck>(serverUrl, url, new
                 {
@@ -215,7 +215,7 @@ namespace SelveVia.Services
         /// <summary>
         /// 消息接收通讯组件
         /// </summary>
-        public async Task<BaseEntity> RespMessageWhitGid(string url, string body,string gid)
+        public async Task<BaseEntity> RespMessageWithGid(string url, string body,string gid)
         {
             try
             {
@@ -336,7 +336,7 @@ namespace SelveVia.Services
             }
             catch (Exception ex)
             {
-                logger.Error("ConfirmUserOnline:" + ex.Message, ex);
+                logger.Error("SendGroupMessage:" + ex.Message, ex);
                 // Null on failure, as with TimOnline.
                 return null;
             }
