@@ -121,7 +121,7 @@ namespace ZaltaVex.Student
             }
             catch (System.Exception e)
             {
-                logger.Error("免密登录错误:" + e.Message, e);
+                logger.Error("截屏图片上传错误:" + e.Message, e);
                 return false;
             }
         }
