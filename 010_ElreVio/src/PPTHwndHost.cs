@@ -256,7 +256,7 @@ namespace ElreVio
                 logger.Debug("PptHost: 收到pptviewer关闭消息");
                  // 先停止监控线程
                 isMonitoring = false;
-                this.monitoringPptViewThread?.Abort();
+                this.monitoringPptViewThread?.Interrupt();
 
                 this.End?.Invoke();
                 BackForm showForm = _form as BackForm;
@@ -337,7 +337,7 @@ namespace ElreVio
             isMonitoring = false;
             if(monitoringPptViewThread != null) 
             {
-                monitoringPptViewThread.Abort();
+                monitoringPptViewThread.Interrupt();
                 // 稍等片刻，讓給monitoringPptViewThread執行的時間
                 Thread.Sleep(500);
                 monitoringPptViewThread = null;
@@ -387,7 +387,7 @@ namespace ElreVio
 
                             }
                         }
-                        catch (ThreadAbortException)
+                        catch (ThreadInterruptedException)
                         {
                             isMonitoring = false;
                             break;
@@ -413,7 +413,7 @@ namespace ElreVio
                     this.OnPptViewerBlocking?.Invoke(this);
                 }
             }
-            catch (ThreadAbortException)
+            catch (ThreadInterruptedException)
             {
                 isMonitoring = false;
             }
