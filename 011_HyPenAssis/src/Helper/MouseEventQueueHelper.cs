@@ -26,13 +26,13 @@ namespace HyPenAssis.Helper
             }
         }
 
-        [DllImport("BztApiHelper.dll")]
+        [DllImport("EvnevexApiHelper.dll")]
         public static extern int MouseMove(int x, int y, int flag);
 
-        [DllImport("BztApiHelper.dll")]
+        [DllImport("EvnevexApiHelper.dll")]
         public static extern int MouseLeftDown(int x, int y, int flag);
 
-        [DllImport("BztApiHelper.dll")]
+        [DllImport("EvnevexApiHelper.dll")]
         public static extern int MouseLeftUp(int x, int y, int flag);
 
 

@@ -5,10 +5,10 @@ using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
-using DorneNia.Helper;
-namespace DorneNia
+using HyPenAssis.Helper;
+namespace HyPenAssis
 {
-    public class DorneNia
+    public class HyPenAssis
     {
         #region 从C++端得到的数据
         [UnmanagedFunctionPointer(CallingConvention.StdCall)]
@@ -33,6 +33,8 @@ namespace DorneNia
         /// </summary>
         private static ProgressCallbackForRealTimePenDatas stProgressCallbackForRealTimePenDatas;
         public static event PenLocationChangedEventHandler OnPenLocationChange;
+        public static event PenLocationChangedEventHandler OnPenLocationLeftChange;
+        public static event FirstMouseDownAfterAiLoacteHandler OnFirstMouseDownAfterAiLoacte;
         /// <summary>
         /// 定义连接设备成功的回调
         /// </summary>
@@ -43,8 +45,8 @@ namespace DorneNia
         public static readonly int PEN_CANVAS_WIDTH = 21000;
         public static readonly int PEN_CANVAS_HEIGHT = 29700;
 
-        private static DorneNia _this = null;
-        private static DorneNia dornenia = null;
+        private static HyPenAssis _this = null;
+        private static HyPenAssis hypenAssis = null;
         public System.Threading.Timer timer;
 
         public bool IsClose { get; set; } = true;
@@ -59,6 +61,11 @@ namespace DorneNia
         public static string MacAddr = "";//存储当前设备的压感笔mac地址
         public static int OffsetX = 0;
         public static int OffsetY = 0;
+        public static int MoveSkipX = 0;
+        public static int MoveSkipY = 0;
+        public static string AiType = "";//智能定位方式：one按课件原图定位，其余按屏幕截图定位
+        public static bool HasAILocate = false;//智能定位已完成，尚未落笔
+        public static double scalSize = 1;//课件原图到屏幕的缩放比例
 
         #region dll函数
         /// <summary>
@@ -376,7 +383,7 @@ namespace DorneNia
         /// <summary>
         /// 构造
         /// </summary>
-        private DorneNia()
+        private HyPenAssis()
         {
 
         }
@@ -385,13 +392,13 @@ namespace DorneNia
         /// 获取单例对象
         /// </summary>
         /// <returns></returns>
-        public static DorneNia GetDorneNia()
+        public static HyPenAssis GetHyPenAssis()
         {
-            if (dornenia == null)
+            if (hypenAssis == null)
             {
-                dornenia = new DorneNia();
+                hypenAssis = new HyPenAssis();
             }
-            return dornenia;
+            return hypenAssis;
         }
 
         public void Init()
@@ -478,7 +485,6 @@ namespace DorneNia
                                     Connected = false
                                 });
                             }
-                            IsPenConnected = false;
                         }
                     }
                 }
@@ -567,6 +573,10 @@ namespace DorneNia
         public static double ViewAreaTop = (double)0;
         //下区域占用比
         public static double ViewAreaBottom = (double)0;
+        //左区域占用比
+        public static double ViewAreaLeft = (double)0;
+        //右区域占用比
+        public static double ViewAreaLeftBottom = (double)0;
         //绑定区域的左上角
         public static Point p0 = new Point(0, 0);
 
@@ -683,7 +693,7 @@ namespace DorneNia
             {
                 //翻页功能
                 double mun = (double)y / PEN_CANVAS_HEIGHT;
-                if (mun > DorneNia.ViewAreaBottom || mun < DorneNia.ViewAreaTop)//视线范围外
+                if (mun > HyPenAssis.ViewAreaBottom || mun < HyPenAssis.ViewAreaTop)//视线范围外
                 {
                     if (_this.ScrollEnd)
                     {
@@ -809,6 +819,11 @@ namespace DorneNia
                             if (drawCurrP > 30 && drawPreP < 30)//down
                             {
                                 MouseLeftDown(drawCurrX, drawCurrY, 1);
+                                if (HasAILocate)
+                                {
+                                    HasAILocate = false;
+                                    OnFirstMouseDownAfterAiLoacte?.Invoke();
+                                }
                             }
                             else if (drawCurrP < 30 && drawPreP > 30)//up
                             {
@@ -837,14 +852,14 @@ namespace DorneNia
             #endregion
 
             #region 换行转换
-            else if (ChangeType == "wrap")
+            else if (ChangeType == "wrap" || ChangeType == "wrapwhite")
             {
                 x = x + OffsetX;
                 y = y + OffsetY;
 
                 //翻页功能
                 double mun = (double)y / PEN_CANVAS_HEIGHT;
-                if (mun > DorneNia.ViewAreaBottom || mun < DorneNia.ViewAreaTop)//视线范围外
+                if (mun > HyPenAssis.ViewAreaBottom || mun < HyPenAssis.ViewAreaTop)//视线范围外
                 {
                     if (_this.ScrollEnd)
                     {
@@ -875,7 +890,7 @@ namespace DorneNia
                         int tmp = (int)(((x * 1d) * width / PEN_CANVAS_WIDTH) + p0.X);
 
                         float tmt = y - (float)(ViewAreaTop * (float)PEN_CANVAS_HEIGHT);
-                        float tmA = PEN_CANVAS_HEIGHT * (float)(DorneNia.ViewAreaBottom - DorneNia.ViewAreaTop);
+                        float tmA = PEN_CANVAS_HEIGHT * (float)(HyPenAssis.ViewAreaBottom - HyPenAssis.ViewAreaTop);
                         int tmp1 = (int)(((tmt * 1d) * height / tmA) + p0.Y);
                         drawCurrX = (int)(tmp * 65536 / Screenwidth);
                         drawCurrY = (int)(tmp1 * 65536 / Screenheight);
@@ -1073,7 +1088,7 @@ namespace DorneNia
             int tmp = (int)(((10000 * 1d) * width / PEN_CANVAS_WIDTH) + p0.X);
 
             float tmt = 10000f - (float)(ViewAreaTop * (float)PEN_CANVAS_HEIGHT);
-            float tmA = PEN_CANVAS_HEIGHT * (float)(DorneNia.ViewAreaBottom - DorneNia.ViewAreaTop);
+            float tmA = PEN_CANVAS_HEIGHT * (float)(HyPenAssis.ViewAreaBottom - HyPenAssis.ViewAreaTop);
             float tmp1 = (float)(((tmt * 1d) * height / tmA) + p0.Y);
             float x = (float)Math.Round(xx - tmp, 3);
 
@@ -1089,25 +1104,36 @@ namespace DorneNia
         /// <summary>
         /// 将选择区域进行图片生成
         /// </summary>
-        /// <returns>0表示失败 -1正在定位 》0成功</returns>
-        public static int CreateCanvasPic()
+        /// <param name="picPath">课件原图，为空时截取选择区域</param>
+        /// <returns>0表示失败 -1正在定位 -2截图失败 》0成功</returns>
+        public static int CreateCanvasPic(string picPath = null)
         {
             if (!isSetting)
             {
-                Bitmap bitmap = GetScreenSnapshot(imgTop, imgLeft, imgWidth, imgHeight);
-                using (FileStream file = File.Open(canvasPath, FileMode.OpenOrCreate))
+                if (string.IsNullOrEmpty(picPath))
                 {
-                    bitmap.Save(file, System.Drawing.Imaging.ImageFormat.Png);
+                    Bitmap bitmap = GetScreenSnapshot(imgTop, imgLeft, imgWidth, imgHeight);
+                    if (bitmap == null) return -2;
+                    using (FileStream file = File.Open(canvasPath, FileMode.Create))
+                    {
+                        bitmap.Save(file, System.Drawing.Imaging.ImageFormat.Png);
+                    }
+                    System.Threading.Thread.Sleep(500);
+                    picPath = null;
                 }
-                System.Threading.Thread.Sleep(500);
                 //计算点位置
                 screenPts.Clear();
                 POINT[] pts = new POINT[9];
-                int ret = WacomApi.GetFeaturePoints(canvasPath, pts, 9);
+                int ret = WacomApi.GetFeaturePoints(picPath ?? canvasPath, pts, 9);
                 if (ret > 0)
                 {
                     for (int i = 0; i < ret; i++)
                     {
+                        if (picPath != null)//原图上的点按缩放比例转到屏幕
+                        {
+                            pts[i].x = (int)(pts[i].x * scalSize);
+                            pts[i].y = (int)(pts[i].y * scalSize);
+                        }
                         screenPts.Add(pts[i]);
                     }
                     //通知显示完成
@@ -1158,19 +1184,19 @@ namespace DorneNia
         #region dll函数
 
         //鼠标移动
-        [DllImport("BztApiHelper.dll")]
+        [DllImport("EvnevexApiHelper.dll")]
         public static extern int MouseMove(int x, int y, int flag);
 
         // MouseLeftDown
-        [DllImport("BztApiHelper.dll")]
+        [DllImport("EvnevexApiHelper.dll")]
         public static extern int MouseLeftDown(int x, int y, int flag);
 
         // MouseLeftUp
-        [DllImport("BztApiHelper.dll")]
+        [DllImport("EvnevexApiHelper.dll")]
         public static extern int MouseLeftUp(int x, int y, int flag);
 
         /// <returns>返回当前电脑的显示器数量，0表示不正常</returns>
-        [DllImport("BztApiHelper.dll")]
+        [DllImport("EvnevexApiHelper.dll")]
         public static extern uint GetPcMonitors();
         #endregion
 
