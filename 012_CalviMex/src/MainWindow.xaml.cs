@@ -275,6 +275,7 @@ namespace CalviMex
                         if (string.IsNullOrEmpty(txtName.Text))
                         {
                             MessageBox.Show("请输入设备名", "提示", MessageBoxButton.OK, MessageBoxImage.Asterisk);
+                            DisConnect();
                         }
                         else
                         {
