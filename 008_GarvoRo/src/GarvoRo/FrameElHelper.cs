@@ -14,6 +14,7 @@ using System.Windows.Shapes;
 using System.Windows.Ink;
 using System.Windows.Input;
 using System.Windows.Threading;
+using _3DTools;
 
 namespace GarvoRo
 {
@@ -284,25 +285,31 @@ namespace GarvoRo
                     feObject.SetBinding(FrameElHelper.PreviousWidthProperty, new Binding("Width") { Source = feObject });
                     if (name == "Sphere")
                     {
+                        feObject.SizeChanged -= SpherePath_SizeChanged;
                         feObject.SizeChanged += SpherePath_SizeChanged;
                     }
                     else if (name == "Cylinder")
                     {
+                        feObject.SizeChanged -= CylinderPath_SizeChanged;
                         feObject.SizeChanged += CylinderPath_SizeChanged;
                     }
                     else if (name == "Cube")
                     {
+                        feObject.SizeChanged -= CubePath_SizeChanged;
                         feObject.SizeChanged += CubePath_SizeChanged;
                     }
                     else if (name == "Cone")
                     {
+                        feObject.SizeChanged -= ConePath_SizeChanged;
                         feObject.SizeChanged += ConePath_SizeChanged;
                     }
 
                 }
                 else if (name == "Text")
                 {
+                    feObject.MouseRightButtonUp -= Label_MouseRightButtonUp;
                     feObject.MouseRightButtonUp += Label_MouseRightButtonUp;
+                    feObject.SizeChanged -= Text_SizeChanged;
                     feObject.SizeChanged += Text_SizeChanged;
                 }
             }
@@ -800,7 +807,7 @@ namespace GarvoRo
 
         private static Color ColorAdjustLight(Color color, double n)
         {
-            int num1 = (int)(Math.Abs(n - 1) * 1000.0);
+            int num1 = (int)((n - 1) * 1000.0);
             bool flag1 = n >= 1;
             uint num2 = (uint)ColorAdjustLuma(color.A << 24 | color.B << 16 | color.G << 8 | color.R, num1, flag1);
             return Color.FromRgb((byte)(num2 & byte.MaxValue), (byte)((num2 & 65280U) >> 8), (byte)((num2 & 16711680U) >> 16));

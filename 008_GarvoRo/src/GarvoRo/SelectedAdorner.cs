@@ -45,10 +45,10 @@ namespace GarvoRo
             gridSelect.Children.Add(new Thumb() { HorizontalAlignment = System.Windows.HorizontalAlignment.Right, VerticalAlignment = System.Windows.VerticalAlignment.Bottom, Cursor = System.Windows.Input.Cursors.SizeNWSE, Margin = new Thickness(0, 0, -5, -5), Background = Brushes.Red, Width = 10, Height = 10, Template = myThumbTemplate });
             gridSelect.Children.Add(new Thumb() { HorizontalAlignment = System.Windows.HorizontalAlignment.Left, VerticalAlignment = System.Windows.VerticalAlignment.Bottom, Cursor = System.Windows.Input.Cursors.SizeNESW, Margin = new Thickness(-5, 0, 0, -5), Background = Brushes.Red, Width = 10, Height = 10, Template = myThumbTemplate });
 
-            gridSelect.Children.Add(new Image() { Cursor = Cursors.Hand, Margin = new Thickness(-42, -42, 0, 0), HorizontalAlignment = System.Windows.HorizontalAlignment.Left, VerticalAlignment = System.Windows.VerticalAlignment.Top, Width = 32, Height = 32, Source = new BitmapImage(new Uri("/image/vg_clone.png", UriKind.Relative)) });
-            gridSelect.Children.Add(new Image() { Cursor = Cursors.Hand, Margin = new Thickness(0, 0, -42, -42), HorizontalAlignment = System.Windows.HorizontalAlignment.Right, VerticalAlignment = System.Windows.VerticalAlignment.Bottom, Width = 32, Height = 32, Source = new BitmapImage(new Uri("/image/vg_delete.png", UriKind.Relative)) });
-            gridSelect.Children.Add(new Image() { Cursor = Cursors.Hand, Margin = new Thickness(0, -42, -42, 0), HorizontalAlignment = System.Windows.HorizontalAlignment.Right, VerticalAlignment = System.Windows.VerticalAlignment.Top, Width = 32, Height = 32, Source = new BitmapImage(new Uri("/image/vg_Menu.png", UriKind.Relative)) });
-            gridSelect.Children.Add(new Image() { Cursor = Cursors.Hand, Margin = new Thickness(-42, 0, 0, -42), HorizontalAlignment = System.Windows.HorizontalAlignment.Left, VerticalAlignment = System.Windows.VerticalAlignment.Bottom, Width = 32, Height = 32, Source = new BitmapImage(new Uri("/image/vg_Layer.png", UriKind.Relative)) });
+            gridSelect.Children.Add(new Image() { Cursor = Cursors.Hand, Margin = new Thickness(-42, -42, 0, 0), HorizontalAlignment = System.Windows.HorizontalAlignment.Left, VerticalAlignment = System.Windows.VerticalAlignment.Top, Width = 32, Height = 32, Source = new BitmapImage(new Uri("/GarvoRo;component/image/vg_clone.png", UriKind.Relative)) });
+            gridSelect.Children.Add(new Image() { Cursor = Cursors.Hand, Margin = new Thickness(0, 0, -42, -42), HorizontalAlignment = System.Windows.HorizontalAlignment.Right, VerticalAlignment = System.Windows.VerticalAlignment.Bottom, Width = 32, Height = 32, Source = new BitmapImage(new Uri("/GarvoRo;component/image/vg_delete.png", UriKind.Relative)) });
+            gridSelect.Children.Add(new Image() { Cursor = Cursors.Hand, Margin = new Thickness(0, -42, -42, 0), HorizontalAlignment = System.Windows.HorizontalAlignment.Right, VerticalAlignment = System.Windows.VerticalAlignment.Top, Width = 32, Height = 32, Source = new BitmapImage(new Uri("/GarvoRo;component/image/vg_Menu.png", UriKind.Relative)) });
+            gridSelect.Children.Add(new Image() { Cursor = Cursors.Hand, Margin = new Thickness(-42, 0, 0, -42), HorizontalAlignment = System.Windows.HorizontalAlignment.Left, VerticalAlignment = System.Windows.VerticalAlignment.Bottom, Width = 32, Height = 32, Source = new BitmapImage(new Uri("/GarvoRo;component/image/vg_Layer.png", UriKind.Relative)) });
 
             gridSelect.AddHandler(Thumb.DragDeltaEvent, new DragDeltaEventHandler(Grid_DragDelta));
             gridSelect.AddHandler(Thumb.DragStartedEvent, new DragStartedEventHandler(Grid_DragStarted));
@@ -56,7 +56,7 @@ namespace GarvoRo
             (gridSelect.Children[9] as Image).MouseLeftButtonDown += Delet_MouseLeftButtonDown;
             ContextMenu menu = new ContextMenu();
             menu.Opened += ContextMenu_Opened;
-            MenuItem item = new MenuItem() { Header = "转换", IsEnabled = false , Icon = new Image() { Width = 16, Height = 16, Source = new BitmapImage(new Uri("/image/vg_change.png", UriKind.RelativeOrAbsolute)) } };
+            MenuItem item = new MenuItem() { Header = "转换", IsEnabled = false , Icon = new Image() { Width = 16, Height = 16, Source = new BitmapImage(new Uri("/GarvoRo;component/image/vg_change.png", UriKind.RelativeOrAbsolute)) } };
             menu.Items.Add(item);
             item = new MenuItem() { Header = "编辑", IsEnabled = false };
             item.Click += Edit_Click;
@@ -131,13 +131,13 @@ namespace GarvoRo
             }
             if (State && sumSeled > 1 && tp != -1)
             {
-                (gridSelect.Children[8] as Image).Source = new BitmapImage(new Uri("/image/vg_ungroup.png", UriKind.Relative));                
+                (gridSelect.Children[8] as Image).Source = new BitmapImage(new Uri("/GarvoRo;component/image/vg_ungroup.png", UriKind.Relative));                
             }
             else if (sumSeled > 1)
             {
                 if (!State || tp == -1)
                 {
-                    (gridSelect.Children[8] as Image).Source = new BitmapImage(new Uri("/image/vg_group.png", UriKind.Relative));                    
+                    (gridSelect.Children[8] as Image).Source = new BitmapImage(new Uri("/GarvoRo;component/image/vg_group.png", UriKind.Relative));                    
                 }             
             }
             (gridSelect.Children[1] as Rectangle).IsManipulationEnabled = true;
@@ -439,7 +439,7 @@ namespace GarvoRo
                 {
                     CustomCanvas.GetGrouped(tmp).RemoveAt(0);
                 }
-                (gridSelect.Children[8] as Image).Source = new BitmapImage(new Uri("/image/vg_group.png", UriKind.Relative));                
+                (gridSelect.Children[8] as Image).Source = new BitmapImage(new Uri("/GarvoRo;component/image/vg_group.png", UriKind.Relative));                
             }
             else
             {
@@ -456,7 +456,7 @@ namespace GarvoRo
                             }
                             CustomCanvas.GetGrouped(tmp).Insert(0, key);
                         }
-                        (gridSelect.Children[8] as Image).Source = new BitmapImage(new Uri("/image/vg_ungroup.png", UriKind.Relative));                        
+                        (gridSelect.Children[8] as Image).Source = new BitmapImage(new Uri("/GarvoRo;component/image/vg_ungroup.png", UriKind.Relative));                        
                         InvalidateVisual();
                         return;
                     }

@@ -124,11 +124,11 @@ namespace GarvoRo
         {
             if (this.AdornedElement.PointToScreen(new Point(0, 0)).Y - 30 < 0)
             {
-                maskText.Arrange(new Rect(0, finalSize.Height + 5.0, maskText.MinWidth, maskText.Width));
+                maskText.Arrange(new Rect(0, finalSize.Height + 5.0, maskText.MinWidth, maskText.Height));
             }
             else
             {
-                maskText.Arrange(new Rect(0, -30.0, maskText.MinWidth, maskText.Width));
+                maskText.Arrange(new Rect(0, -30.0, maskText.MinWidth, maskText.Height));
             }
 
             return finalSize;
