@@ -26,6 +26,27 @@ namespace GarvoRo
 
         private readonly Stack<List<ChildState>> states = new Stack<List<ChildState>>();
 
+        //XamlWriter/XamlReader（复制图形时）经由这些访问器读写附加属性
+        public static bool GetShowSelected(DependencyObject obj)
+        {
+            return (bool)obj.GetValue(ShowSelectedProperty);
+        }
+
+        public static void SetShowSelected(DependencyObject obj, bool value)
+        {
+            obj.SetValue(ShowSelectedProperty, value);
+        }
+
+        public static bool GetShowMasked(DependencyObject obj)
+        {
+            return (bool)obj.GetValue(ShowMaskedProperty);
+        }
+
+        public static void SetShowMasked(DependencyObject obj, bool value)
+        {
+            obj.SetValue(ShowMaskedProperty, value);
+        }
+
         public static Int32Collection GetGrouped(DependencyObject obj)
         {
             return (Int32Collection)obj.GetValue(GroupedProperty);
