@@ -11,6 +11,8 @@ using System.Windows;
 
 namespace SelviTix
 {
+    public delegate void TPrintfMessage(int id, string message);
+
     public class EvnevexCaptureApi
     {
         [DllImport(@"Recoder\EvnevexCapture.dll", CharSet = CharSet.Unicode)]
@@ -99,7 +101,7 @@ namespace SelviTix
 
         public delegate void TIsConnectMic(bool isConnect);
 
-        public event TIsConnectMic IsConnectionSpk;
+        public event TIsConnectSpk IsConnectionSpk;
         public delegate void TIsConnectSpk(bool isConnect);
         private Thread _recordThread;
 
@@ -131,6 +133,7 @@ namespace SelviTix
         {
             String ls_micsk = "mic and spk level is";
             logger.Warn($"id:{id}message:{message}");
+            if (message == null) return;
             if (message.StartsWith("start capture Micphone"))
             {
                 ChangeMicStatus(1);
@@ -342,12 +345,12 @@ namespace SelviTix
                             }
                             catch (Exception e)
                             {
-                                throw e;
+                                logger.Error("StartVideoCapture错误" + e.Message, e);
                             }
                         });
                         _recordThread.Start();
                     }
-                ).BeginInvoke(null, 0);
+                ).Invoke();
             }
             catch (Exception e)
             {
@@ -372,7 +375,7 @@ namespace SelviTix
                     }
                     catch (Exception e)
                     {
-                        throw e;
+                        logger.Error("StartMic错误" + e.Message, e);
                     }
                 });
                 _recordThread.Priority = ThreadPriority.Highest;
@@ -418,7 +421,7 @@ namespace SelviTix
                     catch (Exception e)
                     {
                         MessageBox.Show(e.Message);
-                        throw e;
+                        logger.Error("StartSpk错误" + e.Message, e);
                     }
                 });
                 _recordThread.Priority = ThreadPriority.Highest;

@@ -20,14 +20,6 @@ namespace SelviTix
         /// </summary>
         public static Dictionary<string, string> SpkDic = null;
         /// <summary>
-        /// 当前麦克设备
-        /// </summary>
-        public static string CurrentMic = null;
-        /// <summary>
-        /// 当前扬声器设备
-        /// </summary>
-        public static string CurrentSpk = null;
-        /// <summary>
         /// 摄像头队列
         /// </summary>
         public static ObservableCollection<string> CameraList = new ObservableCollection<string>();

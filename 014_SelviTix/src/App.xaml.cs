@@ -1,0 +1,54 @@
+using log4net;
+using System;
+using System.Linq;
+using System.Windows;
+
+namespace SelviTix
+{
+    /// <summary>
+    /// App.xaml 的交互逻辑
+    /// </summary>
+    public partial class App : Application
+    {
+        private static ILog logger = LogManager.GetLogger("App");
+
+        /// <summary>
+        /// 启动参数，顺序同直播助手 StartRtmp 所传
+        /// </summary>
+        public static string exeName, liveCourseCode, resName, cookieKey, cookieVal, BASE_URL, screenInfo, teacherName, liveRtmp, useCode, moduelPath, rtmpFilePath;
+        public static float dpiScale = 1.0f;
+        /// <summary>
+        /// 直播助手窗口句柄
+        /// </summary>
+        public static IntPtr LivingWindowHandle = IntPtr.Zero;
+
+        protected override void OnStartup(StartupEventArgs e)
+        {
+            base.OnStartup(e);
+            string[] args = e.Args;
+            logger.Info("启动参数:" + string.Join(" ", args));
+            string Arg(int i) => i < args.Length ? args[i] : null;
+            exeName = Arg(0);
+            liveCourseCode = Arg(1);
+            resName = Arg(2);
+            cookieKey = Arg(3);
+            cookieVal = Arg(4);
+            BASE_URL = Arg(5);
+            screenInfo = Arg(6);
+            teacherName = Arg(7);
+            liveRtmp = Arg(8);
+            useCode = Arg(9);
+            moduelPath = Arg(10);
+            dpiScale = float.TryParse(Arg(11), out float d) && d > 0 ? d : 1.0f;
+            LivingWindowHandle = long.TryParse(Arg(12), out long h) ? new IntPtr(h) : IntPtr.Zero;
+            rtmpFilePath = Arg(13);
+
+            InteractiveInfo.EvnevexCatureApi = new EvnevexCaptureApi();
+            InteractiveInfo.EvnevexCatureApi.Load();
+            InteractiveInfo.EvnevexCatureApi.GetDevices();
+            InteractiveInfo.CurrentMicrophone = InteractiveInfo.MicDic.Keys.FirstOrDefault();
+            InteractiveInfo.CurrentSpeaker = InteractiveInfo.SpkDic.Keys.FirstOrDefault();
+            new MainWindow().Show();
+        }
+    }
+}
