@@ -1,4 +1,3 @@
-using jaltatro.Pages;
 using System.ComponentModel;
 using System.Runtime.InteropServices;
 using System.Windows;

@@ -1,5 +1,4 @@
 using jaltatro.CommonControl.Question;
-using jaltatro.Pages;
 using log4net;
 using System;
 using System.Windows;

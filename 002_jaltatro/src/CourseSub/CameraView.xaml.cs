@@ -3,7 +3,6 @@ using jaltatro.Common;
 using jaltatro.Entity;
 using jaltatro.Entity.CommonParams;
 using jaltatro.Help;
-using jaltatro.Help.PPT;
 using jaltatro.Help.Upload;
 using log4net;
 using Microsoft.Win32;
@@ -18,7 +17,6 @@ using System.Windows.Controls;
 using System.Windows.Interop;
 using System.Windows.Media.Imaging;
 using System.Windows.Threading;
-using jaltatro.Network.CapNetwork;
 
 namespace jaltatro.CourseSub
 {

@@ -48,6 +48,11 @@ namespace jaltatro.Entity
     public class NoMoreShowSettings
     {
         public bool IsShowRelocateTip { get; set; } = true;
+
+        public static NoMoreShowSettings Load()
+        {
+            return jaltatro.Help.SettingsHelper.ReadNoMoreShowSettings();
+        }
     }
 
 }

@@ -1,3 +1,4 @@
+using JalbeLio;
 using jaltatro.Common;
 using jaltatro.Entity.CommonParams;
 using System;

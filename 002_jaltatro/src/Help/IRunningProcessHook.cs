@@ -13,8 +13,6 @@ namespace jaltatro.Help
         public int avgTimePerFrame;
     }
 
-    public delegate void TPrintfMessage(int id, string message);
-
     [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
     public delegate int Twrite_buffer(IntPtr opaque, IntPtr lpBytes, int size);
 

@@ -34,7 +34,25 @@ namespace jaltatro.CommonControl.AnswerCard
         /// <summary>
         /// 停止作答
         /// </summary>
-        StopAnswer = 20
+        StopAnswer = 20,
+        /// <summary>
+        /// 可编辑（未发布）
+        /// </summary>
+        Active = NoPublish,
+        EditNotPublish = NoPublish,
+        AnsweringInProgress = Answering,
+        AnsweringIsCompleted = Waiting,
+        IsCompletedNotPublish = Completed,
+        PublishCompleted = CompletedPublishAnswer
+    }
+
+    /// <summary>
+    /// 作业命名框的按钮
+    /// </summary>
+    public enum OnAcWorkSaveTestNameParm : int
+    {
+        Cancel = 0,
+        Ok = 1
     }
 
     public delegate void DeleteQuestionClickHandler(AnswerCardStructureEntity question);

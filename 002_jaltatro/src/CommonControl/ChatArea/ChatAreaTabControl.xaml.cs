@@ -1,6 +1,4 @@
 using jaltatro.Common;
-using jaltatro.CommonControl.CommonLoading;
-using jaltatro.CommonControl.CommonLoading.PageLoading;
 using jaltatro.CommonWindow;
 using jaltatro.Entity;
 using jaltatro.Entity.Com;

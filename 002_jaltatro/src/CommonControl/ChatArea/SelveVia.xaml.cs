@@ -1,6 +1,3 @@
-using jaltatro.Constants;
-using jaltatro.MessageAlert;
-using jaltatro.Messages;
 using System;
 using System.Runtime.CompilerServices;
 using System.Runtime.Serialization.Json;
@@ -14,9 +11,6 @@ using System.Windows.Threading;
 using jaltatro.CommonControl.ChatArea;
 using jaltatro.Entity.Room;
 using jaltatro.Common;
-using ToastNotifications.Core;
-using jaltatro.Entity.FileInfo;
-using jaltatro.ClassRoom;
 using jaltatro.CommonControl;
 
 namespace jaltatro.CommonControl.ChatArea

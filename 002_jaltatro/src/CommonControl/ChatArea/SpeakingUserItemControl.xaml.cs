@@ -1,8 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
-using jaltatro.Business;
 using jaltatro.Common;
-using jaltatro.ViewModel;
 
 namespace jaltatro.CommonControl.ChatArea
 {

@@ -27,7 +27,7 @@ namespace jaltatro.CommonControl.ChatArea
         //举手
         public ObservableCollection<OnlineUserEntity> HandUpUserList { get; set; } = new ObservableCollection<OnlineUserEntity>();
 
-        public BztPlayLiveVideoUserControl BztVideo { get { return bztVideo; } }
+        public EvnevexPlayLiveVideoUserControl BztVideo { get { return bztVideo; } }
 
         #region 用户身份
 

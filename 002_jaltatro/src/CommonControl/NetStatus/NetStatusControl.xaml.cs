@@ -259,7 +259,7 @@ namespace jaltatro.CommonControl.NetStatus
 
                 if (string.IsNullOrEmpty(domain))
                 {
-                    EvnevexMessageBox.ShowOk("指定域名或IP为空，无法检测网络");
+                    EvnevexMessageBox.ShowOk("指定域名或IP为空，无法检测网络", Window.GetWindow(this));
                     return false;
                 }
 

@@ -11,8 +11,8 @@ namespace jaltatro.CommonControl.Question
     /// </summary>
     public partial class EditableRectCheckBox : UserControl
     {
-        public static readonly DependencyProperty TextProperty = DependencyProperty.Register("Content", typeof(string), typeof(EditableRectCheckBox), new PropertyMetadata(""));
-        public new string Content { get => GetValue(TextProperty) as string; set => SetValue(TextProperty, value); }
+        public static new readonly DependencyProperty ContentProperty = DependencyProperty.Register("Content", typeof(string), typeof(EditableRectCheckBox), new PropertyMetadata(""));
+        public new string Content { get => GetValue(ContentProperty) as string; set => SetValue(ContentProperty, value); }
 
         public static readonly DependencyProperty IsReadOnlyProperty = DependencyProperty.Register("IsReadOnly", typeof(bool), typeof(EditableRectCheckBox), new PropertyMetadata(false));
         public bool IsReadOnly { get => (bool)GetValue(IsReadOnlyProperty); set => SetValue(IsReadOnlyProperty, value); }
@@ -100,7 +100,7 @@ namespace jaltatro.CommonControl.Question
 
         private void InitTextBlock_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
-            DispatcherExtension.BeginInvoke(this.Dispatcher, new Action(() =>
+            DispatcherExtension.BeginInvoke0(this.Dispatcher, new Action(() =>
             {
                 GoToEdit();
             }), null);

@@ -185,10 +185,10 @@ namespace jaltatro.CommonControl.Question
                     foreach (object rowItem in lbOptionsFirst.Items)
                     {
                         ListBoxItem item = lbOptionsFirst.ItemContainerGenerator.ContainerFromItem(rowItem) as ListBoxItem;
-                        List<EditableCheckBox> lstControl = Common.ElementUIUtils.FindVisualChild<EditableCheckBox>(item);
+                        List<EditableRectCheckBox> lstControl = Common.ElementUIUtils.FindVisualChild<EditableRectCheckBox>(item);
                         if (lstControl != null && lstControl.Count > 0)
                         {
-                            EditableCheckBox cb = lstControl[0];
+                            EditableRectCheckBox cb = lstControl[0];
                             if (cb.IsEdit)
                             {
                                 cb.Focus();
@@ -203,10 +203,10 @@ namespace jaltatro.CommonControl.Question
                     foreach (object rowItem in lbOptionsSecond.Items)
                     {
                         ListBoxItem item = lbOptionsSecond.ItemContainerGenerator.ContainerFromItem(rowItem) as ListBoxItem;
-                        List<EditableCheckBox> lstControl = Common.ElementUIUtils.FindVisualChild<EditableCheckBox>(item);
+                        List<EditableRectCheckBox> lstControl = Common.ElementUIUtils.FindVisualChild<EditableRectCheckBox>(item);
                         if (lstControl != null && lstControl.Count > 0)
                         {
-                            EditableCheckBox cb = lstControl[0];
+                            EditableRectCheckBox cb = lstControl[0];
                             if (cb.IsEdit)
                             {
                                 cb.Focus();
@@ -463,7 +463,7 @@ namespace jaltatro.CommonControl.Question
             //判断题选项只能选择其中1项
             if (QuestionType == QuestionType.Judge)
             {
-                EditableCheckBox checkbox = sender as EditableCheckBox;
+                EditableRectCheckBox checkbox = sender as EditableRectCheckBox;
                 if (checkbox != null && checkbox.IsChecked == true && checkbox.Tag != null && checkbox.Tag is QuestionOptionEntity)
                 {
                     QuestionOptionEntity option = checkbox.Tag as QuestionOptionEntity;

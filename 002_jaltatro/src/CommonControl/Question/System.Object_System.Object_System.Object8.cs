@@ -9,7 +9,6 @@ namespace jaltatro.CommonControl.Question
     using System.Windows.Controls;
     using jaltatro.Entity.Question;
     using jaltatro.Help;
-    using jaltatro.Media;
 
     /// <summary>
     /// 选项模板选择类，根据情况选择合适的模板

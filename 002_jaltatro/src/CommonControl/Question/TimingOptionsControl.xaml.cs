@@ -3,6 +3,7 @@ using jaltatro.Entity.Question;
 using System;
 using System.Text.RegularExpressions;
 using System.Windows;
+using System.Windows.Controls;
 using System.Windows.Input;
 
 namespace jaltatro.CommonControl.Question
@@ -10,15 +11,15 @@ namespace jaltatro.CommonControl.Question
     /// <summary>
     /// TimingOptionsControl.xaml 的交互逻辑
     /// </summary>
-    public partial class TimingOptionsControl
+    public partial class TimingOptionsControl : UserControl
     {
         #region 依赖属性
-        public static readonly DependencyProperty TextProperty =
+        public static new readonly DependencyProperty ContentProperty =
             DependencyProperty.Register("Content", typeof(string), typeof(TimingOptionsControl), new PropertyMetadata(""));
-        public string Content
+        public new string Content
         {
-            get { return (string)GetValue(TextProperty); }
-            set { SetValue(TextProperty, value); }
+            get { return (string)GetValue(ContentProperty); }
+            set { SetValue(ContentProperty, value); }
         }
 
         public static readonly DependencyProperty IsEditProperty =

@@ -6,8 +6,3 @@ namespace jaltatro.CommonWindow.Question
 
     public delegate void StudentSubMitActionHandler(List<int> lstIndex);
 }
-
-namespace jaltatro.CommonWindow
-{
-    public delegate void OnStartEnabledHandler(bool isEnabled);
-}

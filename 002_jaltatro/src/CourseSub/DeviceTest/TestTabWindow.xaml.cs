@@ -1,6 +1,5 @@
 using jaltatro.CourseSub.DeviceTest;
 using jaltatro.CourseSub.DeviceTest.DeviceUserControl;
-using jaltatro.Delegate;
 using jaltatro.Entity;
 using jaltatro.Entity.CommonParams;
 using jaltatro.Help;

@@ -1,4 +1,3 @@
-using jaltatro.Entity.RequestEntity;
 using System.Collections.Generic;
 
 namespace jaltatro.Entity.Question {

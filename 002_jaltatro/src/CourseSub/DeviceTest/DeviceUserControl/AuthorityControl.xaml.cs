@@ -1,5 +1,4 @@
 using jaltatro.CourseSub.DeviceTest;
-using jaltatro.Delegate;
 using jaltatro.Entity;
 using jaltatro.Entity.CommonParams;
 using jaltatro.Help;

@@ -1,7 +1,7 @@
 using System;
 using System.Net;
 
-namespace LorvoTix.Help.HttpHelper
+namespace jaltatro.Help.HttpHelper
 {
     public class CustomWebClient : WebClient
     {
