@@ -44,6 +44,8 @@ namespace jaltatro.CommonControl
         /// </summary>
         public string LocalFilePath { get; private set; }
 
+        private bool sizedBySelf;
+
         /// <summary>
         /// 缓存文件名：地址的MD5加原扩展名
         /// </summary>
@@ -101,8 +103,13 @@ namespace jaltatro.CommonControl
                 bitmap.EndInit();
                 LocalFilePath = file;
                 Source = bitmap;
-                Width = Math.Min(bitmap.PixelWidth, MaxWidth);
-                Height = Math.Min(bitmap.PixelHeight, MaxHeight);
+                // 未指定大小时按图片像素大小显示
+                if (sizedBySelf || (double.IsNaN(Width) && double.IsNaN(Height)))
+                {
+                    sizedBySelf = true;
+                    Width = Math.Min(bitmap.PixelWidth, MaxWidth);
+                    Height = Math.Min(bitmap.PixelHeight, MaxHeight);
+                }
                 OnImageSetCompleted?.Invoke(this);
             }
             catch (Exception ex)

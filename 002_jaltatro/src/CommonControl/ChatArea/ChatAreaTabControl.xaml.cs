@@ -347,6 +347,8 @@ namespace jaltatro.CommonControl.ChatArea
             SpeakingControl.btnMicCloseState.Click += BtnSpeakerOpenMic_Click;
             SpeakingControl.btnSpeakerCloseMic.Click += BtnSpeakerCloseMic_Click;
             SpeakingControl.btnMicOpenState.Click += BtnSpeakerCloseMic_Click;
+            SpeakingControl.btnSpeakerOpenVideo.Click += BtnSpeakerOpenVideo_Click;
+            SpeakingControl.btnSpeakerOnlySound.Click += BtnSpeakerOnlySound_Click;
         }
 
         private void RbChat_Checked(object sender, RoutedEventArgs e)

@@ -233,6 +233,14 @@ namespace jaltatro.Entity.Room
         }
 
         /// <summary>
+        /// 只有声音（麦克风开着，画面关闭或只听声音）时显示的图标
+        /// </summary>
+        public bool isShowOnlySoundIcon
+        {
+            get { return isMicOpen && (!isCameraOpen || isOnlySound); }
+        }
+
+        /// <summary>
         /// 是否是自己
         /// </summary>
         public bool isSelf
