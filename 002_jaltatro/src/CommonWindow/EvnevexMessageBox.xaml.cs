@@ -89,7 +89,7 @@ namespace jaltatro.CommonWindow
         /// Blocks until the prompt closes and always shows the single OK button; Type stays false,
         /// so that button sets DialogResult to true.
         /// </summary>
-        public static MessageBoxResult ShowDialog(string mess, Window win) {
+        public static MessageBoxResult ShowDialog(string mess, Window win = null) {
              
             Func<MessageBoxResult> show = new Func<MessageBoxResult>(() =>
             {
