@@ -113,6 +113,32 @@ namespace Classroom.Tests
         }
 
         [Fact]
+        public void BWebSocketClient_AnswersSignInWithConfirmOnline()
+        {
+            using var http = new SelveViaTestServer((p, b, resp) => "{\"code\":1}");
+            int port = SelveViaTestServer.FreePort();
+            var server = new WebSocketServer(System.Net.IPAddress.Loopback, port);
+            server.AddWebSocketService<SelveViaEchoBehavior>("/ws", b => b.Received = new BlockingCollection<Message>());
+            server.Start();
+            try
+            {
+                var client = new BWebSocketClient();
+                client.InitConfig(new WebSocketInitParams { WsUrl = $"ws://127.0.0.1:{port}/ws", AppParam = ImParam(http.BaseUrl) });
+                Assert.Equal(LoginState.Success, client.Connect());
+                string msg = new MessageFactory("g1", new User()).GetMessageContentJson(MessageTagConst.MESSAGE_CLASS_CONFIRM_ONLINE, 4, "{}");
+                client.SendCustomMsg("Group", new List<string> { "g1" }, "u1", msg);
+
+                var req = http.Next();
+                Assert.Equal(("/evnevex/live/api/room/confirm/online", "u1"), (req.Path, HttpUtility.ParseQueryString(req.Body)["uid"]));
+                client.Disconnect(true, true);
+            }
+            finally
+            {
+                server.Stop();
+            }
+        }
+
+        [Fact]
         public void BWebSocketClient_NoServerFailsLogin()
         {
             var client = new BWebSocketClient();

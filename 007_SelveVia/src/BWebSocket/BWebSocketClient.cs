@@ -200,7 +200,7 @@ namespace SelveVia.BWebSocket
                 {
                     // 签到：回复在线
                     AppImParam p = initParams.AppParam;
-                    wsMessageServices.ConfirmUserOnline(p.partnerId, p.roomId, p.userCode);
+                    _ = wsMessageServices.ConfirmUserOnline(p.partnerId, p.roomId, p.userCode);
                     return;
                 }
                 OnMessage?.Invoke(data.messageTag, JsonConvert.DeserializeObject(data.messageContent), message.gid);

@@ -124,7 +124,7 @@ namespace SelveVia.BWebSocket
                     isRecvCallbackAdded = TimNativeMethods.AddRecvNewMsgCallback(recvNewMsgCallback) == TimConst.TIM_SUCC;
                 }
                 AppImParam p = initParams.AppParam;
-                wsMessageServices.TimOnline(p.partnerId, p.roomId, p.userCode);
+                _ = wsMessageServices.TimOnline(p.partnerId, p.roomId, p.userCode);
                 OnOpen?.Invoke();
                 return LoginState.Success;
             }
@@ -269,7 +269,7 @@ namespace SelveVia.BWebSocket
                         {
                             // 签到：回复在线
                             AppImParam p = initParams.AppParam;
-                            wsMessageServices.ConfirmUserOnline(p.partnerId, p.roomId, p.userCode);
+                            _ = wsMessageServices.ConfirmUserOnline(p.partnerId, p.roomId, p.userCode);
                             continue;
                         }
                         OnMessage?.Invoke(data.messageTag, JsonConvert.DeserializeObject(data.messageContent), msg.message_conv_id);
