@@ -250,7 +250,7 @@
         Process currentExecuting = Process.GetCurrentProcess();
         foreach (Process process in Process.GetProcessesByName(currentExecuting.ProcessName))
         {
-          if (process.Id != currentExecuting.Id && Assembly.GetExecutingAssembly().Location.Replace("/", "\\") == currentExecuting.MainModule.FileName)
+          if (process.Id != currentExecuting.Id && currentExecuting.MainModule.FileName == process.MainModule.FileName)
           {
             return process;
           }

@@ -82,6 +82,11 @@ namespace AnswerQuestion
 
 
 
+        private void btnClose_Click(object sender, RoutedEventArgs e)
+        {
+            this.Close();
+        }
+
         private void btnSave_Click(object sender, RoutedEventArgs e)
         {
            CreatePic();
@@ -95,7 +100,7 @@ namespace AnswerQuestion
                 if (!currBztInkCanvas.inkCanvas.Strokes.Any())
                 {
                     MessageBox.Show("画板内容为空，答案为空", "警告", MessageBoxButton.OK, MessageBoxImage.Warning);
-                    string imgLoaclpath = App.BASE_ANSWER_PATH + "\\" + currimgEntity.DoubtCode + "_" + (imgEntities.IndexOf(currimgEntity) + 1) + "_img.jpg";
+                    string imgLoaclpath = App.BASE_ANSWER_PATH + "\\" + currimgEntity.DoubtCode + "_" + (imgEntities.IndexOf(currimgEntity) + 1) + "_img.png";
 
                     if (File.Exists(imgLoaclpath))
                     {
@@ -118,7 +123,7 @@ namespace AnswerQuestion
                 }
                 else if (currBztInkCanvas.IsChange1)
                 {
-                    string imgLoaclpath = App.BASE_ANSWER_PATH + "\\" + currimgEntity.DoubtCode + "_" + (imgEntities.IndexOf(currimgEntity) + 1) + "_img.jpg";
+                    string imgLoaclpath = App.BASE_ANSWER_PATH + "\\" + currimgEntity.DoubtCode + "_" + (imgEntities.IndexOf(currimgEntity) + 1) + "_img.png";
 
                     if (File.Exists(imgLoaclpath))
                     {
@@ -204,7 +209,11 @@ namespace AnswerQuestion
             {
                 currBztInkCanvas.BlackPencil(null);
                 currBztInkCanvas.inkCanvas.Background = Brushes.Transparent;
-                gridBd.Children.Add(currBztInkCanvas);
+                if (currBztInkCanvas.Parent != gridBd)
+                {
+                    (currBztInkCanvas.Parent as Panel)?.Children.Remove(currBztInkCanvas);
+                    gridBd.Children.Add(currBztInkCanvas);
+                }
             }
             catch (Exception ex)
             {
