@@ -235,7 +235,6 @@ namespace jaltatro.HelpWindows
                     }
                     else
                     {
-                        i = i - PartSize;
                         reuploadCount = 0;
                         logger.Error(string.Format("UploadFile上传文件异常(file={0},{1}/{2})", file, uploadedCount, fileInfo.Length), ee);
                         WebExceptionLogger(logger, ee, "上传文件异常网络回复:");
