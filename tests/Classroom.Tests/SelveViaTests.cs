@@ -12,6 +12,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
+using System.Threading;
 using System.Threading.Tasks;
 using System.Web;
 using WebSocketSharp;
@@ -87,7 +88,8 @@ namespace Classroom.Tests
             int port = SelveViaTestServer.FreePort();
             var server = new WebSocketServer(System.Net.IPAddress.Loopback, port);
             var received = new BlockingCollection<Message>();
-            server.AddWebSocketService<SelveViaEchoBehavior>("/ws", b => b.Received = received);
+            var opened = new ManualResetEventSlim();
+            server.AddWebSocketService<SelveViaEchoBehavior>("/ws", b => { b.Received = received; b.Opened = opened; });
             server.Start();
             try
             {
@@ -97,6 +99,7 @@ namespace Classroom.Tests
                 client.OnMessage += (tag, body, gid) => got.Add((tag, body, gid));
 
                 Assert.Equal(LoginState.Success, client.Connect());
+                Assert.True(opened.Wait(5000));
                 string msg = new MessageFactory("g1", new User()).GetMessageContentJson("EVNEVEX:MESSAGE_CLASS_NOTICE", 3, "{\"content\":\"hi\"}");
                 Assert.True(client.SendCustomMsg("Group", new List<string> { "g1" }, "u1", msg));
 
@@ -118,13 +121,15 @@ namespace Classroom.Tests
             using var http = new SelveViaTestServer((p, b, resp) => "{\"code\":1}");
             int port = SelveViaTestServer.FreePort();
             var server = new WebSocketServer(System.Net.IPAddress.Loopback, port);
-            server.AddWebSocketService<SelveViaEchoBehavior>("/ws", b => b.Received = new BlockingCollection<Message>());
+            var opened = new ManualResetEventSlim();
+            server.AddWebSocketService<SelveViaEchoBehavior>("/ws", b => { b.Received = new BlockingCollection<Message>(); b.Opened = opened; });
             server.Start();
             try
             {
                 var client = new BWebSocketClient();
                 client.InitConfig(new WebSocketInitParams { WsUrl = $"ws://127.0.0.1:{port}/ws", AppParam = ImParam(http.BaseUrl) });
                 Assert.Equal(LoginState.Success, client.Connect());
+                Assert.True(opened.Wait(5000));
                 string msg = new MessageFactory("g1", new User()).GetMessageContentJson(MessageTagConst.MESSAGE_CLASS_CONFIRM_ONLINE, 4, "{}");
                 client.SendCustomMsg("Group", new List<string> { "g1" }, "u1", msg);
 
@@ -165,14 +170,14 @@ namespace Classroom.Tests
                 using var ws = new WebSocket($"ws://127.0.0.1:{port}/");
                 ws.OnMessage += (s, e) => replies.Add(e.Data);
                 ws.Connect();
+                Assert.True(events.TryTake(out string open, 5000));
                 ws.Send("hi");
 
                 Assert.True(replies.TryTake(out string reply, 5000));
                 Assert.Equal("echo:hi", reply);
                 ws.Close();
-                Assert.True(events.TryTake(out string first, 5000));
-                Assert.True(events.TryTake(out string second, 5000));
-                Assert.Equal(("open", "close"), (first, second));
+                Assert.True(events.TryTake(out string close, 5000));
+                Assert.Equal(("open", "close"), (open, close));
             }
             finally
             {
@@ -187,6 +192,11 @@ namespace Classroom.Tests
     public class SelveViaEchoBehavior : WebSocketBehavior
     {
         public BlockingCollection<Message> Received { get; set; }
+        public ManualResetEventSlim Opened { get; set; }
+
+        // websocket-sharp drops a message that arrives while the server is still opening (BeginInvoke on .NET 10),
+        // so the tests send only after this.
+        protected override void OnOpen() => Opened.Set();
 
         protected override void OnMessage(MessageEventArgs e)
         {

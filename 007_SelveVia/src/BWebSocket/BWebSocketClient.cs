@@ -86,10 +86,11 @@ namespace SelveVia.BWebSocket
             wsClient = null;
             if (ws != null && ws.IsAlive)
             {
+                // websocket-sharp 的 CloseAsync 用 BeginInvoke，.NET 10 不支持
                 if (isWaitLogout)
                     ws.Close();
                 else
-                    ws.CloseAsync();
+                    Task.Run(() => ws.Close());
             }
         }
 
