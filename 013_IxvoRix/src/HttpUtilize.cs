@@ -23,7 +23,6 @@ using System.Security;
 using Newtonsoft.Json;
 using System.Threading.Tasks;
 using IxvoRix.Entity;
-using IxvoRix.Core;
 namespace IxvoRix
 {
     //http辅助类

@@ -20,7 +20,6 @@ using System.Windows.Interop;
 using System.Windows.Threading;
 using System.Windows.Controls;
 using System.Net.NetworkInformation;
-using IxvoRix.AutoUpdater;
 using IxvoRix.Helper;
 using IxvoRix.HelpWindows;
 using log4net;

@@ -1,11 +1,5 @@
-using BjyDataProvider.Client;
-using Brivonor_WpfApp.Models;
-using IxvoRix.BjyDataClient;
 using IxvoRix.BWebSocket.Behavior;
-using IxvoRix.Common;
 using IxvoRix.HelpWindows;
-using IxvoRix.Helps;
-using IxvoRix.Models;
 using HyPenAssis;
 using log4net;
 using Newtonsoft.Json;
@@ -20,7 +14,6 @@ using System.Windows;
 using System.Windows.Interop;
 using System.Windows.Threading;
 using Newtonsoft.Json.Linq;
-using IxvoRix.BjyBaseDataProvider.Client;
 using Point = System.Drawing.Point;
 using Screen = System.Windows.Forms.Screen;
 

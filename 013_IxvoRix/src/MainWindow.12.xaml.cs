@@ -1,8 +1,4 @@
-using Ionic.Zip;
-using LivingAssist;
-using LivingAssist.Model;
 using log4net;
-using MediaPlayer;
 using Microsoft.Win32;
 using System;
 using System.Collections.Concurrent;
@@ -16,18 +12,12 @@ using System.Text;
 using System.Windows;
 using System.Windows.Forms;
 using Clipboard = System.Windows.Clipboard;
-using GongJu;
 using System.Windows.Media;
-using LivingAssist.Config;
 using Color = System.Drawing.Color;
 using WindowState = System.Windows.WindowState;
 using Process = System.Diagnostics.Process;
 using System.Reflection;
 using System.Data;
-using LivingAssist.WPFCommand;
-using IxvoRix.Vlc;
-using IxvoRix.Dao;
-using IxvoRix.VO;
 using IxvoRix.Helper;
 using Newtonsoft.Json;
 

@@ -1,7 +1,4 @@
-using IxvoRix.Config;
 using IxvoRix.Entity;
-using IxvoRix.Enums;
-using Client;
 using log4net;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -21,8 +18,6 @@ using System.Windows;
 using System.Windows.Interop;
 using System.Windows.Media;
 using System.Windows.Threading;
-using Vlc.DotNet.Wpf;
-using Vlc.DotNet.Core;
 
 
 namespace IxvoRix

@@ -1,6 +1,5 @@
 using IxvoRix.Entity;
 using IxvoRix.Helper;
-using IxvoRix.Services;
 
 using HyPenAssis;
 using System;
@@ -10,7 +9,6 @@ using System.Diagnostics;
 using System.Net;
 using System.Runtime.InteropServices;
 using System.Threading;
-using System.Web.UI;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
@@ -19,17 +17,13 @@ using System.Windows.Controls.Primitives;
 
 using IxvoRix;
 
-using IxvoRix.Services;
 using IxvoRix.Helper.BWebSocket;
-using Vlc.DotNet.Core;
-using IxvoRix.DialogWindows;
 using Newtonsoft.Json;
 using System.Text;
 using IxvoRix.Helper.BWebSocket.Entity;
 using log4net;
 using System.Windows.Interop;
 using IxvoRix.HelpWindows;
-using IxvoRix.EvnevexEntity;
 using System.Reflection.Emit;
 using System.Data.OleDb;
 

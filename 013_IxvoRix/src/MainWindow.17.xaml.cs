@@ -9,7 +9,6 @@ using log4net;
 using System.Windows.Controls;
 using System.Windows.Markup;
 using HyPenAssis;
-using Vlc.DotNet.Core;
 using System.Threading.Tasks;
 using System.Net.Sockets;
 using System.Configuration;

@@ -1,9 +1,6 @@
-using IxvoRix.Adapter;
 using IxvoRix.BWebSocket.Behavior;
 using IxvoRix.Helper;
 using IxvoRix.Helper.BWebSocket;
-using IxvoRix.Helper.Http;
-using Hy_Pen_Assis;
 using log4net;
 using log4net.Config;
 using Microsoft.Win32;

@@ -1,7 +1,5 @@
 using IxvoRix.BWebSocket;
 using System.Windows;
-using IxvoRix.Control;
-using NsExtServer;
 using WebSocketSharp.Server;
 using log4net;
 using Process = System.Diagnostics.Process;
@@ -11,13 +9,8 @@ using Newtonsoft.Json;
 using Directory = System.IO.Directory;
 using System.Diagnostics;
 using System.IO;
-using Vlc.DotNet.Wpf;
-using Vlc.DotNet.Core;
-using Common.Controller;
-using IxvoRix.NetClient;
 using System.Windows.Controls;
 using System.Windows.Threading;
-using IxvoRix.ControlTable;
 
 
 

@@ -1,20 +1,10 @@
-using CommonHelper;
-using IxvoRix.Cache;
-using IxvoRix.Common;
-using IxvoRix.Common.log;
 using IxvoRix.HelpWindows;
-using IxvoRix.Models;
-using IxvoRix.Pages;
-using IxvoRix.UserControls;
-using IxvoRix.Utils;
-using IxvoRix.VideoUtils;
 using HyPenAssis;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
-using Vlc.DotNet.Core.Interops.Signatures;
 using Point = System.Windows.Point;
 
 namespace IxvoRix

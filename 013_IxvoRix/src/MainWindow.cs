@@ -8,22 +8,16 @@ using System.Security.Cryptography;
 using System.Threading;
 using System.Web;
 using HyPenAssis;
-using Vlc.DotNet.Core;
-using IxvoRix.Commons;
 using IxvoRix.Helper;
-using IxvoRix.Model;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using WebSocketSharp;
-using Vlc.DotNet.Wpf;
 using Timer = System.Threading.Timer;
-using IxvoRix.UI;
 using System.Diagnostics.Contracts;
 using System.Media;
 
 using System.Windows.Controls;
 
-using IxvoRix.Business;
 using System.Windows;
 using System.Windows.Media.Effects;
 using System.Windows.Forms;
@@ -32,11 +26,7 @@ using ComboBox = System.Windows.Controls.ComboBox;
 using Systemform=System.Windows.Forms;
 
 using System.Runtime.CompilerServices;
-using IxvoRix.Model.Response;
 using System.Windows.Media.Animation;
-using IxvoRix.Model.SendMsg;
-using IxvoRix.UpdateControls;
-using IxvoRix.HyVideo;
 using System.Windows.Interop;
 
 

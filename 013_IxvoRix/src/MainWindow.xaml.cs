@@ -28,7 +28,6 @@ using System.Windows.Interop;
 using System.Windows.Forms;
 using IxvoRix.HelpWindows;
 using System.Security.Cryptography;
-using IxvoRix.Entities;
 using System.Windows.Threading;
 using System.IO.Compression;
 using IxvoRix.BWebSocket;

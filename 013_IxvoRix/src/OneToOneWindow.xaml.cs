@@ -1,10 +1,6 @@
 using System.Windows;
-using IxvoRix.biz;
 using HyPenAssis;
-using IxvoRix.common;
-using IxvoRix.biz.video_pannel;
 using log4net;
-using Vlc.DotNet.Core;
 
 namespace IxvoRix
 {

@@ -24,7 +24,6 @@ namespace IxvoRix
     using System.Windows.Media.Effects;
     using System.Windows.Media.Media3D;
     using System.Windows.Shapes;
-    using IxvoRix.VideoEdit;
 
     public partial class ReUploadVideoWindow : Window
     {
