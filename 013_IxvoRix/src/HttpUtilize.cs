@@ -23,6 +23,7 @@ using System.Security;
 using Newtonsoft.Json;
 using System.Threading.Tasks;
 using IxvoRix.Entity;
+using jaltatro.HelpWindows;
 namespace IxvoRix
 {
     //http辅助类
@@ -374,7 +375,7 @@ namespace IxvoRix
                     }
                     // Every exception from building, sending or reading the segment is logged
                     // through the shared helper before deciding between stop, retry and giving up.
-                    IxvoRix.Helper.HttpHelper.WebExceptionLogger(logger, ex2, "上传文件网络错误");
+                    jaltatro.HelpWindows.HttpUtilize.WebExceptionLogger(logger, ex2, "上传文件网络错误");
                     
                     // When stopped, the result reports i, the start of the interrupted segment, as
                     // the offset to resume from.
@@ -590,7 +591,7 @@ namespace IxvoRix
                 }
                 catch (Exception ex2)
                 {
-                    IxvoRix.Helper.HttpHelper.WebExceptionLogger(logger, ex2, "上传文件网络异常");
+                    jaltatro.HelpWindows.HttpUtilize.WebExceptionLogger(logger, ex2, "上传文件网络异常");
                     reuploadCount++;
                     if (reuploadCount <= 2)
                     {
@@ -769,7 +770,7 @@ namespace IxvoRix
                 }
                 catch (Exception ex2)
                 {
-                    IxvoRix.Helper.HttpHelper.WebExceptionLogger(logger, ex2, "上传文件网络异常");
+                    jaltatro.HelpWindows.HttpUtilize.WebExceptionLogger(logger, ex2, "上传文件网络异常");
                     reuploadCount++;
                     if (reuploadCount <= 2)
                     {
@@ -801,7 +802,7 @@ namespace IxvoRix
         /// <param name="files"></param>
         /// <param name="values"></param>
         /// <returns></returns>
-        public byte[] EvnetecUploadFiles(string address, IEnumerable<EvnetecFileEntity> files, NameValueCollection values)
+        public byte[] EvnetecUploadFiles(string address, IEnumerable<BjyFileEntity> files, NameValueCollection values)
         {
             // Sends all values and files in a single multipart POST without setting ContentLength,
             // so HttpWebRequest buffers the whole body in memory before sending. It returns the

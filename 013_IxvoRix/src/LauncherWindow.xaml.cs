@@ -34,6 +34,8 @@ using IxvoRix.BWebSocket;
 using WebSocketSharp;
 using IxvoRix.Properties;
 using System.Windows.Input;
+using jaltatro.Common;
+using System.Security.Cryptography;
 
 
 namespace IxvoRix
@@ -80,15 +82,15 @@ namespace IxvoRix
 
         public ReUploadVideoWindow rw = new ReUploadVideoWindow();
         
-        public Forms.MenuItem MenuRec;
-        public Forms.MenuItem MenuSetRtmp;
-        public Forms.MenuItem MenuVideo;
-        public Forms.MenuItem MenuAbout;
-        public Forms.MenuItem MenuExit;
+        public Forms.ToolStripMenuItem MenuRec;
+        public Forms.ToolStripMenuItem MenuSetRtmp;
+        public Forms.ToolStripMenuItem MenuVideo;
+        public Forms.ToolStripMenuItem MenuAbout;
+        public Forms.ToolStripMenuItem MenuExit;
 
         public Forms.NotifyIcon notifyIcon;
 
-        public Forms.ContextMenu menu = new Forms.ContextMenu();
+        public Forms.ContextMenuStrip menu = new Forms.ContextMenuStrip();
 
         public class DialogResult
         {
@@ -175,40 +177,40 @@ namespace IxvoRix
             notifyIcon.Click += NotifyIcon_Click;
 
 
-            MenuRec = new Forms.MenuItem() { Text = "显示录播窗口" };
+            MenuRec = new Forms.ToolStripMenuItem() { Text = "显示录播窗口" };
             MenuRec.Click += MenuRec_Click;
 
-            MenuSetRtmp = new Forms.MenuItem() { Text = "显示推流设置" };
+            MenuSetRtmp = new Forms.ToolStripMenuItem() { Text = "显示推流设置" };
             MenuSetRtmp.Click += MenuSetRtmp_Click;
 
             if (!string.IsNullOrEmpty(App.liveRtmp) && !App.liveRtmp.StartsWith("undefined") && App.isFamous == App.LIVE_TYPE_CITY)
             {
-                menu.MenuItems.Add(MenuSetRtmp);
+                menu.Items.Add(MenuSetRtmp);
                 MenuSetRtmp.Enabled = false;
                 rtmpIsAdd = true;
             }
 
 
-            MenuVideo = new Forms.MenuItem() { Text = "显示录播视频列表" };
+            MenuVideo = new Forms.ToolStripMenuItem() { Text = "显示录播视频列表" };
             MenuVideo.Click += MenuVideo_Click;
 
-            MenuAbout = new Forms.MenuItem() { Text = "关于" };
+            MenuAbout = new Forms.ToolStripMenuItem() { Text = "关于" };
             MenuAbout.Click += MenuAbout_Click;
 
-            MenuExit = new Forms.MenuItem() { Text = "退出" };
+            MenuExit = new Forms.ToolStripMenuItem() { Text = "退出" };
             MenuExit.Click += MenuExit_Click;
 
-            menu.MenuItems.Add(MenuRec);
-            menu.MenuItems.Add(MenuVideo);
-            menu.MenuItems.Add(MenuAbout);
-            menu.MenuItems.Add(MenuExit);
+            menu.Items.Add(MenuRec);
+            menu.Items.Add(MenuVideo);
+            menu.Items.Add(MenuAbout);
+            menu.Items.Add(MenuExit);
 
 
 
             MenuRec.Enabled = false;
 
 
-            notifyIcon.ContextMenu = menu;
+            notifyIcon.ContextMenuStrip = menu;
 
 
         }
@@ -1895,9 +1897,9 @@ namespace IxvoRix
                 }
 
                 string updateExecutablePath = null;
-                using (ICCEmbedded.SharpZipLib.Zip.ZipFile zipFile = new ICCEmbedded.SharpZipLib.Zip.ZipFile(updateFile))
+                using (ICSharpCode.SharpZipLib.Zip.ZipFile zipFile = new ICSharpCode.SharpZipLib.Zip.ZipFile(updateFile))
                 {
-                    foreach (ICCEmbedded.SharpZipLib.Zip.ZipEntry zipEntry in zipFile)
+                    foreach (ICSharpCode.SharpZipLib.Zip.ZipEntry zipEntry in zipFile)
                     {
                         if (zipEntry.IsDirectory)
                         {
@@ -2047,7 +2049,7 @@ namespace IxvoRix
                        {
                            IFormatter formatter = new BinaryFormatter();
                            formatter.Serialize(fs, updateInfo);
-                           Updater.CachMd5 = updateInfo.MD5.ToLower();
+                           CachMd5 = updateInfo.MD5.ToLower();
                        }
 
                        Thread.Sleep(2000);
@@ -2328,7 +2330,7 @@ namespace IxvoRix
             {
                 if (!rtmpIsAdd)
                 {
-                    menu.MenuItems.Add(MenuSetRtmp);
+                    menu.Items.Add(MenuSetRtmp);
                     MenuSetRtmp.Enabled = false;
                     MenuSetRtmp.Visible = true;
                     rtmpIsAdd = true;
@@ -2608,7 +2610,7 @@ namespace IxvoRix
             }
             catch (WebException web)
             {
-                HttpHelper.WebExceptionLogger(logger, web, "初始化登录时网络请求异常");
+                jaltatro.HelpWindows.HttpUtilize.WebExceptionLogger(logger, web, "初始化登录时网络请求异常");
                 MessageBox.Show("初始化登录服务器网络请求发生错误", "错误", MessageBoxButton.OK, MessageBoxImage.Error);
             }
             catch (Exception e)

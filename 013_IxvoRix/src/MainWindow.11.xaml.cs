@@ -17,6 +17,7 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Interop;
 using System.Windows.Media;
+using jaltatro.Common;
 
 namespace IxvoRix
 {
@@ -141,7 +142,7 @@ namespace IxvoRix
             }
             catch (WebException ex)
             {
-                HttpHelper.WebExceptionLogger(logger, ex, "进行学生截屏时网络请求异常");
+                jaltatro.HelpWindows.HttpUtilize.WebExceptionLogger(logger, ex, "进行学生截屏时网络请求异常");
                 string result = "{\"type\":\"screenshot\",\"state\":\"failed\"}";
                 this.SendWsMessage(result);
             }
@@ -197,7 +198,7 @@ namespace IxvoRix
             }
             catch (WebException ex)
             {
-                HttpHelper.WebExceptionLogger(logger, ex, "创建截屏记录");
+                jaltatro.HelpWindows.HttpUtilize.WebExceptionLogger(logger, ex, "创建截屏记录");
                 return false;
             }
         }

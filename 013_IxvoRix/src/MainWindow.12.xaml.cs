@@ -20,6 +20,7 @@ using System.Reflection;
 using System.Data;
 using IxvoRix.Helper;
 using Newtonsoft.Json;
+using jaltatro.Common;
 
 namespace IxvoRix
 {

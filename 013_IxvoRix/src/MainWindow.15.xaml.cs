@@ -18,6 +18,7 @@ using System.Windows;
 using System.Windows.Interop;
 using System.Windows.Media;
 using System.Windows.Threading;
+using jaltatro.Common;
 
 
 namespace IxvoRix
@@ -27,9 +28,6 @@ namespace IxvoRix
     /// </summary>
     public partial class MainWindow : System.Windows.Window
     {
-        [DllImport("User32.dll", EntryPoint = "SendMessage")]
-        private static extern int SendMessage(IntPtr hWnd, int Msg, int wParam, ref CopyDataStruct lParam);
-
         private void SaveBlockLog(string filePath, string thirdPartyCheckResult)
         {
             try
@@ -180,7 +178,7 @@ namespace IxvoRix
                 {
                     path = App.tutorA4UploadPath;
                 }
-                dynamic rep = JsonConvert.DeserializeObject(http.BjyUploadFileImg(url, path, 0, null, header, Encoding.UTF8));
+                dynamic rep = JsonConvert.DeserializeObject(http.EvnetecUploadFileImg(url, path, 0, null, header, Encoding.UTF8));
                 if (rep.code == 0)
                 {
                     this.logger.Error("上传课件到百家云成功" + path);
@@ -309,7 +307,7 @@ namespace IxvoRix
                         }
                         catch (System.Net.WebException ex)
                         {
-                            IxvoRix.Helper.HttpHelper.WebExceptionLogger(logger1, ex, "catch开启辅导失败OtoSendHeartBeat");
+                            jaltatro.HelpWindows.HttpUtilize.WebExceptionLogger(logger1, ex, "catch开启辅导失败OtoSendHeartBeat");
                         }
                         catch (Exception error)
                         {

@@ -44,8 +44,6 @@ namespace IxvoRix
 
         private static ILog logger1 = LogManager.GetLogger("MainWindow");
 
-        public static nint AnswerQuestionHandle = IntPtr.Zero;
-
       
         /// <summary>
         /// 录屏进程
@@ -244,7 +242,7 @@ namespace IxvoRix
             }
             catch (WebException we)
             {
-                HttpHelper.WebExceptionLogger(logger, we, "消息服务签权异常");
+                jaltatro.HelpWindows.HttpUtilize.WebExceptionLogger(logger, we, "消息服务签权异常");
                 System.Windows.MessageBox.Show("消息服务签权失败", "错误", MessageBoxButton.OK, MessageBoxImage.Error);
             }
             catch (Exception ee)

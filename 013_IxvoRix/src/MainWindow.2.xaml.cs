@@ -104,7 +104,7 @@ namespace IxvoRix
                     catch (WebException e)
                     {
                         DisQuestionTimer();
-                        HttpHelper.WebExceptionLogger(logger, e, "查询问题数异常");
+                        jaltatro.HelpWindows.HttpUtilize.WebExceptionLogger(logger, e, "查询问题数异常");
                     }
                     catch (Exception e)
                     {

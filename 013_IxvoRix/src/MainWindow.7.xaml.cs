@@ -20,24 +20,6 @@ namespace IxvoRix
 {
     public partial class MainWindow : Window
     {
-        private HyPenAssis.HyPenAssis hypenAssis;
-        private bool isWaitCreateImg;
-        [DllImport("User32.dll", EntryPoint = "SendMessage")]
-        private static extern int SendMessage(IntPtr hWnd, int Msg, int wParam, ref CopyDataStruct lParam);
-        private ILog logger;
-        private int mainScreenwidth;
-        private int mainScreenheight;
-
-        //  Socket
-        private EvnevexWebSockerClient evnevexWebSockerClient;
-
-        // WebSocket
-        private List<AssistantWsBehavior> lstWsBehavior;
-        private Process answerProc;
-        public bool IsAnswer { get; set; }
-        public static IntPtr RecordWindowHandle = (IntPtr)0;
-        public static IntPtr LivingWindowHandle = (IntPtr)0;
-
 
         /// <summary>
         ///     处理页面ws

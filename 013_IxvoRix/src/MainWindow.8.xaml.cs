@@ -13,6 +13,7 @@ using System.Text;
 using System.Threading;
 using System.Windows;
 using System.Windows.Threading;
+using jaltatro.Common;
 
 namespace IxvoRix
 {

@@ -32,6 +32,7 @@ using System.Windows.Threading;
 using System.IO.Compression;
 using IxvoRix.BWebSocket;
 using System.Windows.Shell;
+using jaltatro.Common;
 
 namespace IxvoRix
 {

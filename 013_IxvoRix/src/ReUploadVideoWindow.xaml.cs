@@ -23,7 +23,7 @@ namespace IxvoRix
     using System.Windows.Controls.Primitives;
     using System.Windows.Media.Effects;
     using System.Windows.Media.Media3D;
-    using System.Windows.Shapes;
+    using jaltatro.Common;
 
     public partial class ReUploadVideoWindow : Window
     {

@@ -26,6 +26,7 @@ using System.Runtime.CompilerServices;
 using System.ComponentModel;
 using System.Security.Cryptography;
 using System.Windows;
+using jaltatro.Common;
 
 namespace IxvoRix
 {
@@ -406,7 +407,7 @@ namespace IxvoRix
 
                     }));
                     // Logs the details of the WebException through the shared helper.
-                    Helper.HttpHelper.WebExceptionLogger(logger, e, "查询文件已传信息异常");
+                    jaltatro.HelpWindows.HttpUtilize.WebExceptionLogger(logger, e, "查询文件已传信息异常");
                 }
                 catch (System.Exception e)
                 {
@@ -558,7 +559,7 @@ namespace IxvoRix
                             FileType = "savefail";
 
                         }));
-                        Helper.HttpHelper.WebExceptionLogger(logger, e, "图片关联问题错误");
+                        jaltatro.HelpWindows.HttpUtilize.WebExceptionLogger(logger, e, "图片关联问题错误");
                     }
                     catch (System.Exception e)
                     {
@@ -708,7 +709,7 @@ namespace IxvoRix
                         FileType = "savefail";
                     }));
                     logger.Error("关联资源中心错误, parameter=" + mediaReqParam + "\nrespStr:" + mediaRespStr);
-                    Helper.HttpHelper.WebExceptionLogger(logger, e, "关联资源中心错误");
+                    jaltatro.HelpWindows.HttpUtilize.WebExceptionLogger(logger, e, "关联资源中心错误");
                 }
                 catch (System.Exception e)
                 {
@@ -949,7 +950,7 @@ namespace IxvoRix
                         {
                             FileType = "savefail";
                         }));
-                        Helper.HttpHelper.WebExceptionLogger(logger, e, "关联资源中心错误");
+                        jaltatro.HelpWindows.HttpUtilize.WebExceptionLogger(logger, e, "关联资源中心错误");
                         return false;
                     }
                     catch (Exception e)
@@ -974,7 +975,7 @@ namespace IxvoRix
             {
                 // Transport errors during login are logged and reported as false, leaving the
                 // caller to mark the failure.
-                Helper.HttpHelper.WebExceptionLogger(logger, t, "Login免密登录错误");
+                jaltatro.HelpWindows.HttpUtilize.WebExceptionLogger(logger, t, "Login免密登录错误");
                 return false;
             }
             catch (Exception e)

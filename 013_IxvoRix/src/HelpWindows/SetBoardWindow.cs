@@ -6,6 +6,7 @@ using System.Text.RegularExpressions;
 using HyPenAssis;
 using IxvoRix;
 using System.Runtime.InteropServices;
+using jaltatro.Common;
 
 namespace IxvoRix.HelpWindows
 {

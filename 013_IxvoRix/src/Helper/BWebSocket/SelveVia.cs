@@ -6,6 +6,7 @@ using System.Threading;
 using WebSocketSharp;
 using System.Net.Security;
 using System.Security.Cryptography.X509Certificates;
+using jaltatro.Common;
 namespace IxvoRix.Helper.BWebSocket
 {
     /// <summary>
@@ -226,7 +227,7 @@ namespace IxvoRix.Helper.BWebSocket
                                 req = true,
                                 headers = headers,
                                 body = null,
-                                type = Entity.MessageType.Ping
+                                type = new System.Collections.Generic.List<Message.MessageType> { Message.MessageType.Ping }
                             }));
                            
                             var msgData = MessageHelp.Serialize(msg);
