@@ -556,7 +556,7 @@ namespace IxvoRix
             foreach (Process process in Process.GetProcessesByName(currentProcess.ProcessName))
             {
                 if (process.Id != currentProcess.Id
-                        && Assembly.GetExecutingAssembly().Location.Replace("/", "\\") == currentProcess.MainModule.FileName)
+                        && currentProcess.MainModule.FileName == process.MainModule.FileName)
                 {
                     return process;
                 }

@@ -266,7 +266,7 @@ namespace IxvoRix
                     try
                     {
                         // 目前独树云直播，只能同时启动1个
-                        Process[] processExist = CommonHelper.IsExeExistByName("LorvoTix");
+                        Process[] processExist = CommonHelper.IsExeExistByName("BridaLix");
                         if (processExist != null && processExist.Length > 0)
                         {
                             MessageBox.Show("独树云直播教师端已启动，请勿重复启动！");
@@ -300,7 +300,7 @@ namespace IxvoRix
                                 if (App.userRole == 10 || App.userRole == 15)
                                 {
                                     // 教师身份进入直播间
-                                    string customembeddedexelottery = AppDomain.CurrentDomain.BaseDirectory + @"jaltatro\LorvoTix.exe";
+                                    string customembeddedexelottery = AppDomain.CurrentDomain.BaseDirectory + @"jaltatro\BridaLix.exe";
                                     if (!File.Exists(customembeddedexelottery))
                                     {
                                         MessageBox.Show("独树云直播程序已损坏或丢失，请重新安装后再试");
@@ -986,7 +986,7 @@ namespace IxvoRix
                     {
                         if (!this.LocalUpdateCheck())
                         {
-                            new Action(() =>
+                            System.Threading.Tasks.Task.Run(() =>
                             {
                                 if (!UpdateFinished)
                                 {
@@ -1027,7 +1027,7 @@ namespace IxvoRix
                                     else
                                         CheckedToDo();
                                 }
-                            }).BeginInvoke(null, 0);
+                            });
                         }
                         else
                         {
@@ -1712,7 +1712,7 @@ namespace IxvoRix
             App.JS_PATH= AppDomain.CurrentDomain.BaseDirectory + @"setjspath" + CurrentJSVersion + ".dat";
             logger.Info("Lan=uncherWindow-CheckJSVersion:App.JS_PATH:" + App.JS_PATH);
             string jsFilePath = App.JS_PATH;
-            if (!File.Exists(jsFilePath))//去检查js 的实际版本并记录
+            if (!File.Exists(jsFilePath) && updateInfo != null)//去检查js 的实际版本并记录
             {
                 try
                 {

@@ -319,6 +319,7 @@ namespace IxvoRix
 
                         otoCurrentDateTime = DateTime.Now;
                     }
+                    System.Threading.Thread.Sleep(1000);
                 }
             }
             catch (Exception error)

@@ -151,6 +151,7 @@ namespace IxvoRix
         /// </summary>
         void Timer_Tick(object sender, EventArgs e)
         {
+            fileInfo.Refresh();
             logger.Info($"视频名称：{_videoInfo.OutFilePath}修改时间：{fileInfo.LastWriteTime}");
             try
             {
