@@ -411,6 +411,7 @@ namespace IxvoRix
                         WhiteBoardUploadEntity wbItemupload = new WhiteBoardUploadEntity();
                         wbItemupload.ChunkFile = item.FullName;
                         wbItemupload.FileName = Path.GetFileNameWithoutExtension(item.Name);
+                        wbItemupload.Ext = item.Extension;
                         logger.Info("上传的板书文件名称" + item.Name);
                         this.whiteBoardUploadList.Add(wbItemupload);
                     }
