@@ -85,7 +85,7 @@ namespace IxvoRix
                 if (!String.IsNullOrEmpty(filejson))
                 {
                     // An empty or missing file leaves the default empty VideosInfo in place.
-                    basevideolist = filejson.ToObject<VideosInfo>();
+                    basevideolist = JsonHelper.ToObject<VideosInfo>(filejson);
                 }
             }
             // DelVideo removes expired and missing entries but does not save. The write a few
@@ -113,7 +113,7 @@ namespace IxvoRix
                         }
                     }
                 }
-                String fileJsonString = this.basevideolist.ToJson(); //转换成json字符串
+                String fileJsonString = JsonHelper.ToJson(this.basevideolist); //转换成json字符串
                 File.WriteAllText(App.BASE_VIDEO_INFO_PATH, fileJsonString);
 
             }
@@ -165,7 +165,7 @@ namespace IxvoRix
                         // The new state reaches disk only because _videoInfo is an element of
                         // basevideolist, which is what gets serialized here.
                         _videoInfo.FileType = "ready";
-                        string filejson = this.basevideolist.ToJson();
+                        string filejson = JsonHelper.ToJson(this.basevideolist);
                         File.WriteAllText(App.BASE_VIDEO_INFO_PATH, filejson);
                         timer?.Stop();
                         this.logger.Info("视频收集完成" + _videoInfo.ResName);
@@ -489,7 +489,7 @@ namespace IxvoRix
                         {
                             Action action = delegate ()
                             {
-                                String fileJsonString = this.basevideolist.ToJson(); //转换成json字符串
+                                String fileJsonString = JsonHelper.ToJson(this.basevideolist); //转换成json字符串
                                 File.WriteAllText(App.BASE_VIDEO_INFO_PATH, fileJsonString);
                                 this.CheckFreeSpace();
                                 if (this.RadioBtn.IsChecked == true)
@@ -539,7 +539,7 @@ namespace IxvoRix
                     {
                         Action action = delegate ()
                         {
-                            String filejson = this.basevideolist.ToJson(); //转换成json字符串
+                            String filejson = JsonHelper.ToJson(this.basevideolist); //转换成json字符串
                             File.WriteAllText(App.BASE_VIDEO_INFO_PATH, filejson);
                             this.CheckFreeSpace();
                             this.RefreshDataGrid();
@@ -610,7 +610,7 @@ namespace IxvoRix
                             // the editor.
                             _v.Length = new FileInfo(_w.CutFilePath).Length;
                             _v.CreatTime = DateTime.Now.ToString("MM/dd HH:mm:ss");
-                            String filejson = this.basevideolist.ToJson(); //转换成json字符串
+                            String filejson = JsonHelper.ToJson(this.basevideolist); //转换成json字符串
                             File.WriteAllText(App.BASE_VIDEO_INFO_PATH, filejson);
                             this.RefreshDataGrid();
                         }
@@ -672,7 +672,7 @@ namespace IxvoRix
                     }
                 }
 
-                String fileJsonString = this.basevideolist.ToJson(); //转换成json字符串
+                String fileJsonString = JsonHelper.ToJson(this.basevideolist); //转换成json字符串
                 File.WriteAllText(App.BASE_VIDEO_INFO_PATH, fileJsonString);
             }
 
