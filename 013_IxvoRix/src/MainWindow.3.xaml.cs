@@ -75,6 +75,14 @@ namespace IxvoRix
             {
                 HandleChangeTypeWsMessage(obj);
             }
+            else if (obj.type == "login")
+            {
+                HandleLoginWsMessage(obj);
+            }
+            else if (obj.type == "socket")
+            {
+                HandleSocketWsMessage(obj);
+            }
         }
     }
 }

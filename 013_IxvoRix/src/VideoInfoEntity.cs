@@ -379,7 +379,7 @@ namespace IxvoRix
                     {
                         dispatcher.Invoke(new Action(() =>
                         {
-                            UploadProgress = uploadedSize.fileSize / Length;
+                            UploadProgress = 100 * uploadedSize.fileSize / Length;
 
                         }));
                         // The byte count the server reports becomes the offset the upload resumes
@@ -466,7 +466,7 @@ namespace IxvoRix
                             {
                                 IsUploading = false;
                                 FileType = "pause";
-                                UploadProgress = resdata.uploadedsize / Length;
+                                UploadProgress = 100 * resdata.uploadedsize / Length;
                             }));
                             // Returning still runs the finally block, which sees IsStop set,
                             // clears it and sets progress back to 0.
