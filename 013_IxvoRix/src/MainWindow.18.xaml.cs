@@ -73,7 +73,7 @@ namespace IxvoRix
                 {
                     isRtmpUrlOK = true;
                     StartRtmp();
-                    OnRtmpChange?.Invoke(new OnRtmpChangeEventArgs() { Type = "start" });
+                    Dispatcher.Invoke(() => OnRtmpChange?.Invoke(new OnRtmpChangeEventArgs() { Type = "start" }));
                     timer = new System.Threading.Timer(ConnectTimerInvoker, null, 10000, 5000);
                 }
                 HttpHelper httpHelper = new HttpHelper(App.BASE_URL);
