@@ -76,16 +76,23 @@ namespace IxvoRix
                     Dispatcher.Invoke(() => OnRtmpChange?.Invoke(new OnRtmpChangeEventArgs() { Type = "start" }));
                     timer = new System.Threading.Timer(ConnectTimerInvoker, null, 10000, 5000);
                 }
-                HttpHelper httpHelper = new HttpHelper(App.BASE_URL);
-                if (App.isFamous == App.LIVE_TYPE_CITY)
+                try
                 {
-                    App.sessionid4city = App.sessionid4city ?? httpHelper.CityToken();
-                    DoRoomAuth(App.sessionid4city, true);
+                    HttpHelper httpHelper = new HttpHelper(App.BASE_URL);
+                    if (App.isFamous == App.LIVE_TYPE_CITY)
+                    {
+                        App.sessionid4city = App.sessionid4city ?? httpHelper.CityToken();
+                        DoRoomAuth(App.sessionid4city, true);
+                    }
+                    else
+                    {
+                        App.sessionid4web = App.sessionid4web ?? httpHelper.LoginWhithOutPassword2Web();
+                        DoRoomAuth(App.sessionid4web, false);
+                    }
                 }
-                else
+                catch (Exception ex)
                 {
-                    App.sessionid4web = App.sessionid4web ?? httpHelper.LoginWhithOutPassword2Web();
-                    DoRoomAuth(App.sessionid4web, false);
+                    logger.Error("上课时登录消息服务异常", ex);
                 }
             }
             else if (message.state == "end")
