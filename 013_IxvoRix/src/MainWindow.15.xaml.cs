@@ -146,7 +146,7 @@ namespace IxvoRix
                     if (File.Exists(App.tutorA4TmpPath))
                     {
                         Int64 iSize = 40;
-                        IxvoRix.Helper.ImageUtils.Compress(new System.Drawing.Bitmap(App.tutorA4TmpPath), App.tutorA4UploadPath, iSize);
+                        jaltatro.Common.ImageUtils.CompressJpgImage(App.tutorA4TmpPath, App.tutorA4UploadPath, (int)iSize);
                     }
                 }
                 catch (Exception ex)

@@ -8,7 +8,7 @@ using System.Windows.Media.Imaging;
 namespace IxvoRix.Helper
 {
     /// <summary>
-    /// 家教课件图片处理：缩放、压缩、旋转
+    /// 家教课件图片处理：限定尺寸缩放、旋转（按质量压缩用002的ImageUtils.CompressJpgImage）
     /// </summary>
     public static class ImageUtils
     {
@@ -21,17 +21,6 @@ namespace IxvoRix.Helper
             using (Bitmap bmp = new Bitmap(image, (int)(image.Width * scale), (int)(image.Height * scale)))
             {
                 Save(bmp, destFile, format == "png" ? ImageFormat.Png : ImageFormat.Jpeg, quality);
-            }
-        }
-
-        /// <summary>
-        /// 以JPEG质量quality保存
-        /// </summary>
-        public static void Compress(Bitmap bitmap, string destFile, long quality)
-        {
-            using (bitmap)
-            {
-                Save(bitmap, destFile, ImageFormat.Jpeg, quality);
             }
         }
 
