@@ -23,8 +23,7 @@ namespace IxvoRix
     using System.Windows.Controls.Primitives;
     using System.Windows.Media.Effects;
     using System.Windows.Media.Media3D;
-    using System.Windows.Shapes;
-    using IxvoRix.VideoEdit;
+    using jaltatro.Common;
 
     public partial class ReUploadVideoWindow : Window
     {
@@ -86,7 +85,7 @@ namespace IxvoRix
                 if (!String.IsNullOrEmpty(filejson))
                 {
                     // An empty or missing file leaves the default empty VideosInfo in place.
-                    basevideolist = filejson.ToObject<VideosInfo>();
+                    basevideolist = JsonHelper.ToObject<VideosInfo>(filejson);
                 }
             }
             // DelVideo removes expired and missing entries but does not save. The write a few
@@ -114,7 +113,7 @@ namespace IxvoRix
                         }
                     }
                 }
-                String fileJsonString = this.basevideolist.ToJson(); //转换成json字符串
+                String fileJsonString = JsonHelper.ToJson(this.basevideolist); //转换成json字符串
                 File.WriteAllText(App.BASE_VIDEO_INFO_PATH, fileJsonString);
 
             }
@@ -152,6 +151,7 @@ namespace IxvoRix
         /// </summary>
         void Timer_Tick(object sender, EventArgs e)
         {
+            fileInfo.Refresh();
             logger.Info($"视频名称：{_videoInfo.OutFilePath}修改时间：{fileInfo.LastWriteTime}");
             try
             {
@@ -165,7 +165,7 @@ namespace IxvoRix
                         // The new state reaches disk only because _videoInfo is an element of
                         // basevideolist, which is what gets serialized here.
                         _videoInfo.FileType = "ready";
-                        string filejson = this.basevideolist.ToJson();
+                        string filejson = JsonHelper.ToJson(this.basevideolist);
                         File.WriteAllText(App.BASE_VIDEO_INFO_PATH, filejson);
                         timer?.Stop();
                         this.logger.Info("视频收集完成" + _videoInfo.ResName);
@@ -489,7 +489,7 @@ namespace IxvoRix
                         {
                             Action action = delegate ()
                             {
-                                String fileJsonString = this.basevideolist.ToJson(); //转换成json字符串
+                                String fileJsonString = JsonHelper.ToJson(this.basevideolist); //转换成json字符串
                                 File.WriteAllText(App.BASE_VIDEO_INFO_PATH, fileJsonString);
                                 this.CheckFreeSpace();
                                 if (this.RadioBtn.IsChecked == true)
@@ -539,7 +539,7 @@ namespace IxvoRix
                     {
                         Action action = delegate ()
                         {
-                            String filejson = this.basevideolist.ToJson(); //转换成json字符串
+                            String filejson = JsonHelper.ToJson(this.basevideolist); //转换成json字符串
                             File.WriteAllText(App.BASE_VIDEO_INFO_PATH, filejson);
                             this.CheckFreeSpace();
                             this.RefreshDataGrid();
@@ -610,7 +610,7 @@ namespace IxvoRix
                             // the editor.
                             _v.Length = new FileInfo(_w.CutFilePath).Length;
                             _v.CreatTime = DateTime.Now.ToString("MM/dd HH:mm:ss");
-                            String filejson = this.basevideolist.ToJson(); //转换成json字符串
+                            String filejson = JsonHelper.ToJson(this.basevideolist); //转换成json字符串
                             File.WriteAllText(App.BASE_VIDEO_INFO_PATH, filejson);
                             this.RefreshDataGrid();
                         }
@@ -672,7 +672,7 @@ namespace IxvoRix
                     }
                 }
 
-                String fileJsonString = this.basevideolist.ToJson(); //转换成json字符串
+                String fileJsonString = JsonHelper.ToJson(this.basevideolist); //转换成json字符串
                 File.WriteAllText(App.BASE_VIDEO_INFO_PATH, fileJsonString);
             }
 

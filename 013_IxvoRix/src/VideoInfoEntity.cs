@@ -12,11 +12,9 @@ using log4net.Appender;
 using log4net;
 using System;
 using System.IO;
-using IxvoRix.GlobalVariableClasses;
 using Newtonsoft.Json;
 using System.Net;
 using IxvoRix.Helper;
-using IxvoRix.MainWin.UploadVideo;
 using System.Text;
 using System.Collections.Specialized;
 using System.Web;
@@ -28,6 +26,7 @@ using System.Runtime.CompilerServices;
 using System.ComponentModel;
 using System.Security.Cryptography;
 using System.Windows;
+using jaltatro.Common;
 
 namespace IxvoRix
 {
@@ -380,7 +379,7 @@ namespace IxvoRix
                     {
                         dispatcher.Invoke(new Action(() =>
                         {
-                            UploadProgress = uploadedSize.fileSize / Length;
+                            UploadProgress = 100 * uploadedSize.fileSize / Length;
 
                         }));
                         // The byte count the server reports becomes the offset the upload resumes
@@ -408,7 +407,7 @@ namespace IxvoRix
 
                     }));
                     // Logs the details of the WebException through the shared helper.
-                    Helper.HttpHelper.WebExceptionLogger(logger, e, "查询文件已传信息异常");
+                    jaltatro.HelpWindows.HttpUtilize.WebExceptionLogger(logger, e, "查询文件已传信息异常");
                 }
                 catch (System.Exception e)
                 {
@@ -467,7 +466,7 @@ namespace IxvoRix
                             {
                                 IsUploading = false;
                                 FileType = "pause";
-                                UploadProgress = resdata.uploadedsize / Length;
+                                UploadProgress = 100 * resdata.uploadedsize / Length;
                             }));
                             // Returning still runs the finally block, which sees IsStop set,
                             // clears it and sets progress back to 0.
@@ -560,7 +559,7 @@ namespace IxvoRix
                             FileType = "savefail";
 
                         }));
-                        Helper.HttpHelper.WebExceptionLogger(logger, e, "图片关联问题错误");
+                        jaltatro.HelpWindows.HttpUtilize.WebExceptionLogger(logger, e, "图片关联问题错误");
                     }
                     catch (System.Exception e)
                     {
@@ -710,7 +709,7 @@ namespace IxvoRix
                         FileType = "savefail";
                     }));
                     logger.Error("关联资源中心错误, parameter=" + mediaReqParam + "\nrespStr:" + mediaRespStr);
-                    Helper.HttpHelper.WebExceptionLogger(logger, e, "关联资源中心错误");
+                    jaltatro.HelpWindows.HttpUtilize.WebExceptionLogger(logger, e, "关联资源中心错误");
                 }
                 catch (System.Exception e)
                 {
@@ -951,7 +950,7 @@ namespace IxvoRix
                         {
                             FileType = "savefail";
                         }));
-                        Helper.HttpHelper.WebExceptionLogger(logger, e, "关联资源中心错误");
+                        jaltatro.HelpWindows.HttpUtilize.WebExceptionLogger(logger, e, "关联资源中心错误");
                         return false;
                     }
                     catch (Exception e)
@@ -976,7 +975,7 @@ namespace IxvoRix
             {
                 // Transport errors during login are logged and reported as false, leaving the
                 // caller to mark the failure.
-                Helper.HttpHelper.WebExceptionLogger(logger, t, "Login免密登录错误");
+                jaltatro.HelpWindows.HttpUtilize.WebExceptionLogger(logger, t, "Login免密登录错误");
                 return false;
             }
             catch (Exception e)
