@@ -10,6 +10,7 @@ using System;
 using System.Linq;
 using System.Runtime.ExceptionServices;
 using System.Security;
+using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
@@ -33,7 +34,7 @@ namespace SelroTia.CommonControl
         /// <summary>
         /// 拉流相关资源
         /// </summary>
-        BztCaptureApi captureApi;
+        EvnevexCaptureApi captureApi;
         CurrentDevices currentDevice;
         WriteableBitmap writeableBitmap;
         TCameraOsrRender cameraOsrRender;
@@ -313,7 +314,7 @@ namespace SelroTia.CommonControl
         /// </summary>
         /// <param name="currentDevice"></param>
         /// <param name="captureApi"></param>
-        public void InitParams(CurrentDevices currentDevice, BztCaptureApi captureApi)
+        public void InitParams(CurrentDevices currentDevice, EvnevexCaptureApi captureApi)
         {
             this.currentDevice = currentDevice;
             this.captureApi = captureApi;
@@ -374,7 +375,7 @@ namespace SelroTia.CommonControl
 
                 lastSnapshotTime = DateTime.Now.AddMilliseconds((-(SnapshotInterval - 6000)));
 
-                new Action(() =>
+                Task.Run(() =>
                 {
                     try
                     {
@@ -383,7 +384,10 @@ namespace SelroTia.CommonControl
                         currentDevice.CameraIsOpen = true;
                         // 开启摄像头
                         var ret = captureApi.StartCamera(currentDevice.cf, currentDevice.cw, currentDevice.ch, camera, p);
-                        currentDevice.CameraIsOpen = false;
+                        if (ret <= 0)
+                        {
+                            currentDevice.CameraIsOpen = false;
+                        }
 
                         logger.Info("StartCamera 返回值：" + ret);
                     }
@@ -392,7 +396,7 @@ namespace SelroTia.CommonControl
                         logger.Error("StartCameraErr：" + ex.Message, ex);
                     }
 
-                }).BeginInvoke(null, 0);
+                });
                 currCamera = camera;
                 currentDevice.CameraIsOpen = true;
 
@@ -636,7 +640,7 @@ namespace SelroTia.CommonControl
                 {
                     return false;
                 }
-                captureApi.BztSetSoundWay(1);
+                captureApi.EvnevexSetSoundWay(1);
                 // 设置噪音阀值
                 captureApi.SetMicSpkThresholds(20);
                 // 打开麦克风

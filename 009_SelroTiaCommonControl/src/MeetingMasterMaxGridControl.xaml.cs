@@ -1,6 +1,4 @@
-using jaltatro.CommonTools;
 using jaltatro.Entity.Meeting;
-using jaltatro.xmpp.Entity;
 using log4net;
 using System;
 using System.Collections.Generic;
