@@ -93,8 +93,10 @@ namespace Classroom.Tests
             int port = FreePort();
             var server = new WebSocketServer(IPAddress.Loopback, port);
             string received = null;
+            var opened = new ManualResetEventSlim();
             server.AddWebSocketService<AssistantWsBehavior>("/teacher", behavior =>
             {
+                behavior.OnWsOpen += args => opened.Set();
                 behavior.OnWsMessage += args =>
                 {
                     received = args.Args.Data;
@@ -110,6 +112,7 @@ namespace Classroom.Tests
                 {
                     client.OnMessage += (s, e) => { reply = e.Data; done.Set(); };
                     client.Connect();
+                    Assert.True(opened.Wait(5000));
                     client.Send("{\"type\":\"board\",\"state\":\"scrollEnd\"}");
                     Assert.True(done.Wait(5000));
                 }
