@@ -1,6 +1,6 @@
 using jaltatro.Common;
 using System.IO;
-using LorvoTix.Entity;
+using LorvoTix.Entity.Room;
 using LorvoTix.CommonInfo;
 
 namespace LorvoTix

@@ -1,5 +1,4 @@
 using LorvoTix.Help;
-using LorvoTix.Start;
 using System;
 using System.Windows;
 using System.Windows.Interop;
@@ -18,7 +17,7 @@ namespace LorvoTix.Common
             cds.lpData = "OPEN";
             cds.cbData = System.Text.Encoding.Default.GetBytes(cds.lpData).Length + 1;
 
-            return Win32API.SendMessage(hwnd, 90, 0, ref cds);
+            return Win32API.SendMessage(hwnd, Win32API.WM_COPYDATA, 0, ref cds);
         }
     }
 }

@@ -6,7 +6,6 @@ using System.Collections.ObjectModel;
 using System.Diagnostics;
 using System.Windows;
 using System.Windows.Forms;
-using LorvoTix.Entity;
 using LorvoTix.Entity.Room;
 using jaltatro.Help;
 

@@ -1,11 +1,8 @@
 using LorvoTix.Help.MessageApi;
 using LorvoTix.Service;
-using jaltatro.DaoAlert;
 using jaltatro.Entity.AnswerCard;
-using jaltatro.Entity.BaseMessage;
 
 using jaltatro.Entity.ImMessage;
-using jaltatro.Global;
 using SelveVia.BWebSocket;
 using log4net;
 using System;
@@ -19,7 +16,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using jaltatro.Common;
 using System.Collections.ObjectModel;
-using jaltatro.UcControl;
 using jaltatro.Entity;
 using jaltatro.Entity.Question;
 using jaltatro.CommonControl.Question;
@@ -402,7 +398,7 @@ namespace LorvoTix.CommonWindow
                     workEntity.UnsubmitCount = workEntity.PublishedCopies-workEntity.SubmitCount> 0 ? workEntity.PublishedCopies - workEntity.SubmitCount : 0;
                     if(workEntity.UnsubmitCount == 0)
                     {
-                        workEntity.WorkStatus = AcWorkStatus.PublishCompleted;
+                        workEntity.WorkStatus = AcWorkStatus.Completed;
                     }
                     workEntity.RightRatePencent  =workEntity.RightRatePencent+ Math.Round(correctRate, 1) * 100;
                 }
@@ -791,7 +787,7 @@ namespace LorvoTix.CommonWindow
                             optionTextContent = question.GetOptionsJson(),     //选项原文json
                             answerTextId = question.AnswerTextId,    //答案原文ID
                             answerTextContent = question.GetAnswerJson(),  //答案原文内容
-                            blankNum = question.QuestionType == QuestionType.Blank ? question.OptionList.Count : 0, //空的个数，只对填空有效
+                            blankNum = question.QuestionType == QuestionType.Fill ? question.OptionList.Count : 0, //空的个数，只对填空有效
                         };
                         questionEdit.lstEditQuestion.Add(subQuestionEdit);
                     }
@@ -1028,7 +1024,7 @@ namespace LorvoTix.CommonWindow
                         {
                             case QuestionType.Judge:
                             case QuestionType.Choose:
-                            case QuestionType.MultiChoice:
+                            case QuestionType.MultiChoose:
                                 {
                                     //题目内容是个选项的JSON[{"content":"正确","index":"0","noShowIndex":false}
                                     List<OptionEditInfo> optionList = JsonHelper.ToObject<List<OptionEditInfo>>(detail.optionTextContent);
@@ -1053,7 +1049,7 @@ namespace LorvoTix.CommonWindow
                             default:
                                 {
                                     //填空题
-                                    if (quesType == QuestionType.Blank)
+                                    if (quesType == QuestionType.Fill)
                                     {
                                         int blankCount = detail.blankNum.HasValue ? detail.blankNum.Value : 0;//空的个数，只对填空有效
 
@@ -1232,7 +1228,7 @@ namespace LorvoTix.CommonWindow
             {
                 Id = 100,
                 WorkName = "查看结果课堂作业003",
-                WorkStatus = AcWorkStatus.PublishCompleted,
+                WorkStatus = AcWorkStatus.Completed,
                 SubmitCount = 32,
                 UnsubmitCount = 17,
                 PublishedCopies = 49,
@@ -1257,7 +1253,7 @@ namespace LorvoTix.CommonWindow
             {
                 Id = i++,
                 WorkName = "未发布作业001",
-                WorkStatus = AcWorkStatus.EditNotPublish,
+                WorkStatus = AcWorkStatus.NoPublish,
                 QuestionCount = 5
             });
 
@@ -1266,7 +1262,7 @@ namespace LorvoTix.CommonWindow
             {
                 Id = i++,
                 WorkName = "未发布作业002",
-                WorkStatus = AcWorkStatus.EditNotPublish,
+                WorkStatus = AcWorkStatus.NoPublish,
                 CanEdit = false, //此作业已开始未完成的作业鸽掉
                 QuestionCount = 5
             });
@@ -1275,7 +1271,7 @@ namespace LorvoTix.CommonWindow
             result.Add(new AnswerCardWorkEntity()
             {
                 Id = i++,
-                WorkStatus = AcWorkStatus.AnsweringInProgress,
+                WorkStatus = AcWorkStatus.Answering,
                 WorkName = "回答中作业002",
                 QuestionCount = 5,
 
@@ -1289,7 +1285,7 @@ namespace LorvoTix.CommonWindow
             result.Add(new AnswerCardWorkEntity()
             {
                 Id = i++,
-                WorkStatus = AcWorkStatus.AnsweringIsCompleted,
+                WorkStatus = AcWorkStatus.Completed,
                 WorkName = "等待作业003",
                 QuestionCount = 5,
 
@@ -1306,7 +1302,7 @@ namespace LorvoTix.CommonWindow
             result.Add(new AnswerCardWorkEntity()
             {
                 Id = i++,
-                WorkStatus = AcWorkStatus.IsCompletedNotPublish,
+                WorkStatus = AcWorkStatus.Completed,
                 WorkName = "未公布答案作业004",
                 QuestionCount = 5,
 
@@ -1322,7 +1318,7 @@ namespace LorvoTix.CommonWindow
             result.Add(new AnswerCardWorkEntity()
             {
                 Id = i++,
-                WorkStatus = AcWorkStatus.PublishCompleted,
+                WorkStatus = AcWorkStatus.Completed,
                 WorkName = "公布答案作业005",
                 QuestionCount = 5,
 
@@ -1378,20 +1374,20 @@ namespace LorvoTix.CommonWindow
             AnswerCardStructureEntity qsParent02 = new AnswerCardStructureEntity()
             {
                 Name = "多选题02",
-                QuestionType = QuestionType.MultiChoice,
+                QuestionType = QuestionType.MultiChoose,
             };
             for (int i = 0; i < 10; i++)
             {
                 qsParent02.SubQuestionList.Add(new AnswerCardQuestionEntity()
                 {
-                    QuestionType = QuestionType.MultiChoice,
-                    OptionList = TestChooseOption(QuestionType.MultiChoice, 6),
+                    QuestionType = QuestionType.MultiChoose,
+                    OptionList = TestChooseOption(QuestionType.MultiChoose, 6),
                     Rate = 0.51 + i * 0.02
                 });
                 qsParent02.SubQuestionList.Add(new AnswerCardQuestionEntity()
                 {
-                    QuestionType = QuestionType.MultiChoice,
-                    OptionList = TestChooseOption(QuestionType.MultiChoice, 6),
+                    QuestionType = QuestionType.MultiChoose,
+                    OptionList = TestChooseOption(QuestionType.MultiChoose, 6),
                     Rate = 0.33 + i * 0.03
                 });
             }
@@ -1402,17 +1398,17 @@ namespace LorvoTix.CommonWindow
             AnswerCardStructureEntity qsParent03 = new AnswerCardStructureEntity()
             {
                 Name = "填空题目03",
-                QuestionType = QuestionType.Blank
+                QuestionType = QuestionType.Fill
             };
             qsParent03.SubQuestionList.Add(new AnswerCardQuestionEntity()
             {
-                QuestionType = QuestionType.Blank,
+                QuestionType = QuestionType.Fill,
                 OptionList = TestBlankList(3),
                 Rate = 0.81
             });
             qsParent03.SubQuestionList.Add(new AnswerCardQuestionEntity()
             {
-                QuestionType = QuestionType.Blank,
+                QuestionType = QuestionType.Fill,
                 OptionList = TestBlankList(5),
                 Rate = 0.91
             });
@@ -1466,7 +1462,7 @@ namespace LorvoTix.CommonWindow
             List<QuestionOptionEntity> result = new List<QuestionOptionEntity>();
             for (int i = 0; i < count; i++)
             {
-                QuestionOptionEntity option = new QuestionOptionEntity(QuestionType.Blank)
+                QuestionOptionEntity option = new QuestionOptionEntity(QuestionType.Fill)
                 {
                     Index = i,
                     Content = "" //填空的初始化无需断言

@@ -10,7 +10,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Interop;
-using LorvoTix.CommonInfo.InteractiveInfo;
+using static LorvoTix.CommonInfo.InteractiveInfo;
 using LorvoTix.CommonInfo;
 using log4net;
 

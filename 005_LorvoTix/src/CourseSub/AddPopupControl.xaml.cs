@@ -397,7 +397,7 @@ namespace LorvoTix.CourseSub
         {
             try
             {
-                AddWindow add = new AddWindow(App.userRole==(int)UserType.AssistantTeacher, false);
+                AddWindow add = new AddWindow(App.userRole==(int)UserRole.Assistant, false);
                 add.Owner = App.Current.MainWindow;
                 var result = add.ShowDialog();
                 if (!result.HasValue || result.Value != true)

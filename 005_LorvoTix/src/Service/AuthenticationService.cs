@@ -1,7 +1,6 @@
 using LorvoTix.Common;
 using jaltatro.Entity;
 using jaltatro.Entity.Room;
-using jaltatro.Exceptions;
 using log4net;
 using System;
 using System.Configuration;
@@ -19,7 +18,7 @@ namespace LorvoTix.Service
         {
             if (string.IsNullOrEmpty(serverUrl))
             {
-                this.serverUrl = LorvoTix.Common.App.serverUrl;
+                this.serverUrl = App.serverUrl;
             }
             else
             {

@@ -1,6 +1,5 @@
 using System;
 using System.Threading.Tasks;
-using LorvoTix.Config;
 using jaltatro.Common;
 using jaltatro.Common.Md5;
 using jaltatro.Entity;

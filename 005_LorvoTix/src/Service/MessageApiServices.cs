@@ -1,9 +1,7 @@
-using jaltatro.Common.Entity;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using jaltatro.Entity.MessageApiReq;
 using jaltatro.Entity.MessageApiResp;
 using jaltatro.Entity.Question;
 using jaltatro.Common.Md5;

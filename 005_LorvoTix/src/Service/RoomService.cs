@@ -440,7 +440,7 @@ namespace LorvoTix.Service
         /*
          * 更新公告
          */
-        public async Task<UpdateNotice> UpdateNotice(string noticeTxt)
+        public async Task<BaseEntity> UpdateNotice(string noticeTxt)
         {
             try
             {
@@ -450,7 +450,7 @@ namespace LorvoTix.Service
                 int roomId = Convert.ToInt32(App.roomId);
                 int partnerId = Convert.ToInt32(App.partnerId);
 
-                UpdateNotice result = await this.httpHelper.PostInvoker<UpdateNotice>(this.serverUrl, "/evnevex/live/api/room/update/notice", new
+                BaseEntity result = await this.httpHelper.PostInvoker<BaseEntity>(this.serverUrl, "/evnevex/live/api/room/update/notice", new
                 {
                     roomId = roomId,
                     noticeTxt = noticeTxt,
@@ -1084,6 +1084,33 @@ namespace LorvoTix.Service
             catch (Exception e)
             {
                 logger.Error("GetSettingLogo Error:" + e.Message, e);
+                return null;
+            }
+        }
+
+        /*
+         * 校验参加码对应的聊天室是否仍有效
+         */
+        public async Task<BaseEntity> CheckChatRoom(string joinCode)
+        {
+            try
+            {
+                long t = DateTimeUtils.GetTimestamp(DateTime.Now);
+                string s = MD5.GetMd5String(App.appKey + t);
+
+                BaseEntity result = await httpHelper.PostInvoker<BaseEntity>(this.serverUrl, "/evnevex/live/api/message/chat/room/check", new
+                {
+                    roomId = App.roomId,
+                    partnerId = App.partnerId,
+                    joinCode = joinCode,
+                    signature = s,
+                    timeStamp = t
+                });
+                return result;
+            }
+            catch (Exception e)
+            {
+                logger.Error("CheckChatRoom Error:" + e.Message, e);
                 return null;
             }
         }

@@ -2,7 +2,6 @@ using LorvoTix.CommonInfo;
 using LorvoTix.Help;
 using LorvoTix.Help.MessageApi;
 using LorvoTix.Service;
-using LorvoTix.Views.CoursewareSub;
 using jaltatro.Common;
 using jaltatro.Common.Md5;
 using jaltatro.CommonWindow;
@@ -16,7 +15,6 @@ using jaltatro.Entity.Room;
 using jaltatro.Entity.Meeting;
 using SelroTia.CommonControl;
 using log4net;
-using MoonPdfLib;
 using System;
 using System.Collections.Generic;
 using System.Configuration;
@@ -60,7 +58,7 @@ namespace LorvoTix.Views
         private string currCameraPushUrl;
 
         MessageFactory messageFactory;
-        User selfUserInfo4Im;        
+        jaltatro.Entity.ImMessage.User selfUserInfo4Im;        
 
         /// <summary>
         /// 菜单收起定时器
@@ -137,7 +135,7 @@ namespace LorvoTix.Views
             meetingTools = new MeetingTools(this.Dispatcher);
             meetingTools.OnMeetingUserListChanged += MeetingTools_OnMeetingUserListChanged;
             roomService = new RoomService(null);
-            selfUserInfo4Im = new User { avatar = App.avatar, deviceType = 11, userCode = App.userCode, userName = App.userName, userRole = App.userRole };
+            selfUserInfo4Im = new jaltatro.Entity.ImMessage.User { avatar = App.avatar, deviceType = 11, userCode = App.userCode, userName = App.userName, userRole = App.userRole };
             messageFactory = new MessageFactory(App.timGroupId, selfUserInfo4Im);
             messageApiHelper = new MessageApiHelper(App.serverUrl, messageFactory);
             refreshUserListTimer = new DispatcherTimer();
@@ -332,7 +330,7 @@ namespace LorvoTix.Views
             {
                 msg = "正在开会，确定要离开直播间吗?";
             }
-            var message = BztMessageBox.ShowDialog(msg, "提示", MessageBoxButton.OKCancel, this);
+            var message = EvnevexMessageBox.ShowDialog(msg, "提示", MessageBoxButton.OKCancel, this);
             if (message == MessageBoxResult.OK)
             {
                 Action callback = () =>
@@ -458,7 +456,7 @@ namespace LorvoTix.Views
                 CamVer = InteractiveInfo.CamVer,
                 WatermarkCameraPostion= InteractiveInfo.WatermarkCameraPostion,
             };
-            var testView = new jaltatro.CommonWindow.TestWindow.TestHelp(InteractiveInfo.BztCatureApi, InteractiveInfo.CurrentDevice, startCameraParams, InteractiveInfo.CamDefUri, InteractiveInfo.Settings, refreshAction);
+            var testView = new jaltatro.CommonWindow.TestWindow.TestHelp(InteractiveInfo.EvnevexCatureApi, InteractiveInfo.CurrentDevice, startCameraParams, InteractiveInfo.CamDefUri, InteractiveInfo.Settings, refreshAction);
             testView.StartTest();
         }
 
@@ -814,7 +812,7 @@ namespace LorvoTix.Views
                 if (string.IsNullOrEmpty(InteractiveInfo.CurrentCamera) || string.IsNullOrEmpty(InteractiveInfo.CurrentMicrophone))
                 {
                     busyWindow?.HideBusyIndicator();
-                    BztMessageBox.ShowDialog("会议主持人必须有摄像头及麦克风才能开启会议", this);
+                    EvnevexMessageBox.ShowDialog("会议主持人必须有摄像头及麦克风才能开启会议", this);
                     return;
                 }
                 //根据房间ID调用接口获取推流地址
@@ -823,7 +821,7 @@ namespace LorvoTix.Views
                 if (!getSuccess)
                 {
                     busyWindow?.HideBusyIndicator();
-                    BztMessageBox.ShowDialog("开始会议前请确保您的网络正常", this);
+                    EvnevexMessageBox.ShowDialog("开始会议前请确保您的网络正常", this);
                     return;
                 }
 
@@ -834,14 +832,14 @@ namespace LorvoTix.Views
                     if (!openCameraRes)
                     {
                         busyWindow?.HideBusyIndicator();
-                        BztMessageBox.ShowDialog("摄像头打开失败", this);
+                        EvnevexMessageBox.ShowDialog("摄像头打开失败", this);
                         return;
                     }
                 }
                 else if (string.IsNullOrEmpty(currCameraPushUrl) || string.IsNullOrEmpty(currentDevices.CurrentCamera) || string.IsNullOrEmpty(currentDevices.CurrentMicrophone))
                 {
                     busyWindow?.HideBusyIndicator();
-                    BztMessageBox.ShowDialog("开始会议前请确保您的摄像头与麦克风正常", this);
+                    EvnevexMessageBox.ShowDialog("开始会议前请确保您的摄像头与麦克风正常", this);
                     return;
                 }
 
@@ -1252,7 +1250,7 @@ namespace LorvoTix.Views
                     CamHor = InteractiveInfo.CamHor,
                     CamVer = InteractiveInfo.CamVer,
                 };
-                var win = new jaltatro.CourseSub.DeviceTest.TestTabWindow(InteractiveInfo.IsStartClass, InteractiveInfo.BztCatureApi, InteractiveInfo.CurrentDevice, startCameraParams, InteractiveInfo.CamDefUri, InteractiveInfo.Settings, refreshAction, InteractiveInfo.ImageSendPermissions, App.userRole, 30);
+                var win = new jaltatro.CourseSub.DeviceTest.TestTabWindow(InteractiveInfo.IsStartClass, InteractiveInfo.EvnevexCatureApi, InteractiveInfo.CurrentDevice, startCameraParams, InteractiveInfo.CamDefUri, InteractiveInfo.Settings, refreshAction, InteractiveInfo.ImageSendPermissions, App.userRole, 30);
                 win.IsTeacher4Settings = true;
                 if (InteractiveInfo.Settings.LocalRecordSettings.HasLocalRecord)
                 {
@@ -1264,7 +1262,7 @@ namespace LorvoTix.Views
                 InteractiveInfo.IsTestTab = false;
                 if (InteractiveInfo.IsStartClass && !string.IsNullOrEmpty(InteractiveInfo.CurrentDevice.CurrentMicrophone))
                 {
-                    InteractiveInfo.BztCatureApi.StartMic(InteractiveInfo.CurrentDevice.CurrentMicrophone);
+                    InteractiveInfo.EvnevexCatureApi.StartMic(InteractiveInfo.CurrentDevice.CurrentMicrophone);
                 }
             }
             catch(Exception ex)
@@ -1277,15 +1275,15 @@ namespace LorvoTix.Views
 
         private void DeviceLoad()
         {
-            if (InteractiveInfo.BztCatureApi == null)
+            if (InteractiveInfo.EvnevexCatureApi == null)
             {
-                InteractiveInfo.BztCatureApi = new BztCaptureApi();
+                InteractiveInfo.EvnevexCatureApi = new EvnevexCaptureApi();
             }
-            InteractiveInfo.BztCatureApi.Load();
-            InteractiveInfo.BztCatureApi.IsConnectionCamera += BztCatureApi_IsConnectionCamera;
-            InteractiveInfo.BztCatureApi.IsConnectionMic += BztCatureApi_IsConnectionMic;
-            InteractiveInfo.BztCatureApi.OpenFailCamera += BztCatureApi_OpenFailCamera;
-            InteractiveInfo.BztCatureApi.OnPushStreamBreak += BztCatureApi_OnPushStreamBreak;
+            InteractiveInfo.EvnevexCatureApi.Load();
+            InteractiveInfo.EvnevexCatureApi.IsConnectionCamera += BztCatureApi_IsConnectionCamera;
+            InteractiveInfo.EvnevexCatureApi.IsConnectionMic += BztCatureApi_IsConnectionMic;
+            InteractiveInfo.EvnevexCatureApi.OpenFailCamera += BztCatureApi_OpenFailCamera;
+            InteractiveInfo.EvnevexCatureApi.OnPushStreamBreak += BztCatureApi_OnPushStreamBreak;
             RefreshDevices4Camera();
             RefreshDevices4Microphone();
             RefreshDevices4Speaker();
@@ -1302,7 +1300,7 @@ namespace LorvoTix.Views
                 {
                     this.Dispatcher.BeginInvoke0(new Action(() =>
                     {
-                        BztMessageBox.ShowDialog("打开麦克风失败，请重启", this);
+                        EvnevexMessageBox.ShowDialog("打开麦克风失败，请重启", this);
                     }));
                 }
             }
@@ -1316,7 +1314,7 @@ namespace LorvoTix.Views
                 {
                     this.Dispatcher.BeginInvoke0(new Action(() =>
                     {
-                        BztMessageBox.ShowDialog("打开扬声器失败，请重启", this);
+                        EvnevexMessageBox.ShowDialog("打开扬声器失败，请重启", this);
                     }));
                 }
             }
@@ -1336,15 +1334,15 @@ namespace LorvoTix.Views
 
         private void RefreshDevices4Speaker()
         {
-            SpeakerList = InteractiveInfo.BztCatureApi.GetSpeakerList();
+            SpeakerList = InteractiveInfo.EvnevexCatureApi.GetSpeakerList();
         }
         private void RefreshDevices4Microphone()
         {
-            MicrophoneList = InteractiveInfo.BztCatureApi.GetMicrophoneList();
+            MicrophoneList = InteractiveInfo.EvnevexCatureApi.GetMicrophoneList();
         }
         private void RefreshDevices4Camera()
         {
-            CameraList = InteractiveInfo.BztCatureApi.GetCameraList();
+            CameraList = InteractiveInfo.EvnevexCatureApi.GetCameraList();
         }
         private void ReadDefaultDevices()
         {
@@ -1529,7 +1527,7 @@ namespace LorvoTix.Views
                     InteractiveInfo.CurrentSpeaker = spk;
                     if (InteractiveInfo.IsStartClass && !string.IsNullOrEmpty(InteractiveInfo.CurrentSpeaker))
                     {
-                        InteractiveInfo.BztCatureApi.StartSpk(InteractiveInfo.CurrentSpeaker);
+                        InteractiveInfo.EvnevexCatureApi.StartSpk(InteractiveInfo.CurrentSpeaker);
                     }
                     if (!InteractiveInfo.IsTestTab)
                     {
@@ -1542,13 +1540,13 @@ namespace LorvoTix.Views
                 else
                 {
                     //获取winapi下的默认
-                    var _spk = InteractiveInfo.BztCatureApi.GetDefaultAudioDeviceSafe(0);
+                    var _spk = InteractiveInfo.EvnevexCatureApi.GetDefaultAudioDeviceSafe(0);
                     if (!string.IsNullOrEmpty(_spk) && _spk != InteractiveInfo.CurrentSpeaker)
                     {
                         InteractiveInfo.CurrentSpeaker = _spk;
                         if (InteractiveInfo.IsStartClass && !string.IsNullOrEmpty(InteractiveInfo.CurrentSpeaker))
                         {
-                            InteractiveInfo.BztCatureApi.StartSpk(InteractiveInfo.CurrentSpeaker);
+                            InteractiveInfo.EvnevexCatureApi.StartSpk(InteractiveInfo.CurrentSpeaker);
                         }
                         if (!InteractiveInfo.IsTestTab)
                         {
@@ -1572,7 +1570,7 @@ namespace LorvoTix.Views
                     InteractiveInfo.CurrentSpeaker = null;
                     if (InteractiveInfo.IsStartClass)
                     {
-                        InteractiveInfo.BztCatureApi.StopSpk();
+                        InteractiveInfo.EvnevexCatureApi.StopSpk();
                     }
                     if (!InteractiveInfo.IsTestTab)
                     {
@@ -1587,7 +1585,7 @@ namespace LorvoTix.Views
                     InteractiveInfo.CurrentSpeaker = SpeakerList[0].Key;
                     if (InteractiveInfo.IsStartClass && !string.IsNullOrEmpty(InteractiveInfo.CurrentSpeaker))
                     {
-                        InteractiveInfo.BztCatureApi.StartSpk(InteractiveInfo.CurrentSpeaker);
+                        InteractiveInfo.EvnevexCatureApi.StartSpk(InteractiveInfo.CurrentSpeaker);
                     }
                     if (!InteractiveInfo.IsTestTab)
                     {
@@ -1684,7 +1682,7 @@ namespace LorvoTix.Views
                 }
                 //必须sdk进行停止麦克风，然后再重新开始
                 logger.Info("InitializationMic:上课中，重新捕获麦克风");
-                InteractiveInfo.BztCatureApi.StartMic(InteractiveInfo.CurrentMicrophone);
+                InteractiveInfo.EvnevexCatureApi.StartMic(InteractiveInfo.CurrentMicrophone);
                 InteractiveInfo.MicrophoneIsOpen = true;
             }
             else
@@ -1696,7 +1694,7 @@ namespace LorvoTix.Views
                     logger.Info($"关闭麦克风调用消息接口失败");
                 }
 
-                InteractiveInfo.BztCatureApi.StopMic();
+                InteractiveInfo.EvnevexCatureApi.StopMic();
                 InteractiveInfo.MicrophoneIsOpen = false;
             }
         }
@@ -1709,7 +1707,7 @@ namespace LorvoTix.Views
                     // 需要关闭重置摄像头状态
                     if (CameraList.Count > 0)
                     {
-                        BztMessageBox.ShowDialog("打开失败，你的摄像头可能被其他应用程序占用，请检查", this);
+                        EvnevexMessageBox.ShowDialog("打开失败，你的摄像头可能被其他应用程序占用，请检查", this);
                     }
                     ChangeCamera(null);
                     InteractiveInfo.CameraIsOpen = false;
@@ -1744,7 +1742,7 @@ namespace LorvoTix.Views
                             InteractiveInfo.CurrentSpeaker = devId;
                             if (InteractiveInfo.IsStartClass && !string.IsNullOrEmpty(InteractiveInfo.CurrentSpeaker))
                             {
-                                InteractiveInfo.BztCatureApi.StartSpk(InteractiveInfo.CurrentSpeaker);
+                                InteractiveInfo.EvnevexCatureApi.StartSpk(InteractiveInfo.CurrentSpeaker);
                                 logger.Info("OnDefaultDeviceChanged: Change StartSpk");
                             }
                         }
@@ -1771,7 +1769,7 @@ namespace LorvoTix.Views
             currentDevices.cf = 15;
 
 
-            camera.InitParams(currentDevices, InteractiveInfo.BztCatureApi);
+            camera.InitParams(currentDevices, InteractiveInfo.EvnevexCatureApi);
             camera.OnCameraSourceBitmapChanged += Camera_OnCameraSourceBitmapChanged;
         }
 
@@ -2023,7 +2021,7 @@ namespace LorvoTix.Views
                 logger.Info("处理熔断消息...");
                 Action action = () =>
                 {
-                    BztMessageBox.ShowDialog("本次会议因故被迫中断，即将退出会议间！", "提示", MessageBoxButton.OK, this);
+                    EvnevexMessageBox.ShowDialog("本次会议因故被迫中断，即将退出会议间！", "提示", MessageBoxButton.OK, this);
                     isDirectClose = true;
                     this.Close();
                 };
@@ -2046,7 +2044,7 @@ namespace LorvoTix.Views
                     needLogoutIm = false;
                     Action action = () =>
                     {
-                        var message = BztMessageBox.ShowDialog("你的账号已在其他地方登录，是否强制登录?", "提示", "强制登录", "取消", MessageBoxButton.OKCancel, this);
+                        var message = EvnevexMessageBox.ShowDialog("你的账号已在其他地方登录，是否强制登录?", "提示", "强制登录", "取消", MessageBoxButton.OKCancel, this);
                         if (message == MessageBoxResult.OK)
                         {
                             logger.Info("被挤：强制登录");
@@ -2076,13 +2074,13 @@ namespace LorvoTix.Views
             {
                 try
                 {
-                    var roomService = new jaltatro.Service.RoomService(App.serverUrl, App.roomId, App.partnerId, App.appKey);
+                    var roomService = new RoomService(App.serverUrl);
                     var result = await roomService.CheckChatRoom(App.joinCode);
                     if (result != null)
                     {
                         if (1 != result.code)
                         {
-                            BztMessageBox.ShowDialog("参加码已失效，请退出重试", this);
+                            EvnevexMessageBox.ShowDialog("参加码已失效，请退出重试", this);
                             Action action = () =>
                             {
                                 isReload = false;

@@ -1,7 +1,6 @@
 using jaltatro.Entity.ImMessage;
 using jaltatro.Entity.MessageApiResp;
 using jaltatro.Entity.Question;
-using jaltatro.IM;
 using log4net;
 using LorvoTix.Service;
 using SelveVia.BWebSocket;
@@ -10,7 +9,6 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using jaltatro.Common;
 using HyPenAssis;
-using FendaTec.Help.MessageApi;
 
 namespace LorvoTix.Help.MessageApi
 {
@@ -141,7 +139,7 @@ namespace LorvoTix.Help.MessageApi
         /// <returns></returns>
         public async Task<bool> ScreenSwitch4Msg(string switchType)
         {
-            MessageApiRespData resData = await msgApiService.ClassDesktopWatch();
+            MessageApiRespData resData = await msgApiService.ScreenSwitch();
             if (resData == null)
             {
                 return false;
