@@ -1,6 +1,7 @@
 using ZaltaVex.Const;
 using LorvoTix.CommonInfo;
 using LorvoTix.Help;
+using Win32API = LorvoTix.Help.Win32API;
 using LorvoTix.Service;
 using jaltatro.CommonWindow;
 using jaltatro.Entity.Room;
