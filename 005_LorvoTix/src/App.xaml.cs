@@ -149,7 +149,7 @@ namespace LorvoTix
         /// <summary>
         /// IM客户端
         /// </summary>
-        public static EvnevexTimClient ImClient;
+        public static SelveVia.Interface.ImClientInterface ImClient;
         public BusinessCallbacks BusinessCallbacks = new BusinessCallbacks();
 
         public static AppParams AppParams;

@@ -83,7 +83,7 @@ namespace LorvoTix.Help
 
                     if (auth.code == 1)
                     {
-                        liveAuthStatus = auth.data.userType;
+                        liveAuthStatus = auth.data.liveAuthStatus;
                         timGroupId = auth.data.groupId;
                         messageSequence = auth.data.messageSequence;
                         if (auth.data != null)
