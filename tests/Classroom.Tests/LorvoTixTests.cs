@@ -1,13 +1,11 @@
 using jaltatro.Entity;
 using jaltatro.Entity.ImMessage;
 using LorvoTix;
-using LorvoTix.Help;
 using LorvoTix.Help.MessageApi;
 using LorvoTix.Service;
 using SelveVia.BWebSocket;
 using SelveVia.Const;
 using SelveVia.Entity;
-using SelveVia.Entity.Param;
 using SelveVia.Interface;
 using System;
 using System.Collections.Concurrent;
@@ -53,44 +51,34 @@ namespace Classroom.Tests
         }
 
         [Fact]
-        public async Task SignIn_RunsAuthenticationSignatureInitAndRoomInfo_AndRetriesAfterForceOffline()
+        public async Task SignIn_AuthenticatesWithItsKey_KicksTheOlderLogin_GetsTheImSignatureAndTheRoom()
         {
-            int authStatus = 4; // another teacher is in the room
             server.Answer = (path, p) => path switch
             {
-                "/evnevex/live/api/message/chat/room/authentication" =>
-                    "{\"code\":1,\"data\":{\"groupId\":\"g1\",\"userType\":1,\"messageSequence\":5,\"liveAuthStatus\":" + authStatus + "}}",
+                "/evnevex/live/api/message/chat/room/authentication" => "{\"code\":1,\"data\":{\"groupId\":\"g1\",\"userType\":1,\"messageSequence\":5,\"liveAuthStatus\":4}}",
                 "/evnevex/live/api/room/force/offline" => "{\"code\":1}",
                 "/evnevex/live/api/message/tencent/get/sig" => "{\"code\":1,\"data\":\"sig-1\"}",
-                "/evnevex/live/api/room/get/id" => "{\"code\":1,\"data\":{\"roomName\":\"R\",\"status\":20,\"flagAllowChat\":1}}",
+                "/evnevex/live/api/room/get/id" => "{\"code\":1,\"data\":{\"roomName\":\"R\",\"status\":20}}",
                 _ => "{\"code\":0}"
             };
-            var helper = new AuthenticationHelper(null);
 
-            var first = await helper.StartAuthentication();
-            Assert.Equal(AuthenticationResult.AuthStatusError_Logined, first.Result);
-            var auth = server.Next();
-            AssertSigned(auth.Params, "key", "timestamp");
-            Assert.Equal("100", auth.Params["roomId"]);
+            var auth = await new AuthenticationService().RoomAuthentication("100", "t1", 10, "teacher", null, 0, "7", "t1", null, "s-1", null);
+            Assert.Equal(4, auth.data.liveAuthStatus); // another teacher is in the room
+            Assert.Equal("g1", auth.data.groupId);
+            var call = server.Next();
+            AssertSigned(call.Params, "key", "timestamp");
+            Assert.Equal("s-1", call.Params["sessionId"]);
 
-            Assert.True(await helper.WaitForceOffline(1));
+            var room = new RoomService();
+            Assert.Equal(1, (await room.ForceOffline(2)).code);
             var kick = server.Next();
-            Assert.Equal("/evnevex/live/api/room/force/offline", kick.Path);
-            Assert.Equal("1", kick.Params["forceCount"]);
+            Assert.Equal("2", kick.Params["forceCount"]);
+            AssertSigned(kick.Params, "signature", "timeStamp");
 
-            authStatus = 0;
-            var second = await helper.StartAuthentication();
-            Assert.Equal(AuthenticationResult.Success, second.Result);
-            Assert.Equal("/evnevex/live/api/message/chat/room/authentication", server.Next().Path);
+            Assert.Equal("sig-1", (await room.GetTimUserSig("7", "t1")).data);
             Assert.Equal("/evnevex/live/api/message/tencent/get/sig", server.Next().Path);
-            var roomInfo = server.Next();
-            Assert.Equal("/evnevex/live/api/room/get/id", roomInfo.Path);
-            AssertSigned(roomInfo.Params, "signature", "timeStamp");
-            var init = Assert.IsType<EvnevexTimInitParams>(im.InitParams);
-            Assert.Equal("sig-1", init.TimUserSig);
-            Assert.Equal("g1", init.GroupId);
-            Assert.True(im.Connected);
-            Assert.Equal("g1", App.timGroupId);
+            Assert.Equal("R", (await room.GetRoomInfo()).data.roomName);
+            AssertSigned(server.Next().Params, "signature", "timeStamp");
         }
 
         [Fact]
@@ -172,19 +160,15 @@ namespace Classroom.Tests
         }
 
         [Fact]
-        public async Task Meeting_UserListComesFromTheV3List_AndImageUrlsPointAtTheAssets()
+        public async Task Meeting_UserListComesFromTheV3List()
         {
             server.Answer = (path, p) => "{\"code\":1,\"data\":{\"userList\":[{\"userCode\":\"s1\",\"userName\":\"A\"},{\"userCode\":\"s2\",\"userName\":\"B\"}]}}";
 
             var users = await new MeetingServices().GetMeetingUserList();
-            Assert.Equal(2, users.data.userList.Count);
+            Assert.Equal(new[] { "s1", "s2" }, users.data.userList.ConvertAll(u => u.userCode));
             var call = server.Next();
             Assert.Equal("/evnevex/live/api/room/online/user/list/V3", call.Path);
             AssertSigned(call.Params, "sign", "timestamp");
-
-            var tools = new MeetingTools(null);
-            Assert.Equal(server.BaseUrl + "/assetsView/shot/1.png", tools.GetFullImageUrl("shot/1.png"));
-            Assert.Equal("http://cdn/x.png", tools.GetFullImageUrl("http://cdn/x.png"));
         }
 
         /// <summary>

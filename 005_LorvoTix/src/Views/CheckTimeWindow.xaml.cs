@@ -1,5 +1,4 @@
 using LorvoTix.Common;
-using jaltatro.ThemeDictionary;
 using log4net;
 using System;
 using System.ComponentModel;

@@ -1,7 +1,6 @@
 using LorvoTix.Entity.Meeting;
 using LorvoTix.Help;
 using jaltatro.Entity.Meeting;
-using jaltatro.ThemeDictionary;
 using SelroTia.CommonControl;
 using log4net;
 using System;
