@@ -122,7 +122,7 @@ namespace LorvoTix.CourseSub
                     Thread.Sleep(1000);
                     pv.ContinuePlay();
                 };
-                action.BeginInvoke(null, 0);
+                Task.Run(action);
             }
         }
 
