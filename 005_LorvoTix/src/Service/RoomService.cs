@@ -2,6 +2,7 @@ using jaltatro.Common;
 using jaltatro.Common.Md5;
 using jaltatro.Entity;
 using jaltatro.Entity.Question;
+using jaltatro.Entity.Room;
 using LorvoTix.Entity.Room;
 using System;
 using System.IO;
