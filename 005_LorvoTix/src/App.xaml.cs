@@ -210,7 +210,7 @@ namespace LorvoTix
 
                 if (isArgsRight)
                 {
-                    if (UserRoleEnum == jaltatro.Common.UserRole.Teacher || UserRoleEnum == jaltatro.Common.UserRole.TAssist)
+                    if (UserRoleEnum == jaltatro.Common.UserRole.Teacher || UserRoleEnum == jaltatro.Common.UserRole.Assistant)
                     {
                         StartupMain();
                     }
@@ -333,12 +333,8 @@ namespace LorvoTix
                 {
                     case (int)jaltatro.Common.UserRole.Teacher:
                         return jaltatro.Common.UserRole.Teacher;
-                    case (int)jaltatro.Common.UserRole.TAssist:
-                        return jaltatro.Common.UserRole.TAssist;
-                    case (int)jaltatro.Common.UserRole.ViceStudent:
-                        return jaltatro.Common.UserRole.ViceStudent;
-                    case (int)jaltatro.Common.UserRole.SAssist:
-                        return jaltatro.Common.UserRole.SAssist;
+                    case (int)jaltatro.Common.UserRole.Assistant:
+                        return jaltatro.Common.UserRole.Assistant;
                     default:
                         return jaltatro.Common.UserRole.None;
                 }
