@@ -1,9 +1,6 @@
-using IxvoRix.Adapter;
 using IxvoRix.BWebSocket.Behavior;
 using IxvoRix.Helper;
 using IxvoRix.Helper.BWebSocket;
-using IxvoRix.Helper.Http;
-using Hy_Pen_Assis;
 using log4net;
 using log4net.Config;
 using Microsoft.Win32;
@@ -107,7 +104,7 @@ namespace IxvoRix
                     catch (WebException e)
                     {
                         DisQuestionTimer();
-                        HttpHelper.WebExceptionLogger(logger, e, "查询问题数异常");
+                        jaltatro.HelpWindows.HttpUtilize.WebExceptionLogger(logger, e, "查询问题数异常");
                     }
                     catch (Exception e)
                     {
