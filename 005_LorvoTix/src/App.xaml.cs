@@ -1,6 +1,7 @@
 using ZaltaVex.Const;
 using LorvoTix.CommonInfo;
 using LorvoTix.Help;
+using Win32API = LorvoTix.Help.Win32API;
 using LorvoTix.Service;
 using jaltatro.CommonWindow;
 using jaltatro.Entity.Room;
@@ -148,7 +149,7 @@ namespace LorvoTix
         /// <summary>
         /// IM客户端
         /// </summary>
-        public static EvnevexTimClient ImClient;
+        public static SelveVia.Interface.ImClientInterface ImClient;
         public BusinessCallbacks BusinessCallbacks = new BusinessCallbacks();
 
         public static AppParams AppParams;
@@ -209,7 +210,7 @@ namespace LorvoTix
 
                 if (isArgsRight)
                 {
-                    if (UserRoleEnum == jaltatro.Common.UserRole.Teacher || UserRoleEnum == jaltatro.Common.UserRole.TAssist)
+                    if (UserRoleEnum == jaltatro.Common.UserRole.Teacher || UserRoleEnum == jaltatro.Common.UserRole.Assistant)
                     {
                         StartupMain();
                     }
@@ -332,12 +333,8 @@ namespace LorvoTix
                 {
                     case (int)jaltatro.Common.UserRole.Teacher:
                         return jaltatro.Common.UserRole.Teacher;
-                    case (int)jaltatro.Common.UserRole.TAssist:
-                        return jaltatro.Common.UserRole.TAssist;
-                    case (int)jaltatro.Common.UserRole.ViceStudent:
-                        return jaltatro.Common.UserRole.ViceStudent;
-                    case (int)jaltatro.Common.UserRole.SAssist:
-                        return jaltatro.Common.UserRole.SAssist;
+                    case (int)jaltatro.Common.UserRole.Assistant:
+                        return jaltatro.Common.UserRole.Assistant;
                     default:
                         return jaltatro.Common.UserRole.None;
                 }
