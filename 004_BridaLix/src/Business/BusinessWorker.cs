@@ -19,6 +19,7 @@ using BridaLix.Entity;
 using BridaLix.Helper;
 using BridaLix.Services;
 using Process = System.Diagnostics.Process;
+using WinHelp = LorvoTix.Help.WinHelp;
 
 namespace BridaLix.Business
 {
@@ -233,10 +234,10 @@ namespace BridaLix.Business
                 {
                     this.homepageWindow = homePageWin;
                 }
-                new Action(() =>
+                Task.Run(() =>
                 {
                     ChangeClassState("start");
-                }).BeginInvoke(null, 0);
+                });
 
             }
             catch (Exception ex)
@@ -257,10 +258,10 @@ namespace BridaLix.Business
                 }
                 ExitAnswerQuestion();
 
-                new Action(() =>
+                Task.Run(() =>
                 {
                     ChangeClassState("end");
-                }).BeginInvoke(null, 0);
+                });
             }
 
             catch (Exception ex)
@@ -585,7 +586,7 @@ namespace BridaLix.Business
             //新客户端资源调用方式
             string icon = "pack://application:,,,/LorvoTix;component/Images/CustomButton/icon_quiz.png";
             string btnText = "问答";
-            jaltatro.ThemeDictionary.BztThemeSubButton btn = CreateCustomButton(icon, btnText);
+            jaltatro.ThemeDictionary.EvnevexThemeSubButton btn = CreateCustomButton(icon, btnText);
             btn.Click += AnswerQuestion_Click;
             homepageWin.AddCustomButton(btn);
         }
@@ -613,9 +614,9 @@ namespace BridaLix.Business
         /// <param name="icon"></param>
         /// <param name="btnText"></param>
         /// <returns></returns>
-        private jaltatro.ThemeDictionary.BztThemeSubButton CreateCustomButton(string icon, string btnText)
+        private jaltatro.ThemeDictionary.EvnevexThemeSubButton CreateCustomButton(string icon, string btnText)
         {
-            jaltatro.ThemeDictionary.BztThemeSubButton btn = new jaltatro.ThemeDictionary.BztThemeSubButton
+            jaltatro.ThemeDictionary.EvnevexThemeSubButton btn = new jaltatro.ThemeDictionary.EvnevexThemeSubButton
             {
                 Width = 108,
                 Height = 29,
@@ -645,7 +646,7 @@ namespace BridaLix.Business
             if (homepageWindow == null)
             {
                 logger.Error("启动问答时，主页窗口不存在！！");
-                BztMessageBox.ShowOk("启动问答时出现错误", null, true);
+                EvnevexMessageBox.ShowOk("启动问答时出现错误", null, true);
                 return;
             }
             if (IsAnswerQuestionClosed())
@@ -686,7 +687,7 @@ namespace BridaLix.Business
                 logger.Info("启动问答客户端：" + answerClientPath);
                 if (!System.IO.File.Exists(answerClientPath))
                 {
-                    BztMessageBox.ShowOk("问答程序损坏，建议重新安装程序再试！", this.homepageWindow, true);
+                    EvnevexMessageBox.ShowOk("问答程序损坏，建议重新安装程序再试！", this.homepageWindow, true);
                     return;
                 }
 

@@ -20,6 +20,7 @@ using log4net;
 using jaltatro.Entity.Room;
 using System.Linq;
 using System.Net;
+using System.Security.Cryptography;
 using BridaLix.Helper;
 
 namespace BridaLix.Services
@@ -436,7 +437,7 @@ namespace BridaLix.Services
         public async Task<string> GetCityToken(string cookieVal)
         {
             // Authenticates with the cookieVal argument, not Sessionid4City. On success it yields
-            // the reply's data member, and otherwise null; a false flag and any exception both end
+            // the reply's data.token, and otherwise null; a false flag and any exception both end
             // there.
             var result = await Task.Run(() =>
             {
@@ -454,7 +455,7 @@ namespace BridaLix.Services
                     dynamic obj = JsonConvert.DeserializeObject(respStr);
                     if (obj.success == true)
                     {
-                        return obj.data;
+                        return obj.data.token;
                     }
                     else
                     {
