@@ -36,7 +36,7 @@ namespace LorvoTix
         [UnmanagedFunctionPointer(CallingConvention.StdCall, CharSet = CharSet.Unicode)]
         public delegate void ExceptionMessage(string message);
 
-        private static log4net.ILog logger;
+        private static log4net.ILog logger = log4net.LogManager.GetLogger("App");
 
         public static string IS_GREEN;
         public static BusinessPlatform Platform;

@@ -8,9 +8,8 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Xml.Linq;
 using System.Diagnostics;
-using ICCEmbedded.SharpZipLib.Zip;
+using ICSharpCode.SharpZipLib.Zip;
 using LorvoTix.Help;
-using LorvoTix.Properties;
 using LorvoTix.Service;
 using System.Configuration;
 using jaltatro.HelpWindows;
@@ -24,6 +23,7 @@ using System.Runtime.InteropServices;
 using System.Windows.Media.Imaging;
 using LorvoTix.CommonInfo;
 using System.Reflection;
+using System.Security.Cryptography;
 using jaltatro.Common;
 using WebSocketSharp.Server;
 using SelveVia.WebSocketServer;
@@ -77,7 +77,7 @@ namespace LorvoTix
             public string updateurl { get; set; }
             public string updateFileDir { get; set; }
         }
-        public System.Windows.Forms.ContextMenu menu = new System.Windows.Forms.ContextMenu();
+        public System.Windows.Forms.ContextMenuStrip menu = new System.Windows.Forms.ContextMenuStrip();
 
         public static readonly DependencyProperty ShowTitleProperty = DependencyProperty.Register(
                  "ShowTitle", typeof(string), typeof(LauncherWindow),
@@ -309,7 +309,7 @@ namespace LorvoTix
                                     }
                                 }
                             };
-                            start.BeginInvoke(null, 0);
+                            Task.Run(start);
                         }
                     }
                     else
@@ -467,7 +467,7 @@ namespace LorvoTix
                         //已进入直播间直接退出课堂端
                         Environment.Exit(0);
                     }
-                    else if (AuthenticationResult == AuthenticationResult.OK)
+                    else if (AuthenticationResult == AuthenticationResult.Success)
                     {
                         //鉴权完成
                         this.check4.IsCheckStatus = 3;
@@ -536,7 +536,7 @@ namespace LorvoTix
                             {
                                 this.GetAuthentication();
                             };
-                            start.BeginInvoke(null, 0);
+                            Task.Run(start);
                         }
                         else
                         {
@@ -1152,7 +1152,7 @@ namespace LorvoTix
                                 using (FileStream fs = File.Open(Path.Combine(updateFileDir, "updateInfo.data"), FileMode.Create))
                                 {
                                     WriteUpdateInfoData(fs, updateInfo);
-                                    Updater.CachMd5 = updateInfo.MD5.ToLower();
+                                    CachMd5 = updateInfo.MD5.ToLower();
                                 }
                             }
                             catch (Exception err)
@@ -1234,7 +1234,7 @@ namespace LorvoTix
                 {
                     CheckedToDo();
                 };
-                start.BeginInvoke(null, 0);
+                Task.Run(start);
             }
             else
             {

@@ -14,8 +14,4 @@ namespace LorvoTix
     {
         internal Popup popCourse;
     }
-
-    public partial class LauncherWindow : Window
-    {
-    }
 }

@@ -5,6 +5,12 @@ namespace LorvoTix.Help
         GetRoomInfoSuccess,
         ConnectImSuccess,
         ConnectImFailed,
+        NONE,
+        GetTimSigSuccess,
+        GetLoginInfoSuccess,
+        GetJoinCodeSuccess,
+        ConnectVideoSuccess,
+        All,
     }
 
     public enum AuthenticationResult
