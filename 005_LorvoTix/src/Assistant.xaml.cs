@@ -5,15 +5,11 @@ using System.Windows;
 using System.Windows.Controls;
 using LorvoTix.Help;
 using jaltatro.Common;
-using EvnevexClientLib.Scene;
 using System.Timers;
 using System.Windows.Threading;
 using log4net;
-using ChatArea;
 using jaltatro.Help;
-using ConstantModel = evnevex_bll.Constant.ConstantModel;
 using System.Web;
-using EvnevexClientLib.Test;
 
 namespace LorvoTix
 {

@@ -1,32 +1,14 @@
 using ZaltaVex;
-using ZaltaVex.DataExports;
-using ZaltaVex.MessageAPI;
-using ZaltaVex.ServiceRequest;
-using ZaltaVex.ServiceRequest.Study;
-using BztMeetingRoomLib;
 using LorvoTix.CommonInfo;
-using LorvoTix.CommonTool;
-using LorvoTix.ContentBox;
-using LorvoTix.CustomControl.InteractiveWindow;
 using LorvoTix.Help;
 using LorvoTix.Help.MessageApi;
-using LorvoTix.Help.WebSocketHelper;
-using LorvoTix.MessageHandler;
-using LorvoTix.Meeting;
-using LorvoTix.Meeting.MeetingClass;
-using LorvoTix.Model;
 using jaltatro.Common;
 using jaltatro.CommonControl;
 using jaltatro.CommonControl.ChatArea;
 using jaltatro.CommonWindow;
 using jaltatro.CommonWindow.Question;
 using jaltatro.CourseSub;
-using jaltatro.MessageHandler;
-using jaltatro.MessageHandler.StudentInteractive;
-using jaltatro.PPTHelper;
 using JalbeLio;
-using SelveVia.Model;
-using CommonWindow;
 using log4net;
 using log4net.Util;
 using MoonPdfLib;
@@ -37,7 +19,6 @@ using System.Windows;
 using System.Windows.Forms;
 using System.Windows.Interop;
 using System.Windows.Markup;
-using Application = LorvoTix.CommonInfo.Application;
 using MessageBox = System.Windows.MessageBox;
 
 namespace LorvoTix
@@ -45,7 +26,7 @@ namespace LorvoTix
     /// <summary>
     /// AssistantWindow.xaml 的交互逻辑
     /// </summary>
-    public partial class AssistantWindow : Window, IComponentConnector, IStyleConnector
+    public partial class AssistantWindow : Window
     {
 
         #region 连摄像头
@@ -99,7 +80,7 @@ namespace LorvoTix
                     if (flagOn == 1)
                     {
                         //如果视频打开数量为0（获取摄像头目录就是0）
-                        if (InteractiveInfo.BztCatureApi.CameraListCount == 0 || isFailCamera)
+                        if (InteractiveInfo.EvnevexCatureApi.CameraListCount == 0 || isFailCamera)
                         {
                             InteractiveInfo.IsMicCamLinking = false;
                             bool result = await messageApiHelper.InviteOpenCameraResponse(false, toUserCode);
@@ -112,7 +93,7 @@ namespace LorvoTix
                         {
                             if (resultInviteCam == null)
                             {
-                                resultInviteCam = BztMessageBox.Show("老师邀请打开摄像头，是否同意？", "提示", MessageBoxButton.OKCancel, this, true);
+                                resultInviteCam = EvnevexMessageBox.Show("老师邀请打开摄像头，是否同意？", "提示", MessageBoxButton.OKCancel, this, true);
                                 resultInviteCam.Closing += ResultInviteCam_Closing;
                             }
                         }

@@ -11,12 +11,9 @@ using jaltatro.Entity.Question;
 using jaltatro.Entity.Room;
 using jaltatro.Help;
 using jaltatro.ThemeDictionary;
-using elrevio;
-using jalbelio;
 using ZaltaVex;
 using LorvoTix.CommonInfo;
 using LorvoTix.Entity.Room;
-using LorvoTix.Handler;
 using LorvoTix.Help;
 using LorvoTix.Help.MessageApi;
 using LorvoTix.Service;
@@ -86,7 +83,7 @@ namespace LorvoTix
 			if(teacher == null)
 			{
 				this.logger.Info("助教上麦：列表里没有主讲老师");
-				BztMessageBox.ShowDialog("主讲老师不在线，无法上麦", this);
+				EvnevexMessageBox.ShowDialog("主讲老师不在线，无法上麦", this);
 				return;
 			}
 
@@ -142,8 +139,8 @@ namespace LorvoTix
 						{
 							this.logger.Info("麦克风为空");
 						}
-						InteractiveInfo.BztCatureApi.BztSetSoundWay(1);
-						InteractiveInfo.BztCatureApi.SetMicSpkThresholds(20u);
+						InteractiveInfo.EvnevexCatureApi.EvnevexSetSoundWay(1);
+						InteractiveInfo.EvnevexCatureApi.SetMicSpkThresholds(20u);
 						IntPtr defaultIcon = this.defbitmap.GetHbitmap();
 						this.camera.ShowMicLinkCamera(this.currMicConnectPath, InteractiveInfo.CurrentCamera, defaultIcon, true);
 						InteractiveInfo.IsMicLinking = true;
@@ -317,7 +314,7 @@ namespace LorvoTix
 					{
 						this.logger.Info("this.currMicCamPath:" + this.currOtherMicConnectPath + "->OpenRtmpFile");
 						this.chatArea.SpeakingControl.RemoveIsStreamBreak();
-						this.chatArea.SpeakingControl.BztVideo.OpenRtmpFile(this.currOtherMicConnectPath, InteractiveInfo.BztCatureApi.BztGetPushMusic());
+						this.chatArea.SpeakingControl.BztVideo.OpenRtmpFile(this.currOtherMicConnectPath, InteractiveInfo.EvnevexCatureApi.EvnevexGetPushMusic());
 						this.chatArea.SpeakingControl.AddIsStreamBreak();
 						this.logger.Info("this.currMicCamPath:" + this.currOtherMicConnectPath + "->OpenRtmpFile ed");
 						this.logger.Info("OtherConnectMicTrue:" + JsonHelper.ToJson(user));
@@ -568,7 +565,7 @@ namespace LorvoTix
                 CamVer = InteractiveInfo.CamVer,
                 WatermarkCameraPostion = InteractiveInfo.WatermarkCameraPostion
             };
-			TestHelp testHelp = new TestHelp(InteractiveInfo.BztCatureApi, InteractiveInfo.CurrentDevice, camParams, InteractiveInfo.CamDefUri, InteractiveInfo.Settings, finishedAction);
+			TestHelp testHelp = new TestHelp(InteractiveInfo.EvnevexCatureApi, InteractiveInfo.CurrentDevice, camParams, InteractiveInfo.CamDefUri, InteractiveInfo.Settings, finishedAction);
             testHelp.StartTest();
         }
 
@@ -601,7 +598,7 @@ namespace LorvoTix
                 txt = "正在上课，确定要离开直播间吗?";
             }
 
-            var dlgResult = BztMessageBox.ShowDialog(txt, "提示", MessageBoxButton.OKCancel, this);
+            var dlgResult = EvnevexMessageBox.ShowDialog(txt, "提示", MessageBoxButton.OKCancel, this);
             if (dlgResult == MessageBoxResult.OK)
             {
                 this.DoCloseAssistantWindow();
@@ -634,31 +631,31 @@ namespace LorvoTix
         }
         private void RefreshDevices4Speaker()
         {
-            this.SpeakerList = InteractiveInfo.BztCatureApi.GetSpeakerList();
+            this.SpeakerList = InteractiveInfo.EvnevexCatureApi.GetSpeakerList();
         }
         private void RefreshDevices4Microphone()
         {
-            this.MicrophoneList = InteractiveInfo.BztCatureApi.GetMicrophoneList();
+            this.MicrophoneList = InteractiveInfo.EvnevexCatureApi.GetMicrophoneList();
         }
 
         private void RefreshDevices4Camera()
         {
-            this.CameraList = InteractiveInfo.BztCatureApi.GetCameraList();
+            this.CameraList = InteractiveInfo.EvnevexCatureApi.GetCameraList();
         }
         private void DeviceCheck()
         {
             try
             {
-                InteractiveInfo.BztCatureApi.Load();
-                InteractiveInfo.BztCatureApi.MicValum += BztCatureApi_MicValum;
-                InteractiveInfo.BztCatureApi.IsConnectionCamera += BztCatureApi_IsConnectionCamera;
-                InteractiveInfo.BztCatureApi.IsConnectionMic += BztCatureApi_IsConnectionMic;
-                InteractiveInfo.BztCatureApi.IsConnectionSpk += BztCatureApi_IsConnectionSpk;
-                InteractiveInfo.BztCatureApi.OpenFailCamera += BztCatureApi_OpenFailCamera;
-                InteractiveInfo.BztCatureApi.OnDefaultDeviceChanged += BztCatureApi_OnDefaultDeviceChanged;
-                InteractiveInfo.BztCatureApi.OnPushStreamBreak += BztCatureApi_OnPushStreamBreak;
-                InteractiveInfo.BztCatureApi.OnCameraCaptureErrorReturn += BztCatureApi_OnCameraCaptureErrorReturn;
-                InteractiveInfo.BztCatureApi.OnPushStreamThreadReturnError += BztCatureApi_OnPushStreamThreadReturnError;
+                InteractiveInfo.EvnevexCatureApi.Load();
+                InteractiveInfo.EvnevexCatureApi.MicValum += BztCatureApi_MicValum;
+                InteractiveInfo.EvnevexCatureApi.IsConnectionCamera += BztCatureApi_IsConnectionCamera;
+                InteractiveInfo.EvnevexCatureApi.IsConnectionMic += BztCatureApi_IsConnectionMic;
+                InteractiveInfo.EvnevexCatureApi.IsConnectionSpk += BztCatureApi_IsConnectionSpk;
+                InteractiveInfo.EvnevexCatureApi.OpenFailCamera += BztCatureApi_OpenFailCamera;
+                InteractiveInfo.EvnevexCatureApi.OnDefaultDeviceChanged += BztCatureApi_OnDefaultDeviceChanged;
+                InteractiveInfo.EvnevexCatureApi.OnPushStreamBreak += BztCatureApi_OnPushStreamBreak;
+                InteractiveInfo.EvnevexCatureApi.OnCameraCaptureErrorReturn += BztCatureApi_OnCameraCaptureErrorReturn;
+                InteractiveInfo.EvnevexCatureApi.OnPushStreamThreadReturnError += BztCatureApi_OnPushStreamThreadReturnError;
                 SpeakerSet.SetSpkV += this.SpeakerSet_SetSpkV;
                 SpeakerSet.OnSpeakerRepaired += SpeakerSet_OnSpeakerRepaired;
                 this.RefreshDevices4Camera();
@@ -689,7 +686,7 @@ namespace LorvoTix
 
         private async void BztCatureApi_OpenFailCamera(bool isFail)
         {
-            BztMessageBox.ShowOk("打开失败，你的摄像头可能被其他应用程序占用，或不具有摄像头使用权限，请检查",this,true);
+            EvnevexMessageBox.ShowOk("打开失败，你的摄像头可能被其他应用程序占用，或不具有摄像头使用权限，请检查",this,true);
             this.isFailCamera = true;
             if (InteractiveInfo.IsMicCamLinking)
             {
@@ -732,7 +729,7 @@ namespace LorvoTix
             }
             else
             {
-                string text = InteractiveInfo.BztCatureApi.GetDefaultAudioDeviceSafe(0);
+                string text = InteractiveInfo.EvnevexCatureApi.GetDefaultAudioDeviceSafe(0);
                 if (!string.IsNullOrEmpty(text) && text != InteractiveInfo.CurrentSpeaker)
                 {
                     InteractiveInfo.CurrentSpeaker = text;

@@ -6,10 +6,6 @@ using System.Threading;
 using System.Linq;
 using jaltatro.Common;
 using jaltatro.Help;
-using jaltatro.CommonInfo;
-using jaltatro.Menu;
-using jaltatro.WebSocket;
-using jaltatro.CommonControl.WhiteBoard;
 using jaltatro.CommonControl.ChatArea;
 using jaltatro.CommonWindow;
 using jaltatro.Entity.Room;
@@ -101,7 +97,7 @@ namespace LorvoTix
             if (InteractiveInfo.IsMicLinking && !string.IsNullOrEmpty(InteractiveInfo.CurrentMicrophone))
             {
                 App.isHaMic = false;                
-                InteractiveInfo.BztCatureApi.StartMic(InteractiveInfo.CurrentMicrophone);
+                InteractiveInfo.EvnevexCatureApi.StartMic(InteractiveInfo.CurrentMicrophone);
             }
         }
         private void InitializationCamera()
@@ -336,7 +332,7 @@ namespace LorvoTix
                 try
                 {
                     // 设置扬声器音量                    
-                    bztVideoTeacherScreen.VolumeEx(v);
+                    evnevexVideoTeacherScreen.VolumeEx(v);
                     if (chatArea.SpeakingControl.CurrentSpeakingUser != null)
                     {
                         chatArea.SpeakingControl.BztVideo.VolumeEx(v);
@@ -441,10 +437,10 @@ namespace LorvoTix
             {
                 logger.Info(string.Format("HandleCameraPushStreamError: {0}, 编码问题", returnCode));
                 // 硬编码问题，使用软编码重试
-                if (InteractiveInfo.BztCatureApi.IsUseGpuEncoder)
+                if (InteractiveInfo.EvnevexCatureApi.IsUseGpuEncoder)
                 {
                     ShowToast("连麦时硬编码推流失败，正在尝试软编码推流...", "information");
-                    InteractiveInfo.BztCatureApi.SetGpuEncoder(false);                    
+                    InteractiveInfo.EvnevexCatureApi.SetGpuEncoder(false);                    
                     Task.Run(() =>
                     {
                         try
@@ -502,7 +498,7 @@ namespace LorvoTix
                 sbMsg.Append("请尝试更换设备后再试\n");
             }
             sbMsg.Append("若此情况反复出现，请联系客服协助解决。");
-            BztMessageBox messageBox = new BztMessageBox(sbMsg.ToString(), true) { Owner = this, Width = 350, Height = 200 };
+            EvnevexMessageBox messageBox = new EvnevexMessageBox(sbMsg.ToString(), true) { Owner = this, Width = 350, Height = 200 };
             messageBox.ShowDialog();
         }
         #region 抢答、系统检测、点名
@@ -536,7 +532,7 @@ namespace LorvoTix
         {
             try
             {
-                BztToolCommonButton btn = sender as BztToolCommonButton;
+                EvnevexToolCommonButton btn = sender as EvnevexToolCommonButton;
                 if (btn.Tag.ToString().Equals("open"))
                 {
                     logger.Info("关闭老师摄像头");
@@ -544,7 +540,7 @@ namespace LorvoTix
                     isCameraCloseManual = true; // 手动关闭摄像头
                     try
                     {
-                        bztVideoTeacherCam.StopEx();                       
+                        evnevexVideoTeacherCam.StopEx();                       
                         this.Dispatcher.BeginInvoke0((Action)(() =>
                         {
                             logger.Info("关闭摄像头流StopCamFile");
@@ -591,7 +587,7 @@ namespace LorvoTix
                     if (teacher == null)
                     {
                         logger.Info("助教上麦：列表里没有主讲老师");
-                        BztMessageBox.ShowDialog("主讲老师不在线，无法上麦", this);
+                        EvnevexMessageBox.ShowDialog("主讲老师不在线，无法上麦", this);
                         return;
                     }
                     //同意上麦调用POST接口                   
@@ -631,9 +627,9 @@ namespace LorvoTix
             chatArea.SpeakingControl.RemoveIsStreamBreak();
             chatArea.OnSpeakingEnd();
             //关闭麦克风
-            InteractiveInfo.BztCatureApi.StopMic();            
+            InteractiveInfo.EvnevexCatureApi.StopMic();            
             //关闭扬声器
-            InteractiveInfo.BztCatureApi.StopSpk();            
+            InteractiveInfo.EvnevexCatureApi.StopSpk();            
             //关闭摄像头            
             camera.CloseCameraAndPush(true, false);
             
@@ -783,7 +779,7 @@ namespace LorvoTix
         {
             if (!InteractiveInfo.IsStartClass)
             {
-                BztMessageBox.ShowDialog("上课后才可以进行线路切换！", this);
+                EvnevexMessageBox.ShowDialog("上课后才可以进行线路切换！", this);
                 e.Handled = true;
             }
         }

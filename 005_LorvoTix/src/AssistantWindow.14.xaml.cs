@@ -3,80 +3,30 @@ using System.Windows;
 using System.Windows.Controls;
 using LorvoTix.CommonInfo;
 using jaltatro.Common;
-using LorvoTix.HelpWindow;
-using jaltatro.TimeOutWindow;
-using LorvoTix.VoteAndTest.TestView;
-using jaltatro.VoteAndTest.VoteListControl;
-using LorvoTix.Rewards.TipeOffWindow;
 using jaltatro.CommonWindow;
 using LorvoTix.Entity;
-using jaltatro.VoteAndTest.VoteShowControl;
-using LorvoTix.VoteAndTest.VoteView;
-using jaltatro.VoteAndTest.VoteEditControl;
 using LorvoTix.CourseSub;
-using LorvoTix.Entity.Course;
-using LorvoTix.Rewards.RewardType;
 using jaltatro.CommonControl.ChatArea;
 using System.Windows.Media.Animation;
 using System.Threading;
 using System.Threading.Tasks;
-using LorvoTix.Rewards.RewardTrueWheel;
-using LorvoTix.Rewards.RewardRanking;
-using LorvoTix.Rewards.ThumbRanking;
-using LorvoTix.Rewards.FlowerRanking;
-using jaltatro.Common.DataConvert;
-using LorvoTix.Rewards.RewardGiftChoice;
 using LorvoTix.Service;
-using LorvoTix.SetSubWindow;
 using jaltatro.Entity.Room;
-using LorvoTix.Rewards.ShareIdea;
 using LorvoTix.Help;
-using jaltatro.Entity.Course;
-using LorvoTix.Rewards.Class;
-using LorvoTix.Service.PlayService;
-using LorvoTix.WhiteBoard;
 using System.Windows.Threading;
-using jaltatro.Entity.Video;
 using jaltatro.CommonControl.NetStatus;
-using BztChapterControl;
-using LorvoTix.Service.ImService;
-using LorvoTix.CaptureScreen;
-using jaltatro.Common.Converters;
-using LorvoTix.CommonInfo.Event;
-using jaltatro.CommonControl.ChatArea.ChatContent;
 using Newtonsoft.Json.Linq;
-using LorvoTix.VoteAndTest;
-using LorvoTix.Rewards;
-using LorvoTix.Rewards.Personal;
-using LorvoTix.Config;
-using LorvoTix.Rewards.ClassContribution;
-using LorvoTix.Rewards.ThumbWall;
-using jaltatro.VideoShow;
-using LorvoTix.Rewards.ClassMonitor;
-using LorvoTix.CourseSub.RightZone;
 using jaltatro.CommonControl;
 using Newtonsoft.Json;
-using LorvoTix.AnswerCard;
-using LorvoTix.Entity.AnswerCard;
 using SelveVia.BWebSocket;
-using SelveVia.BWebSocket.Message;
-using ZaltaVex.Task4Course;
 using log4net;
 using System.Diagnostics.Eventing;
 using HyPenAssis;
 using ZaltaVex;
-using SelveVia.BWebSocket.Message.Message1;
-using jaltatro.Entity.jmessage;
-using jaltatro.Entity.ClickCallback;
 using System.Management;
 using LorvoTix.Help.MessageApi;
-using LorvoTix.Entity.SpeedLimit;
-using MandalaMoon.SignalR.Client.Helper;
-using LorvoTix.Service.WaitingQueue;
 using SelveVia;
-using SelveVia.SignalR.Service;
 using log4net.Util;
-using ZaltaVex.AddressConfiguration;
 
 namespace LorvoTix
 {
@@ -223,21 +173,21 @@ namespace LorvoTix
                         if ("A000009".Equals(errCode))
                         {
                             var errInfo = $"出错了，错误编码：{authResInfo.ErrorCode}，{authResInfo.ErrorMsg}";
-                            BztMessageBox.ShowDialog(errInfo, this);
+                            EvnevexMessageBox.ShowDialog(errInfo, this);
                             //错误退出程序
                             System.Environment.Exit(0);
                         }
                         else if ("A000010".Equals(errCode))
                         {
                             var errInfo = $"未到开始时间限制用户进入";
-                            BztMessageBox.ShowDialog(errInfo, this);
+                            EvnevexMessageBox.ShowDialog(errInfo, this);
                             //错误退出程序
                             System.Environment.Exit(0);
                         }
                         else
                         {
                             var errInfo = "重新进入直播间时发生错误（" + errCode + "），请尝试重新启动程序后进入！";
-                            BztMessageBox.ShowDialog(errInfo, this);
+                            EvnevexMessageBox.ShowDialog(errInfo, this);
                             //错误退出程序
                             System.Environment.Exit(0);
                         }
@@ -298,7 +248,7 @@ namespace LorvoTix
                 Dispatcher.BeginInvoke0(new Action(() =>
                 {
                     var errInfo = "重新进入直播间时发生错误，请尝试重新启动程序后进入！";
-                    BztMessageBox.ShowDialog(errInfo, this);
+                    EvnevexMessageBox.ShowDialog(errInfo, this);
                     //程序异常，退出
                     System.Environment.Exit(0);
                 }));

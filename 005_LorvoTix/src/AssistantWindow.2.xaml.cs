@@ -1,25 +1,16 @@
-using ZaltaVex.Services;
-using ZaltaVex.Services.Model;
-using LorvoTix.Control;
 using LorvoTix.Entity;
 using LorvoTix.Entity.Room;
-using LorvoTix.Handler.HandlerResult;
 using LorvoTix.Help;
 using LorvoTix.Help.MessageApi;
-using JaltaTroLibrary.Services;
 using EvnevexPptAssist;
 using jaltatro.Common;
 using jaltatro.CommonControl;
 using jaltatro.CommonControl.ChatArea;
-using jaltatro.CommonControl.UrlImage;
 using jaltatro.CommonWindow;
 using jaltatro.Entity;
 using jaltatro.Entity.ImMessage;
-using jaltatro.Entity.Online;
 using jaltatro.Entity.Room;
-using jaltatro.Enums;
 using jaltatro.Help;
-using jaltatro.Services;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
@@ -29,14 +20,8 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
 using log4net;
-using jaltatro.Entity.Ppt;
 using System.Windows.Controls.Primitives;
 using System.Media;
-using cn.ag.live;
-using cn.ag.callback;
-using cn.ag.listener;
-using cn.ag.live.impl;
-using cn.ag.teacher;
 
 namespace LorvoTix
 {
@@ -163,7 +148,7 @@ namespace LorvoTix
                 else if (type == "image")
                 {// 图片
                     logger.Info("发送聊天图片：" + msg);
-                    bool IsLocalFile = LocalFilePathReg.IsMatch(msg);
+                    bool IsLocalFile = jaltatro.CommonControl.UrlImage.LocalFilePathReg.IsMatch(msg);
                     try
                     {
                         OnlineUserEntity itemUser = chatArea.FindOnlineUserByCode(App.userCode);

@@ -5,35 +5,12 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Forms;
 using jaltatro;
-using jaltatro._2._7._2.CommonControl.AnserMachine;
 using jaltatro.Common;
 using jaltatro.CommonWindow;
-using jaltatro.ComponentPptPdfView;
-using EvnevexApiAgent.ApiExcute;
-using EvnevexApiAgent.ApiModel;
-using EvnevexApiAgent.Student;
-using ZaltaVex.BLL;
-using ZaltaVex.GenseeProcessors;
-using ZaltaVex.Process;
-using ZaltaVex.Res;
-using ZaltaVex.Utils;
-using ZaltaVex.WebIM;
-using ZaltaVex.WebTRTC;
 using LorvoTix.CommonInfo;
-using LorvoTix.Config;
-using LorvoTix.Control;
-using LorvoTix.Helper;
-using LorvoTix.Help.Camera;
 using LorvoTix.Help.MessageApi;
-using LorvoTix.Processors.LiveRoomInfo;
-using LorvoTix.Processors.SocketMessage;
-using LorvoTix.Processors.Web;
-using LorvoTix.Processors.XmppMessage;
-using LorvoTix.Properties;
-using LorvoTix.Publics;
 using log4net;
 using Newtonsoft.Json;
-using Evnevex;
 
 namespace LorvoTix
 {
@@ -88,7 +65,7 @@ namespace LorvoTix
             catch (Exception ex)
             {
                 logger.Error("HandleMessage4AnswerMachineResponse Error:" + ex.Message, ex);
-                AssistantWindow.ShowToast("解析答题器答案时发生错误", "information");
+                ShowToast("解析答题器答案时发生错误", "information");
             }
         }
         #endregion
@@ -114,7 +91,7 @@ namespace LorvoTix
                 }
                 else
                 {
-                    AssistantWindow.ShowToast("老师已下课", "information");
+                    ShowToast("老师已下课", "information");
                 }
             }
             else
@@ -335,13 +312,13 @@ namespace LorvoTix
                 {
                     logger.Error($"SatrtClassPull获取拉流地址失败, currScreenPath is null");
 
-                    AssistantWindow.ShowToast("获取上课拉流地址失败", "error");
+                    ShowToast("获取上课拉流地址失败", "error");
                 }
             }
             else
             {
                 logger.Error("SatrtClassPull()获取拉流地址失败");
-                AssistantWindow.ShowToast("获取上课拉流地址失败", "error");
+                ShowToast("获取上课拉流地址失败", "error");
             }
         }
 

@@ -8,23 +8,14 @@ using log4net;
 using jaltatro.CommonWindow;
 using jaltatro.Entity.Room;
 using System.Windows;
-using jaltatro.Entity.Room.Messages;
 using jaltatro.Common;
-using jaltatro.Common.LogZipper;
-using LorvoTix.MainSub;
-using jaltatro.Entity.MicroCourseware;
-using LorvoTix.Help.ScreenWindowHelper;
 using System.Collections.Concurrent;
 using SelveVia.Entity;
 using JalbeLio;
 using jaltatro.CourseSub;
 using Xceed.Wpf.Toolkit;
-using jaltatro.RecordClass;
-using jaltatro.TranmissionSettingWindow;
 using System.Windows.Threading;
-using jaltatro.Interface;
 using ZaltaVex;
-using jaltatro.Entity.Live;
 
 namespace LorvoTix
 {

@@ -1,18 +1,10 @@
 using jaltatro.CommonControl;
 using jaltatro.CommonControl.ChatArea;
-using jaltatro.CommonControl.XueBiInGiftCenter;
-using jaltatro.CommonEntity;
 using jaltatro.CommonWindow;
 using jaltatro.Common;
 using jaltatro.CourseSub;
 using jaltatro.Entity;
-using jaltatro.Entity.BztChat;
-using jaltatro.Entity.BztWebSocket;
-using jaltatro.Enums;
-using jaltatro.PPTAssist;
 using jaltatro.Service;
-using jaltatro.StudentEntity;
-using jaltatro.VideoPlay;
 using log4net;
 using Newtonsoft.Json;
 using System;
@@ -25,9 +17,6 @@ using System.Windows.Documents.Serialization;
 using System.Windows.Markup;
 using System.Windows.Media.Imaging;
 using System.Windows.Threading;
-using static jaltatro.Entity.BztNewLiveRoomEntity;
-using static jaltatro.PPTAssist.UCCanvas;
-using static jaltatro.VideoPlay.JalbeLioCanvas;
 
 namespace LorvoTix
 {
@@ -164,7 +153,7 @@ namespace LorvoTix
                     {
                         if (1 != entity.code)
                         {
-                            BztMessageBox.ShowDialog("参加码已失效，请退出重试", this);
+                            EvnevexMessageBox.ShowDialog("参加码已失效，请退出重试", this);
                             isJoinCodeChanged = true;
                             DoCloseAssistantWindow();
                             isDirectClose = true;
@@ -196,7 +185,7 @@ namespace LorvoTix
                     btnSetting.Visibility = Visibility.Collapsed;
                     lblOffline.Content = "你的账号刚刚在其他地方登录 ，你已被迫下线";
                     gdOffline.Visibility = Visibility.Visible;
-                    MessageBoxResult result = BztMessageBox.ShowDialog("你的账号已在其他地方登录，是否强制登录", "提示", "强制登录", "取消", MessageBoxButton.OKCancel, this);
+                    MessageBoxResult result = EvnevexMessageBox.ShowDialog("你的账号已在其他地方登录，是否强制登录", "提示", "强制登录", "取消", MessageBoxButton.OKCancel, this);
                     if (result == MessageBoxResult.OK)
                     {
                         logger.Info("被挤：强制登录");

@@ -72,8 +72,8 @@ namespace LorvoTix
                                     //更新自己的界面
                                     chatArea.OnSpeakingEnd();
 
-                                    InteractiveInfo.BztCatureApi.StopMic();
-                                    InteractiveInfo.BztCatureApi.StopSpk();
+                                    InteractiveInfo.EvnevexCatureApi.StopMic();
+                                    InteractiveInfo.EvnevexCatureApi.StopSpk();
                                     camera.CloseCameraAndPush(true, false);
                                     InteractiveInfo.CameraIsOpen = false;
                                     //调用消息接口，更新其它人的界面状态

@@ -7,20 +7,13 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
-using jaltatro.Entity.Params;
 using jaltatro.Entity.Room;
-using jaltatro.Entity.System;
-using jaltatro.Event;
-using jaltatro.Exceptions;
 using jaltatro.Common;
 using jaltatro.CourseSub;
-using jaltatro.CustomControl;
 using System.Windows.Media.Animation;
 using Microsoft.Win32;
 using LorvoTix.Help.MessageApi;
 using LorvoTix.Help;
-using jaltatro.Entity.User;
-using jaltatro.Pages;
 using LorvoTix.CommonInfo;
 namespace LorvoTix
 {

@@ -2,87 +2,28 @@ using System;
 using System.Windows;
 using System.Windows.Interop;
 using System.Windows.Markup;
-using jaltatro.State;
-using LorvoTix.ElreVioOcxLib;
-using LorvoTix.chat;
 using LorvoTix.Help;
-using LorvoTix.i;
-using LorvoTix.pen;
-using LorvoTix.UserControl;
-using LorvoTix.UserControl.Video;
-using LorvoTix.UserControl.Whiteboard;
-using CustomCanvas;
-using SelroTia;
-using MessageBoxX;
-using Evnevex_Server_DotNet.Entity;
-using Evnevex_Server_DotNet.Entity.Request;
-using Evnevex_Server_DotNet.Entity.Response;
 using EvnevexPptAssist;
-using Service;
 using jaltatro;
 using jaltatro.Common;
-using jaltatro.Donkey;
-using jaltatro.Entity.RequestParam;
-using jaltatro.Global;
-using jaltatro.Ocx;
-using SelveVia.Msg;
-using SelveVia.Msg.N;
 using ZaltaVex;
-using LorvoTix.ElreVioOcxLib;
 using JalbeLio;
 using Newtonsoft.Json;
-using SelroTia;
 using Newtonsoft.Json.Linq;
 using log4net;
-using SelveVia.Msg;
-using Newtonsoft.Json;
-using Evnevex_Server_DotNet.Entity.Response;
-using SelveVia.Msg.N;
-using jaltatro.State;
-using ZaltaVex;
-using jaltatro;
-using jaltatro.Common;
-using jaltatro.Donkey;
-using Evnevex_Server_DotNet.Entity;
 using System.Windows.Controls;
 using System.Windows.Resources;
 using jaltatro.Entity;
-using jaltatro.Entity.Lesson;
-using jaltatro.Entity.Message;
-using jaltatro.Entity.PPT;
 using jaltatro.Entity.Room;
-using jaltatro.Global;
-using jaltatro.Ocx;
-using LorvoTix.ElreVioOcxLib;
-using LorvoTix.Help;
-using LorvoTix.i;
-using LorvoTix.Model;
-using LorvoTix.pen;
-using LorvoTix.UserControl;
-using LorvoTix.UserControl.Common;
-using LorvoTix.UserControl.Whiteboard;
-using Service;
 using System.Windows.Threading;
-using System.Windows.Interop;
 using Application = System.Windows.Application;
 using Point = System.Windows.Point;
 using MouseEventArgs = System.Windows.Input.MouseEventArgs;
 
-using IntSec = Service.IntSec;
-using User32 = Service.User32;
 using System.Windows.Input;
 using System.Media;
-using LorvoTix.chat;
-using Evnevex_Server_DotNet.Entity.Request;
-using Evnevex_Server_DotNet.Entity.Response;
-using EvnevexPptAssist;
-using jaltatro.Entity.RequestParam;
-using LorvoTix.UserControl.Video;
-using log4net;
-using Newtonsoft.Json.Linq;
 using System.Security.Cryptography;
 using SelveVia;
-using Xceed.Wpf.Toolkit.Primitives;
 using System.Collections.Concurrent;
 using Microsoft.Win32;
 using System.Management;
@@ -91,7 +32,7 @@ using MoonPdfLib;
 
 namespace LorvoTix
 {
-	public partial class AssistantWindow : Window, IComponentConnector, IStyleConnector
+	public partial class AssistantWindow : Window
     {
 		private void HandleMessage4ChatContent(dynamic msgBody)
 		{
@@ -102,7 +43,7 @@ namespace LorvoTix
 				bool flag = text != null && text != "pass";
 				if (flag)
 				{
-					AssistantWindow.logger.Info("聊天消息里有敏感词，不显示");
+					logger.Info("聊天消息里有敏感词，不显示");
 				}
 				else
 				{
@@ -172,7 +113,7 @@ namespace LorvoTix
 							}
 							catch (Exception ex)
 							{
-								AssistantWindow.logger.Error("flagPrivateChat" + ex.Message, ex);
+								logger.Error("flagPrivateChat" + ex.Message, ex);
 							}
 							this.chatArea.AddChatMsg(chatMsgListItemEntity);
 						}
@@ -211,7 +152,7 @@ namespace LorvoTix
 							}
 							catch (Exception ex2)
 							{
-								AssistantWindow.logger.Error("flagPrivateChat" + ex2.Message, ex2);
+								logger.Error("flagPrivateChat" + ex2.Message, ex2);
 							}
 							this.chatArea.AddChatMsg(chatMsgListItemEntity8);
 						}

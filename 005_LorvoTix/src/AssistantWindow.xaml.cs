@@ -10,29 +10,22 @@ using System.Threading;
 using System.Windows.Media.Imaging;
 using LorvoTix.Help.MessageApi;
 using LorvoTix.Service;
-using jaltatro.CommonControl.Chat;
 using jaltatro.CommonControl;
 using jaltatro.CommonControl.ChatArea;
 using jaltatro.CourseSub;
 using jaltatro.Entity.Room;
 using jaltatro.Help;
 using jaltatro.CommonWindow;
-using jaltatro.Business.Room;
 using System.Net.NetworkInformation;
 using jaltatro.Entity;
-using jaltatro.Business.Publics;
 using LorvoTix.CommonInfo;
 using jaltatro.ThemeDictionary;
-using jaltatro.Entity.Lesson;
-using jaltatro.Business;
 using jaltatro.Common;
 using jaltatro.Entity.ImMessage;
 using LorvoTix.Help;
 
 using log4net;
 using SelveVia.BWebSocket;
-using jaltatro.Entity.Register;
-using jaltatro.CommonWindow.FileShareLib;
 using System.Windows.Threading;
 
 namespace LorvoTix
@@ -522,7 +515,7 @@ namespace LorvoTix
             imloginState = App.ImClient.Connect();
 
             logger.Error("开始重连IM--" + imloginState);
-            if (imloginState == SelveVia.Const.LoginState.SUCCESS)
+            if (imloginState == SelveVia.Const.LoginState.Success)
             {
                 logger.Info("ReConnectWs成功");
             }

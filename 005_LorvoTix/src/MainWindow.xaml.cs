@@ -7,35 +7,20 @@ using System.Web;
 using System.Windows;
 using System.Windows.Interop;
 using System.Windows.Threading;
-using evnevex.pptview.lib;
-using ZaltaVex.WebHttpService;
 using ElreVio;
 using EvnevexPptAssist;
-using LorvoTix.API;
 using LorvoTix.CommonControl;
-using LorvoTix.CommonControl.Tree;
 using LorvoTix.Entity;
 using LorvoTix.Help;
-using LorvoTix.Model;
 using LorvoTix.Service;
-using LorvoTix.SubWindow;
 using SelveVia;
 using jaltatro;
 using jaltatro.Common;
-using jaltatro.CommonControl.ChatMessage;
 using jaltatro.Entity.Room;
-using jaltatro.Enums;
-using jaltatro.Model;
-using jaltatro.PictureAssit.GraffitiUtil;
-using jaltatro.VideoAssit;
-using jaltatro.VideoPlayer;
-using SelroTia;
 using log4net;
 using Microsoft.Win32;
 using MoonPdfLib;
 using Newtonsoft.Json;
-using Swg;
-using SystemConfigAssist = SelroTia.SystemConfigAssist;
 
 #endregion
 
@@ -84,7 +69,7 @@ namespace LorvoTix
         /// <param name="msgBody"></param>
         private void HandleMessage4UserKick(dynamic msgBody)
         {
-            DispatcherExtension.BeginInvoke(this.Dispatcher, new Action(() =>
+            DispatcherExtension.BeginInvoke0(this.Dispatcher, new Action(() =>
             {
                 try
                 {

@@ -10,11 +10,6 @@ namespace LorvoTix
         internal Popup popCourse;
     }
 
-    public partial class AssistantWindow : Window
-    {
-        internal Popup popCourse;
-    }
-
     public partial class LauncherWindow : Window
     {
     }
