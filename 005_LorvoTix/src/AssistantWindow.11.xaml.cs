@@ -95,8 +95,8 @@ namespace LorvoTix
 				avatar = App.avatar,
 				userRole = new int?(App.userRole),
 				deviceType = new int?(App.deviceType),
-				isOnline = new bool?(true),
-				isTemp = new bool?(false)
+				isOnline = true,
+				isTemp = false
 			};
 			var result = await this.roomService.GetMicPushStream(this.currMicConnectId);
 			if (result != null)
@@ -114,11 +114,11 @@ namespace LorvoTix
 					this.chatArea.SpeakingControl.gdCamera.Children.Add(this.camera);
 					this.btnHandUp.Visibility = Visibility.Hidden;
 					this.btnEndHandUp.Visibility = Visibility.Visible;
-					ue.isCameraOpen = new bool?(false);
-					ue.isMicOpen = new bool?(true);
-					ue.isShowOperateMic = new bool?(true);
-					ue.isShowOtherCameraOpen = new bool?(true);
-					ue.isShowOperateVolume = new bool?(false);
+					ue.isCameraOpen = false;
+					ue.isMicOpen = true;
+					ue.isShowOperateMic = true;
+					ue.isShowOtherCameraOpen = true;
+					ue.isShowOperateVolume = false;
 					var b0 = await this.messageApiHelper.MicInviteCall(true, teacher.userCode, null);
 					if (!b0)
 					{
@@ -248,7 +248,7 @@ namespace LorvoTix
 					{
                         InteractiveInfo.IsMicCamLinking = true;
                         InteractiveInfo.CameraIsOpen = true;
-						this.chatArea.SpeakingControl.CurrentSpeakingUser.isCameraOpen = new bool?(true);
+						this.chatArea.SpeakingControl.CurrentSpeakingUser.isCameraOpen = true;
 						this.logger.Info("打开摄像头成功");
 						return true;
 					}
@@ -318,13 +318,13 @@ namespace LorvoTix
 						this.chatArea.SpeakingControl.AddIsStreamBreak();
 						this.logger.Info("this.currMicCamPath:" + this.currOtherMicConnectPath + "->OpenRtmpFile ed");
 						this.logger.Info("OtherConnectMicTrue:" + JsonHelper.ToJson(user));
-						user.isSpeaking = new bool?(true);
-						user.isCameraOpen = new bool?(false);
-						user.isMicOpen = new bool?(true);
-						user.isOnlySound = new bool?(true);
-						user.isShowOtherCameraOpen = new bool?(true);
-						user.isShowOperateMic = new bool?(false);
-						user.isShowOperateVolume = new bool?(true);
+						user.isSpeaking = true;
+						user.isCameraOpen = false;
+						user.isMicOpen = true;
+						user.isOnlySound = true;
+						user.isShowOtherCameraOpen = true;
+						user.isShowOperateMic = false;
+						user.isShowOperateVolume = true;
 						this.chatArea.CanOperateDevice = true;
 						this.chatArea.CanOperatePlayer = true;
 						this.chatArea.OnSpeakingConnected(user);
@@ -613,8 +613,8 @@ namespace LorvoTix
         private void DoCloseAssistantWindow()
         {
             this.toast?.DestoryToast();
-            App.ImClient.OnMessage -= new BWebSocket.ImClientOnMessageHandler(this.ImClient_OnMessage);
-            App.ImClient.OnKickedOut -= new BWebSocket.ImClientOnKickedOutHandler(this.ImClient_OnKickedOut);
+            App.ImClient.OnMessage -= new SelveVia.BWebSocket.ImClientOnMessageHandler(this.ImClient_OnMessage);
+            App.ImClient.OnKickedOut -= new SelveVia.BWebSocket.ImClientOnKickedOutHandler(this.ImClient_OnKickedOut);
             App.ImClient.Disconnect(this.needLogoutIm, true);
             if (InteractiveInfo.IsMicLinking)
             {

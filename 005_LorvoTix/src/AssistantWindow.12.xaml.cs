@@ -411,7 +411,7 @@ namespace LorvoTix
         {
             logger.Info(string.Format("OnPushStreamThreadReturnError: pushStreamType={0}, returnCode={1}", pushStreamType, returnCode));
             // 直播摄像头流推流线程返回错误(连麦时发生的错误)
-            if (pushStreamType == PushStreamType.PST_Camera)
+            if (pushStreamType == PushStreamType.CameraPushStream)
             {
                 // 显示推流线程返回错误
                 this.Dispatcher.BeginInvoke0(new Action(() =>
@@ -591,7 +591,7 @@ namespace LorvoTix
                         return;
                     }
                     //同意上麦调用POST接口                   
-                    bool success = await messageApiHelper.MicInviteCall(true, teacher.userCode);
+                    bool success = await messageApiHelper.MicInviteCall(true, teacher.userCode, null);
                     if (!success)
                     {
                         logger.Info("同意上麦调用消息接口失败");

@@ -110,7 +110,7 @@ namespace LorvoTix
                         {
                             logger.Error("flagPrivateChat" + exception.Message, exception);
                         }
-                        chatArea.AddChatMsg(entity);
+                        chatArea.AddChatMsg((ChatMsgListItemEntity)entity);
 
                         SendChatMessageResult rslt = await messageApiHelper.MessageChat4Text(msg, toUser);
                         if (rslt == SendChatMessageResult.Failed)

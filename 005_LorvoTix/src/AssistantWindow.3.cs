@@ -96,7 +96,7 @@ namespace LorvoTix
             }
             else
             { //拒绝
-                if (!await messageApiHelper.MicInviteCall(false, toUserCode))
+                if (!await messageApiHelper.MicInviteCall(false, toUserCode, null))
                 {
                     logger.Info("拒绝连麦调用消息接口失败");
                 }
@@ -122,7 +122,7 @@ namespace LorvoTix
                 {
                     //打开摄像头
                     IntPtr ip = defbitmap.GetHbitmap();
-                    if (camera.ShowMicLinkCamera(currMicConnectPath, CommonInfo.InteractiveInfo.CurrentCamera, ip))
+                    if (camera.ShowMicLinkCamera(currMicConnectPath, CommonInfo.InteractiveInfo.CurrentCamera, ip, false))
                     {
                         chatArea.SpeakingControl.CurrentSpeakingUser.isCameraOpen = true;
                         //发送摄像头硬件信息

@@ -200,7 +200,7 @@ namespace LorvoTix
             evnevexVideoTeacherScreen.SetSpeaker(speakerName);
             if(chatArea.SpeakingControl.CurrentSpeakingUser!=null)
             {
-                chatArea.SpeakingControl.EvnevexVideo.SetSpeaker(speakerName);
+                chatArea.SpeakingControl.BztVideo.SetSpeaker(speakerName);
             }
         }
 

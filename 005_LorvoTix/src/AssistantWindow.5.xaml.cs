@@ -4,7 +4,7 @@ using jaltatro.CommonWindow;
 using jaltatro.Common;
 using jaltatro.CourseSub;
 using jaltatro.Entity;
-using jaltatro.Service;
+using LorvoTix.Service;
 using log4net;
 using Newtonsoft.Json;
 using System;
@@ -145,8 +145,7 @@ namespace LorvoTix
             {
                 try
                 {
-                    RoomService roomService = new RoomService(App.serverUrl, App.roomId, App.partnerId,
-                                        App.appKey);
+                    RoomService roomService = new RoomService(App.serverUrl);
                     BaseEntity entity;
                     entity = await roomService.CheckChatRoom(App.joinCode);
                     if (entity != null)

@@ -195,9 +195,9 @@ namespace LorvoTix
                         InteractiveInfo.EvnevexCatureApi.StopMic();
                         InteractiveInfo.EvnevexCatureApi.StopSpk();
                         logger.Info("DoClassOver: 关闭摄像头");
-                        camera.CloseCameraAndPush(isCloseCameraWidow: true, isRaiseHand: false);
+                        camera.CloseCameraAndPush(true, false);
                         InteractiveInfo.CameraIsOpen = false;
-                        bool isSucc = await messageApiHelper.MicLinkConnect(flagOn: false, currentUserUid: App.userCode);
+                        bool isSucc = await messageApiHelper.MicLinkConnect(false, App.userCode);
                         if (!isSucc)
                         {
                             logger.Info("DoClassOver: 自己下麦，调用消息接口失败");

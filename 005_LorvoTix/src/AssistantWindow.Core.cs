@@ -1,11 +1,14 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.ComponentModel;
 using System.Windows;
 using System.Windows.Threading;
+using jaltatro.Common;
 using jaltatro.CommonWindow;
 using jaltatro.CommonWindow.Question;
 using jaltatro.CourseSub;
+using jaltatro.Entity.CommonParams;
 using jaltatro.Entity.Com;
 using jaltatro.Entity.ImMessage;
 using jaltatro.Entity.Question;
@@ -222,6 +225,17 @@ namespace LorvoTix
             else
             {
                 Environment.Exit(0);
+            }
+        }
+
+        /// <summary>
+        /// 其他人切换了课件：课件列表里没有时加载进来
+        /// </summary>
+        private void ChangeCourseMsg(int courseId)
+        {
+            if (!InteractiveInfo.CourseList.Any(c => c.id == courseId))
+            {
+                ucCourse.TeacherGetAssisLoadCourse(courseId);
             }
         }
     }

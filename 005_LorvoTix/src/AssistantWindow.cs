@@ -6,6 +6,7 @@ using LorvoTix.Help;
 using EvnevexPptAssist;
 using jaltatro;
 using jaltatro.Common;
+using jaltatro.CommonControl.ChatArea;
 using ZaltaVex;
 using JalbeLio;
 using Newtonsoft.Json;

@@ -48,6 +48,7 @@ namespace LorvoTix.Entity.Room
     {
         public int id { get; set; }
         public string pushFlowAddress { get; set; }
+        public int? flagMicOff { get; set; }
     }
 
     /// <summary>
@@ -79,6 +80,7 @@ namespace LorvoTix.Entity.Room
     public class MicConnectItem
     {
         public string userCode { get; set; }
+        public string userName { get; set; }
         public MicStream mic { get; set; }
     }
 
