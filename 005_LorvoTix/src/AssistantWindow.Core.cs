@@ -170,7 +170,6 @@ namespace LorvoTix
 
                 StartIpTimer();
                 StartAuthSessionCheckTimer();
-                StartCheckUserListTimer();
                 needLogoutIm = true;
                 PreventForCurrentThread();
                 if (thisApp != null)
