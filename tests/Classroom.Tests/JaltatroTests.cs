@@ -1,0 +1,117 @@
+using jaltatro.CommonControl.Question;
+using jaltatro.Help.Upload;
+using jaltatro.Service;
+using System;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading.Tasks;
+using Xunit;
+
+namespace Classroom.Tests
+{
+    public class JaltatroTests
+    {
+        static JaltatroTests()
+        {
+            // Const.TEMP_DIR is built from %TEMP%
+            Environment.SetEnvironmentVariable("TEMP", Path.GetTempPath());
+        }
+
+        /// <summary>Serves one request on 127.0.0.1 with the given status and body; returns the base URL and the request seen.</summary>
+        private static (string url, Task<(string path, string body)> request) Serve(int status, string body, string contentType = "application/json")
+        {
+            int port = FreePort();
+            var listener = new HttpListener();
+            listener.Prefixes.Add($"http://127.0.0.1:{port}/");
+            listener.Start();
+            var task = Task.Run(() =>
+            {
+                var ctx = listener.GetContext();
+                string reqBody = new StreamReader(ctx.Request.InputStream, Encoding.UTF8).ReadToEnd();
+                byte[] data = Encoding.UTF8.GetBytes(body);
+                ctx.Response.StatusCode = status;
+                ctx.Response.ContentType = contentType;
+                ctx.Response.OutputStream.Write(data, 0, data.Length);
+                ctx.Response.Close();
+                listener.Stop();
+                return (ctx.Request.Url.AbsolutePath, reqBody);
+            }).WaitAsync(TimeSpan.FromSeconds(15));
+            return ($"http://127.0.0.1:{port}", task);
+        }
+
+        private static int FreePort()
+        {
+            var l = new TcpListener(IPAddress.Loopback, 0);
+            l.Start();
+            int port = ((IPEndPoint)l.LocalEndpoint).Port;
+            l.Stop();
+            return port;
+        }
+
+        private static string TempImage()
+        {
+            string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".png");
+            File.WriteAllBytes(file, new byte[] { 0x89, 0x50, 0x4E, 0x47, 1, 2, 3 });
+            return file;
+        }
+
+        [Fact]
+        public async Task UploadImageFilePostsSignedFileAndReadsPath()
+        {
+            var (url, request) = Serve(200, "{\"code\":1,\"data\":\"/live/img/a.png\"}");
+            var entity = HttpUploadDown.UploadImageFile(url, "key", "7", TempImage(), "J1");
+            var (path, body) = await request;
+            Assert.Equal("/evnevex/live/web/upload/file", path);
+            Assert.Contains("name=joinCode", body);
+            Assert.Contains("name=file", body);
+            Assert.True(entity.success);
+            Assert.Equal("/live/img/a.png", entity.data);
+        }
+
+        [Fact]
+        public async Task UploadImageFileGivesNullOnServerErrorAndOnFailedRequest()
+        {
+            var (url, request) = Serve(500, "boom");
+            Assert.Null(HttpUploadDown.UploadImageFile(url, "key", "7", TempImage(), "J1"));
+            await request;
+            Assert.Null(HttpUploadDown.UploadImageFile("http://127.0.0.1:" + FreePort(), "key", "7", TempImage(), "J1"));
+        }
+
+        [Fact]
+        public async Task GetQuestionReportPostsCodesAndReadsReport()
+        {
+            var (url, request) = Serve(200, "{\"code\":1,\"data\":{\"questionsetCode\":\"Q9\",\"submitCount\":3,\"answerVos\":[\"A\"]}}");
+            var report = await new RoomService(url, "12", "7", "key").GetQuestionReport("Q9", "J1");
+            var (path, body) = await request;
+            Assert.Equal("/evnevex/live/api/questionset/report", path);
+            Assert.Contains("questionsetCode=Q9", body);
+            Assert.Contains("joinCode=J1", body);
+            Assert.Contains("roomId=12", body);
+            Assert.Equal(1, report.code);
+            Assert.Equal(3, report.data.submitCount);
+        }
+
+        [Fact]
+        public async Task GetQuestionReportKeepsFailureCodeAndGivesNullWhenRequestFails()
+        {
+            var (url, request) = Serve(200, "{\"code\":0}");
+            var report = await new RoomService(url, "12", "7", "key").GetQuestionReport("Q9", "J1");
+            await request;
+            Assert.Equal(0, report.code);
+            Assert.Null(report.data);
+            Assert.Null(await new RoomService("http://127.0.0.1:" + FreePort(), "12", "7", "key").GetQuestionReport("Q9", "J1"));
+        }
+
+        [Fact]
+        public void QuestionTypeCodesRoundTripAndUnknownFallsBackToChoose()
+        {
+            foreach (QuestionType type in Enum.GetValues(typeof(QuestionType)))
+            {
+                Assert.Equal(type, QuestionTypeEnumHelper.GetQuestionTypeFromCode(QuestionTypeEnumHelper.GetTypeCode(type).ToLower()));
+            }
+            Assert.Equal(QuestionType.Choose, QuestionTypeEnumHelper.GetQuestionTypeFromCode("XXXX"));
+        }
+    }
+}
