@@ -146,10 +146,10 @@ namespace jaltatro.CommonControl.NetStatus
             InitializeComponent();
             screenWidth = SystemParameters.PrimaryScreenWidth;
             screenHeight = SystemParameters.PrimaryScreenHeight;
-            ClrGreen = Application.Current.FindResource("NetStatusGreen") as SolidColorBrush;
-            ClrYellow = Application.Current.FindResource("NetStatusYellow") as SolidColorBrush;
-            ClrRed = Application.Current.FindResource("NetStatusRed") as SolidColorBrush;
-            ClrGray = Application.Current.FindResource("NetStatusGray") as SolidColorBrush;
+            ClrGreen = FindResource("NetStatusGreen") as SolidColorBrush;
+            ClrYellow = FindResource("NetStatusYellow") as SolidColorBrush;
+            ClrRed = FindResource("NetStatusRed") as SolidColorBrush;
+            ClrGray = FindResource("NetStatusGray") as SolidColorBrush;
             dispWin = new NetStatusDisplayWindow(this);
 
             this.MouseEnter += NetStatusControl_MouseEnter;
