@@ -20,7 +20,6 @@ using System.Windows.Interop;
 using System.Windows.Threading;
 using System.Windows.Controls;
 using System.Net.NetworkInformation;
-using IxvoRix.AutoUpdater;
 using IxvoRix.Helper;
 using IxvoRix.HelpWindows;
 using log4net;
@@ -35,6 +34,8 @@ using IxvoRix.BWebSocket;
 using WebSocketSharp;
 using IxvoRix.Properties;
 using System.Windows.Input;
+using jaltatro.Common;
+using System.Security.Cryptography;
 
 
 namespace IxvoRix
@@ -81,15 +82,15 @@ namespace IxvoRix
 
         public ReUploadVideoWindow rw = new ReUploadVideoWindow();
         
-        public Forms.MenuItem MenuRec;
-        public Forms.MenuItem MenuSetRtmp;
-        public Forms.MenuItem MenuVideo;
-        public Forms.MenuItem MenuAbout;
-        public Forms.MenuItem MenuExit;
+        public Forms.ToolStripMenuItem MenuRec;
+        public Forms.ToolStripMenuItem MenuSetRtmp;
+        public Forms.ToolStripMenuItem MenuVideo;
+        public Forms.ToolStripMenuItem MenuAbout;
+        public Forms.ToolStripMenuItem MenuExit;
 
         public Forms.NotifyIcon notifyIcon;
 
-        public Forms.ContextMenu menu = new Forms.ContextMenu();
+        public Forms.ContextMenuStrip menu = new Forms.ContextMenuStrip();
 
         public class DialogResult
         {
@@ -176,40 +177,40 @@ namespace IxvoRix
             notifyIcon.Click += NotifyIcon_Click;
 
 
-            MenuRec = new Forms.MenuItem() { Text = "显示录播窗口" };
+            MenuRec = new Forms.ToolStripMenuItem() { Text = "显示录播窗口" };
             MenuRec.Click += MenuRec_Click;
 
-            MenuSetRtmp = new Forms.MenuItem() { Text = "显示推流设置" };
+            MenuSetRtmp = new Forms.ToolStripMenuItem() { Text = "显示推流设置" };
             MenuSetRtmp.Click += MenuSetRtmp_Click;
 
             if (!string.IsNullOrEmpty(App.liveRtmp) && !App.liveRtmp.StartsWith("undefined") && App.isFamous == App.LIVE_TYPE_CITY)
             {
-                menu.MenuItems.Add(MenuSetRtmp);
+                menu.Items.Add(MenuSetRtmp);
                 MenuSetRtmp.Enabled = false;
                 rtmpIsAdd = true;
             }
 
 
-            MenuVideo = new Forms.MenuItem() { Text = "显示录播视频列表" };
+            MenuVideo = new Forms.ToolStripMenuItem() { Text = "显示录播视频列表" };
             MenuVideo.Click += MenuVideo_Click;
 
-            MenuAbout = new Forms.MenuItem() { Text = "关于" };
+            MenuAbout = new Forms.ToolStripMenuItem() { Text = "关于" };
             MenuAbout.Click += MenuAbout_Click;
 
-            MenuExit = new Forms.MenuItem() { Text = "退出" };
+            MenuExit = new Forms.ToolStripMenuItem() { Text = "退出" };
             MenuExit.Click += MenuExit_Click;
 
-            menu.MenuItems.Add(MenuRec);
-            menu.MenuItems.Add(MenuVideo);
-            menu.MenuItems.Add(MenuAbout);
-            menu.MenuItems.Add(MenuExit);
+            menu.Items.Add(MenuRec);
+            menu.Items.Add(MenuVideo);
+            menu.Items.Add(MenuAbout);
+            menu.Items.Add(MenuExit);
 
 
 
             MenuRec.Enabled = false;
 
 
-            notifyIcon.ContextMenu = menu;
+            notifyIcon.ContextMenuStrip = menu;
 
 
         }
@@ -265,7 +266,7 @@ namespace IxvoRix
                     try
                     {
                         // 目前独树云直播，只能同时启动1个
-                        Process[] processExist = CommonHelper.IsExeExistByName("LorvoTix");
+                        Process[] processExist = CommonHelper.IsExeExistByName("BridaLix");
                         if (processExist != null && processExist.Length > 0)
                         {
                             MessageBox.Show("独树云直播教师端已启动，请勿重复启动！");
@@ -299,7 +300,7 @@ namespace IxvoRix
                                 if (App.userRole == 10 || App.userRole == 15)
                                 {
                                     // 教师身份进入直播间
-                                    string customembeddedexelottery = AppDomain.CurrentDomain.BaseDirectory + @"jaltatro\LorvoTix.exe";
+                                    string customembeddedexelottery = AppDomain.CurrentDomain.BaseDirectory + @"jaltatro\BridaLix.exe";
                                     if (!File.Exists(customembeddedexelottery))
                                     {
                                         MessageBox.Show("独树云直播程序已损坏或丢失，请重新安装后再试");
@@ -985,7 +986,7 @@ namespace IxvoRix
                     {
                         if (!this.LocalUpdateCheck())
                         {
-                            new Action(() =>
+                            System.Threading.Tasks.Task.Run(() =>
                             {
                                 if (!UpdateFinished)
                                 {
@@ -1026,7 +1027,7 @@ namespace IxvoRix
                                     else
                                         CheckedToDo();
                                 }
-                            }).BeginInvoke(null, 0);
+                            });
                         }
                         else
                         {
@@ -1711,7 +1712,7 @@ namespace IxvoRix
             App.JS_PATH= AppDomain.CurrentDomain.BaseDirectory + @"setjspath" + CurrentJSVersion + ".dat";
             logger.Info("Lan=uncherWindow-CheckJSVersion:App.JS_PATH:" + App.JS_PATH);
             string jsFilePath = App.JS_PATH;
-            if (!File.Exists(jsFilePath))//去检查js 的实际版本并记录
+            if (!File.Exists(jsFilePath) && updateInfo != null)//去检查js 的实际版本并记录
             {
                 try
                 {
@@ -1896,9 +1897,9 @@ namespace IxvoRix
                 }
 
                 string updateExecutablePath = null;
-                using (ICCEmbedded.SharpZipLib.Zip.ZipFile zipFile = new ICCEmbedded.SharpZipLib.Zip.ZipFile(updateFile))
+                using (ICSharpCode.SharpZipLib.Zip.ZipFile zipFile = new ICSharpCode.SharpZipLib.Zip.ZipFile(updateFile))
                 {
-                    foreach (ICCEmbedded.SharpZipLib.Zip.ZipEntry zipEntry in zipFile)
+                    foreach (ICSharpCode.SharpZipLib.Zip.ZipEntry zipEntry in zipFile)
                     {
                         if (zipEntry.IsDirectory)
                         {
@@ -2048,7 +2049,7 @@ namespace IxvoRix
                        {
                            IFormatter formatter = new BinaryFormatter();
                            formatter.Serialize(fs, updateInfo);
-                           Updater.CachMd5 = updateInfo.MD5.ToLower();
+                           CachMd5 = updateInfo.MD5.ToLower();
                        }
 
                        Thread.Sleep(2000);
@@ -2329,7 +2330,7 @@ namespace IxvoRix
             {
                 if (!rtmpIsAdd)
                 {
-                    menu.MenuItems.Add(MenuSetRtmp);
+                    menu.Items.Add(MenuSetRtmp);
                     MenuSetRtmp.Enabled = false;
                     MenuSetRtmp.Visible = true;
                     rtmpIsAdd = true;
@@ -2609,7 +2610,7 @@ namespace IxvoRix
             }
             catch (WebException web)
             {
-                HttpHelper.WebExceptionLogger(logger, web, "初始化登录时网络请求异常");
+                jaltatro.HelpWindows.HttpUtilize.WebExceptionLogger(logger, web, "初始化登录时网络请求异常");
                 MessageBox.Show("初始化登录服务器网络请求发生错误", "错误", MessageBoxButton.OK, MessageBoxImage.Error);
             }
             catch (Exception e)

@@ -14,10 +14,10 @@ using System.Linq;
 using System.Net;
 using System.Threading;
 using System.Threading.Tasks;
-using System.Web.UI;
 using System.Windows;
 using System.Windows.Interop;
 using System.Windows.Media;
+using jaltatro.Common;
 
 namespace IxvoRix
 {
@@ -142,7 +142,7 @@ namespace IxvoRix
             }
             catch (WebException ex)
             {
-                HttpHelper.WebExceptionLogger(logger, ex, "进行学生截屏时网络请求异常");
+                jaltatro.HelpWindows.HttpUtilize.WebExceptionLogger(logger, ex, "进行学生截屏时网络请求异常");
                 string result = "{\"type\":\"screenshot\",\"state\":\"failed\"}";
                 this.SendWsMessage(result);
             }
@@ -198,7 +198,7 @@ namespace IxvoRix
             }
             catch (WebException ex)
             {
-                HttpHelper.WebExceptionLogger(logger, ex, "创建截屏记录");
+                jaltatro.HelpWindows.HttpUtilize.WebExceptionLogger(logger, ex, "创建截屏记录");
                 return false;
             }
         }
@@ -411,6 +411,7 @@ namespace IxvoRix
                         WhiteBoardUploadEntity wbItemupload = new WhiteBoardUploadEntity();
                         wbItemupload.ChunkFile = item.FullName;
                         wbItemupload.FileName = Path.GetFileNameWithoutExtension(item.Name);
+                        wbItemupload.Ext = item.Extension;
                         logger.Info("上传的板书文件名称" + item.Name);
                         this.whiteBoardUploadList.Add(wbItemupload);
                     }

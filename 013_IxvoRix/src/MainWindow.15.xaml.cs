@@ -1,7 +1,4 @@
-using IxvoRix.Config;
 using IxvoRix.Entity;
-using IxvoRix.Enums;
-using Client;
 using log4net;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -21,8 +18,7 @@ using System.Windows;
 using System.Windows.Interop;
 using System.Windows.Media;
 using System.Windows.Threading;
-using Vlc.DotNet.Wpf;
-using Vlc.DotNet.Core;
+using jaltatro.Common;
 
 
 namespace IxvoRix
@@ -32,9 +28,6 @@ namespace IxvoRix
     /// </summary>
     public partial class MainWindow : System.Windows.Window
     {
-        [DllImport("User32.dll", EntryPoint = "SendMessage")]
-        private static extern int SendMessage(IntPtr hWnd, int Msg, int wParam, ref CopyDataStruct lParam);
-
         private void SaveBlockLog(string filePath, string thirdPartyCheckResult)
         {
             try
@@ -153,7 +146,7 @@ namespace IxvoRix
                     if (File.Exists(App.tutorA4TmpPath))
                     {
                         Int64 iSize = 40;
-                        IxvoRix.Helper.ImageUtils.Compress(new System.Drawing.Bitmap(App.tutorA4TmpPath), App.tutorA4UploadPath, iSize);
+                        jaltatro.Common.ImageUtils.CompressJpgImage(App.tutorA4TmpPath, App.tutorA4UploadPath, (int)iSize);
                     }
                 }
                 catch (Exception ex)
@@ -185,7 +178,7 @@ namespace IxvoRix
                 {
                     path = App.tutorA4UploadPath;
                 }
-                dynamic rep = JsonConvert.DeserializeObject(http.BjyUploadFileImg(url, path, 0, null, header, Encoding.UTF8));
+                dynamic rep = JsonConvert.DeserializeObject(http.EvnetecUploadFileImg(url, path, 0, null, header, Encoding.UTF8));
                 if (rep.code == 0)
                 {
                     this.logger.Error("上传课件到百家云成功" + path);
@@ -314,7 +307,7 @@ namespace IxvoRix
                         }
                         catch (System.Net.WebException ex)
                         {
-                            IxvoRix.Helper.HttpHelper.WebExceptionLogger(logger1, ex, "catch开启辅导失败OtoSendHeartBeat");
+                            jaltatro.HelpWindows.HttpUtilize.WebExceptionLogger(logger1, ex, "catch开启辅导失败OtoSendHeartBeat");
                         }
                         catch (Exception error)
                         {
@@ -326,6 +319,7 @@ namespace IxvoRix
 
                         otoCurrentDateTime = DateTime.Now;
                     }
+                    System.Threading.Thread.Sleep(1000);
                 }
             }
             catch (Exception error)

@@ -1,6 +1,5 @@
 using IxvoRix.Entity;
 using IxvoRix.Helper;
-using IxvoRix.Services;
 
 using HyPenAssis;
 using System;
@@ -10,7 +9,6 @@ using System.Diagnostics;
 using System.Net;
 using System.Runtime.InteropServices;
 using System.Threading;
-using System.Web.UI;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
@@ -19,17 +17,13 @@ using System.Windows.Controls.Primitives;
 
 using IxvoRix;
 
-using IxvoRix.Services;
 using IxvoRix.Helper.BWebSocket;
-using Vlc.DotNet.Core;
-using IxvoRix.DialogWindows;
 using Newtonsoft.Json;
 using System.Text;
 using IxvoRix.Helper.BWebSocket.Entity;
 using log4net;
 using System.Windows.Interop;
 using IxvoRix.HelpWindows;
-using IxvoRix.EvnevexEntity;
 using System.Reflection.Emit;
 using System.Data.OleDb;
 
@@ -49,8 +43,6 @@ namespace IxvoRix
         public static string CurrentSpeakerValue = null;
 
         private static ILog logger1 = LogManager.GetLogger("MainWindow");
-
-        public static nint AnswerQuestionHandle = IntPtr.Zero;
 
       
         /// <summary>
@@ -250,7 +242,7 @@ namespace IxvoRix
             }
             catch (WebException we)
             {
-                HttpHelper.WebExceptionLogger(logger, we, "消息服务签权异常");
+                jaltatro.HelpWindows.HttpUtilize.WebExceptionLogger(logger, we, "消息服务签权异常");
                 System.Windows.MessageBox.Show("消息服务签权失败", "错误", MessageBoxButton.OK, MessageBoxImage.Error);
             }
             catch (Exception ee)

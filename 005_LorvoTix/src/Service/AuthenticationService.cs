@@ -1,7 +1,6 @@
 using LorvoTix.Common;
 using jaltatro.Entity;
 using jaltatro.Entity.Room;
-using jaltatro.Exceptions;
 using log4net;
 using System;
 using System.Configuration;
@@ -19,7 +18,7 @@ namespace LorvoTix.Service
         {
             if (string.IsNullOrEmpty(serverUrl))
             {
-                this.serverUrl = LorvoTix.Common.App.serverUrl;
+                this.serverUrl = App.serverUrl;
             }
             else
             {
@@ -63,7 +62,7 @@ namespace LorvoTix.Service
                         data = data,
                         system = Environment.OSVersion,
                         versions = ConfigurationManager.AppSettings["showversion"]
-                    }, null);
+                    });
                 return authentication;
             }
             catch (WebException ex)
@@ -114,7 +113,7 @@ namespace LorvoTix.Service
                         userCode = userCode,
                         system = Environment.OSVersion,
                         versions = ConfigurationManager.AppSettings["showversion"]
-                    }, null);
+                    });
                 return authentication;
             }
             catch (WebException ex)
