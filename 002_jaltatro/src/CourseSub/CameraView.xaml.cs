@@ -146,7 +146,7 @@ namespace jaltatro.CourseSub
                         this.logger.Error("StartCameraErr：" + ex.Message, ex);
                     }
                 };
-                action.BeginInvoke(null, 0);
+                Task.Run(action);
 
                 this.currentDevice.CameraIsOpen = true;
                 return true;
@@ -318,7 +318,7 @@ namespace jaltatro.CourseSub
                     }
 
                 };
-                action.BeginInvoke(null, 0);
+                Task.Run(action);
                 this.currentDevice.CameraIsOpen = true;
 
                 return true;
@@ -443,7 +443,7 @@ namespace jaltatro.CourseSub
                     logger.Error("切换StartCamera Err：" + ex.Message, ex);
                 }
             };
-            action.BeginInvoke(null, 0);
+            Task.Run(action);
             return true;
         }
 
@@ -531,7 +531,7 @@ namespace jaltatro.CourseSub
                     logger.Error("切换BztPushCameraFrame Error:" + ex.Message, ex);
                 }
             };
-            action.BeginInvoke(null, 0);
+            Task.Run(action);
             return true;
         }
 
@@ -613,7 +613,7 @@ namespace jaltatro.CourseSub
                         this.logger.Error("StartCameraErr：" + ex.Message, ex);
                     }
                 };
-                action.BeginInvoke(null, 0);
+                Task.Run(action);
                 this.currentDevice.CameraIsOpen = true;
 
                 return true;
@@ -974,7 +974,7 @@ namespace jaltatro.CourseSub
                         }
                     }
                 };
-                action.BeginInvoke(null, 0);
+                Task.Run(action);
                 return true;
             }
             catch (Exception e)

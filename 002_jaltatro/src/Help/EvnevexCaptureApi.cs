@@ -1085,7 +1085,7 @@ namespace jaltatro.Help
                     });
                     _recordThread.Start();
                 });
-                IAsyncResult asyncResult = action.BeginInvoke(x, y, w, h, f, handle, vw, vh, outFileName, null, 0);
+                System.Threading.Tasks.Task.Run(() => action(x, y, w, h, f, handle, vw, vh, outFileName));
             }
             catch (Exception ex)
             {

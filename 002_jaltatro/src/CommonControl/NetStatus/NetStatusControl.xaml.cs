@@ -355,7 +355,6 @@ namespace jaltatro.CommonControl.NetStatus
 
                 if (netThread != null)
                 {
-                    netThread.Abort();
                     //等待netCheckSleepTime再释放资源
                     System.Threading.Thread.Sleep(netCheckSleepTime);
                     netThread = null;

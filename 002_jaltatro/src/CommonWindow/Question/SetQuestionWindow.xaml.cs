@@ -231,7 +231,7 @@ namespace jaltatro.CommonWindow.Question
                         this.timeTips.Visibility = Visibility.Collapsed;
                     }));
                 });
-                a.BeginInvoke(null, 0);
+                System.Threading.Tasks.Task.Run(a);
             }
             catch (Exception)
             {
