@@ -1,4 +1,5 @@
 using jaltatro.CommonControl.Question;
+using jaltatro.Help.HttpHelper;
 using jaltatro.Help.Upload;
 using jaltatro.Service;
 using System;
@@ -112,6 +113,22 @@ namespace Classroom.Tests
                 Assert.Equal(type, QuestionTypeEnumHelper.GetQuestionTypeFromCode(QuestionTypeEnumHelper.GetTypeCode(type).ToLower()));
             }
             Assert.Equal(QuestionType.Choose, QuestionTypeEnumHelper.GetQuestionTypeFromCode("XXXX"));
+        }
+        /// <summary>The participant snapshot is fetched with CustomWebClient (MeetingOnlineUserVo itself needs WPF's dispatcher).</summary>
+        [Fact]
+        public async Task SnapshotClientDownloadsAndTimesOutOnSilentServer()
+        {
+            var (url, request) = Serve(200, "JPEGDATA", "image/jpeg");
+            string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".jpg");
+            new CustomWebClient().DownloadFile(url + "/shot.jpg", file);
+            await request;
+            Assert.Equal("JPEGDATA", File.ReadAllText(file));
+
+            var silent = new TcpListener(IPAddress.Loopback, 0);
+            silent.Start();
+            var ex = Assert.Throws<WebException>(() => new CustomWebClient(500).DownloadFile("http://127.0.0.1:" + ((IPEndPoint)silent.LocalEndpoint).Port + "/shot.jpg", file));
+            silent.Stop();
+            Assert.Equal(WebExceptionStatus.Timeout, ex.Status);
         }
     }
 }
