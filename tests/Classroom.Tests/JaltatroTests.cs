@@ -14,12 +14,6 @@ namespace Classroom.Tests
 {
     public class JaltatroTests
     {
-        static JaltatroTests()
-        {
-            // Const.TEMP_DIR is built from %TEMP%
-            Environment.SetEnvironmentVariable("TEMP", Path.GetTempPath());
-        }
-
         /// <summary>Serves one request on 127.0.0.1 with the given status and body; returns the base URL and the request seen.</summary>
         private static (string url, Task<(string path, string body)> request) Serve(int status, string body, string contentType = "application/json")
         {
