@@ -1,41 +1,27 @@
-using System;
 using System.Runtime.InteropServices;
 
 namespace jaltatro.Help
 {
     /// <summary>
-    /// 阻止系统睡眠和屏幕关闭（当前线程）
+    /// 上课期间阻止系统睡眠（及关闭显示器）
     /// </summary>
     public static class SystemSleep
     {
-        [Flags]
-        private enum ExecutionState : uint
-        {
-            SystemRequired = 0x00000001,
-            DisplayRequired = 0x00000002,
-            Continuous = 0x80000000
-        }
+        private const uint ES_SYSTEM_REQUIRED = 0x00000001;
+        private const uint ES_DISPLAY_REQUIRED = 0x00000002;
+        private const uint ES_CONTINUOUS = 0x80000000;
 
         [DllImport("kernel32.dll")]
-        private static extern uint SetThreadExecutionState(ExecutionState flags);
+        private static extern uint SetThreadExecutionState(uint esFlags);
 
-        /// <summary>
-        /// 阻止此线程期间的系统睡眠，includeDisplay 为 true 时也阻止屏幕关闭
-        /// </summary>
-        public static void PreventForCurrentThread(bool includeDisplay = true)
+        public static void PreventForCurrentThread(bool includeDisplay)
         {
-            if (includeDisplay)
-                SetThreadExecutionState(ExecutionState.SystemRequired | ExecutionState.DisplayRequired | ExecutionState.Continuous);
-            else
-                SetThreadExecutionState(ExecutionState.SystemRequired | ExecutionState.Continuous);
+            SetThreadExecutionState(ES_CONTINUOUS | ES_SYSTEM_REQUIRED | (includeDisplay ? ES_DISPLAY_REQUIRED : 0));
         }
 
-        /// <summary>
-        /// 恢复此线程曾经阻止的系统睡眠和屏幕关闭
-        /// </summary>
         public static void RestoreForCurrentThread()
         {
-            SetThreadExecutionState(ExecutionState.Continuous);
+            SetThreadExecutionState(ES_CONTINUOUS);
         }
     }
 }
