@@ -11,12 +11,9 @@ using jaltatro.Entity.Question;
 using jaltatro.Entity.Room;
 using jaltatro.Help;
 using jaltatro.ThemeDictionary;
-using elrevio;
-using jalbelio;
 using ZaltaVex;
 using LorvoTix.CommonInfo;
 using LorvoTix.Entity.Room;
-using LorvoTix.Handler;
 using LorvoTix.Help;
 using LorvoTix.Help.MessageApi;
 using LorvoTix.Service;
@@ -86,7 +83,7 @@ namespace LorvoTix
 			if(teacher == null)
 			{
 				this.logger.Info("助教上麦：列表里没有主讲老师");
-				BztMessageBox.ShowDialog("主讲老师不在线，无法上麦", this);
+				EvnevexMessageBox.ShowDialog("主讲老师不在线，无法上麦", this);
 				return;
 			}
 
@@ -98,8 +95,8 @@ namespace LorvoTix
 				avatar = App.avatar,
 				userRole = new int?(App.userRole),
 				deviceType = new int?(App.deviceType),
-				isOnline = new bool?(true),
-				isTemp = new bool?(false)
+				isOnline = true,
+				isTemp = false
 			};
 			var result = await this.roomService.GetMicPushStream(this.currMicConnectId);
 			if (result != null)
@@ -117,11 +114,11 @@ namespace LorvoTix
 					this.chatArea.SpeakingControl.gdCamera.Children.Add(this.camera);
 					this.btnHandUp.Visibility = Visibility.Hidden;
 					this.btnEndHandUp.Visibility = Visibility.Visible;
-					ue.isCameraOpen = new bool?(false);
-					ue.isMicOpen = new bool?(true);
-					ue.isShowOperateMic = new bool?(true);
-					ue.isShowOtherCameraOpen = new bool?(true);
-					ue.isShowOperateVolume = new bool?(false);
+					ue.isCameraOpen = false;
+					ue.isMicOpen = true;
+					ue.isShowOperateMic = true;
+					ue.isShowOtherCameraOpen = true;
+					ue.isShowOperateVolume = false;
 					var b0 = await this.messageApiHelper.MicInviteCall(true, teacher.userCode, null);
 					if (!b0)
 					{
@@ -142,8 +139,8 @@ namespace LorvoTix
 						{
 							this.logger.Info("麦克风为空");
 						}
-						InteractiveInfo.BztCatureApi.BztSetSoundWay(1);
-						InteractiveInfo.BztCatureApi.SetMicSpkThresholds(20u);
+						InteractiveInfo.EvnevexCatureApi.EvnevexSetSoundWay(1);
+						InteractiveInfo.EvnevexCatureApi.SetMicSpkThresholds(20u);
 						IntPtr defaultIcon = this.defbitmap.GetHbitmap();
 						this.camera.ShowMicLinkCamera(this.currMicConnectPath, InteractiveInfo.CurrentCamera, defaultIcon, true);
 						InteractiveInfo.IsMicLinking = true;
@@ -251,7 +248,7 @@ namespace LorvoTix
 					{
                         InteractiveInfo.IsMicCamLinking = true;
                         InteractiveInfo.CameraIsOpen = true;
-						this.chatArea.SpeakingControl.CurrentSpeakingUser.isCameraOpen = new bool?(true);
+						this.chatArea.SpeakingControl.CurrentSpeakingUser.isCameraOpen = true;
 						this.logger.Info("打开摄像头成功");
 						return true;
 					}
@@ -317,17 +314,17 @@ namespace LorvoTix
 					{
 						this.logger.Info("this.currMicCamPath:" + this.currOtherMicConnectPath + "->OpenRtmpFile");
 						this.chatArea.SpeakingControl.RemoveIsStreamBreak();
-						this.chatArea.SpeakingControl.BztVideo.OpenRtmpFile(this.currOtherMicConnectPath, InteractiveInfo.BztCatureApi.BztGetPushMusic());
+						this.chatArea.SpeakingControl.BztVideo.OpenRtmpFile(this.currOtherMicConnectPath, InteractiveInfo.EvnevexCatureApi.EvnevexGetPushMusic());
 						this.chatArea.SpeakingControl.AddIsStreamBreak();
 						this.logger.Info("this.currMicCamPath:" + this.currOtherMicConnectPath + "->OpenRtmpFile ed");
 						this.logger.Info("OtherConnectMicTrue:" + JsonHelper.ToJson(user));
-						user.isSpeaking = new bool?(true);
-						user.isCameraOpen = new bool?(false);
-						user.isMicOpen = new bool?(true);
-						user.isOnlySound = new bool?(true);
-						user.isShowOtherCameraOpen = new bool?(true);
-						user.isShowOperateMic = new bool?(false);
-						user.isShowOperateVolume = new bool?(true);
+						user.isSpeaking = true;
+						user.isCameraOpen = false;
+						user.isMicOpen = true;
+						user.isOnlySound = true;
+						user.isShowOtherCameraOpen = true;
+						user.isShowOperateMic = false;
+						user.isShowOperateVolume = true;
 						this.chatArea.CanOperateDevice = true;
 						this.chatArea.CanOperatePlayer = true;
 						this.chatArea.OnSpeakingConnected(user);
@@ -568,7 +565,7 @@ namespace LorvoTix
                 CamVer = InteractiveInfo.CamVer,
                 WatermarkCameraPostion = InteractiveInfo.WatermarkCameraPostion
             };
-			TestHelp testHelp = new TestHelp(InteractiveInfo.BztCatureApi, InteractiveInfo.CurrentDevice, camParams, InteractiveInfo.CamDefUri, InteractiveInfo.Settings, finishedAction);
+			TestHelp testHelp = new TestHelp(InteractiveInfo.EvnevexCatureApi, InteractiveInfo.CurrentDevice, camParams, InteractiveInfo.CamDefUri, InteractiveInfo.Settings, finishedAction);
             testHelp.StartTest();
         }
 
@@ -601,7 +598,7 @@ namespace LorvoTix
                 txt = "正在上课，确定要离开直播间吗?";
             }
 
-            var dlgResult = BztMessageBox.ShowDialog(txt, "提示", MessageBoxButton.OKCancel, this);
+            var dlgResult = EvnevexMessageBox.ShowDialog(txt, "提示", MessageBoxButton.OKCancel, this);
             if (dlgResult == MessageBoxResult.OK)
             {
                 this.DoCloseAssistantWindow();
@@ -616,8 +613,8 @@ namespace LorvoTix
         private void DoCloseAssistantWindow()
         {
             this.toast?.DestoryToast();
-            App.ImClient.OnMessage -= new BWebSocket.ImClientOnMessageHandler(this.ImClient_OnMessage);
-            App.ImClient.OnKickedOut -= new BWebSocket.ImClientOnKickedOutHandler(this.ImClient_OnKickedOut);
+            App.ImClient.OnMessage -= new SelveVia.BWebSocket.ImClientOnMessageHandler(this.ImClient_OnMessage);
+            App.ImClient.OnKickedOut -= new SelveVia.BWebSocket.ImClientOnKickedOutHandler(this.ImClient_OnKickedOut);
             App.ImClient.Disconnect(this.needLogoutIm, true);
             if (InteractiveInfo.IsMicLinking)
             {
@@ -634,31 +631,31 @@ namespace LorvoTix
         }
         private void RefreshDevices4Speaker()
         {
-            this.SpeakerList = InteractiveInfo.BztCatureApi.GetSpeakerList();
+            this.SpeakerList = InteractiveInfo.EvnevexCatureApi.GetSpeakerList();
         }
         private void RefreshDevices4Microphone()
         {
-            this.MicrophoneList = InteractiveInfo.BztCatureApi.GetMicrophoneList();
+            this.MicrophoneList = InteractiveInfo.EvnevexCatureApi.GetMicrophoneList();
         }
 
         private void RefreshDevices4Camera()
         {
-            this.CameraList = InteractiveInfo.BztCatureApi.GetCameraList();
+            this.CameraList = InteractiveInfo.EvnevexCatureApi.GetCameraList();
         }
         private void DeviceCheck()
         {
             try
             {
-                InteractiveInfo.BztCatureApi.Load();
-                InteractiveInfo.BztCatureApi.MicValum += BztCatureApi_MicValum;
-                InteractiveInfo.BztCatureApi.IsConnectionCamera += BztCatureApi_IsConnectionCamera;
-                InteractiveInfo.BztCatureApi.IsConnectionMic += BztCatureApi_IsConnectionMic;
-                InteractiveInfo.BztCatureApi.IsConnectionSpk += BztCatureApi_IsConnectionSpk;
-                InteractiveInfo.BztCatureApi.OpenFailCamera += BztCatureApi_OpenFailCamera;
-                InteractiveInfo.BztCatureApi.OnDefaultDeviceChanged += BztCatureApi_OnDefaultDeviceChanged;
-                InteractiveInfo.BztCatureApi.OnPushStreamBreak += BztCatureApi_OnPushStreamBreak;
-                InteractiveInfo.BztCatureApi.OnCameraCaptureErrorReturn += BztCatureApi_OnCameraCaptureErrorReturn;
-                InteractiveInfo.BztCatureApi.OnPushStreamThreadReturnError += BztCatureApi_OnPushStreamThreadReturnError;
+                InteractiveInfo.EvnevexCatureApi.Load();
+                InteractiveInfo.EvnevexCatureApi.MicValum += BztCatureApi_MicValum;
+                InteractiveInfo.EvnevexCatureApi.IsConnectionCamera += BztCatureApi_IsConnectionCamera;
+                InteractiveInfo.EvnevexCatureApi.IsConnectionMic += BztCatureApi_IsConnectionMic;
+                InteractiveInfo.EvnevexCatureApi.IsConnectionSpk += BztCatureApi_IsConnectionSpk;
+                InteractiveInfo.EvnevexCatureApi.OpenFailCamera += BztCatureApi_OpenFailCamera;
+                InteractiveInfo.EvnevexCatureApi.OnDefaultDeviceChanged += BztCatureApi_OnDefaultDeviceChanged;
+                InteractiveInfo.EvnevexCatureApi.OnPushStreamBreak += BztCatureApi_OnPushStreamBreak;
+                InteractiveInfo.EvnevexCatureApi.OnCameraCaptureErrorReturn += BztCatureApi_OnCameraCaptureErrorReturn;
+                InteractiveInfo.EvnevexCatureApi.OnPushStreamThreadReturnError += BztCatureApi_OnPushStreamThreadReturnError;
                 SpeakerSet.SetSpkV += this.SpeakerSet_SetSpkV;
                 SpeakerSet.OnSpeakerRepaired += SpeakerSet_OnSpeakerRepaired;
                 this.RefreshDevices4Camera();
@@ -689,7 +686,7 @@ namespace LorvoTix
 
         private async void BztCatureApi_OpenFailCamera(bool isFail)
         {
-            BztMessageBox.ShowOk("打开失败，你的摄像头可能被其他应用程序占用，或不具有摄像头使用权限，请检查",this,true);
+            EvnevexMessageBox.ShowOk("打开失败，你的摄像头可能被其他应用程序占用，或不具有摄像头使用权限，请检查",this,true);
             this.isFailCamera = true;
             if (InteractiveInfo.IsMicCamLinking)
             {
@@ -732,7 +729,7 @@ namespace LorvoTix
             }
             else
             {
-                string text = InteractiveInfo.BztCatureApi.GetDefaultAudioDeviceSafe(0);
+                string text = InteractiveInfo.EvnevexCatureApi.GetDefaultAudioDeviceSafe(0);
                 if (!string.IsNullOrEmpty(text) && text != InteractiveInfo.CurrentSpeaker)
                 {
                     InteractiveInfo.CurrentSpeaker = text;

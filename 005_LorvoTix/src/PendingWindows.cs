@@ -9,9 +9,4 @@ namespace LorvoTix
     {
         internal Popup popCourse;
     }
-
-    public partial class AssistantWindow : Window
-    {
-        internal Popup popCourse;
-    }
 }
