@@ -38,7 +38,6 @@ namespace BridaLix
             logger.Info("启动参数:" + string.Join(" ", args));
             AppParams = ReadAppParams(args);
             LorvoTix.App.cookieKey = cookieKey;
-            LorvoTix.App.tokenKey = tokenKey;
 
             LorvoTix.App teacherApp = LorvoTix.App.GetInstance(AppParams);
             if (AppParams != null)
