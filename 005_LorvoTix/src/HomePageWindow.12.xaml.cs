@@ -1,5 +1,4 @@
 using jaltatro;
-using jaltatro.Entity.Interaction;
 using jaltatro.Entity.Room;
 using jaltatro.Common;
 using System;
@@ -9,23 +8,15 @@ using System.Windows.Controls;
 using System.Threading.Tasks;
 using System.Windows.Threading;
 using System.Windows.Interop;
-using LorvoTix.BaseClass;
 using LorvoTix.Help;
-using LorvoTix.Model;
 using LorvoTix.Service;
 using jaltatro.CommonWindow.Question;
 using HyPenAssis;
-using Entity;
 using System.Windows.Forms;
 using System.Web;
 using Newtonsoft.Json.Linq;
-using jaltatro.Entity.Quiz;
 using Newtonsoft.Json;
 using LorvoTix.Common;
-using LorvoTix.Common.log;
-using LorvoTix.Common.HttpRequest;
-using jaltatro.Media;
-using jaltatro.Enum;
 using log4net;
 
 namespace LorvoTix

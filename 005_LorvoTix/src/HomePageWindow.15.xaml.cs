@@ -2,17 +2,12 @@ using LorvoTix.CommonInfo;
 using LorvoTix.CommonWindow;
 using LorvoTix.Help;
 using LorvoTix.Help.MessageApi;
-using LorvoTix.Help.MessageApi.Handler;
-using LorvoTix.Help.MessageApi.Response;
 using LorvoTix.CourseSub;
 using jaltatro;
 using jaltatro.Common;
-using jaltatro.CommonEntity;
 using jaltatro.CommonWindow;
 using jaltatro.Entity;
 using jaltatro.Entity.Com;
-using jaltatro.Entity.Interactive;
-using Jaltatro_Socket;
 using log4net;
 using System;
 using System.Collections.Generic;
@@ -28,24 +23,11 @@ using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using System.Windows.Threading;
 using System.Xml.Linq;
-using ThreadManager;
-using static jaltatro.Struct.InteractiveStruct;
 using LorvoTix.CommonControl;
-using LorvoTix.Utilities;
-using SelroTia.Entity;
-using SelroTia.Helper;
-using SelroTia.Services.Interface;
-using SelroTia;
-using SelroTia.Entity.RequestRet;
 using System.Net.Http;
-using Jaltatro_live_Socket;
 using jaltatro.Help;
 using Newtonsoft.Json;
 using System.Windows.Controls.Primitives;
-using LorvoTix.CommonControl.BoardPopu;
-using static jaltatro.CourseSub.SlideView;
-using static HyPenAssis.PosScale;
-using jaltatro.Entity.Export;
 using Point = System.Windows.Point;
 
 namespace LorvoTix
@@ -62,7 +44,7 @@ namespace LorvoTix
         /// </summary>
         /// <param name="isConnect"></param>
         /// <param name="cam"></param>
-        void BztCatureApi_IsConnectionCamera(bool isConnect, string cam)
+        void EvnevexCatureApi_IsConnectionCamera(bool isConnect, string cam)
         {
             try
             {
@@ -167,12 +149,12 @@ namespace LorvoTix
             }
             catch (Exception ex)
             {
-                logger.Error("BztCatureApi_IsConnectionCamera:" + ex.Message, ex);
+                logger.Error("EvnevexCatureApi_IsConnectionCamera:" + ex.Message, ex);
             }
 
         }
 
-        void BztCatureApi_MicValum(int v, int id)
+        void EvnevexCatureApi_MicValum(int v, int id)
         {
             if (id == 3)
             {
@@ -186,7 +168,7 @@ namespace LorvoTix
             }
         }
 
-        void BztCatureApi_OnDefaultDeviceChanged(int deviceFlow, string devId)
+        void EvnevexCatureApi_OnDefaultDeviceChanged(int deviceFlow, string devId)
         {
             try
             {
@@ -221,7 +203,7 @@ namespace LorvoTix
         {
             if (InteractiveInfo.IsStartClass)
             {
-                InteractiveInfo.BztCatureApi.StartSpk(spkId);
+                InteractiveInfo.EvnevexCatureApi.StartSpk(spkId);
                 logger.Info("ResetAllPlayerSpk: Change StartSpk");
             }
             if (!string.IsNullOrEmpty(spkName))
@@ -239,11 +221,11 @@ namespace LorvoTix
             }
         }
 
-        void BztCatureApi_OnPushStreamBreak(int pushType)
+        void EvnevexCatureApi_OnPushStreamBreak(int pushType)
         {
             try
             {
-                logger.Info("BztCatureApi_OnPushStreamBreak pushType=" + pushType);
+                logger.Info("EvnevexCatureApi_OnPushStreamBreak pushType=" + pushType);
                 if (pushType == 0)//桌面左屏幕
                 {
                     RePushMainStream();                
@@ -255,11 +237,11 @@ namespace LorvoTix
             }
             catch (Exception ex)
             {
-                logger.Error("BztCatureApi_OnPushStreamBreak Error:" + ex.Message, ex);
+                logger.Error("EvnevexCatureApi_OnPushStreamBreak Error:" + ex.Message, ex);
             }
         }
 
-        void BztCatureApi_OnMicCaptureChanged(bool isStart, string micId)
+        void EvnevexCatureApi_OnMicCaptureChanged(bool isStart, string micId)
         {
             try
             {
@@ -267,11 +249,11 @@ namespace LorvoTix
             }
             catch (Exception ex)
             {
-                logger.Error("BztCatureApi_OnMicCaptureChanged Error:" + ex.Message, ex);
+                logger.Error("EvnevexCatureApi_OnMicCaptureChanged Error:" + ex.Message, ex);
             }
         }
 
-        void BztCatureApi_OnSpkCaptureChanged(bool isStart, string spkId)
+        void EvnevexCatureApi_OnSpkCaptureChanged(bool isStart, string spkId)
         {
             try
             {
@@ -279,16 +261,16 @@ namespace LorvoTix
             }
             catch (Exception ex)
             {
-                logger.Error("BztCatureApi_OnSpkCaptureChanged Error:" + ex.Message, ex);
+                logger.Error("EvnevexCatureApi_OnSpkCaptureChanged Error:" + ex.Message, ex);
             }
         }
 
-        void BztCatureApi_OnCameraCaptureErrorReturn(string camera, int resultCode)
+        void EvnevexCatureApi_OnCameraCaptureErrorReturn(string camera, int resultCode)
         {
             logger.Error($"OnCameraCaptureErrorReturn: camera={camera}, resultCode={resultCode}");
             this.Dispatcher.BeginInvoke(new Action(() =>
             {
-                BztCatureApi_OpenFailCamera(true); // 截取帧数据都失败了，那么肯定要更新UI显示的
+                EvnevexCatureApi_OpenFailCamera(true); // 截取帧数据都失败了，那么肯定要更新UI显示的
             }));
         }
 
@@ -327,7 +309,7 @@ namespace LorvoTix
             }
         }
 
-        void BztCatureApi_OnPushStreamThreadReturnError(jaltatro.Help.PushStreamType pushStreamType, int returnCode)
+        void EvnevexCatureApi_OnPushStreamThreadReturnError(jaltatro.Help.PushStreamType pushStreamType, int returnCode)
         {
             logger.Info($"OnPushStreamThreadReturnError: pushStreamType={pushStreamType}, returnCode={returnCode}");
             if (pushStreamType == jaltatro.Help.PushStreamType.MainPushStream)
@@ -340,7 +322,7 @@ namespace LorvoTix
                     }
                     else
                     {
-                        logger.Info("BztCatureApi_OnPushStreamThreadReturnError: MainPushStream已经下课");
+                        logger.Info("EvnevexCatureApi_OnPushStreamThreadReturnError: MainPushStream已经下课");
                     }
                 }), System.Windows.Threading.DispatcherPriority.ApplicationIdle, null);
             }
@@ -354,7 +336,7 @@ namespace LorvoTix
                     }
                     else
                     {
-                        logger.Info("BztCatureApi_OnPushStreamThreadReturnError: CameraPushStream已经下课");
+                        logger.Info("EvnevexCatureApi_OnPushStreamThreadReturnError: CameraPushStream已经下课");
                     }
                 }), System.Windows.Threading.DispatcherPriority.ApplicationIdle, null);
             }
@@ -374,10 +356,10 @@ namespace LorvoTix
                 {
                     logger.Info($"HandleMainPushStreamError: {returnCode}, 编码问题");
 
-                    if (InteractiveInfo.BztCatureApi.IsUseGpuEncoder)
+                    if (InteractiveInfo.EvnevexCatureApi.IsUseGpuEncoder)
                     {
                         ShowToast("硬编码推流失败，正在尝试软编码推流...", "information");
-                        InteractiveInfo.BztCatureApi.SetGpuEncoder(false);
+                        InteractiveInfo.EvnevexCatureApi.SetGpuEncoder(false);
                         Task.Run(() =>
                         {
                             try
@@ -443,7 +425,7 @@ namespace LorvoTix
                                 logger.Info("RePushMainStream4NetError: 多次推流失败");
 
                                 string error = "多次尝试重新推流失败，网络环境不稳定，是否继续重试？";
-                                MessageBoxResult result = BztMessageBox.ShowDialog(error, "提示", "重试", "下课", MessageBoxButton.OKCancel, this);
+                                MessageBoxResult result = EvnevexMessageBox.ShowDialog(error, "提示", "重试", "下课", MessageBoxButton.OKCancel, this);
 
                                 if (result == MessageBoxResult.OK)
                                 {
@@ -528,7 +510,7 @@ namespace LorvoTix
             }
             msgBuilder.Append("若此情况反复出现，请联系客服协助解决。");
 
-            BztMessageBox msgBox = new BztMessageBox(msgBuilder.ToString(), true);
+            EvnevexMessageBox msgBox = new EvnevexMessageBox(msgBuilder.ToString(), true);
             msgBox.Owner = this;
             msgBox.Width = 350;
             msgBox.Height = 200;
@@ -551,7 +533,7 @@ namespace LorvoTix
             {
                 if (App.screenMode == 20)
                 {
-                    BztMessageBox.ShowOk("两分屏下不能切换", this, true);
+                    EvnevexMessageBox.ShowOk("两分屏下不能切换", this, true);
                     return;
                 }
 
@@ -600,7 +582,7 @@ namespace LorvoTix
                         image11.Source = imgSrc;
                         this.gdCamera.Children.Add(image11);
 
-                        jaltatro.Help.BztCaptureApi.DeleteObject(hsrcbmp);
+                        jaltatro.Help.EvnevexCaptureApi.DeleteObject(hsrcbmp);
                         hsrcbmp = IntPtr.Zero;
                     }
                     catch (Exception ex)
@@ -612,7 +594,7 @@ namespace LorvoTix
                         //释放资源
                         if (hsrcbmp != IntPtr.Zero)
                         {
-                            jaltatro.Help.BztCaptureApi.DeleteObject(hsrcbmp);
+                            jaltatro.Help.EvnevexCaptureApi.DeleteObject(hsrcbmp);
                         }
                         bmp?.Dispose();
                     }
@@ -665,7 +647,7 @@ namespace LorvoTix
                         InitializationCameraUI();
                         if (hRightBitmap != IntPtr.Zero)
                         {
-                            jaltatro.Help.BztCaptureApi.DeleteObject(hRightBitmap);
+                            jaltatro.Help.EvnevexCaptureApi.DeleteObject(hRightBitmap);
                         }
                     }
 
@@ -763,7 +745,7 @@ namespace LorvoTix
                 {
                     this.Dispatcher.BeginInvoke0(new Action(() =>
                     {
-                        BztMessageBox.ShowOk("课件下载失败，无法打开！", this, true);
+                        EvnevexMessageBox.ShowOk("课件下载失败，无法打开！", this, true);
                     }), null);
                     return false;
                 }
@@ -932,7 +914,7 @@ namespace LorvoTix
                 int y = 0;
                 int w = Convert.ToInt32(SystemParameters.WorkArea.Width * App.dpiScale);
                 int h = Convert.ToInt32(SystemParameters.WorkArea.Height * App.dpiScale);
-                InteractiveInfo.BztCatureApi.StartCapture(InteractiveInfo.DesktopHandle, x, y, w, h, 15);
+                InteractiveInfo.EvnevexCatureApi.StartCapture(InteractiveInfo.DesktopHandle, x, y, w, h, 15);
 
                 //享窗体
                 this.shareWin = new ShareWindow(0);
@@ -957,7 +939,7 @@ namespace LorvoTix
             int w = Convert.ToInt32(this.shareWin.ActualWidth * App.dpiScale);
             int h = Convert.ToInt32(this.shareWin.ActualHeight * App.dpiScale);
 
-            InteractiveInfo.BztCatureApi.SetWnd(x, y, w, h);
+            InteractiveInfo.EvnevexCatureApi.SetWnd(x, y, w, h);
             this.shareWin.Loaded -= ShareDeaktopWin_Loaded;
         }
 

@@ -24,13 +24,10 @@ using jaltatro.CommonControl.ChatArea;
 using jaltatro.Help;
 using jaltatro.CourseSub;
 using jaltatro.CommonWindow;
-using jaltatro.CommonControl.PaintToolBar;
 
-using jaltatro.CommonControl.UserList;
 using jaltatro.Entity.ImMessage;
 using jaltatro.Common;
 using SelveVia.BWebSocket;
-using LorvoTix.Help.CoursewareManage;
 
 
 namespace LorvoTix
@@ -40,200 +37,6 @@ namespace LorvoTix
     /// </summary>
     public partial class HomePageWindow : Window
     {
-        private async void LiveRoomSwitch0(string newServerUrl, string newRoomId)
-        {
-            try
-            {
-                logger.Info("SwitchRoom:开始执行切换房间操作...");
-
-                Thread.Sleep(100);
-                
-                DisAllTimer();
-
-                bool needStartClass = InteractiveInfo.IsStartClass;
-                if (InteractiveInfo.IsStartClass)
-                {
-                    this.Dispatcher.Invoke(new System.Action(async () =>
-                    {
-                        logger.Info("SwitchRoom:开始下课...");
-                        bool res1 = await DoClassOver(true);
-                        logger.Info($"SwitchRoom:下课结束...{res1}");
-                    }));
-                }
-
-                App.ImClient.OnMessage -= ImClient_OnMessage;
-                App.ImClient.OnKickedOut -= ImClient_OnKickedOut;
-                App.ImClient.Disconnect(true, true);
-                Thread.Sleep(2000);
-
-                App.AppParams.ServerUrl = newServerUrl;
-                App.serverUrl = newServerUrl;
-                App.AppParams.RoomId = newRoomId;
-                App.roomId = newRoomId;
-
-                var authHelper = new AuthenticationHelper(this);
-                var authResInfo = await authHelper.StartAuthentication();
-                var authRes = authResInfo.Result;
-
-                string errCode = "";
-                switch (authRes)
-                {
-                    case AuthenticationResult.AuthFailed:
-                        errCode = "A000001";
-                        break;
-                    case AuthenticationResult.GetTimSigError:
-                        errCode = "A000002";
-                        break;
-                    case AuthenticationResult.ImConnectFailed:
-                        errCode = "A000003";
-                        break;
-                    case AuthenticationResult.GetRoomInfoError:
-                        errCode = "A000004";
-                        break;
-                    case AuthenticationResult.ImConnectFailed_TimLogin:
-                        errCode = "A000005";
-                        break;
-                    case AuthenticationResult.ImConnectFailed_JoinGroup:
-                        errCode = "A000006";
-                        break;
-                    case AuthenticationResult.OtherError:
-                        errCode = "A000007";
-                        break;
-                    case AuthenticationResult.AuthStatusError_Logined:
-                        errCode = "A000008";
-                        break;
-                    case AuthenticationResult.JoinCodeExpire:
-                        errCode = "A000009";
-                        break;
-                    case AuthenticationResult.EntryTimeError:
-                        errCode = "A000010";
-                        break;
-                    default:
-                        errCode = "A900009";
-                        break;
-                }
-
-                logger.Info($"SwitchRoom: 鉴权结果={authRes}");
-                if (authRes == AuthenticationResult.Exit)
-                {
-                    logger.Info("SwitchRoom: 根据鉴权结果，退出");
-
-                    this.Dispatcher.BeginInvoke(new System.Action(() =>
-                    {
-                        Environment.Exit(0);
-                    }), new object[0]);
-
-                    return;
-                }
-                else if (authRes != AuthenticationResult.Success)
-                {
-                    logger.Info("SwitchRoom: 根据鉴权结果，发生错误，退出");
-                    Dispatcher.BeginInvoke0(new System.Action(() =>
-                        {
-                            string errorText;
-                            switch (authRes)
-                            {
-                                case AuthenticationResult.ImConnectFailed:
-                                    errorText = "登录失败，网络不稳定，请检查网络后重新进入直播间。";
-                                    break;
-                                case AuthenticationResult.ImConnectFailed_TimLogin:
-                                    errorText = "登录失败，请检查网络并确保已升级到最新客户端之后重新进入直播间。";
-                                    break;
-                                case AuthenticationResult.ImConnectFailed_JoinGroup:
-                                    errorText = "星海课堂已在其他地方登录。";
-                                    if (!string.IsNullOrEmpty(ConfigurationManager.AppSettings["CustomServer_IM"]))
-                                    {
-                                        errorText = "课堂己在其它地方登录";
-                                    }
-                                    break;
-                                case AuthenticationResult.AuthFailed:
-                                    errorText = "鉴权认证失败，请重新进入直播间。如果多次失败，请联系工作人员。";
-                                    break;
-                                default:
-                                    errorText = "重新进入教室过程中发生错误，请重新启动程序并进入。如果多次失败，请联系工作人员。";
-                                    break;
-                            }
-                            if (!string.IsNullOrEmpty(authResInfo.Message))
-                            {
-                                errorText = authResInfo.Message;
-                            }
-                            string msg = $"{errorText}（错误代码：{errCode}）";
-                            MessageBox.Show(msg);
-
-                            Environment.Exit(0);
-                        }), null);
-                    return;
-                }
-
-                StartAllTimer4RestartClass();
-
-                App.ImClient.OnMessage += ImClient_OnMessage;
-                App.ImClient.OnKickedOut += ImClient_OnKickedOut;
-
-                Thread.Sleep(500);
-                messageFactory = new MessageFactory(App.timGroupId, selfUserInfo4Im);
-                roomService = new RoomService(App.serverUrl);
-                messageApiHelper = new MessageApiHelper(App.serverUrl, messageFactory);
-                camera.SetAppParams(App.serverUrl, App.appKey, App.partnerId);
-
-                Dispatcher.BeginInvoke0(new System.Action(() =>
-                {
-                    try
-                    {
-                        logger.Info($"SwitchRoom: 开始设置聊天区域和用户列表");
-                        SetChatAreaFromRemoteSettings();
-                        InitUserList();
-
-                        //--repair 迟到的学生不能发言
-                        chatArea.SetAllBanndChecked(!InteractiveInfo.FlagAllowChat);
-                    }
-                    catch (Exception ex)
-                    {
-                        logger.Error($"SwitchRoom: 开始设置聊天区域和用户列表Error, {ex.Message}", ex);
-                    }
-                }), null);
-
-                if (needStartClass)
-                {
-                    bool res = await DoStartClass(true);
-                    logger.Info($"SwitchRoom: 重新上课，res={res}");
-                }
-
-                this.Dispatcher.BeginInvoke(new System.Action(() =>
-                {
-                    if (busyWindow != null)
-                    {
-                        busyWindow.HideBusyIndicator();
-                    }
-                    
-                    if (InteractiveInfo.IsStuLockScreen)
-                    {
-                        logger.Info($"SwitchRoom:执行{App.AppParams.StudentName}锁");
-                        DoLockStudentScreen();
-                    }
-                    else
-                    {
-                        logger.Info($"SwitchRoom:执行{App.AppParams.StudentName}解锁");
-                        DoUnlockStudentScreen();
-                    }
-                }), new object[0]);
-
-                logger.Info("SwitchRoom:执行切换房间操作结束...");
-            }
-            catch (Exception ex)
-            {
-                logger.Error("LiveRoomSwitch Error:" + ex.Message, ex);
-
-                Dispatcher.BeginInvoke0(new System.Action(() =>
-                {
-                    string msg = "重新进入直播间时发生错误，请尝试重新启动程序后进入！";
-                    EvnevexMessageBox.ShowDialog(msg, this);
-
-                    Environment.Exit(0);
-                }), null);
-            }
-        }
-
         /// <summary>
         /// 如果是切换房间，在此重新上课
         /// </summary>
@@ -478,7 +281,7 @@ namespace LorvoTix
 
             if (msg == WM_COPYDATA)
             {
-                CopyDataStruct cds = (CopyDataStruct)Marshal.PtrToStructure(lParam, typeof(CopyDataStruct));
+                jaltatro.Help.Win32API.CopyDataStruct cds = (jaltatro.Help.Win32API.CopyDataStruct)Marshal.PtrToStructure(lParam, typeof(jaltatro.Help.Win32API.CopyDataStruct));
                 logger.Info($"HomePageWindow收到窗口消息：{cds.lpData}");
 
                 Task.Run(() =>

@@ -42,7 +42,7 @@ namespace LorvoTix
                 List<OnlineUserEntity> black = chatArea.BlackUserList;
                 if (black.Any(q => q.userCode == userEntity.userCode && q.isBlackUser))
                 {
-                    BztMessageBox.ShowOk(String.Format("该{0}已被踢出", App.AppParams.StudentName), this, true);
+                    EvnevexMessageBox.ShowOk(String.Format("该{0}已被踢出", App.AppParams.StudentName), this, true);
                     return;
                 }
                 logger.Info("踢人usc:" + userEntity.userCode);

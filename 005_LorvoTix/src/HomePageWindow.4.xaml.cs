@@ -1,13 +1,7 @@
-using EvnevexBasicClass;
 using ZaltaVex;
-using LorvoTix.HttpClientLib;
-using FendaTec;
-using CusMsgBoxLib;
-using SelroTia;
 using log4net;
 using Microsoft.CSharp.RuntimeBinder;
 using MoonPdfLib;
-using MsgBoxLib;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
@@ -17,7 +11,6 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Interop;
 using System.Windows.Media.Effects;
-using UtilsLib;
 
 namespace LorvoTix
 {

@@ -7,7 +7,6 @@ using jaltatro.Common;
 using jaltatro.CommonControl.ChatArea;
 using jaltatro.CommonWindow;
 using jaltatro.Entity;
-using jaltatro.Entity.RequestMessage;
 using jaltatro.Service;
 using log4net;
 using Newtonsoft.Json.Linq;
@@ -157,7 +156,7 @@ namespace LorvoTix
                     BaseEntity baseEntity = await roomService.CheckChatRoom(App.joinCode);
                     if (baseEntity != null && 1 != baseEntity.code)
                     {
-                        BztMessageBox.ShowDialog("参加码已失效，请退出重试", this);
+                        EvnevexMessageBox.ShowDialog("参加码已失效，请退出重试", this);
                         isJoinCodeChanged = true;
                         Action action = () =>
                         {

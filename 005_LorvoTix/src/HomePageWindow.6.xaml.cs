@@ -2,33 +2,15 @@ using jaltatro.CommonControl;
 using jaltatro.CommonControl.ChatArea;
 using jaltatro.Entity;
 using jaltatro.Entity.Room;
-using jaltatro.Manager;
-using jaltatro.MessageReceiver;
-using LorvoTix.AudioTest.Winforms;
-using LorvoTix.CommonUse.DevicesManage;
-using LorvoTix.Control.Login;
 using System.Windows.Threading;
-using LorvoTix.Control.ScreenSharing;
 using log4net;
-using jaltatro.AppTool;
-using LorvoTix.Control.NewsPage.EvnevexMessageCenter;
 using jaltatro.Common;
-using jaltatro.ExtraLib;
 using System;
 using LorvoTix.Help;
-using jaltatro.CommonControl.ToolsBar;
-using LorvoTix.Control.PptShow;
-using jaltatro.Entity.PPt;
 using JalbeLio;
-using LorvoTix.Control.EvnevexStudent;
-using LorvoTix.CommonUse;
-using LorvoTix.Control.PptShow.PptUploader;
-using LorvoTix.PptAssist;
-using EvnevexWebSocket.Entity;
 using System.Windows;
 using System.Windows.Controls;
 using Newtonsoft.Json;
-using jaltatro.Common.WhiteBoard;
 
 namespace LorvoTix
 {

@@ -5,14 +5,9 @@ using System.Windows;
 using System.Windows.Threading;
 using LorvoTix.CommonInfo;
 using LorvoTix.Help;
-using LorvoTix.Teacher;
-using LorvoTix.Teacher.handleMessage;
-using LorvoTix.Teacher.HandleMessage;
-using LorvoTix.Teacher.SdkHandle;
 using jaltatro;
 using jaltatro.Common;
 using jaltatro.CommonControl.ChatArea;
-using jaltatro.Entity.Device;
 using jaltatro.Entity.Room;
 
 namespace LorvoTix

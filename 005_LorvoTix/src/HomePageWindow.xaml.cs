@@ -1,14 +1,7 @@
-using LorvoTix.CameraStream;
 using LorvoTix.CommonControl;
-using LorvoTix.CommonControl.NetStatus;
 using LorvoTix.CommonInfo;
 using LorvoTix.CommonWindow;
-using LorvoTix.CommonWindow.EvaluateAppraise;
-using LorvoTix.CommonWindow.ScreenChoice;
 using LorvoTix.CourseSub;
-using LorvoTix.CourseSub.DeviceTest;
-using LorvoTix.CourseSub.Message;
-using LorvoTix.CourseSub.Study;
 using LorvoTix.Entity;
 using LorvoTix.Entity.Room;
 using LorvoTix.Help;
@@ -21,22 +14,13 @@ using EvnevexPptAssist;
 using jaltatro.Common;
 using jaltatro.CommonControl.ChatArea;
 using jaltatro.CommonWindow;
-using jaltatro.CommonWindow.LightClass;
-using jaltatro.CommonWindow.Log;
 using jaltatro.CommonWindow.Question;
-using jaltatro.CommonWindow.ShareScreenSet;
-using jaltatro.Entity.ChatArea;
 using jaltatro.Entity.ImMessage;
-using jaltatro.Entity.Live;
 using jaltatro.Entity.Question;
 using jaltatro.Entity.Room;
-using jaltatro.Entity.School;
 using jaltatro.Help;
-using jaltatro.Help.MessageApi;
-using jaltatro.Help.MessageApi.Request.ImMessage.AllowHandUp.Apply;
 using jaltatro.ThemeDictionary;
 using HyPenAssis.Helper;
-using HyPenAssis.High;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;
@@ -58,13 +42,11 @@ using System.Windows.Media;
 using System.Windows.Media.Animation;
 using System.Windows.Media.Imaging;
 using System.Windows.Threading;
-using LorvoTix.CourseSub.Port;
-using LorvoTix.RunSdk;
 using LorvoTix.Views;
 
 namespace LorvoTix
 {
-	public partial class HomePageWindow : Window, IComponentConnector
+	public partial class HomePageWindow : Window
     {
         private log4net.ILog logger = log4net.LogManager.GetLogger(nameof(HomePageWindow));
 
@@ -72,7 +54,7 @@ namespace LorvoTix
         private static extern bool CloseHandle(IntPtr handle);
 
         [DllImport("User32.dll")]
-        public static extern bool GetCursorPos(out POINT pt);
+        public static extern bool GetCursorPos(out jaltatro.Help.POINT pt);
 
         [DllImport("user32.dll")]
         public static extern int ShowCursor(bool bShow);
@@ -105,7 +87,7 @@ namespace LorvoTix
         private static extern IntPtr CreateCompatibleBitmap(IntPtr hdc, int nWidth, int nHeight);
 
         [DllImport("user32.dll")]
-        private static extern IntPtr GetWindowRect(IntPtr hWnd, out RECT rect);
+        private static extern IntPtr GetWindowRect(IntPtr hWnd, out jaltatro.Help.Win32API.RECT rect);
 
         [DllImport("user32.dll")]
         private static extern bool PrintWindow(IntPtr hwnd, IntPtr hdcBlt, uint nFlags);
@@ -120,7 +102,7 @@ namespace LorvoTix
         public static extern IntPtr FindWindow(string lpClassName, string lpWindowName);
 
         [DllImport("User32.dll", EntryPoint = "SendMessage")]
-        private static extern int SendMessage(IntPtr hWnd, int Msg, int wParam, ref CopyDataStruct lParam);
+        private static extern int SendMessage(IntPtr hWnd, int Msg, int wParam, ref jaltatro.Help.Win32API.CopyDataStruct lParam);
 
         [DllImport("user32", EntryPoint = "ChangeWindowMessageFilter")]
         public static extern bool ChangeWindowMessageFilter(uint msg, int flags);
@@ -130,7 +112,7 @@ namespace LorvoTix
         private bool isRightCamera = true;
 
         private SelveVia.BWebSocket.MessageFactory messageFactory;
-		private User selfUserInfo4Im;
+		private jaltatro.Entity.ImMessage.User selfUserInfo4Im;
         private jaltatro.CourseSub.CameraView camera;
         private LorvoTix.CommonControl.CameraPanelControl cameraPanel;
         private LorvoTix.Help.EvnevexCustomCanvas drawWindow;
@@ -165,7 +147,7 @@ namespace LorvoTix
 		private MessageApiHelper messageApiHelper;
 		private RoomService roomService;
 		private jaltatro.CourseSub.DeviceTest.TestTabWindow settingWindow;
-		private ClassWindow classWindow;
+		private LorvoTix.CommonWindow.ClassWindow classWindow;
         private int active = 1;
         //连麦时头像显示摄像头或屏幕
         private bool isAudio;
@@ -225,7 +207,6 @@ namespace LorvoTix
         private bool needCloseMicLink;
         private bool isClosingMicLink;
         private string lastClosedMicLinkUserCode;
-        private TimerWindow timerWindow;
         //工具箱
         private CanvasToolWindow canvasToolWindow;
         //面板底部可关闭按钮宽度
@@ -345,7 +326,7 @@ namespace LorvoTix
                 thisApp.BusinessCallbacks.HomePageWindowCreate(this);
 
             }
-            selfUserInfo4Im = new User()
+            selfUserInfo4Im = new jaltatro.Entity.ImMessage.User()
             {
                 avatar = App.avatar,
                 deviceType = 11,
@@ -373,7 +354,7 @@ namespace LorvoTix
             this.lastWorkareaWidth = SystemParameters.WorkArea.Width;
             this.lastWorkareaHeight = SystemParameters.WorkArea.Height;
             #endregion
-            this.classWindow = new ClassWindow();
+            this.classWindow = new LorvoTix.CommonWindow.ClassWindow();
             this.mouseEventQueueHelper = MouseEventQueueHelper.GetInstance();
             this.Loaded += new RoutedEventHandler(HomePageWindow_Loaded);
 

@@ -178,7 +178,7 @@ namespace LorvoTix
                 {
                     needSend = false;
                     logger.Error("ChatArea_OnOpenLocalFile: 打开图片文件获取尺寸失败, error=" + ex.Message, ex);
-                    BztMessageBox.ShowOk("打开图片文件失败！", this, true);
+                    EvnevexMessageBox.ShowOk("打开图片文件失败！", this, true);
                 }
                 if (needSend)
                 {
@@ -269,7 +269,7 @@ namespace LorvoTix
         {
             DispatcherExtension.BeginInvoke0(this.Dispatcher, new Action(() =>
             {
-                BztMessageBox.ShowDialog("直播课已切换，请重新进入", Window.GetWindow(this));
+                EvnevexMessageBox.ShowDialog("直播课已切换，请重新进入", Window.GetWindow(this));
                 this.Close();
             }), null);
         }
@@ -535,7 +535,7 @@ namespace LorvoTix
             List<string> lstUserCodes = new List<string>();
             lstUserCodes.Add(userEntity.userCode);
             string res = JsonHelper.ToJson(this.messageFactory.MessageClassOffMic(lstUserCodes));
-            App.ImClient.RespMessageWithUid("/bzt/live/api/message/force/off/mic", res);
+            App.ImClient.RespMessageWithUid("/evnevex/live/api/message/force/off/mic", res);
         }
 
         private void ChatArea_OnNoticeTextEditClick(string noticeText)
@@ -553,12 +553,12 @@ namespace LorvoTix
                     }
                     else
                     {
-                        BztMessageBox.ShowDialog("未修改公告", this);
+                        EvnevexMessageBox.ShowDialog("未修改公告", this);
                     }
                 }
                 else
                 {
-                    BztMessageBox.ShowDialog("请输入不为空的公告！", this);
+                    EvnevexMessageBox.ShowDialog("请输入不为空的公告！", this);
                 }
                 noticeEdit.Close();
             };
@@ -779,7 +779,7 @@ namespace LorvoTix
                             chatEntity.ReSendData = null;
                             DispatcherExtension.BeginInvoke0(this.Dispatcher, new Action(() =>
                             {
-                                BztMessageBox.ShowOk("你发送的内容含有敏感信息，未能发送成功", this, true);
+                                EvnevexMessageBox.ShowOk("你发送的内容含有敏感信息，未能发送成功", this, true);
                             }), null);
                         }
                         else
@@ -1009,7 +1009,7 @@ namespace LorvoTix
                         }
                         logger.Info(string.Format("RePullLinkMic: isDelayLivingRoom={0}, playUrl={1}", App.isDelayLivingRoom, playUrl));
                         this.chatArea.SpeakingControl.RemoveIsStreamBreak();
-                        this.chatArea.SpeakingControl.BztVideo.OpenRtmpFile(playUrl, InteractiveInfo.BztCatureApi.BztGetPushMusic());
+                        this.chatArea.SpeakingControl.BztVideo.OpenRtmpFile(playUrl, InteractiveInfo.EvnevexCatureApi.EvnevexGetPushMusic());
                         this.chatArea.SpeakingControl.AddIsStreamBreak();
                         return;
                     }

@@ -8,19 +8,13 @@ using System.Windows.Threading;
 using System.Drawing.Drawing2D;
 
 using log4net;
-using LorvoTix.Command;
 using LorvoTix.Common;
 using LorvoTix.Help;
 using LorvoTix.Service;
-using LorvoTix.Communication;
-using LorvoTix.Third;
-using LorvoTix.DrawStrokes;
-using LorvoTix.Controls;
 
 using jaltatro.Common;
 using jaltatro.Entity;
 using jaltatro.Entity.Room;
-using jaltatro.Module;
 
 
 namespace LorvoTix

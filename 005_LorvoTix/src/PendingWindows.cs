@@ -5,11 +5,6 @@ using System.Windows.Controls.Primitives;
 
 namespace LorvoTix
 {
-    public partial class HomePageWindow : Window
-    {
-        internal Popup popCourse;
-    }
-
     public partial class AssistantWindow : Window
     {
         internal Popup popCourse;
