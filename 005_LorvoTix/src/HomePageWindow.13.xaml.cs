@@ -46,8 +46,7 @@ namespace LorvoTix
 
                 gdBorder.BorderThickness = new Thickness(0);
 
-                Action act = new Action(StopCheckPushNetStatus);
-                act.BeginInvoke(null, 0);
+                Task.Run(StopCheckPushNetStatus);
 
                 if (!isSwitchClass)
                 {
@@ -180,8 +179,7 @@ namespace LorvoTix
                     relayLinkMicHelper = null;
                 }
                 dt = DateTime.Now;
-                Action act = new Action(StopCheckPushNetStatus);
-                act.BeginInvoke(null, 0);
+                Task.Run(StopCheckPushNetStatus);
 
                 thisApp?.BusinessCallbacks.LiveClassBeforeEnded(this);
 
@@ -504,7 +502,7 @@ namespace LorvoTix
         {
             hypenAssis.DisTimer();
             hypenAssis.IsClose = true;
-            hypenAssis.Dispose(true);
+            hypenAssis.Dispose();
         }
     }
 }

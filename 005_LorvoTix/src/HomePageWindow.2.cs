@@ -1,4 +1,5 @@
 using jaltatro.Common;
+using jaltatro.CommonControl.ChatArea;
 using jaltatro.CommonWindow;
 using jaltatro.CommonWindow.Question;
 using jaltatro.Entity;

@@ -1,4 +1,5 @@
 using System;
+using LorvoTix.Help;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
@@ -158,7 +159,7 @@ namespace LorvoTix
         {
             try
             {
-                this.ShowCursor(true);
+                ShowCursor(true);
             }
             catch (Exception ex)
             {
@@ -841,7 +842,7 @@ namespace LorvoTix
         {
             try
             {
-                hypenAssis.Dispose(false);
+                hypenAssis.Dispose();
             }
             catch (Exception ex)
             {

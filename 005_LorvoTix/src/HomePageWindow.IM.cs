@@ -182,7 +182,7 @@ namespace LorvoTix
                 {
                     logger.Info("普通直播间：直接拉流");
                     chatArea.SpeakingControl.RemoveIsStreamBreak();
-                    chatArea.SpeakingControl.EvnevexVideo.OpenRtmpFile(currMicCamPath, EvnevexCatureApi.EvnevexGetPushMusic());
+                    chatArea.SpeakingControl.BztVideo.OpenRtmpFile(currMicCamPath, InteractiveInfo.EvnevexCatureApi.EvnevexGetPushMusic());
                     chatArea.SpeakingControl.AddIsStreamBreak();
                 }
 
@@ -226,7 +226,7 @@ namespace LorvoTix
                     Thread.Sleep(2000);
                     var localRtmpUrl = relayLinkMicHelper.GetLocalRtmpUrl();
                     chatArea.SpeakingControl.RemoveIsStreamBreak();
-                    chatArea.SpeakingControl.EvnevexVideo.OpenRtmpFile(localRtmpUrl, EvnevexCatureApi.EvnevexGetPushMusic());
+                    chatArea.SpeakingControl.BztVideo.OpenRtmpFile(localRtmpUrl, InteractiveInfo.EvnevexCatureApi.EvnevexGetPushMusic());
                     chatArea.SpeakingControl.AddIsStreamBreak();
                 }
                 catch (Exception ex)
@@ -245,10 +245,10 @@ namespace LorvoTix
                 try
                 {
                     Thread.Sleep(2000);
-                    this.chatArea.SpeakingControl.EvnevexVideo.StopEx();
+                    this.chatArea.SpeakingControl.BztVideo.StopEx();
                     var localRtmpUrl = relayLinkMicHelper.GetLocalRtmpUrl();
                     chatArea.SpeakingControl.RemoveIsStreamBreak();
-                    chatArea.SpeakingControl.EvnevexVideo.OpenRtmpFile(localRtmpUrl, EvnevexCatureApi.EvnevexGetPushMusic());
+                    chatArea.SpeakingControl.BztVideo.OpenRtmpFile(localRtmpUrl, InteractiveInfo.EvnevexCatureApi.EvnevexGetPushMusic());
                     chatArea.SpeakingControl.AddIsStreamBreak();
                 }
                 catch (Exception ex)

@@ -1,4 +1,5 @@
 using jaltatro.ThemeDictionary;
+using jaltatro.Common.Md5;
 using LorvoTix.Entity;
 using LorvoTix.Entity.Room;
 using LorvoTix.Help;

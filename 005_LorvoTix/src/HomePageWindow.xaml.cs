@@ -543,7 +543,7 @@ namespace LorvoTix
         {
             if (e.Key == Key.Space)
             {
-                if (!chatArea.controlChat.rtbChatInput.IsFocused 
+                if (!chatArea.controlChat.IsKeyboardFocusWithin 
                     && !chatArea.controlOnlineUser.tbSearch.IsFocused
                     && "Video".Equals(InteractiveInfo.CurrentCourse.resType))
                 {
@@ -561,7 +561,7 @@ namespace LorvoTix
             }
             if (e.Key == Key.Escape)
             {
-                if (!chatArea.controlChat.rtbChatInput.IsFocused 
+                if (!chatArea.controlChat.IsKeyboardFocusWithin 
                     && !chatArea.controlOnlineUser.tbSearch.IsFocused)
                 {
                     this.SetCanvasToMouse();

@@ -105,7 +105,7 @@ namespace LorvoTix
                 else
                 {
                     logger.Info("上传图片失败，显示重发...");
-                    User u = new User()
+                    jaltatro.Entity.ImMessage.User u = new jaltatro.Entity.ImMessage.User()
                     {
                         avatar = App.avatar,
                         deviceType = 11,

@@ -628,7 +628,7 @@ namespace LorvoTix
                     string filepath = wndmsg.Replace("startrecord:", "");
                     if (thisApp != null)
                     {
-                        thisApp.BusinessCallbacks.LocalRecordStatusChanged(this, true, filepath);
+                        thisApp.BusinessCallbacks.LocalRecordStatusChanged(this, true, filepath, 0);
                     }
                     OnStartLocalRecorderCompleted();
                 }
@@ -680,7 +680,7 @@ namespace LorvoTix
             {
                 cmd = "mic:" + micId;
             }
-            string wndMsg = WinHelp.CreateWndMsg("Teacher::", cmd);
+            string wndMsg = Help.WinHelp.CreateWndMsg("Teacher::", cmd);
             Win32API.SendMessage(recorderWinHandle, wndMsg);
         }
         /// <summary>
@@ -700,7 +700,7 @@ namespace LorvoTix
             {
                 cmd = "spk:" + spkId;
             }
-            string wndMsg = WinHelp.CreateWndMsg("Teacher::", cmd);
+            string wndMsg = Help.WinHelp.CreateWndMsg("Teacher::", cmd);
             Win32API.SendMessage(recorderWinHandle, wndMsg);
         }
 
@@ -716,7 +716,7 @@ namespace LorvoTix
                     Task.Run(() =>
                     {
                         StartWaitRecordFileComplete();
-                        string wndMsg = WinHelp.CreateWndMsg("Teacher::", "endrecord");
+                        string wndMsg = Help.WinHelp.CreateWndMsg("Teacher::", "endrecord");
                         Win32API.SendMessage(recorderWinHandle, wndMsg);
                     });
                 }

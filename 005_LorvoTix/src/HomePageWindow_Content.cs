@@ -13,6 +13,7 @@ using LorvoTix.Help;
 using LorvoTix.Service;
 
 using jaltatro.Common;
+using jaltatro.CommonControl.ChatArea;
 using jaltatro.Entity;
 using jaltatro.Entity.Room;
 

@@ -79,6 +79,7 @@ namespace LorvoTix.Entity.Room
     public class MicConnectItem
     {
         public string userCode { get; set; }
+        public string userName { get; set; }
         public MicStream mic { get; set; }
     }
 

@@ -3,7 +3,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Imaging;
 
-namespace SelviTix
+namespace LorvoTix.CommonControl
 {
     /// <summary>
     /// MicrophoneUserControl.xaml 的交互逻辑
@@ -33,11 +33,11 @@ namespace SelviTix
                 MicrophoneUserControl mc = d as MicrophoneUserControl;
                 if (!Convert.ToBoolean(e.NewValue))
                 {
-                    mc.imgVolume.Source = new BitmapImage(new Uri("pack://application:,,,/RecoderAssist;component/image/Microphone/icon_microphone_disabled.png", UriKind.RelativeOrAbsolute));
+                    mc.imgVolume.Source = new BitmapImage(new Uri("pack://application:,,,/LorvoTix;component/image/Microphone/icon_microphone_disabled.png", UriKind.RelativeOrAbsolute));
                 }
                 else
                 {
-                    mc.imgVolume.Source = new BitmapImage(new Uri("pack://application:,,,/RecoderAssist;component/image/Microphone/icon_microphone_1_silence.png", UriKind.RelativeOrAbsolute));
+                    mc.imgVolume.Source = new BitmapImage(new Uri("pack://application:,,,/LorvoTix;component/image/Microphone/icon_microphone_1_silence.png", UriKind.RelativeOrAbsolute));
                 }
             }
         }
@@ -60,11 +60,11 @@ namespace SelviTix
                 MicrophoneUserControl mc = d as MicrophoneUserControl;
                 if (Convert.ToBoolean(e.NewValue))
                 {
-                    mc.imgVolume.Source = new BitmapImage(new Uri("pack://application:,,,/RecoderAssist;component/image/Microphone/icon_microphone_1_silence.png", UriKind.RelativeOrAbsolute));
+                    mc.imgVolume.Source = new BitmapImage(new Uri("pack://application:,,,/LorvoTix;component/image/Microphone/icon_microphone_1_silence.png", UriKind.RelativeOrAbsolute));
                 }
                 else
                 {
-                    mc.imgVolume.Source = new BitmapImage(new Uri("pack://application:,,,/RecoderAssist;component/image/Microphone/icon_microphone_1_1.png", UriKind.RelativeOrAbsolute));
+                    mc.imgVolume.Source = new BitmapImage(new Uri("pack://application:,,,/LorvoTix;component/image/Microphone/icon_microphone_1_1.png", UriKind.RelativeOrAbsolute));
                 }
             }
         }
@@ -97,7 +97,7 @@ namespace SelviTix
                     {
                         v = 6;
                     }
-                    mc.imgVolume.Source = new BitmapImage(new Uri($"pack://application:,,,/RecoderAssist;component/image/Microphone/icon_microphone_1_{v}.png", UriKind.RelativeOrAbsolute));
+                    mc.imgVolume.Source = new BitmapImage(new Uri($"pack://application:,,,/LorvoTix;component/image/Microphone/icon_microphone_1_{v}.png", UriKind.RelativeOrAbsolute));
                 }
             }
         }
