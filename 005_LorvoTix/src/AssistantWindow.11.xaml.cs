@@ -359,233 +359,32 @@ namespace LorvoTix
 
 		private void SetQuestionInfo(QuestionRepEntity entity)
 		{
-			try
-			{
-				QuestionInfo1 questionInfo1 = new QuestionInfo1();
-				List<Lsteditquestion> list = new List<Lsteditquestion>();
-				Lsteditquestion lsteditquestion = new Lsteditquestion();
-				List<OptionTextContent> list2 = new List<OptionTextContent>();
-				AnswerTextContent answerTextContent = new AnswerTextContent();
-				List<QuestionOptionEntity> list3 = new List<QuestionOptionEntity>();
-				string text = "DUOX";
-				foreach (Questionsetquestionvo current in entity.data.questionsetQuestionVos)
-				{
-					foreach (Questiondetailvo current2 in current.questionVo.questionDetailVos)
-					{
-						list2 = JsonHelper.ToObject<List<OptionTextContent>>(current2.optionText);
-						list3 = JsonHelper.ToObject<List<QuestionOptionEntity>>(current2.optionText);
-						AnswerTextContent answerTextContent2 = JsonHelper.ToObject<AnswerTextContent>(current2.answerText);
-						foreach (int current3 in answerTextContent2.answer)
-						{
-							answerTextContent.answer.Add(current3);
-							list3[current3].IsRightAnswer = true;
-						}
-					}
-					text = current.questionType;
-				}
-				lsteditquestion.optionTextContent = JsonHelper.ToJson(list2);
-				lsteditquestion.answerTextContent = JsonHelper.ToJson(answerTextContent);
-				lsteditquestion.typeAtomCode = text;
-				list.Add(lsteditquestion);
-				questionInfo1.lstEditQuestion = list;
-				questionInfo1.typeCode = text;
-				this.quesInfo = new QuestionInfoEntity
-				{
-					questionType = text,
-					QuestionInfo1 = questionInfo1,
-					desc = entity.data.description,
-					answerTime = entity.data.answerTime,
-					flagShowAnswer = (entity.data.flagShowAnswer == 1),
-					optionList = list3
-				};
-			}
-			catch (Exception ex)
-			{
-				this.logger.Error("SetQuestionInfo" + ex.Message, ex);
-			}
+			quesInfo = ClassroomWindowHelper.SetQuestionInfo(entity, logger);
 		}
 
 		private void ReadDefaultDevices()
 		{
-			try
-			{
-				if (InteractiveInfo.liveEntity != null)
-				{
-					if (this.CameraList.Count > 0)
-					{
-						if (InteractiveInfo.liveEntity.CameraName != null)
-						{
-							string text = this.CameraList.FirstOrDefault((string cc) => cc == InteractiveInfo.liveEntity.CameraName);
-							if (!string.IsNullOrEmpty(text))
-							{
-								InteractiveInfo.CurrentCamera = text;
-							}
-							else
-							{
-								InteractiveInfo.CurrentCamera = this.CameraList[0];
-							}
-						}
-						else
-						{
-							InteractiveInfo.CurrentCamera = this.CameraList[0];
-						}
-					}
-					else
-					{
-						InteractiveInfo.CurrentCamera = null;
-					}
-					if (this.MicrophoneList.Count > 0)
-					{
-						if (InteractiveInfo.liveEntity.MicId != null)
-						{
-							string micId = InteractiveInfo.liveEntity.MicId;
-							ComEntity comEntity = this.MicrophoneList.FirstOrDefault((ComEntity q) => q.Key == InteractiveInfo.liveEntity.MicId);
-							if (comEntity != null)
-							{
-								InteractiveInfo.CurrentMicrophone = comEntity.Key;
-							}
-							else
-							{
-								InteractiveInfo.CurrentMicrophone = this.MicrophoneList[0].Key;
-							}
-						}
-						else
-						{
-							InteractiveInfo.CurrentMicrophone = this.MicrophoneList[0].Key;
-						}
-					}
-					else
-					{
-						InteractiveInfo.CurrentMicrophone = null;
-					}
-					if (this.SpeakerList.Count > 0)
-					{
-						if (InteractiveInfo.liveEntity.SpkId != null)
-						{
-                            string micId = InteractiveInfo.liveEntity.MicId;
-                            ComEntity comEntity = this.SpeakerList.FirstOrDefault((ComEntity q) => q.Key == InteractiveInfo.liveEntity.SpkId);
-							if (comEntity != null)
-							{
-								InteractiveInfo.CurrentSpeaker = comEntity.Key;
-							}
-							else
-							{
-								InteractiveInfo.CurrentSpeaker = this.SpeakerList[0].Key;
-							}
-						}
-						else
-						{
-							InteractiveInfo.CurrentSpeaker = this.SpeakerList[0].Key;
-						}
-					}
-					else
-					{
-						InteractiveInfo.CurrentSpeaker = null;
-					}
-				}
-			}
-			catch (Exception ex)
-			{
-				this.logger.Error("读取默认设备:" + ex.Message, ex);
-			}
+			ClassroomWindowHelper.ReadDefaultDevices(CameraList, MicrophoneList, SpeakerList, logger);
 		}
+
 		private void InitOpenUcCamera()
 		{
-			try
-			{
-				InteractiveInfo.CameraIsOpen = false;
-				this.camera.Width = 250;
-				this.camera.Height = 188;
-				if (!string.IsNullOrEmpty(InteractiveInfo.CurrentCamera))
-				{
-					this.camera.lblTips.Text = "已关闭摄像头";
-					this.camera.imgTip.Visibility = Visibility.Visible;
-				}
-				else
-				{
-					this.camera.gdCameraTips.Visibility = Visibility.Visible;
-					this.camera.lblTips.Text = "未安装摄像头";
-					this.camera.imgTip.Visibility = Visibility.Hidden;
-				}
-			}
-			catch (Exception ex)
-			{
-				this.logger.Error("ShowUcCamera:" + ex.Message, ex);
-			}
+			ClassroomWindowHelper.InitOpenUcCamera(camera, logger);
 		}
 
 		private void ShowUcCamera()
 		{
-			try
-			{
-				InteractiveInfo.CameraIsOpen = false;
-				if (!string.IsNullOrEmpty(InteractiveInfo.CurrentCamera))
-				{
-					this.camera.gdCameraTips.Visibility = Visibility.Hidden;
-					bool flag = this.camera.OpenCameraOnlyShow(InteractiveInfo.CurrentCamera);
-					this.logger.Info(string.Concat(new object[]
-					{
-						"打开摄像头",
-						flag.ToString(),
-						"currMicConnectPath:",
-						this.currMicConnectPath,
-						"InteractiveInfo.CurrentCamera:",
-						InteractiveInfo.CurrentCamera
-					}));
-				}
-				else
-				{
-					this.camera.gdCameraTips.Visibility = Visibility.Visible;
-					this.camera.lblTips.Text = "未安装摄像头";
-					this.camera.imgTip.Visibility = Visibility.Hidden;
-				}
-			}
-			catch (Exception ex)
-			{
-				this.logger.Error("ShowUcCamera:" + ex.Message, ex);
-			}
-
+			ClassroomWindowHelper.ShowUcCamera(camera, currMicConnectPath, logger);
 		}
 
 		private void ShowTestWindow()
 		{
-			InteractiveInfo.IsTestTab = true;
-			ShowSystemCheckWindow();
+			ClassroomWindowHelper.ShowTestWindow();
 		}
-
-		private void ShowSystemCheckWindow()
-		{
-			Action finishedAction = delegate {
-				ReadDatabase rd = new ReadDatabase();
-				rd.Write();
-                SettingsHelper.Save(InteractiveInfo.Settings, true);
-			};
-
-            StartCameraParams camParams = new StartCameraParams()
-            {
-                Watermark = InteractiveInfo.CamWatermarkFilePath,
-                CamHor = InteractiveInfo.CamHor,
-                CamVer = InteractiveInfo.CamVer,
-                WatermarkCameraPostion = InteractiveInfo.WatermarkCameraPostion
-            };
-			TestHelp testHelp = new TestHelp(InteractiveInfo.BztCatureApi, InteractiveInfo.CurrentDevice, camParams, InteractiveInfo.CamDefUri, InteractiveInfo.Settings, finishedAction);
-            testHelp.StartTest();
-        }
 
         private void AddHomeInfo()
         {
-            this.tblRoomName.MaxWidth = (this.ActualWidth - 400) / 2;
-            this.tblUserName.MaxWidth = (this.ActualWidth - 400) / 2;
-            this.tblRoomName.Text = App.roomName;
-            this.tblUserName.Text = App.userName;
-            try
-            {
-                var b = ConfigurationManager.AppSettings["showtitle"];
-                this.ShowTitle = b;
-            }
-            catch (Exception)
-            {
-            }
+            ClassroomWindowHelper.AddHomeInfo(this, tblRoomName, tblUserName, t => ShowTitle = t);
         }
 
         private void btnClose_Click(object sender, RoutedEventArgs e)

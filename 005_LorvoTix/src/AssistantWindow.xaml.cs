@@ -517,15 +517,7 @@ namespace LorvoTix
 
         public void ReConnectWs()
         {
-            logger.Error("开始重连IM");
-            SelveVia.Const.LoginState imloginState;
-            imloginState = App.ImClient.Connect();
-
-            logger.Error("开始重连IM--" + imloginState);
-            if (imloginState == SelveVia.Const.LoginState.SUCCESS)
-            {
-                logger.Info("ReConnectWs成功");
-            }
+            ClassroomWindowHelper.ReConnectWs(logger);
         }
 
         #region 权限监控

@@ -765,66 +765,6 @@ namespace LorvoTix
         #endregion
 
         /// <summary>
-        /// 选中课件
-        /// </summary>
-        /// <param name="res"></param>
-        /// <param name="prevRes"></param>
-        /// <param name="isNew">是否为新增资源</param>
-        private void UcCourse_OnSelectCourseRes(CourseRes currRes, CourseRes prevRes, bool isNew)
-        {
-            logger.Info($"选中课件：{currRes.fileName}, resType={currRes.resType}, isNew={isNew}");
-            if (prevRes != null)
-            {
-                logger.Info($"选中课件时前一个课件：{prevRes.fileName}, resType={prevRes.resType}");
-            }
-            if (currRes != null && currRes.isUploading)
-            {
-                EvnevexMessageBox.ShowOk("该文件正在下载中", this, true);
-                return;
-            }
-            if (this.busyWindow == null)
-            {
-                this.InitBusyWindow();//初始化繁忙窗体
-            }
-            this.busyWindow?.ShowBusyIndicator("加载中...");
-            Task.Run(() =>
-            {
-                if (prevRes != null)
-                {
-                    this.HideCourseRes(prevRes);
-                }
-                currentFileCode = currRes.fileCode;
-                ResStatus resStatus = currRes.GetStatus();
-                if (resStatus == ResStatus.TeacherAndStuPPT)
-                {
-                    this.ShowMp4(currRes, isNew);
-                }
-                else if (resStatus == ResStatus.TeacherAndStuPPTReturn)
-                {
-                    this.Dispatcher.BeginInvoke(new Action(() =>
-                    {
-
-                        OpenPPT(currRes);
-                    }));
-                }
-                else if (resStatus == ResStatus.TeacherAndStuReturn)
-                {
-                    this.DoReturnDesktop4Teacher();
-                }
-                else if (resStatus == ResStatus.NotPreparedPowetPoint)
-                {
-                    logger.Info("课件MP4还未准备好");
-                }
-                else
-                {
-                    this.Dispatcher.BeginInvoke(new Action(() =>
-                    {
-                        OpenCourceRes(currRes);
-                    }));
-                }
-            });
-        }
-        /// <summary>
         /// 删除课件
         /// </summary>
         /// <param name="currRes"></param>

@@ -10,6 +10,7 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Markup;
+using System.Windows.Input;
 using System.Windows.Media;
 
 namespace LorvoTix.Help
@@ -54,6 +55,9 @@ namespace LorvoTix.Help
             };
             Content = srcCav;
             NewEvnevexCustomCanvas();
+            PreviewMouseLeftButtonDown += Draw_MouseDown;
+            PreviewMouseMove += Draw_MouseMove;
+            PreviewMouseLeftButtonUp += Draw_MouseUp;
         }
 
         /// <summary>
@@ -156,5 +160,116 @@ namespace LorvoTix.Help
                 logger.Error("ReadFileToCanvas:" + ex.Message, ex);
             }
         }
+
+        #region 画笔、图形、橡皮、撤销、清空
+
+        //当前工具：pen/line/rectangle/circular/triangle/eraser，为空时是鼠标（点击穿透到课件）
+        private string drawTool;
+        private Brush drawBrush = Brushes.Red;
+        private double drawSize = 2;
+        private System.Windows.Shapes.Shape drawingShape;
+        private Point drawStart;
+
+        public void SetSizeAndColorPencil(double size, string color) { SetDrawTool("pen", color, size); }
+        public void TLine_Click(string color, double size) { SetDrawTool("line", color, size); }
+        public void Rectangle_Click(string color, double size) { SetDrawTool("rectangle", color, size); }
+        public void Circular_Click(string color, double size) { SetDrawTool("circular", color, size); }
+        public void Triangle_Click(string color, double size) { SetDrawTool("triangle", color, size); }
+        public void Remove_Click() { SetDrawTool("eraser", null, drawSize); }
+        public void Mouse_Click() { SetDrawTool(null, null, drawSize); }
+
+        public void Undo_Click()
+        {
+            canvas.BackState();
+            SetForeKeyFrame();
+        }
+
+        public void Clear_Click()
+        {
+            canvas.SaveState();
+            canvas.Children.Clear();
+            SetForeKeyFrame();
+        }
+
+        /// <summary>
+        /// 智能定位后第一次落笔的提示
+        /// </summary>
+        public void ShowRelocateTip()
+        {
+            new jaltatro.Help.ToastHelp(this, 1).ShowToast("information", "已按智能定位的位置落笔");
+        }
+
+        private void SetDrawTool(string tool, string color, double size)
+        {
+            drawTool = tool;
+            if (color != null)
+                drawBrush = new SolidColorBrush((Color)ColorConverter.ConvertFromString(color));
+            drawSize = size;
+            canvas.Background = new SolidColorBrush(Color.FromArgb((byte)(tool == null ? 0 : 1), 255, 255, 255));
+            Cursor = tool == null ? Cursors.Arrow : Cursors.Pen;
+        }
+
+        private void Draw_MouseDown(object sender, MouseButtonEventArgs e)
+        {
+            if (drawTool == null || canvas == null || srcCav.Content != canvas)
+                return;
+            drawStart = e.GetPosition(canvas);
+            canvas.SaveState();
+            if (drawTool == "eraser")
+            {
+                if (e.OriginalSource is FrameworkElement fe && fe.Parent == canvas)
+                    canvas.Children.Remove(fe);
+                SetForeKeyFrame();
+                return;
+            }
+            switch (drawTool)
+            {
+                case "pen": drawingShape = new System.Windows.Shapes.Polyline { Points = new PointCollection { drawStart } }; break;
+                case "line": drawingShape = new System.Windows.Shapes.Line { X1 = drawStart.X, Y1 = drawStart.Y, X2 = drawStart.X, Y2 = drawStart.Y }; break;
+                case "rectangle": drawingShape = new System.Windows.Shapes.Rectangle(); break;
+                case "circular": drawingShape = new System.Windows.Shapes.Ellipse(); break;
+                default: drawingShape = new System.Windows.Shapes.Polygon(); break;
+            }
+            drawingShape.Stroke = drawBrush;
+            drawingShape.StrokeThickness = drawSize;
+            canvas.Children.Add(drawingShape);
+            CaptureMouse();
+            e.Handled = true;
+        }
+
+        private void Draw_MouseMove(object sender, MouseEventArgs e)
+        {
+            if (drawingShape == null)
+                return;
+            Point p = e.GetPosition(canvas);
+            if (drawingShape is System.Windows.Shapes.Polyline pl)
+                pl.Points.Add(p);
+            else if (drawingShape is System.Windows.Shapes.Line ln)
+            {
+                ln.X2 = p.X;
+                ln.Y2 = p.Y;
+            }
+            else if (drawingShape is System.Windows.Shapes.Polygon pg)
+                pg.Points = new PointCollection { new Point((drawStart.X + p.X) / 2, drawStart.Y), new Point(p.X, p.Y), new Point(drawStart.X, p.Y) };
+            else
+            {
+                Canvas.SetLeft(drawingShape, Math.Min(drawStart.X, p.X));
+                Canvas.SetTop(drawingShape, Math.Min(drawStart.Y, p.Y));
+                drawingShape.Width = Math.Abs(p.X - drawStart.X);
+                drawingShape.Height = Math.Abs(p.Y - drawStart.Y);
+            }
+            SetForeKeyFrame();
+        }
+
+        private void Draw_MouseUp(object sender, MouseButtonEventArgs e)
+        {
+            if (drawingShape == null)
+                return;
+            drawingShape = null;
+            ReleaseMouseCapture();
+            SetForeKeyFrame();
+        }
+
+        #endregion
     }
 }
