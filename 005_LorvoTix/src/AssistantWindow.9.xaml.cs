@@ -7,20 +7,13 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
-using jaltatro.Entity.Params;
 using jaltatro.Entity.Room;
-using jaltatro.Entity.System;
-using jaltatro.Event;
-using jaltatro.Exceptions;
 using jaltatro.Common;
 using jaltatro.CourseSub;
-using jaltatro.CustomControl;
 using System.Windows.Media.Animation;
 using Microsoft.Win32;
 using LorvoTix.Help.MessageApi;
 using LorvoTix.Help;
-using jaltatro.Entity.User;
-using jaltatro.Pages;
 using LorvoTix.CommonInfo;
 namespace LorvoTix
 {
@@ -202,9 +195,9 @@ namespace LorvoTix
                         InteractiveInfo.EvnevexCatureApi.StopMic();
                         InteractiveInfo.EvnevexCatureApi.StopSpk();
                         logger.Info("DoClassOver: 关闭摄像头");
-                        camera.CloseCameraAndPush(isCloseCameraWidow: true, isRaiseHand: false);
+                        camera.CloseCameraAndPush(true, false);
                         InteractiveInfo.CameraIsOpen = false;
-                        bool isSucc = await messageApiHelper.MicLinkConnect(flagOn: false, currentUserUid: App.userCode);
+                        bool isSucc = await messageApiHelper.MicLinkConnect(false, App.userCode);
                         if (!isSucc)
                         {
                             logger.Info("DoClassOver: 自己下麦，调用消息接口失败");

@@ -218,7 +218,7 @@ namespace LorvoTix
 			ShowSystemCheckWindow();
 		}
 
-		private static void ShowSystemCheckWindow()
+		internal static void ShowSystemCheckWindow()
 		{
 			Action finishedAction = delegate {
 				ReadDatabase rd = new ReadDatabase();

@@ -48,6 +48,7 @@ namespace LorvoTix.Entity.Room
     {
         public int id { get; set; }
         public string pushFlowAddress { get; set; }
+        public int? flagMicOff { get; set; }
     }
 
     /// <summary>
