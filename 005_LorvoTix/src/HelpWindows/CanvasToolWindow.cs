@@ -23,7 +23,7 @@ namespace LorvoTix.HelpWindows
 
         public CanvasToolWindow()
         {
-            WindowStyle = WindowStyle.ToolWindow;
+            WindowStyle = WindowStyle.None;
             SizeToContent = SizeToContent.WidthAndHeight;
             ResizeMode = ResizeMode.NoResize;
             ShowInTaskbar = false;
@@ -38,11 +38,6 @@ namespace LorvoTix.HelpWindows
             AddButton(panel, "撤销", () => SelectUndoClick?.Invoke());
             AddButton(panel, "清空", () => SelectClearClick?.Invoke());
             Content = panel;
-            Closing += (s, e) =>
-            {
-                e.Cancel = true;
-                Hide();
-            };
         }
 
         private static void AddButton(StackPanel panel, string text, Action onClick)
