@@ -19,9 +19,9 @@ namespace LorvoTix
     /// <summary>
     /// 老师窗口（HomePageWindow）与助教窗口（AssistantWindow）共用的课堂窗口方法
     /// </summary>
-    internal static class ClassroomWindowHelper
+    public static class ClassroomWindowHelper
     {
-		internal static QuestionInfoEntity SetQuestionInfo(QuestionRepEntity entity, ILog logger)
+		public static QuestionInfoEntity SetQuestionInfo(QuestionRepEntity entity, ILog logger)
 		{
 			try
 			{

@@ -154,7 +154,6 @@ namespace LorvoTix
                     btnClass.Visibility = Visibility.Collapsed;
                     btnClassOver.Visibility = Visibility.Visible;
                     classWindow.Hide();
-                    gdBorder.BorderThickness = new Thickness(2);
 
                     StartMainPush();
                     InteractiveInfo.EvnevexCatureApi.StartSpk(InteractiveInfo.CurrentSpeaker);
@@ -371,8 +370,6 @@ namespace LorvoTix
             }
             gdPlay.Width = w;
             gdPlay.Height = h;
-            gdPlay.HorizontalAlignment = HorizontalAlignment.Left;
-            gdPlay.VerticalAlignment = VerticalAlignment.Top;
         }
 
         /// <summary>
