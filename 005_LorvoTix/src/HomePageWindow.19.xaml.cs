@@ -156,7 +156,10 @@ namespace LorvoTix
                     classWindow.Hide();
 
                     StartMainPush();
-                    InteractiveInfo.EvnevexCatureApi.StartSpk(InteractiveInfo.CurrentSpeaker);
+                    if (!string.IsNullOrEmpty(InteractiveInfo.CurrentSpeaker))
+                    {
+                        InteractiveInfo.EvnevexCatureApi.StartSpk(InteractiveInfo.CurrentSpeaker);
+                    }
                     InitializationMic();
                     if (!string.IsNullOrEmpty(InteractiveInfo.CurrentCamera) && !isSwitchLeftClose)
                     {
@@ -202,7 +205,18 @@ namespace LorvoTix
             int h = Convert.ToInt32(gdPlay.ActualHeight * App.dpiScale);
             InteractiveInfo.EvnevexCatureApi.StartRecordStream(15, w, h, InteractiveInfo.CourseUrl, InteractiveInfo.WatermarkUri, InteractiveInfo.WatermarkScreenPostion);
             SetForeKeyFrame();
-            if (InteractiveInfo.IsShare || isPush)
+            if (!InteractiveInfo.IsShare)
+            {
+                StartPushThread();
+            }
+        }
+
+        /// <summary>
+        /// 开始逐帧推送画板画面（共享结束后也由此恢复）
+        /// </summary>
+        private void StartPushThread()
+        {
+            if (isPush)
             {
                 return;
             }
@@ -570,7 +584,7 @@ namespace LorvoTix
             this.btnShareScreen.Content = "屏幕共享";
             if (InteractiveInfo.IsStartClass)
             {
-                StartMainPush();
+                StartPushThread();
             }
         }
 
