@@ -362,14 +362,14 @@ namespace IxvoRix
                     // moves the confirmed checkpoint forward.
                     reuploadCount = 0;
                     tempUploaded = haveUploaded;
-                    if (closeTask != null)
+                    if (closeTask != null && closeTask.IsCompleted)
                     {
                         closeTask.Dispose();
                     }
                 }
                 catch (Exception ex2)
                 {
-                    if (closeTask != null)
+                    if (closeTask != null && closeTask.IsCompleted)
                     {
                         closeTask.Dispose();
                     }
