@@ -523,7 +523,7 @@ namespace LorvoTix
                 return;
             }
             InteractiveInfo.IsTestTab = true;
-            ShowSystemCheckWindow();
+            ClassroomWindowHelper.ShowSystemCheckWindow();
         }
         #endregion
 

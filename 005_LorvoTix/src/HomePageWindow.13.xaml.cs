@@ -1,32 +1,21 @@
 using jaltatro;
 using jaltatro.CommonControl;
 using jaltatro.CommonControl.ChatArea;
-using jaltatro.CommonControl.ChatArea.Utils;
 using jaltatro.CommonWindow;
 using jaltatro.Common;
 using jaltatro.CourseSub;
-using jaltatro.CustomWindow;
 using jaltatro.Entity;
-using jaltatro.InteractiveRoomAPI;
 using jaltatro.ThemeDictionary;
 using ZaltaVex;
-using LorvoTix.Ask_Answer;
-using LorvoTix.ClassSub;
 using LorvoTix.CommonInfo;
 using LorvoTix.CommonWindow;
 using LorvoTix.CourseSub;
 using LorvoTix.Help;
 using LorvoTix.Help.MessageApi;
 using LorvoTix.HelpWindows;
-using LorvoTix.NetCheck;
-using LorvoTix.Properties;
 using LorvoTix.Service;
-using LorvoTix.Share;
-using LorvoTix.Update;
-using SelroTia;
 using HyPenAssis;
 using Newtonsoft.Json.Linq;
-using NewWhiteBoardLib;
 using System;
 using System.Drawing;
 using System.Linq;
@@ -57,8 +46,7 @@ namespace LorvoTix
 
                 gdBorder.BorderThickness = new Thickness(0);
 
-                Action act = new Action(StopCheckPushNetStatus);
-                act.BeginInvoke(null, 0);
+                Task.Run(StopCheckPushNetStatus);
 
                 if (!isSwitchClass)
                 {
@@ -191,8 +179,7 @@ namespace LorvoTix
                     relayLinkMicHelper = null;
                 }
                 dt = DateTime.Now;
-                Action act = new Action(StopCheckPushNetStatus);
-                act.BeginInvoke(null, 0);
+                Task.Run(StopCheckPushNetStatus);
 
                 thisApp?.BusinessCallbacks.LiveClassBeforeEnded(this);
 
@@ -515,7 +502,7 @@ namespace LorvoTix
         {
             hypenAssis.DisTimer();
             hypenAssis.IsClose = true;
-            hypenAssis.Dispose(true);
+            hypenAssis.Dispose();
         }
     }
 }

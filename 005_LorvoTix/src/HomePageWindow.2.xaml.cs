@@ -1,4 +1,5 @@
 using System;
+using LorvoTix.Help;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
@@ -7,20 +8,16 @@ using log4net;
 using System.Timers;
 using Xceed.Wpf.Toolkit;
 using System.Windows.Media;
-using ZaltaVex.NetCore;
 using System.Xml.Linq;
 using System.Windows.Interop;
 using System.Management;
 using System.Threading;
 using System.Web;
-using System.Web.Script.Serialization;
 using System.Windows.Threading;
 using HyPenAssis;
 using System.Windows.Controls.Primitives;
 using jaltatro.CommonControl;
 using jaltatro.CommonWindow;
-using jaltatro.Track;
-using LorvoTix.Compent;
 using LorvoTix.CommonInfo;
 using LorvoTix.CommonControl;
 using LorvoTix.CommonWindow;
@@ -29,13 +26,8 @@ using System.IO.Compression;
 using System.Printing;
 using Microsoft.Win32;
 using jaltatro.Entity.CommonParams;
-using jaltatro.Entity.BroadCastMessage;
-using jaltatro.Entity.ShareObjects;
-using jaltatro.Entity.CheckInReport;
-using ZaltaVex.UploadProgress;
 using jaltatro.CourseSub;
 using System.Windows.Media.Effects;
-using LorvoTix.InfoList;
 using System.Windows.Ink;
 using System.Net.Http;
 
@@ -167,7 +159,7 @@ namespace LorvoTix
         {
             try
             {
-                this.ShowCursor(true);
+                ShowCursor(true);
             }
             catch (Exception ex)
             {
@@ -850,7 +842,7 @@ namespace LorvoTix
         {
             try
             {
-                hypenAssis.Dispose(false);
+                hypenAssis.Dispose();
             }
             catch (Exception ex)
             {

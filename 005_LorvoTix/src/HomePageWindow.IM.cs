@@ -1,20 +1,11 @@
 using jaltatro;
-using jaltatro.AutoUpgrade;
-using jaltatro.SelveVia.Entity;
 using jaltatro.Common;
 using jaltatro.CommonControl.ChatArea;
-using jaltatro.CommonControl.RoomControl;
-using jaltatro.CommonDelegate;
 using jaltatro.CommonWindow;
-using jaltatro.Config;
-using jaltatro.Constants;
 using jaltatro.Entity;
 using jaltatro.Entity.Room;
 using jaltatro.Help;
-using jaltatro.Utils;
 using LorvoTix.CommonInfo;
-using LorvoTix.CommonInfo.InteractiveInfo;
-using HyLive.Interface.CommonEntity;
 using Newtonsoft.Json;
 using System;
 using System.Threading;
@@ -191,7 +182,7 @@ namespace LorvoTix
                 {
                     logger.Info("普通直播间：直接拉流");
                     chatArea.SpeakingControl.RemoveIsStreamBreak();
-                    chatArea.SpeakingControl.EvnevexVideo.OpenRtmpFile(currMicCamPath, EvnevexCatureApi.EvnevexGetPushMusic());
+                    chatArea.SpeakingControl.BztVideo.OpenRtmpFile(currMicCamPath, InteractiveInfo.EvnevexCatureApi.EvnevexGetPushMusic());
                     chatArea.SpeakingControl.AddIsStreamBreak();
                 }
 
@@ -235,7 +226,7 @@ namespace LorvoTix
                     Thread.Sleep(2000);
                     var localRtmpUrl = relayLinkMicHelper.GetLocalRtmpUrl();
                     chatArea.SpeakingControl.RemoveIsStreamBreak();
-                    chatArea.SpeakingControl.EvnevexVideo.OpenRtmpFile(localRtmpUrl, EvnevexCatureApi.EvnevexGetPushMusic());
+                    chatArea.SpeakingControl.BztVideo.OpenRtmpFile(localRtmpUrl, InteractiveInfo.EvnevexCatureApi.EvnevexGetPushMusic());
                     chatArea.SpeakingControl.AddIsStreamBreak();
                 }
                 catch (Exception ex)
@@ -254,10 +245,10 @@ namespace LorvoTix
                 try
                 {
                     Thread.Sleep(2000);
-                    this.chatArea.SpeakingControl.EvnevexVideo.StopEx();
+                    this.chatArea.SpeakingControl.BztVideo.StopEx();
                     var localRtmpUrl = relayLinkMicHelper.GetLocalRtmpUrl();
                     chatArea.SpeakingControl.RemoveIsStreamBreak();
-                    chatArea.SpeakingControl.EvnevexVideo.OpenRtmpFile(localRtmpUrl, EvnevexCatureApi.EvnevexGetPushMusic());
+                    chatArea.SpeakingControl.BztVideo.OpenRtmpFile(localRtmpUrl, InteractiveInfo.EvnevexCatureApi.EvnevexGetPushMusic());
                     chatArea.SpeakingControl.AddIsStreamBreak();
                 }
                 catch (Exception ex)

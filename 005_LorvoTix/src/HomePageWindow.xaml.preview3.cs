@@ -22,49 +22,21 @@ using System.Drawing.Imaging;
 using LorvoTix.Entity.Room;
 using LorvoTix.CommonInfo;
 using ZaltaVex;
-using LorvoTix.UserControls;
-using jaltatro.Help.Ppt;
-using jaltatro.Entity.Document;
 using jaltatro.Entity.Room;
-using jaltatro.MeetingServices;
 using LorvoTix.Entity;
 using SelveVia;
-using jaltatro.Media;
 using ElreVio;
-using LorvoTix.Entity.Remark;
-using jaltatro.PluginInterface;
-using Bricks.PreviewControl.Remark;
-using PDFToImageLib;
-using jaltatro.Widgets;
-using jaltatro.Dialogs;
-using LorvoTix.Entity.Log;
 using jaltatro.Help.Upload;
-using LorvoTix.CommonHelp;
 using jaltatro.CommonWindow;
-using LorvoTix.TeacherWatchPreview;
-using LorvoTix.Widgets;
-using LorvoTix.Dialogs;
 using jaltatro.Entity.Recorder;
-using LorvoTix.Settings;
-using LorvoTix.TeacherWatchPreview.Dialogs;
 using System.Windows.Threading;
 using Xceed.Wpf.Toolkit;
 using Newtonsoft.Json;
-using jaltatro.Controls;
 using jaltatro.Entity;
-using SelveVia.ImEntity;
 using System.Xml.Linq;
 using System.Windows.Media.Animation;
 using JalbeLio;
-using WatchBoxPopup = jaltatro.Widgets.WatchBoxPopup;
-using WatchBoxImage = jaltatro.Widgets.WatchBoxImage;
-using Bricks.Faci;
-using WatchBoxVideo = jaltatro.Widgets.WatchBoxVideo;
 using jaltatro.Common;
-using jaltatro.Common.ImUtil;
-using jaltatro.ConfigServer;
-using WatchBoxCourseV3 = jaltatro.Widgets.WatchBoxCourseV3;
-using jaltatro.Services;
 
 namespace LorvoTix
 {
@@ -656,7 +628,7 @@ namespace LorvoTix
                     string filepath = wndmsg.Replace("startrecord:", "");
                     if (thisApp != null)
                     {
-                        thisApp.BusinessCallbacks.LocalRecordStatusChanged(this, true, filepath);
+                        thisApp.BusinessCallbacks.LocalRecordStatusChanged(this, true, filepath, 0);
                     }
                     OnStartLocalRecorderCompleted();
                 }
@@ -708,7 +680,7 @@ namespace LorvoTix
             {
                 cmd = "mic:" + micId;
             }
-            string wndMsg = WinHelp.CreateWndMsg("Teacher::", cmd);
+            string wndMsg = Help.WinHelp.CreateWndMsg("Teacher::", cmd);
             Win32API.SendMessage(recorderWinHandle, wndMsg);
         }
         /// <summary>
@@ -728,7 +700,7 @@ namespace LorvoTix
             {
                 cmd = "spk:" + spkId;
             }
-            string wndMsg = WinHelp.CreateWndMsg("Teacher::", cmd);
+            string wndMsg = Help.WinHelp.CreateWndMsg("Teacher::", cmd);
             Win32API.SendMessage(recorderWinHandle, wndMsg);
         }
 
@@ -744,7 +716,7 @@ namespace LorvoTix
                     Task.Run(() =>
                     {
                         StartWaitRecordFileComplete();
-                        string wndMsg = WinHelp.CreateWndMsg("Teacher::", "endrecord");
+                        string wndMsg = Help.WinHelp.CreateWndMsg("Teacher::", "endrecord");
                         Win32API.SendMessage(recorderWinHandle, wndMsg);
                     });
                 }
