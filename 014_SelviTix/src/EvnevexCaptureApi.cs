@@ -1,5 +1,6 @@
 using SelviTix;
-using SelviTix.Entity;
+using jaltatro.Entity.Com;
+using JalbeLio;
 using log4net;
 using System;
 using System.Collections.Generic;
@@ -11,8 +12,6 @@ using System.Windows;
 
 namespace SelviTix
 {
-    public delegate void TPrintfMessage(int id, string message);
-
     public class EvnevexCaptureApi
     {
         [DllImport(@"Recoder\EvnevexCapture.dll", CharSet = CharSet.Unicode)]

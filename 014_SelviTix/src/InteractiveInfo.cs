@@ -1,4 +1,4 @@
-using SelviTix.Entity;
+using jaltatro.Entity.Com;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Windows;
@@ -61,6 +61,6 @@ namespace SelviTix
         /// <summary>
         /// 窗口位置
         /// </summary>
-        public static RECT programRECT;
+        public static jaltatro.Help.Win32API.RECT programRECT;
     }
 }
