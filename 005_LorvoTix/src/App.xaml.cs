@@ -352,6 +352,9 @@ namespace LorvoTix
         {
             try
             {
+                APP_DATA_PATH = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "JaltaTro");
+                COURSEWARE_PATH = Path.Combine(APP_DATA_PATH, "courseware");
+                TEMP_PATH = Path.Combine(APP_DATA_PATH, "temp");
                 InteractiveInfo.Settings = SettingsHelper.Read(isCreate: true);
                 InteractiveInfo.Settings4NoMoreShow = SettingsHelper.ReadNoMoreShowSettings();
                 InteractiveInfo.CamHor = InteractiveInfo.Settings.CameraSettings.IsHorizontal ? 1 : 0;
@@ -488,7 +491,7 @@ namespace LorvoTix
                 //确保不是当前进程还通过名字能匹配上，确保全路径匹配
                 if (process.Id != current.Id)
                 {
-                    if (Assembly.GetEntryAssembly().Location.Replace("/", "\\") ==
+                    if (process.MainModule.FileName ==
                         current.MainModule.FileName)
                     {
                         return process;

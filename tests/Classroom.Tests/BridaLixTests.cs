@@ -1,3 +1,5 @@
+using BridaLix.Entity;
+using BridaLix.Helper;
 using BridaLix.Services;
 using System.Linq;
 using System.Security.Cryptography;
@@ -15,9 +17,26 @@ namespace Classroom.Tests
     public class BridaLixTests
     {
         [Fact]
+        public void Start_LaunchLinkFillsTheTeacherApp()
+        {
+            string[] args = { "BridaLix.exe", "bztcloud://serverUrl=http%3A%2F%2F127.0.0.1%3A9&roomId=r1&userCode=t1&role=10&isFamous=40/" };
+            LorvoTix.AppParams appParams = CommandLineArgsHelper.ReadAppParams(args, out BizParams bizParams);
+            LorvoTix.App.GetInstance(appParams);
+
+            Assert.Equal(("http://127.0.0.1:9", "r1", "t1", 10), (LorvoTix.App.serverUrl, LorvoTix.App.roomId, LorvoTix.App.userCode, LorvoTix.App.userRole));
+            Assert.Equal("40", bizParams.famousCode);
+        }
+
+        [Fact]
+        public void Start_LinkWithoutRoomIsRefused()
+        {
+            Assert.Null(CommandLineArgsHelper.ReadAppParams(new[] { "BridaLix.exe", "bztcloud://serverUrl=x&userCode=t1&role=10/" }, out _));
+        }
+
+        [Fact]
         public async Task Login_SignsAccountWithAreaCode_ReturnsSessionCookie()
         {
-            using var server = new SelveViaTestServer((p, b, resp) => { resp.Headers.Add("_sessionid4web_", "S1"); return "{\"success\":true}"; });
+            using var server = new LoopbackServer((p, b, resp) => { resp.Headers.Add("_sessionid4web_", "S1"); return "{\"success\":true}"; });
             string cookie = await new TeacherBusinessServices(server.BaseUrl, false, null).Login(new LoginParams { loginAccount = "t01", tokenKey = "key", areaCode = "a9" });
 
             var req = server.Next();
@@ -32,14 +51,14 @@ namespace Classroom.Tests
         [Fact]
         public async Task Login_RefusedAnswerGivesNull()
         {
-            using var server = new SelveViaTestServer((p, b, resp) => "{\"success\":false}");
+            using var server = new LoopbackServer((p, b, resp) => "{\"success\":false}");
             Assert.Null(await new TeacherBusinessServices(server.BaseUrl, false, null).Login(new LoginParams { loginAccount = "t01", tokenKey = "key" }));
         }
 
         [Fact]
         public async Task GetCityToken_SendsCookie_ReturnsDataToken()
         {
-            using var server = new SelveViaTestServer((p, b, resp) => "{\"success\":true,\"data\":{\"token\":\"T1\",\"userCode\":\"u1\",\"userName\":\"n\"}}");
+            using var server = new LoopbackServer((p, b, resp) => "{\"success\":true,\"data\":{\"token\":\"T1\",\"userCode\":\"u1\",\"userName\":\"n\"}}");
             string token = await new TeacherBusinessServices(server.BaseUrl, true, "/c1").GetCityToken("_sessionid4web_=S1");
 
             var req = server.Next();
@@ -51,7 +70,7 @@ namespace Classroom.Tests
         [Fact]
         public async Task SaveLiveCoursePlayLog_PostsCourseAndUser_ReturnsRawAnswer()
         {
-            using var server = new SelveViaTestServer((p, b, resp) => "{\"success\":true,\"data\":{\"liveCourseType\":\"10\"}}");
+            using var server = new LoopbackServer((p, b, resp) => "{\"success\":true,\"data\":{\"liveCourseType\":\"10\"}}");
             string answer = await new TeacherBusinessServices(server.BaseUrl, false, null).SaveLiveCoursePlayLog(new SavePlayLogParams
             {
                 cookieKey = "Cookie", cookieVal = "_sessionid4web_=S1", liveCourseCode = "c1", operateType = 0, userCode = "u1"
@@ -66,7 +85,7 @@ namespace Classroom.Tests
         [Fact]
         public void ChangeClassState_PostsRoomAndState()
         {
-            using var server = new SelveViaTestServer((p, b, resp) => "{\"success\":true}");
+            using var server = new LoopbackServer((p, b, resp) => "{\"success\":true}");
             new TeacherBusinessServices(server.BaseUrl, false, null).ChangeClassState(new ChangeClassStateParams
             {
                 cookieKey = "Cookie", cookieVal = "_sessionid4web_=S1", roomId = "r1", state = "start"

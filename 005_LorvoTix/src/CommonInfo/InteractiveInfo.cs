@@ -51,7 +51,7 @@ namespace LorvoTix.CommonInfo
 		/// <summary>
 		/// 摄像头本地设备
 		/// </summary>
-		public static CurrentDevices CurrentDevice;
+		public static CurrentDevices CurrentDevice = new CurrentDevices();
 		/// <summary>
 		/// 直播房间对象
 		/// </summary>
