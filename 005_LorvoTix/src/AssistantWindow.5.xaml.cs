@@ -4,7 +4,7 @@ using jaltatro.CommonWindow;
 using jaltatro.Common;
 using jaltatro.CourseSub;
 using jaltatro.Entity;
-using LorvoTix.Service;
+using jaltatro.Service;
 using log4net;
 using Newtonsoft.Json;
 using System;
@@ -145,7 +145,8 @@ namespace LorvoTix
             {
                 try
                 {
-                    RoomService roomService = new RoomService(App.serverUrl);
+                    RoomService roomService = new RoomService(App.serverUrl, App.roomId, App.partnerId,
+                                        App.appKey);
                     BaseEntity entity;
                     entity = await roomService.CheckChatRoom(App.joinCode);
                     if (entity != null)

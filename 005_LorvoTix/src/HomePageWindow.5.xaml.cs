@@ -152,6 +152,7 @@ namespace LorvoTix
             {
                 try
                 {
+                    RoomService roomService = new RoomService(App.serverUrl, App.roomId, App.partnerId, App.appKey);
                     BaseEntity baseEntity = await roomService.CheckChatRoom(App.joinCode);
                     if (baseEntity != null && 1 != baseEntity.code)
                     {

@@ -543,7 +543,7 @@ namespace LorvoTix
         {
             if (e.Key == Key.Space)
             {
-                if (!chatArea.controlChat.IsKeyboardFocusWithin 
+                if (!chatArea.controlChat.rtbChatInput.IsFocused 
                     && !chatArea.controlOnlineUser.tbSearch.IsFocused
                     && "Video".Equals(InteractiveInfo.CurrentCourse.resType))
                 {
@@ -561,7 +561,7 @@ namespace LorvoTix
             }
             if (e.Key == Key.Escape)
             {
-                if (!chatArea.controlChat.IsKeyboardFocusWithin 
+                if (!chatArea.controlChat.rtbChatInput.IsFocused 
                     && !chatArea.controlOnlineUser.tbSearch.IsFocused)
                 {
                     this.SetCanvasToMouse();

@@ -35,11 +35,6 @@ namespace jaltatro.Help
             return settings;
         }
 
-        public static void SaveNoMoreShowSettings(NoMoreShowSettings settings)
-        {
-            Write("settings_nomoreshow.json", settings);
-        }
-
         public static NoMoreShowSettings ReadNoMoreShowSettings()
         {
             return Read<NoMoreShowSettings>("settings_nomoreshow.json") ?? new NoMoreShowSettings();

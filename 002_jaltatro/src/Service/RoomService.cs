@@ -1,4 +1,6 @@
+using jaltatro.Common;
 using jaltatro.Common.Md5;
+using jaltatro.Entity;
 using jaltatro.Entity.Question;
 using log4net;
 using System;
@@ -50,6 +52,33 @@ namespace jaltatro.Service
             catch (Exception e)
             {
                 logger.Error("GetQuestionReport:" + e.Message, e);
+                return null;
+            }
+        }
+
+        /*
+         * 校验参加码对应的聊天室是否仍有效
+         */
+        public async Task<BaseEntity> CheckChatRoom(string joinCode)
+        {
+            try
+            {
+                long t = DateTimeUtils.GetTimestamp(DateTime.Now);
+                string s = MD5.GetMd5String(appKey + t);
+
+                BaseEntity result = await httpHelper.PostInvoker<BaseEntity>(serverUrl, "/evnevex/live/api/message/chat/room/check", new
+                {
+                    roomId = roomId,
+                    partnerId = partnerId,
+                    joinCode = joinCode,
+                    signature = s,
+                    timeStamp = t
+                });
+                return result;
+            }
+            catch (Exception e)
+            {
+                logger.Error("CheckChatRoom Error:" + e.Message, e);
                 return null;
             }
         }

@@ -398,7 +398,7 @@ namespace LorvoTix.CommonWindow
                     workEntity.UnsubmitCount = workEntity.PublishedCopies-workEntity.SubmitCount> 0 ? workEntity.PublishedCopies - workEntity.SubmitCount : 0;
                     if(workEntity.UnsubmitCount == 0)
                     {
-                        workEntity.WorkStatus = AcWorkStatus.Completed;
+                        workEntity.WorkStatus = AcWorkStatus.PublishCompleted;
                     }
                     workEntity.RightRatePencent  =workEntity.RightRatePencent+ Math.Round(correctRate, 1) * 100;
                 }
@@ -1228,7 +1228,7 @@ namespace LorvoTix.CommonWindow
             {
                 Id = 100,
                 WorkName = "查看结果课堂作业003",
-                WorkStatus = AcWorkStatus.Completed,
+                WorkStatus = AcWorkStatus.PublishCompleted,
                 SubmitCount = 32,
                 UnsubmitCount = 17,
                 PublishedCopies = 49,
@@ -1253,7 +1253,7 @@ namespace LorvoTix.CommonWindow
             {
                 Id = i++,
                 WorkName = "未发布作业001",
-                WorkStatus = AcWorkStatus.NoPublish,
+                WorkStatus = AcWorkStatus.EditNotPublish,
                 QuestionCount = 5
             });
 
@@ -1262,7 +1262,7 @@ namespace LorvoTix.CommonWindow
             {
                 Id = i++,
                 WorkName = "未发布作业002",
-                WorkStatus = AcWorkStatus.NoPublish,
+                WorkStatus = AcWorkStatus.EditNotPublish,
                 CanEdit = false, //此作业已开始未完成的作业鸽掉
                 QuestionCount = 5
             });
@@ -1271,7 +1271,7 @@ namespace LorvoTix.CommonWindow
             result.Add(new AnswerCardWorkEntity()
             {
                 Id = i++,
-                WorkStatus = AcWorkStatus.Answering,
+                WorkStatus = AcWorkStatus.AnsweringInProgress,
                 WorkName = "回答中作业002",
                 QuestionCount = 5,
 
@@ -1285,7 +1285,7 @@ namespace LorvoTix.CommonWindow
             result.Add(new AnswerCardWorkEntity()
             {
                 Id = i++,
-                WorkStatus = AcWorkStatus.Completed,
+                WorkStatus = AcWorkStatus.AnsweringIsCompleted,
                 WorkName = "等待作业003",
                 QuestionCount = 5,
 
@@ -1302,7 +1302,7 @@ namespace LorvoTix.CommonWindow
             result.Add(new AnswerCardWorkEntity()
             {
                 Id = i++,
-                WorkStatus = AcWorkStatus.Completed,
+                WorkStatus = AcWorkStatus.IsCompletedNotPublish,
                 WorkName = "未公布答案作业004",
                 QuestionCount = 5,
 
@@ -1318,7 +1318,7 @@ namespace LorvoTix.CommonWindow
             result.Add(new AnswerCardWorkEntity()
             {
                 Id = i++,
-                WorkStatus = AcWorkStatus.Completed,
+                WorkStatus = AcWorkStatus.PublishCompleted,
                 WorkName = "公布答案作业005",
                 QuestionCount = 5,
 

@@ -62,7 +62,7 @@ namespace LorvoTix.Service
                         data = data,
                         system = Environment.OSVersion,
                         versions = ConfigurationManager.AppSettings["showversion"]
-                    });
+                    }, null);
                 return authentication;
             }
             catch (WebException ex)
@@ -113,7 +113,7 @@ namespace LorvoTix.Service
                         userCode = userCode,
                         system = Environment.OSVersion,
                         versions = ConfigurationManager.AppSettings["showversion"]
-                    });
+                    }, null);
                 return authentication;
             }
             catch (WebException ex)

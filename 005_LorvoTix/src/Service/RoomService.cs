@@ -1089,31 +1089,5 @@ namespace LorvoTix.Service
             }
         }
 
-        /*
-         * 校验参加码对应的聊天室是否仍有效
-         */
-        public async Task<BaseEntity> CheckChatRoom(string joinCode)
-        {
-            try
-            {
-                long t = DateTimeUtils.GetTimestamp(DateTime.Now);
-                string s = MD5.GetMd5String(App.appKey + t);
-
-                BaseEntity result = await httpHelper.PostInvoker<BaseEntity>(this.serverUrl, "/evnevex/live/api/message/chat/room/check", new
-                {
-                    roomId = App.roomId,
-                    partnerId = App.partnerId,
-                    joinCode = joinCode,
-                    signature = s,
-                    timeStamp = t
-                });
-                return result;
-            }
-            catch (Exception e)
-            {
-                logger.Error("CheckChatRoom Error:" + e.Message, e);
-                return null;
-            }
-        }
     }
 }

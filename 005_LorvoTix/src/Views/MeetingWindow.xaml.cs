@@ -2074,7 +2074,7 @@ namespace LorvoTix.Views
             {
                 try
                 {
-                    var roomService = new RoomService(App.serverUrl);
+                    var roomService = new jaltatro.Service.RoomService(App.serverUrl, App.roomId, App.partnerId, App.appKey);
                     var result = await roomService.CheckChatRoom(App.joinCode);
                     if (result != null)
                     {

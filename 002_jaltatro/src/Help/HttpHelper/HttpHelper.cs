@@ -21,11 +21,19 @@ namespace jaltatro.Help.HttpHelper
         /// </summary>
         public Dictionary<string, string> CommonParams { get; } = new Dictionary<string, string>();
 
-        public async Task<T> PostInvoker<T>(string serverUrl, string url, object param)
+        /// <param name="headers">附加的请求头，可为null</param>
+        public async Task<T> PostInvoker<T>(string serverUrl, string url, object param, Dictionary<string, string> headers = null)
         {
             using (CustomWebClient wc = new CustomWebClient())
             {
                 wc.Headers.Add("Content-Type", "application/x-www-form-urlencoded");
+                if (headers != null)
+                {
+                    foreach (var header in headers)
+                    {
+                        wc.Headers.Add(header.Key, header.Value);
+                    }
+                }
                 wc.Encoding = Encoding.UTF8;
                 string result = await wc.UploadStringTaskAsync(serverUrl + url, BuildQuery(param));
                 return JsonHelper.ToObject<T>(result);
