@@ -14,37 +14,6 @@ namespace Classroom.Tests
 {
     public class JaltatroTests
     {
-        /// <summary>Serves one request on 127.0.0.1 with the given status and body; returns the base URL and the request seen.</summary>
-        private static (string url, Task<(string path, string body)> request) Serve(int status, string body, string contentType = "application/json")
-        {
-            int port = FreePort();
-            var listener = new HttpListener();
-            listener.Prefixes.Add($"http://127.0.0.1:{port}/");
-            listener.Start();
-            var task = Task.Run(() =>
-            {
-                var ctx = listener.GetContext();
-                string reqBody = new StreamReader(ctx.Request.InputStream, Encoding.UTF8).ReadToEnd();
-                byte[] data = Encoding.UTF8.GetBytes(body);
-                ctx.Response.StatusCode = status;
-                ctx.Response.ContentType = contentType;
-                ctx.Response.OutputStream.Write(data, 0, data.Length);
-                ctx.Response.Close();
-                listener.Stop();
-                return (ctx.Request.Url.AbsolutePath, reqBody);
-            }).WaitAsync(TimeSpan.FromSeconds(15));
-            return ($"http://127.0.0.1:{port}", task);
-        }
-
-        private static int FreePort()
-        {
-            var l = new TcpListener(IPAddress.Loopback, 0);
-            l.Start();
-            int port = ((IPEndPoint)l.LocalEndpoint).Port;
-            l.Stop();
-            return port;
-        }
-
         private static string TempImage()
         {
             string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".png");
@@ -53,11 +22,11 @@ namespace Classroom.Tests
         }
 
         [Fact]
-        public async Task UploadImageFilePostsSignedFileAndReadsPath()
+        public void UploadImageFilePostsSignedFileAndReadsPath()
         {
-            var (url, request) = Serve(200, "{\"code\":1,\"data\":\"/live/img/a.png\"}");
-            var entity = HttpUploadDown.UploadImageFile(url, "key", "7", TempImage(), "J1");
-            var (path, body) = await request;
+            using var server = new LoopbackServer((req, b, resp) => "{\"code\":1,\"data\":\"/live/img/a.png\"}");
+            var entity = HttpUploadDown.UploadImageFile(server.BaseUrl, "key", "7", TempImage(), "J1");
+            var (path, body, _, _) = server.Next();
             Assert.Equal("/evnevex/live/web/upload/file", path);
             Assert.Contains("name=joinCode", body);
             Assert.Contains("name=file", body);
@@ -66,20 +35,20 @@ namespace Classroom.Tests
         }
 
         [Fact]
-        public async Task UploadImageFileGivesNullOnServerErrorAndOnFailedRequest()
+        public void UploadImageFileGivesNullOnServerErrorAndOnFailedRequest()
         {
-            var (url, request) = Serve(500, "boom");
-            Assert.Null(HttpUploadDown.UploadImageFile(url, "key", "7", TempImage(), "J1"));
-            await request;
-            Assert.Null(HttpUploadDown.UploadImageFile("http://127.0.0.1:" + FreePort(), "key", "7", TempImage(), "J1"));
+            using var server = new LoopbackServer((req, b, resp) => { resp.StatusCode = 500; return "boom"; });
+            Assert.Null(HttpUploadDown.UploadImageFile(server.BaseUrl, "key", "7", TempImage(), "J1"));
+            server.Next();
+            Assert.Null(HttpUploadDown.UploadImageFile("http://127.0.0.1:" + LoopbackServer.FreePort(), "key", "7", TempImage(), "J1"));
         }
 
         [Fact]
         public async Task GetQuestionReportPostsCodesAndReadsReport()
         {
-            var (url, request) = Serve(200, "{\"code\":1,\"data\":{\"questionsetCode\":\"Q9\",\"submitCount\":3,\"answerVos\":[\"A\"]}}");
-            var report = await new RoomService(url, "12", "7", "key").GetQuestionReport("Q9", "J1");
-            var (path, body) = await request;
+            using var server = new LoopbackServer((req, b, resp) => "{\"code\":1,\"data\":{\"questionsetCode\":\"Q9\",\"submitCount\":3,\"answerVos\":[\"A\"]}}");
+            var report = await new RoomService(server.BaseUrl, "12", "7", "key").GetQuestionReport("Q9", "J1");
+            var (path, body, _, _) = server.Next();
             Assert.Equal("/evnevex/live/api/questionset/report", path);
             Assert.Contains("questionsetCode=Q9", body);
             Assert.Contains("joinCode=J1", body);
@@ -91,12 +60,11 @@ namespace Classroom.Tests
         [Fact]
         public async Task GetQuestionReportKeepsFailureCodeAndGivesNullWhenRequestFails()
         {
-            var (url, request) = Serve(200, "{\"code\":0}");
-            var report = await new RoomService(url, "12", "7", "key").GetQuestionReport("Q9", "J1");
-            await request;
+            using var server = new LoopbackServer((req, b, resp) => "{\"code\":0}");
+            var report = await new RoomService(server.BaseUrl, "12", "7", "key").GetQuestionReport("Q9", "J1");
             Assert.Equal(0, report.code);
             Assert.Null(report.data);
-            Assert.Null(await new RoomService("http://127.0.0.1:" + FreePort(), "12", "7", "key").GetQuestionReport("Q9", "J1"));
+            Assert.Null(await new RoomService("http://127.0.0.1:" + LoopbackServer.FreePort(), "12", "7", "key").GetQuestionReport("Q9", "J1"));
         }
 
         [Fact]
@@ -110,12 +78,11 @@ namespace Classroom.Tests
         }
         /// <summary>The participant snapshot is fetched with CustomWebClient (MeetingOnlineUserVo itself needs WPF's dispatcher).</summary>
         [Fact]
-        public async Task SnapshotClientDownloadsAndTimesOutOnSilentServer()
+        public void SnapshotClientDownloadsAndTimesOutOnSilentServer()
         {
-            var (url, request) = Serve(200, "JPEGDATA", "image/jpeg");
+            using var server = new LoopbackServer((req, b, resp) => "JPEGDATA");
             string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".jpg");
-            new CustomWebClient().DownloadFile(url + "/shot.jpg", file);
-            await request;
+            new CustomWebClient().DownloadFile(server.BaseUrl + "/shot.jpg", file);
             Assert.Equal("JPEGDATA", File.ReadAllText(file));
 
             var silent = new TcpListener(IPAddress.Loopback, 0);

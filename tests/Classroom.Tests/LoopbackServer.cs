@@ -5,20 +5,22 @@ using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading.Tasks;
+using System.Web;
 using Xunit;
 
 namespace Classroom.Tests
 {
     /// <summary>
-    /// Loopback HTTP server for the 003/007 tests: records each request and answers through a handler.
+    /// The tests' one loopback HTTP server on 127.0.0.1: records each request (path, body, headers, and its
+    /// query and form fields) and answers through a handler, which may set the response's status and headers.
     /// </summary>
-    internal sealed class SelveViaTestServer : IDisposable
+    internal sealed class LoopbackServer : IDisposable
     {
         private readonly HttpListener listener = new HttpListener();
         public string BaseUrl { get; }
-        public BlockingCollection<(string Path, string Body, NameValueCollection Headers)> Received { get; } = new BlockingCollection<(string, string, NameValueCollection)>();
+        public BlockingCollection<(string Path, string Body, NameValueCollection Headers, NameValueCollection Params)> Received { get; } = new BlockingCollection<(string, string, NameValueCollection, NameValueCollection)>();
 
-        public SelveViaTestServer(Func<string, string, HttpListenerResponse, string> respond)
+        public LoopbackServer(Func<HttpListenerRequest, string, HttpListenerResponse, string> respond)
         {
             BaseUrl = "http://127.0.0.1:" + FreePort();
             listener.Prefixes.Add(BaseUrl + "/");
@@ -30,15 +32,16 @@ namespace Classroom.Tests
                     HttpListenerContext ctx;
                     try { ctx = await listener.GetContextAsync(); } catch { return; }
                     string body = new StreamReader(ctx.Request.InputStream, ctx.Request.ContentEncoding).ReadToEnd();
-                    string path = ctx.Request.Url.AbsolutePath;
-                    Received.Add((path, body, ctx.Request.Headers));
-                    string answer = respond(path, body, ctx.Response);
+                    NameValueCollection fields = HttpUtility.ParseQueryString(ctx.Request.Url.Query);
+                    fields.Add(HttpUtility.ParseQueryString(body));
+                    Received.Add((ctx.Request.Url.AbsolutePath, body, ctx.Request.Headers, fields));
+                    string answer = respond(ctx.Request, body, ctx.Response);
                     using (StreamWriter w = new StreamWriter(ctx.Response.OutputStream)) w.Write(answer);
                 }
             });
         }
 
-        public (string Path, string Body, NameValueCollection Headers) Next()
+        public (string Path, string Body, NameValueCollection Headers, NameValueCollection Params) Next()
         {
             Assert.True(Received.TryTake(out var r, 10000), "no request");
             return r;

@@ -8,14 +8,9 @@ using SelveVia.Const;
 using SelveVia.Entity;
 using SelveVia.Interface;
 using System;
-using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Collections.Specialized;
-using System.IO;
-using System.Net;
-using System.Net.Sockets;
 using System.Threading.Tasks;
-using System.Web;
 using Xunit;
 
 namespace Classroom.Tests
@@ -25,12 +20,13 @@ namespace Classroom.Tests
     /// </summary>
     public class LorvoTixTests : IDisposable
     {
-        private readonly Backend server;
+        private readonly LoopbackServer server;
+        private Func<string, string> answer = path => "{\"code\":1}";
         private readonly RecordingImClient im = new RecordingImClient();
 
         public LorvoTixTests()
         {
-            server = new Backend();
+            server = new LoopbackServer((req, body, resp) => answer(req.Url.AbsolutePath));
             App.serverUrl = server.BaseUrl;
             App.appKey = "key-1";
             App.roomId = "100";
@@ -53,7 +49,7 @@ namespace Classroom.Tests
         [Fact]
         public async Task SignIn_AuthenticatesWithItsKey_KicksTheOlderLogin_GetsTheImSignatureAndTheRoom()
         {
-            server.Answer = (path, p) => path switch
+            answer = path => path switch
             {
                 "/evnevex/live/api/message/chat/room/authentication" => "{\"code\":1,\"data\":{\"groupId\":\"g1\",\"userType\":1,\"messageSequence\":5,\"liveAuthStatus\":4}}",
                 "/evnevex/live/api/room/force/offline" => "{\"code\":1}",
@@ -84,7 +80,7 @@ namespace Classroom.Tests
         [Fact]
         public async Task RoomService_SignsItsCalls_AndCheckChatRoomReportsAnExpiredJoinCode()
         {
-            server.Answer = (path, p) => path == "/evnevex/live/api/message/chat/room/check"
+            answer = path => path == "/evnevex/live/api/message/chat/room/check"
                 ? "{\"code\":100100203,\"bizMsg\":\"expired\"}"
                 : "{\"code\":1,\"data\":[{\"id\":3,\"resType\":\"PDF\",\"fileName\":\"a.pdf\",\"path\":\"/f/a.pdf\",\"liveRoomDrawingBoardVo\":[{\"page\":\"2\",\"path\":\"/c/2.xaml\"}]}]}";
             var service = new RoomService();
@@ -97,7 +93,7 @@ namespace Classroom.Tests
             Assert.Equal("/evnevex/live/api/upload/list", call.Path);
             AssertSigned(call.Params, "signature", "timeStamp");
 
-            var check = await service.CheckChatRoom("J-9");
+            var check = await new jaltatro.Service.RoomService(App.serverUrl, App.roomId, App.partnerId, App.appKey).CheckChatRoom("J-9");
             Assert.NotEqual(1, check.code);
             var checkCall = server.Next();
             Assert.Equal("J-9", checkCall.Params["joinCode"]);
@@ -107,7 +103,7 @@ namespace Classroom.Tests
         [Fact]
         public async Task MessageApi_SendsTheClassSignalAfterTheBackend_BlocksFlaggedChat_AndReturnsTheRollCallId()
         {
-            server.Answer = (path, p) => path switch
+            answer = path => path switch
             {
                 "/evnevex/live/api/message/V2/update/class/status" => "{\"code\":1,\"data\":{\"messageType\":\"GROUP\",\"sendTo\":[\"g1\"],\"sequential\":8}}",
                 "/evnevex/live/api/message/V2/chat" => "{\"code\":1,\"data\":{\"messageType\":\"GROUP\",\"sendTo\":[\"g1\"],\"sequential\":9,\"data\":\"{\\\"suggestion\\\":\\\"block\\\"}\"}}",
@@ -135,7 +131,7 @@ namespace Classroom.Tests
         [Fact]
         public async Task MessageApi_FailedBackendCall_SendsNothing()
         {
-            server.Answer = (path, p) => "{\"code\":0,\"bizMsg\":\"no\"}";
+            answer = path => "{\"code\":0,\"bizMsg\":\"no\"}";
             var helper = new MessageApiHelper(server.BaseUrl, new MessageFactory("g1", new User { userCode = "t1" }));
 
             Assert.False(await helper.UpdateCameraStatus4Msg(true));
@@ -146,7 +142,7 @@ namespace Classroom.Tests
         public async Task AnswerCard_ExerciseCheck_FollowsTheBackendAnswer()
         {
             bool ok = true;
-            server.Answer = (path, p) => ok ? "{\"code\":1}" : "{\"code\":0,\"bizMsg\":\"no questions\"}";
+            answer = path => ok ? "{\"code\":1}" : "{\"code\":0,\"bizMsg\":\"no questions\"}";
             var service = new AnswerCardService();
 
             Assert.True(await service.ExerciseCheck("5"));
@@ -162,13 +158,38 @@ namespace Classroom.Tests
         [Fact]
         public async Task Meeting_UserListComesFromTheV3List()
         {
-            server.Answer = (path, p) => "{\"code\":1,\"data\":{\"userList\":[{\"userCode\":\"s1\",\"userName\":\"A\"},{\"userCode\":\"s2\",\"userName\":\"B\"}]}}";
+            answer = path => "{\"code\":1,\"data\":{\"userList\":[{\"userCode\":\"s1\",\"userName\":\"A\"},{\"userCode\":\"s2\",\"userName\":\"B\"}]}}";
 
             var users = await new MeetingServices().GetMeetingUserList();
             Assert.Equal(new[] { "s1", "s2" }, users.data.userList.ConvertAll(u => u.userCode));
             var call = server.Next();
             Assert.Equal("/evnevex/live/api/room/online/user/list/V3", call.Path);
             AssertSigned(call.Params, "sign", "timestamp");
+        }
+
+        [Fact]
+        public async Task AssistantRoomCalls_PullLinesForItsUser_OwnPushAddress_FusingOnlyWhenTheBackendAgrees()
+        {
+            bool fused = true;
+            answer = path => path switch
+            {
+                "/evnevex/live/api/room/get/pull/stream" => "{\"code\":1,\"data\":[{\"streamType\":\"cdn2\",\"screen\":{\"rtmpUrl\":\"rtmp://s2\"}}]}",
+                "/evnevex/live/api/room/get/mic/connect/push/stream" => "{\"code\":1,\"data\":{\"pushFlowAddress\":\"rtmp://push\"}}",
+                _ => fused ? "{\"code\":1}" : "{\"code\":0,\"bizCode\":\"E1\"}"
+            };
+            var service = new RoomService();
+
+            Assert.Equal("rtmp://s2", (await service.GetRoomPullStream()).data[0].screen.rtmpUrl);
+            var pull = server.Next();
+            Assert.Equal("t1", pull.Params["userCode"]);
+            AssertSigned(pull.Params, "signature", "timeStamp");
+            Assert.Equal("rtmp://push", (await service.GetMicPushStream(null)).data.pushFlowAddress);
+            Assert.Equal("/evnevex/live/api/room/get/mic/connect/push/stream", server.Next().Path);
+            Assert.True(await service.RoomFusing("7", "100"));
+            var fuse = server.Next();
+            Assert.Equal(("/evnevex/live/api/room/fuse", "100"), (fuse.Path, fuse.Params["roomId"]));
+            fused = false;
+            Assert.False(await service.RoomFusing("7", "100"));
         }
 
         /// <summary>
@@ -201,48 +222,6 @@ namespace Classroom.Tests
             public Task<BaseEntity> RespMessageWithGid(string url, string body, string gid) => throw new NotSupportedException();
             public Task<BaseEntityCheck> RespMessageWithUidCheck(string url, string body) => throw new NotSupportedException();
             public List<HistoryMessageEntity> GetHistoryMessages() => new List<HistoryMessageEntity>();
-        }
-
-        /// <summary>
-        /// Loopback backend: records each call's path and its query and form fields, answers with Answer.
-        /// </summary>
-        private sealed class Backend : IDisposable
-        {
-            private readonly HttpListener listener = new HttpListener();
-            private readonly BlockingCollection<(string Path, NameValueCollection Params)> received = new BlockingCollection<(string, NameValueCollection)>();
-            public string BaseUrl { get; }
-            public Func<string, NameValueCollection, string> Answer = (path, p) => "{\"code\":1}";
-
-            public Backend()
-            {
-                TcpListener l = new TcpListener(IPAddress.Loopback, 0);
-                l.Start();
-                BaseUrl = "http://127.0.0.1:" + ((IPEndPoint)l.LocalEndpoint).Port;
-                l.Stop();
-                listener.Prefixes.Add(BaseUrl + "/");
-                listener.Start();
-                Task.Run(async () =>
-                {
-                    while (listener.IsListening)
-                    {
-                        HttpListenerContext ctx;
-                        try { ctx = await listener.GetContextAsync(); } catch { return; }
-                        NameValueCollection p = HttpUtility.ParseQueryString(ctx.Request.Url.Query);
-                        p.Add(HttpUtility.ParseQueryString(new StreamReader(ctx.Request.InputStream).ReadToEnd()));
-                        string path = ctx.Request.Url.AbsolutePath;
-                        received.Add((path, p));
-                        using (StreamWriter w = new StreamWriter(ctx.Response.OutputStream)) w.Write(Answer(path, p));
-                    }
-                });
-            }
-
-            public (string Path, NameValueCollection Params) Next()
-            {
-                Assert.True(received.TryTake(out var r, 10000), "no request");
-                return r;
-            }
-
-            public void Dispose() => listener.Close();
         }
     }
 }

@@ -59,7 +59,7 @@ namespace Classroom.Tests
         [Fact]
         public async Task WsMessageServices_SignsGatewayCall()
         {
-            using var server = new SelveViaTestServer((p, b, resp) => "{\"code\":1}");
+            using var server = new LoopbackServer((p, b, resp) => "{\"code\":1}");
             var result = await new WsMessageServices(server.BaseUrl, ImParam(server.BaseUrl)).RespMessageWithUid("/evnevex/live/api/message/force/off/mic", "b1");
 
             var req = server.Next();
@@ -74,7 +74,7 @@ namespace Classroom.Tests
         [Fact]
         public async Task WsMessageServices_FailedRequest()
         {
-            using var server = new SelveViaTestServer((p, b, resp) => { resp.StatusCode = 500; return "x"; });
+            using var server = new LoopbackServer((p, b, resp) => { resp.StatusCode = 500; return "x"; });
             var services = new WsMessageServices(server.BaseUrl, ImParam(server.BaseUrl));
 
             var resp = await services.RespMessage("/x", "b1");
@@ -85,7 +85,7 @@ namespace Classroom.Tests
         [Fact]
         public void BWebSocketClient_SendsAndReceivesOverWebSocket()
         {
-            int port = SelveViaTestServer.FreePort();
+            int port = LoopbackServer.FreePort();
             var server = new WebSocketServer(System.Net.IPAddress.Loopback, port);
             var received = new BlockingCollection<Message>();
             var opened = new ManualResetEventSlim();
@@ -118,8 +118,8 @@ namespace Classroom.Tests
         [Fact]
         public void BWebSocketClient_AnswersSignInWithConfirmOnline()
         {
-            using var http = new SelveViaTestServer((p, b, resp) => "{\"code\":1}");
-            int port = SelveViaTestServer.FreePort();
+            using var http = new LoopbackServer((p, b, resp) => "{\"code\":1}");
+            int port = LoopbackServer.FreePort();
             var server = new WebSocketServer(System.Net.IPAddress.Loopback, port);
             var opened = new ManualResetEventSlim();
             server.AddWebSocketService<SelveViaEchoBehavior>("/ws", b => { b.Received = new BlockingCollection<Message>(); b.Opened = opened; });
@@ -147,14 +147,14 @@ namespace Classroom.Tests
         public void BWebSocketClient_NoServerFailsLogin()
         {
             var client = new BWebSocketClient();
-            client.InitConfig(new WebSocketInitParams { WsUrl = $"ws://127.0.0.1:{SelveViaTestServer.FreePort()}/ws", AppParam = ImParam("http://127.0.0.1:1") });
+            client.InitConfig(new WebSocketInitParams { WsUrl = $"ws://127.0.0.1:{LoopbackServer.FreePort()}/ws", AppParam = ImParam("http://127.0.0.1:1") });
             Assert.Equal(LoginState.LoginFailed, client.Connect());
         }
 
         [Fact]
         public void AssistantWsBehavior_RaisesEventsAndReplies()
         {
-            int port = SelveViaTestServer.FreePort();
+            int port = LoopbackServer.FreePort();
             var server = new WebSocketServer(System.Net.IPAddress.Loopback, port);
             var events = new BlockingCollection<string>();
             server.AddWebSocketService<AssistantWsBehavior>("/", b =>

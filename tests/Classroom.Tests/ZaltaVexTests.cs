@@ -28,7 +28,7 @@ namespace Classroom.Tests
         [InlineData(BusinessPlatform.YJZS, "/manage/public/login", "longlifesessionid4managepad=S1")]
         public async Task Login_SignsAccountAndReturnsSessionCookie(BusinessPlatform platform, string path, string cookie)
         {
-            using var server = new SelveViaTestServer((p, b, resp) => { resp.Headers.Add("_sessionid4web_", "S1"); return "{\"success\":true}"; });
+            using var server = new LoopbackServer((p, b, resp) => { resp.Headers.Add("_sessionid4web_", "S1"); return "{\"success\":true}"; });
             string result = await new BaseBusinessService(platform, server.BaseUrl).Login(new LoginParams { loginAccount = "t01", tokenKey = "key" }, platform);
 
             var req = server.Next();
@@ -41,7 +41,7 @@ namespace Classroom.Tests
         [Fact]
         public async Task Login_RefusedAnswerGivesNull()
         {
-            using var server = new SelveViaTestServer((p, b, resp) => "{\"success\":false}");
+            using var server = new LoopbackServer((p, b, resp) => "{\"success\":false}");
             Assert.Null(await new BaseBusinessService(BusinessPlatform.XTYK, server.BaseUrl).Login(new LoginParams { loginAccount = "t01", tokenKey = "key" }));
         }
 
@@ -51,7 +51,7 @@ namespace Classroom.Tests
         [InlineData(BusinessPlatform.YJZS, "end", "/manage/activityLive/break", "activityDetailCode=d1&activityCode=a1")]
         public void ChangeClassState_PostsPlatformForm(BusinessPlatform platform, string state, string path, string body)
         {
-            using var server = new SelveViaTestServer((p, b, resp) => "{\"success\":true}");
+            using var server = new LoopbackServer((p, b, resp) => "{\"success\":true}");
             new TeacherBusinessService(platform, server.BaseUrl).ChangeClassState(new ChangeClassStateParams
             {
                 cookieKey = "Cookie", cookieVal = "_sessionid4web_=S1", state = state, roomId = "r1", activityCode = "a1", activityDetailCode = "d1"
@@ -68,7 +68,7 @@ namespace Classroom.Tests
         [InlineData(BusinessPlatform.YJZS, "/manage/activityLive/saveLiveCoursePlayLog", "activityCode=a1&activityDetailCode=d1&operateType=1&s=1")]
         public async Task SaveLiveCoursePlayLog_ReturnsRawAnswer(BusinessPlatform platform, string path, string body)
         {
-            using var server = new SelveViaTestServer((p, b, resp) => "{\"code\":1}");
+            using var server = new LoopbackServer((p, b, resp) => "{\"code\":1}");
             string result = await new BaseBusinessService(platform, server.BaseUrl).SaveLiveCoursePlayLog(new SavePlayLogParams
             {
                 cookieKey = "Cookie", cookieVal = "s=1", liveCourseCode = "c1", userCode = "u1", activityCode = "a1", activityDetailCode = "d1"
@@ -85,7 +85,7 @@ namespace Classroom.Tests
         [InlineData("{\"success\":false}", null)]
         public async Task CreateScreenShotRecord_ReadsIdOrBatch(string answer, string expected)
         {
-            using var server = new SelveViaTestServer((p, b, resp) => answer);
+            using var server = new LoopbackServer((p, b, resp) => answer);
             string result = await new TeacherBusinessService(BusinessPlatform.XSJY, server.BaseUrl).CreateScreenShotRecord(new CreateScreenShotRecordParams
             {
                 cookieKey = "Cookie", cookieVal = "s=1", liveCourseCode = "c1"
@@ -100,7 +100,7 @@ namespace Classroom.Tests
         public void UploadImg_SetsObjectIdFromAnswer()
         {
             string file = TempImage();
-            using var server = new SelveViaTestServer((p, b, resp) => "{\"success\":true,\"data\":\"o2\"}");
+            using var server = new LoopbackServer((p, b, resp) => "{\"success\":true,\"data\":\"o2\"}");
             var img = new LocalImgEntity { LocalPath = file };
 
             Assert.True(new StudentBusinessService(BusinessPlatform.XTYK, server.BaseUrl).UploadImg(new UploadImgParams { cookieKey = "Cookie", cookieVal = "s=1", localImgEntity = img }));
@@ -114,7 +114,7 @@ namespace Classroom.Tests
         public void UploadBJYImg_TagsWithCrcMd5AndChecksContent(string answer, bool ok)
         {
             string file = TempImage();
-            using var server = new SelveViaTestServer((p, b, resp) => answer);
+            using var server = new LoopbackServer((p, b, resp) => answer);
             var img = new LocalImgEntity { LocalPath = file };
 
             Assert.Equal(ok, new StudentBusinessService(BusinessPlatform.XSJY, server.BaseUrl).UploadBJYImg(new UploadImgParams { cookieKey = "Cookie", cookieVal = "s=1", localImgEntity = img }));

@@ -32,6 +32,37 @@ namespace Microsoft.Office.Interop.Word
 			[global::System.Runtime.InteropServices.In][global::System.Runtime.InteropServices.Optional][global::System.Runtime.InteropServices.MarshalAs(global::System.Runtime.InteropServices.UnmanagedType.Struct)] ref object XMLTransform);
 	}
 
+	[global::System.Runtime.InteropServices.ComImport, global::System.Runtime.InteropServices.Guid("00020970-0000-0000-C000-000000000046"), global::System.Runtime.InteropServices.InterfaceType(global::System.Runtime.InteropServices.ComInterfaceType.InterfaceIsIDispatch)]
+	public interface _Application
+	{
+		Application Application { get; }
+		Documents Documents { get; }
+		Document ActiveDocument { get; }
+		bool Visible { get; set; }
+		WdWindowState WindowState { get; set; }
+		void Quit(ref object SaveChanges, ref object OriginalFormat, ref object RouteDocument);
+	}
+
+	[global::System.Runtime.InteropServices.ComImport, global::System.Runtime.InteropServices.Guid("00020970-0000-0000-C000-000000000046"), global::System.Runtime.InteropServices.InterfaceType(global::System.Runtime.InteropServices.ComInterfaceType.InterfaceIsIDispatch)]
+	public interface Application : _Application
+	{
+	}
+
+	[global::System.Runtime.InteropServices.ComImport, global::System.Runtime.InteropServices.Guid("0002096B-0000-0000-C000-000000000046"), global::System.Runtime.InteropServices.InterfaceType(global::System.Runtime.InteropServices.ComInterfaceType.InterfaceIsIDispatch)]
+	public interface _Document
+	{
+		void SaveAs(ref object FileName, ref object FileFormat, ref object LockComments, ref object Password,
+			ref object AddToRecentFiles, ref object WritePassword, ref object ReadOnlyRecommended, ref object EmbedTrueTypeFonts,
+			ref object SaveNativePictureFormat, ref object SaveFormsData, ref object SaveAsAOCELetter, ref object Encoding,
+			ref object InsertLineBreaks, ref object AllowSubstitutions, ref object LineEnding, ref object AddBiDiMarks);
+		void Close(ref object SaveChanges, ref object OriginalFormat, ref object RouteDocument);
+	}
+
+	[global::System.Runtime.InteropServices.ComImport, global::System.Runtime.InteropServices.Guid("0002096B-0000-0000-C000-000000000046"), global::System.Runtime.InteropServices.InterfaceType(global::System.Runtime.InteropServices.ComInterfaceType.InterfaceIsIDispatch)]
+	public interface Document : _Document
+	{
+	}
+
 	#endregion
 
 	#region Enumerations
@@ -43,6 +74,11 @@ namespace Microsoft.Office.Interop.Word
 		wdWindowStateNormal = 0,
 		wdWindowStateMaximize = 1,
 		wdWindowStateMinimize = 2
+	}
+
+	public enum WdSaveFormat
+	{
+		wdFormatPDF = 17
 	}
 
 	#endregion
