@@ -183,9 +183,10 @@ namespace LorvoTix
                     InteractiveInfo.IsMicLinking = false;
                     InteractiveInfo.IsMicCamLinking = false;
                     InteractiveInfo.IsHandUping = false;
+                    bool isSelfSpeaking = chatArea.SpeakingControl.CurrentSpeakingUser != null && chatArea.SpeakingControl.CurrentSpeakingUser.userCode == App.userCode;
                     chatArea.SpeakingControl.RemoveIsStreamBreak();
                     chatArea.OnSpeakingEnd();
-                    if (chatArea.SpeakingControl.CurrentSpeakingUser != null && chatArea.SpeakingControl.CurrentSpeakingUser.userCode == App.userCode)
+                    if (isSelfSpeaking)
                     {
                         DispatcherExtension.BeginInvoke0(this.Dispatcher, new Action(() =>
                         {

@@ -101,6 +101,7 @@ namespace LorvoTix
         public AssistantWindow()
         {
             InitializeComponent();
+            IsShowFusingButton = App.canRoomFusing;
 
             thisApp = App.GetInstance();
             selfUserInfo4Im = new User()
