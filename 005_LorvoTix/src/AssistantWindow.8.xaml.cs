@@ -29,7 +29,7 @@ namespace LorvoTix {
                         if (itemCode != App.userCode)
                         {
                             
-                            int itemIndex = _blackUserList.FindIndex(q => q.userName == itemCode);
+                            int itemIndex = _blackUserList.FindIndex(q => q.userCode == itemCode);
                             if (itemIndex >= 0)
                             {
                                 this.logger.Info(string.Format("取消黑名单: userCode={0}, name={1}", 

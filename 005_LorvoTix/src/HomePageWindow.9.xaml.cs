@@ -37,7 +37,7 @@ namespace LorvoTix
                     {
                         if (itemCode != App.userCode)
                         {
-                            int index = blackUserList.FindIndex(user => user.userName == itemCode);
+                            int index = blackUserList.FindIndex(user => user.userCode == itemCode);
                             if (index >= 0)
                             {
                                 this.logger.Info($"取消黑名单: userCode={itemCode}, name={blackUserList[index].userName}");
