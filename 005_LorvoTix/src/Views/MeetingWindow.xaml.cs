@@ -1,4 +1,5 @@
 using LorvoTix.CommonInfo;
+using LorvoTix.Common;
 using LorvoTix.Help;
 using LorvoTix.Help.MessageApi;
 using LorvoTix.Service;
@@ -1191,7 +1192,7 @@ namespace LorvoTix.Views
                     var dateStart = TimeZone.CurrentTimeZone.ToLocalTime(new DateTime(1970, 1, 1));
                     long millis = (long)(DateTime.Now - dateStart).TotalMilliseconds;
                     var sign = MD5.GetMd5String(App.appKey + millis);
-                    string url = App.serverUrl + "/bzt/live/api/room/export/turnover?roomId=" + System.Web.HttpUtility.UrlEncode(App.roomId) + "&sign=" + System.Web.HttpUtility.UrlEncode(sign) + "&partnerId=" + System.Web.HttpUtility.UrlEncode(App.partnerId) + "&timestamp=" + System.Web.HttpUtility.UrlEncode(millis.ToString());
+                    string url = App.serverUrl + TeacherConst.CLASS_ALL_NAME + "?roomId=" + System.Web.HttpUtility.UrlEncode(App.roomId) + "&sign=" + System.Web.HttpUtility.UrlEncode(sign) + "&partnerId=" + System.Web.HttpUtility.UrlEncode(App.partnerId) + "&timestamp=" + System.Web.HttpUtility.UrlEncode(millis.ToString());
                     if (!string .IsNullOrEmpty(App.joinCode))
                     {
                         url = url + "&joinCode=" + System.Web.HttpUtility.UrlEncode(App.joinCode);
@@ -1282,6 +1283,8 @@ namespace LorvoTix.Views
             InteractiveInfo.EvnevexCatureApi.Load();
             InteractiveInfo.EvnevexCatureApi.IsConnectionCamera += BztCatureApi_IsConnectionCamera;
             InteractiveInfo.EvnevexCatureApi.IsConnectionMic += BztCatureApi_IsConnectionMic;
+            InteractiveInfo.EvnevexCatureApi.IsConnectionSpk += BztCatureApi_IsConnectionSpk;
+            InteractiveInfo.EvnevexCatureApi.OnDefaultDeviceChanged += BztCatureApi_OnDefaultDeviceChanged;
             InteractiveInfo.EvnevexCatureApi.OpenFailCamera += BztCatureApi_OpenFailCamera;
             InteractiveInfo.EvnevexCatureApi.OnPushStreamBreak += BztCatureApi_OnPushStreamBreak;
             RefreshDevices4Camera();
@@ -1945,48 +1948,48 @@ namespace LorvoTix.Views
 
         private void ImClient_OnMessage(string messageTag, dynamic msgBody, string gid)
         {
-            if ("BZT:MESSAGE_USER_LOGIN_STATE".Equals(messageTag))
+            if ("EVNEVEX:MESSAGE_USER_LOGIN_STATE".Equals(messageTag))
             {
                 HandleMessage4UserLoginState(msgBody);
             }
-            else if ("BZT:MESSAGE_CLASS_DEVICE".Equals(messageTag))
+            else if ("EVNEVEX:MESSAGE_CLASS_DEVICE".Equals(messageTag))
             {
             }
-            else if ("BZT:MESSAGE_CLASS_HAND_UP_CALL".Equals(messageTag))
+            else if ("EVNEVEX:MESSAGE_CLASS_HAND_UP_CALL".Equals(messageTag))
             {
             }
-            else if ("BZT:MESSAGE_CLASS_INVITE_CAMERA_RESPONSE".Equals(messageTag))
+            else if ("EVNEVEX:MESSAGE_CLASS_INVITE_CAMERA_RESPONSE".Equals(messageTag))
             {
             }
-            else if (messageTag.Equals("BZT:MESSAGE_CLASS_MIC_INVITE_CALL"))
+            else if (messageTag.Equals("EVNEVEX:MESSAGE_CLASS_MIC_INVITE_CALL"))
             {
             }
-            else if (messageTag.Equals("BZT:MESSAGE_CLASS_HAND_UP"))
+            else if (messageTag.Equals("EVNEVEX:MESSAGE_CLASS_HAND_UP"))
             {
             }
-            else if (messageTag.Equals("BZT:MESSAGE_CLASS_MIC_LINE"))
+            else if (messageTag.Equals("EVNEVEX:MESSAGE_CLASS_MIC_LINE"))
             {
             }
-            else if (messageTag.Equals("BZT:MESSAGE_CLASS_FUSE"))//下课
+            else if (messageTag.Equals("EVNEVEX:MESSAGE_CLASS_FUSE"))//下课
             {
                 HandleMessage4ClassFuse();
             }
-            else if (messageTag.Equals("BZT:MESSAGE_SYS_TOKEN_CHANGE"))
+            else if (messageTag.Equals("EVNEVEX:MESSAGE_SYS_TOKEN_CHANGE"))
             {
                 HandleMessage4SysTokenChange();
             }
-            else if (messageTag.Equals("BZT:MESSAGE_USER_ALREADY_LOGIN"))
+            else if (messageTag.Equals("EVNEVEX:MESSAGE_USER_ALREADY_LOGIN"))
             {
                 HandleMessage4UserAlreadyLogin();
             }
-            else if (messageTag.Equals("BZT:MESSAGE_MEETING_UPDATE_SNAPSHOT"))
+            else if (messageTag.Equals("EVNEVEX:MESSAGE_MEETING_UPDATE_SNAPSHOT"))
             {
                 HandleMessage4UpdateSnapshot(msgBody);
             }
         }
 
         /// <summary>
-        /// //BZT:MESSAGE_USER_LOGIN_STATE 用户上下线消息
+        /// //EVNEVEX:MESSAGE_USER_LOGIN_STATE 用户上下线消息
         /// </summary>
         private void HandleMessage4UserLoginState(dynamic msgBody)
         {
