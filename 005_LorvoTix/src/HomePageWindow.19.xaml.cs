@@ -709,6 +709,7 @@ namespace LorvoTix
                 }
                 currQuestionSetCode = questionSetCode;
                 ShowAnsweringWindow(quesInfo);
+                ansWin.SubmitStudentCount = submitCount;
                 quesWindow?.Hide();
             }
             catch (Exception ex)

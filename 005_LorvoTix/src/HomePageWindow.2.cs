@@ -633,6 +633,7 @@ namespace LorvoTix
             ansWin.btnEndAnswering.Click += BtnEndAnswering_Click;
             ansWin.Closed += AnsWin_Closed;
             ansWin.Show();
+            ansWin.StartGetQuestionTimer();
         }
 
         private async void AnsWin_StopAnswerClick(int type)

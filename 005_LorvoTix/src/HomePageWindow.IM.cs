@@ -133,6 +133,7 @@ namespace LorvoTix
                 {
                     needLogoutIm = false;
                     lblOffline.Content = "你的账号已在另一地点登录 ，已被迫下线";
+                    gdOffline.Visibility = Visibility.Visible;
                     Action callback = () => {
                         MessageBoxResult result = EvnevexMessageBox.ShowDialog("你的账号已在另一地点登录，已被迫下线，是否重新登录？", "提示", "重新登录", "取消", MessageBoxButton.OKCancel, this);
                         if (result == MessageBoxResult.OK)

@@ -74,6 +74,9 @@ namespace jaltatro.CommonControl.ChatArea
                 {
                     instance.popupMenu.UserRole = instance.UserRole;
                 }
+                instance.controlSpeaking.UserRole = instance.UserRole;
+                instance.controlChat.UserRole = instance.UserRole;
+                instance.controlOnlineUser.UserRole = instance.UserRole;
             }
         }
 
@@ -354,6 +357,27 @@ namespace jaltatro.CommonControl.ChatArea
         private void RbChat_Checked(object sender, RoutedEventArgs e)
         {
             NewMsgCount = 0;
+            ShowTabPanel(controlChat);
+        }
+
+        private void RbOnlineUser_Checked(object sender, RoutedEventArgs e)
+        {
+            ShowTabPanel(controlOnlineUser);
+        }
+
+        /// <summary>
+        /// 只显示选中Tab对应的面板
+        /// </summary>
+        private void ShowTabPanel(UIElement panel)
+        {
+            //rbChat在XAML中默认选中，此时面板还未创建，初始显示由XAML决定
+            if (controlOnlineUser == null)
+            {
+                return;
+            }
+            controlSpeaking.Visibility = panel == controlSpeaking ? Visibility.Visible : Visibility.Hidden;
+            controlChat.Visibility = panel == controlChat ? Visibility.Visible : Visibility.Hidden;
+            controlOnlineUser.Visibility = panel == controlOnlineUser ? Visibility.Visible : Visibility.Hidden;
         }
 
         private void rbChat_PreviewMouseDown(object sender, MouseButtonEventArgs e)
@@ -383,6 +407,7 @@ namespace jaltatro.CommonControl.ChatArea
         private void RbSpeaking_Checked(object sender, RoutedEventArgs e)
         {
             NewSpeakerCount = 0;
+            ShowTabPanel(controlSpeaking);
         }
 
         private void Control_OnUserItemMouseRightButtonClick(object sender, MouseButtonEventArgs e, OnlineUserEntity userEntity)

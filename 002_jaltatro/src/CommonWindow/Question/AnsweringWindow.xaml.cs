@@ -162,6 +162,7 @@ namespace jaltatro.CommonWindow.Question
 
             Loaded += AnsweringWindow_Loaded;
             Closing += AnsweringWindow_Closing;
+            Closed += (s, e) => DisGetQuestionTimer();
         }
 
         private void AnsweringWindow_Closing(object sender, System.ComponentModel.CancelEventArgs e)

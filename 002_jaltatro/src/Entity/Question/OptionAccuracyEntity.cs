@@ -1,8 +1,8 @@
 /*
  * Holds one answer option's result data for a quiz: its text, its rate, whether it is correct and
- * its submit count. Content, Rate and IsRightAnswer raise PropertyChanged only when the new value
- * differs, so assigning the same value again leaves bindings untouched. SubmitCount and
- * QuestionType never notify.
+ * its submit count. Content, Rate, IsRightAnswer and SubmitCount raise PropertyChanged only when the
+ * new value differs, so assigning the same value again leaves bindings untouched. QuestionType never
+ * notifies.
  */
 using jaltatro.CommonControl.Question;
 using System.ComponentModel;
@@ -64,7 +64,21 @@ namespace jaltatro.Entity.Question
             }
         }
 
-        public int SubmitCount { get; set; }
+        private int _submitCount;
+
+        public int SubmitCount
+        {
+            get { return _submitCount; }
+            set
+            {
+                var isChange = _submitCount != value;
+                _submitCount = value;
+                if (isChange)
+                {
+                    PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("SubmitCount"));
+                }
+            }
+        }
 
         /// <summary>
         /// 题型枚举，客观题只有单选和多选
