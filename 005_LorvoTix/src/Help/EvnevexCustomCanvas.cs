@@ -65,8 +65,9 @@ namespace LorvoTix.Help
         /// </summary>
         public void NewEvnevexCustomCanvas()
         {
-            canvas = new CustomCanvas { Background = new SolidColorBrush(Color.FromArgb(1, 255, 255, 255)) };
+            canvas = new CustomCanvas();
             srcCav.Content = canvas;
+            SetCanvasBackground();
         }
 
         /// <summary>
@@ -85,6 +86,7 @@ namespace LorvoTix.Help
             }
             canvas.LayoutTransform = scale;
             srcCav.LayoutTransform = rotate;
+            SetCanvasBackground();
             SetForeKeyFrame();
         }
 
@@ -205,8 +207,16 @@ namespace LorvoTix.Help
             if (color != null)
                 drawBrush = new SolidColorBrush((Color)ColorConverter.ConvertFromString(color));
             drawSize = size;
-            canvas.Background = new SolidColorBrush(Color.FromArgb((byte)(tool == null ? 0 : 1), 255, 255, 255));
+            SetCanvasBackground();
             Cursor = tool == null ? Cursors.Arrow : Cursors.Pen;
+        }
+
+        /// <summary>
+        /// 选了画图工具时画布底色不透明度为1，接住点击；鼠标时为0，点击穿透到课件
+        /// </summary>
+        private void SetCanvasBackground()
+        {
+            canvas.Background = new SolidColorBrush(Color.FromArgb((byte)(drawTool == null ? 0 : 1), 255, 255, 255));
         }
 
         private void Draw_MouseDown(object sender, MouseButtonEventArgs e)
