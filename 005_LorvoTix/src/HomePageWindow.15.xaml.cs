@@ -766,6 +766,7 @@ namespace LorvoTix
                     gdPlay.Children.Add(pptView);
                     drawWindow.srcCav.Width = gdPlay.ActualWidth;
                     drawWindow.srcCav.Height = gdPlay.ActualHeight;
+                    BindSrcOffset(null);
                     break;
                 case "PDF":
                     ucPDF.Visibility = System.Windows.Visibility.Visible;
@@ -775,6 +776,7 @@ namespace LorvoTix
 
                         return false;
                     }
+                    BindSrcOffset(ucPDF.srcPdf);
                     break;
                 case "Image":
                     ucImg.Visibility = System.Windows.Visibility.Visible;
@@ -789,6 +791,7 @@ namespace LorvoTix
                         return false;
 
                     }
+                    BindSrcOffset(ucImg.srcImg);
                     break;
                 case "Audio":
                     audioWin.Title = InteractiveInfo.CurrentCourse.fileName;
@@ -802,6 +805,7 @@ namespace LorvoTix
                     ucVideo.Visibility = System.Windows.Visibility.Visible;
                     ucVideo.OpenFile(InteractiveInfo.CurrentCourse.address,drawWindow);
                     ucVideo.PlayCurrVideo();
+                    BindSrcOffset(null);
                     break;
 
                 case "Whiteboard":
@@ -812,6 +816,7 @@ namespace LorvoTix
                     SetucWhiteBoardA4();
                     ucWhiteBoard.OpenWhiteBoard(InteractiveInfo.CurrentCourse, drawWindow);
                     ucWhiteBoardSl.Visibility = System.Windows.Visibility.Visible;
+                    BindSrcOffset(ucWhiteBoardSl);
                     this.Dispatcher.BeginInvoke0(new Action(() =>
                     {
                         ResetCurrCanvasCommand();
@@ -829,7 +834,7 @@ namespace LorvoTix
             ucWhiteBoardSl.Width = gdPlay.ActualWidth;
             ucWhiteBoardSl.Height = gdPlay.ActualHeight;
             drawWindow.srcCav.Width = gdPlay.ActualWidth;
-            drawWindow.srcCav.Height = gdPlay.ActualWidth * 1 * 297 / 210;
+            drawWindow.srcCav.Height = gdPlay.ActualHeight;
             HyPenAssis.HyPenAssis.ViewAreaBottom = (ucWhiteBoardSl.ActualHeight + ucWhiteBoardSl.ScrollableHeight)/ ucWhiteBoard.Height;
             HyPenAssis.HyPenAssis.ViewAreaTop = ucWhiteBoardSl.ScrollableHeight/ucWhiteBoard.Height;
             ucWhiteBoard.Width = gdPlay.ActualWidth;

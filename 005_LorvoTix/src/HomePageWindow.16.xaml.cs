@@ -234,6 +234,21 @@ namespace LorvoTix
             }
         }
 
+        /// <summary>
+        /// 课本的滚动条偏移量跟随当前显示的课件（PDF、图片、白板），画板随之滚动；无滚动条的课件（sv为空）归零
+        /// 先解除（回到0）再绑定，新旧偏移量相同时回调也会把画板滚到课件的位置
+        /// </summary>
+        private void BindSrcOffset(ScrollViewer sv)
+        {
+            System.Windows.Data.BindingOperations.ClearBinding(this, SrcHorizontalOffsetProperty);
+            System.Windows.Data.BindingOperations.ClearBinding(this, SrcVerticalOffsetProperty);
+            if (sv != null)
+            {
+                SetBinding(SrcHorizontalOffsetProperty, new System.Windows.Data.Binding("HorizontalOffset") { Source = sv });
+                SetBinding(SrcVerticalOffsetProperty, new System.Windows.Data.Binding("VerticalOffset") { Source = sv });
+            }
+        }
+
         private void btnStartRecord_Click(object sender, RoutedEventArgs e)
         {
             try

@@ -485,8 +485,7 @@ namespace LorvoTix
 
         private void ucWhiteBoardSl_ScrollChanged(object sender, ScrollChangedEventArgs e)
         {
-            drawWindow?.srcCav.ScrollToVerticalOffset(e.VerticalOffset);
-            drawWindow?.srcCav.ScrollToHorizontalOffset(e.HorizontalOffset);
+            //画板随SrcVerticalOffset/SrcHorizontalOffset（BindSrcOffset）滚动
             SetForeKeyFrame();
         }
 
