@@ -92,6 +92,7 @@ namespace LorvoTix.CourseSub
             try
             {
                 currPpt = pptList[index];
+                currPptView = currPpt.PPTview;
                 int index2 = currPpt.PptPageEntities.FindIndex((PptPageEntity x) => x.PageId == currPpt.CurrPageId);
                 if (index2 >= 0)
                 {
