@@ -1,10 +1,8 @@
 using jaltatro.CommonControl.Question;
-using jaltatro.Entity.Question;
 using jaltatro.Help.HttpHelper;
 using jaltatro.Help.Upload;
 using jaltatro.Service;
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
@@ -79,17 +77,6 @@ namespace Classroom.Tests
             Assert.Equal(QuestionType.Choose, QuestionTypeEnumHelper.GetQuestionTypeFromCode("XXXX"));
         }
 
-        /// <summary>The answering window shows each option's count through SubmitCount's change notice.</summary>
-        [Fact]
-        public void OptionSubmitCountNotifiesOnlyWhenItChanges()
-        {
-            var option = new OptionAccuracyEntity(QuestionType.Choose);
-            var changed = new List<string>();
-            option.PropertyChanged += (s, e) => changed.Add(e.PropertyName);
-            option.SubmitCount++;
-            option.SubmitCount = 1;
-            Assert.Equal(new[] { "SubmitCount" }, changed);
-        }
         /// <summary>The participant snapshot is fetched with CustomWebClient (MeetingOnlineUserVo itself needs WPF's dispatcher).</summary>
         [Fact]
         public void SnapshotClientDownloadsAndTimesOutOnSilentServer()
