@@ -184,22 +184,22 @@ namespace LorvoTix
             netStatusCtr = new jaltatro.CommonControl.NetStatus.NetStatusControl();
             spCornerTools.Children.Add(netStatusCtr);
 
-            btnHelp = new EvnevexThemeSubButton();
+            btnHelp = new EvnevexThemeSubButton { Content = "帮助" };
             btnHelp.Click += btnHelp_Click;
             spCornerTools.Children.Add(btnHelp);
 
-            help1 = new EvnevexThemeSubButton();
+            help1 = new EvnevexThemeSubButton { Content = "求助助教" };
             help1.Click += help1_Click;
-            help2 = new EvnevexThemeSubButton();
+            help2 = new EvnevexThemeSubButton { Content = "求助客服" };
             help2.Click += help2_Click;
             popHelp = new Popup { PlacementTarget = btnHelp, StaysOpen = false, Child = CreatePopupBorder(help1, help2) };
             spCornerTools.Children.Add(popHelp);
 
-            EvnevexToolCommonButton btnMin = new EvnevexToolCommonButton();
+            EvnevexToolCommonButton btnMin = new EvnevexToolCommonButton { Content = "最小化" };
             btnMin.Click += btnMin_Click;
             spCornerTools.Children.Add(btnMin);
 
-            EvnevexToolCommonButton btnClose = new EvnevexToolCommonButton();
+            EvnevexToolCommonButton btnClose = new EvnevexToolCommonButton { Content = "关闭" };
             btnClose.Click += btnClose_Click;
             spCornerTools.Children.Add(btnClose);
 
@@ -214,16 +214,16 @@ namespace LorvoTix
             splLeft1 = new StackPanel();
             splLeft.Children.Add(splLeft1);
 
-            btnClass = new EvnevexBaseButton();
+            btnClass = new EvnevexBaseButton { Content = "上课" };
             btnClass.Click += btnClass_Click;
             splLeft1.Children.Add(btnClass);
 
-            btnClassOver = new EvnevexBaseButton();
+            btnClassOver = new EvnevexBaseButton { Content = "下课", Visibility = Visibility.Collapsed };
             btnClassOver.Click += btnClassOver_Click;
             splLeft1.Children.Add(btnClassOver);
 
             //课程选择
-            btnCourse = new EvnevexThemeCheckBox();
+            btnCourse = new EvnevexThemeCheckBox { Content = "课件" };
             btnCourse.Click += btnCourse_Click;
             splLeft1.Children.Add(btnCourse);
 
@@ -233,31 +233,31 @@ namespace LorvoTix
             splLeft1.Children.Add(popCourse);
 
             //屏幕共享
-            btnShareScreen = new EvnevexThemeCheckBox();
+            btnShareScreen = new EvnevexThemeCheckBox { Content = "屏幕共享" };
             btnShareScreen.Click += btnShareScreen_Click;
             splLeft1.Children.Add(btnShareScreen);
 
-            EvnevexThemeSubButton btnDesktopShare = new EvnevexThemeSubButton();
+            EvnevexThemeSubButton btnDesktopShare = new EvnevexThemeSubButton { Content = "桌面共享" };
             btnDesktopShare.Click += btnDesktopShare_Click;
-            EvnevexThemeSubButton btnScreenCapture = new EvnevexThemeSubButton();
+            EvnevexThemeSubButton btnScreenCapture = new EvnevexThemeSubButton { Content = "区域分享" };
             btnScreenCapture.Click += btnScreenCapture_Click;
-            EvnevexThemeSubButton btnProgramShare = new EvnevexThemeSubButton();
+            EvnevexThemeSubButton btnProgramShare = new EvnevexThemeSubButton { Content = "程序分享" };
             btnProgramShare.Click += btnProgramShare_Click;
             popScreenShare = new Popup { PlacementTarget = btnShareScreen, StaysOpen = false, Child = CreatePopupBorder(btnDesktopShare, btnScreenCapture, btnProgramShare) };
             popScreenShare.Closed += popScreenShare_Closed;
             splLeft1.Children.Add(popScreenShare);
 
             //检查学生
-            btnCheckStudent = new EvnevexVerSubButton();
+            btnCheckStudent = new EvnevexVerSubButton { Content = "点名" };
             btnCheckStudent.Click += btnCheckStudent_Click;
             splLeft1.Children.Add(btnCheckStudent);
 
             //允许/屏蔽举手
             gridHandUp = new Grid();
-            btnForbidHandUp = new EvnevexVerSubButton();
+            btnForbidHandUp = new EvnevexVerSubButton { Content = "禁止举手" };
             btnForbidHandUp.Click += btnForbidHandup_Click;
             gridHandUp.Children.Add(btnForbidHandUp);
-            btnAllowHandUp = new EvnevexVerSubButton();
+            btnAllowHandUp = new EvnevexVerSubButton { Content = "允许举手" };
             btnAllowHandUp.Click += btnAllowHandup_Click;
             gridHandUp.Children.Add(btnAllowHandUp);
             splLeft1.Children.Add(gridHandUp);
@@ -267,107 +267,113 @@ namespace LorvoTix
             btnOpenStuLocker = new EvnevexVerSubButton();
             btnOpenStuLocker.Click += BtnOpenStuLocker_Click;
             gridStudentLocker.Children.Add(btnOpenStuLocker);
-            btnCloseStuLocker = new EvnevexVerSubButton();
+            btnCloseStuLocker = new EvnevexVerSubButton { Content = "解锁" };
             btnCloseStuLocker.Click += BtnCloseStuLocker_Click;
             gridStudentLocker.Children.Add(btnCloseStuLocker);
             splLeft1.Children.Add(gridStudentLocker);
 
             //答题卡
-            btnAnswerCard = new EvnevexVerSubButton();
+            btnAnswerCard = new EvnevexVerSubButton { Content = "答题卡" };
             btnAnswerCard.Click += btnAnswerCard_Click;
             splLeft1.Children.Add(btnAnswerCard);
 
+            EvnevexVerSubButton btnAnswerSheet = new EvnevexVerSubButton { Content = "答题表" };
+            btnAnswerSheet.Click += btnAnswerSheet_Click;
+            splLeft1.Children.Add(btnAnswerSheet);
+
             //本地录制
             gridLocalRecord = new Grid();
-            btnStartLocalRecord = new EvnevexVerSubButton();
+            btnStartLocalRecord = new EvnevexVerSubButton { Content = "本地录制" };
             btnStartLocalRecord.Click += BtnStartLocalRecord_Click;
             gridLocalRecord.Children.Add(btnStartLocalRecord);
-            btnStopLocalRecord = new EvnevexVerSubButton();
+            btnStopLocalRecord = new EvnevexVerSubButton { Content = "停止录制", Visibility = Visibility.Collapsed };
             btnStopLocalRecord.Click += BtnStopLocalRecord_Click;
             gridLocalRecord.Children.Add(btnStopLocalRecord);
             splLeft1.Children.Add(gridLocalRecord);
 
-            btnStartRecord = new System.Windows.Controls.Button();
+            btnStartRecord = new System.Windows.Controls.Button { Content = "开始录制" };
             btnStartRecord.Click += btnStartRecord_Click;
             popRecordStart = new Popup { PlacementTarget = gridLocalRecord, Child = btnStartRecord };
             splLeft1.Children.Add(popRecordStart);
 
-            btnStopRecord = new System.Windows.Controls.Button();
+            btnStopRecord = new System.Windows.Controls.Button { Content = "结束录制" };
             btnStopRecord.Click += btnStopRecord_Click;
             popRecordStop = new Popup { PlacementTarget = gridLocalRecord, Child = btnStopRecord };
             splLeft1.Children.Add(popRecordStop);
 
-            btnCheckStudentResult = new EvnevexVerSubButton();
+            btnCheckStudentResult = new EvnevexVerSubButton { Content = "到课名单" };
             btnCheckStudentResult.Click += btnCheckStudentExp_Click1;
             splLeft1.Children.Add(btnCheckStudentResult);
 
-            btnDesktopMonitor = new EvnevexVerSubButton();
+            btnDesktopMonitor = new EvnevexVerSubButton { Content = "桌面监控" };
             btnDesktopMonitor.Click += BtnDesktopMonitor_Click;
             splLeft1.Children.Add(btnDesktopMonitor);
 
-            btnTimer = new EvnevexVerSubButton();
+            btnTimer = new EvnevexVerSubButton { Content = "计时器" };
             btnTimer.Click += btnTime_Click;
             splLeft1.Children.Add(btnTimer);
 
-            btnSystemCheck = new EvnevexVerSubButton();
+            btnSystemCheck = new EvnevexVerSubButton { Content = "检测" };
             btnSystemCheck.Click += btnCheck_Click;
             splLeft1.Children.Add(btnSystemCheck);
 
-            btnSetting = new EvnevexVerSubButton();
+            btnSetting = new EvnevexVerSubButton { Content = "设置" };
             btnSetting.Click += btnSetting_Click;
             splLeft1.Children.Add(btnSetting);
 
             //手写板
             gridPenBoard = new Grid();
-            btnOpenPenBoard = new EvnevexVerSubButton();
+            btnOpenPenBoard = new EvnevexVerSubButton { Content = "打开手写板", Tag = "open" };
             btnOpenPenBoard.Click += bztda_Click;
             gridPenBoard.Children.Add(btnOpenPenBoard);
-            btnClosePenBoard = new EvnevexVerSubButton();
+            btnClosePenBoard = new EvnevexVerSubButton { Content = "关闭手写板", Tag = "close", Visibility = Visibility.Collapsed };
             btnClosePenBoard.Click += bztda_Click;
             gridPenBoard.Children.Add(btnClosePenBoard);
             splLeft1.Children.Add(gridPenBoard);
 
             //更多工具
-            btnTool = new EvnevexThemeCheckBox();
+            btnTool = new EvnevexThemeCheckBox { Content = "更多" };
             btnTool.Click += btnTool_Click;
             splLeft1.Children.Add(btnTool);
 
-            EvnevexThemeSubButton btnCheckStudentSmall = new EvnevexThemeSubButton();
+            EvnevexThemeSubButton btnCheckStudentSmall = new EvnevexThemeSubButton { Content = "点名" };
             btnCheckStudentSmall.Click += btnCheckStudent_Click;
-            EvnevexThemeSubButton btnCheckStudentResultSmall = new EvnevexThemeSubButton();
+            EvnevexThemeSubButton btnCheckStudentResultSmall = new EvnevexThemeSubButton { Content = "到课名单" };
             btnCheckStudentResultSmall.Click += btnCheckStudentExp_Click1;
-            btnAllowHandUpSmall = new EvnevexThemeSubButton();
+            btnAllowHandUpSmall = new EvnevexThemeSubButton { Content = "允许举手" };
             btnAllowHandUpSmall.Click += btnAllowHandup_Click;
-            btnForbidHandUpSmall = new EvnevexThemeSubButton();
+            btnForbidHandUpSmall = new EvnevexThemeSubButton { Content = "禁止举手" };
             btnForbidHandUpSmall.Click += btnForbidHandup_Click;
-            EvnevexThemeSubButton btnAnswerCardSmall = new EvnevexThemeSubButton();
+            EvnevexThemeSubButton btnAnswerCardSmall = new EvnevexThemeSubButton { Content = "答题卡" };
             btnAnswerCardSmall.Click += btnAnswerCard_Click;
+            EvnevexThemeSubButton btnAnswerSheetSmall = new EvnevexThemeSubButton { Content = "答题表" };
+            btnAnswerSheetSmall.Click += btnAnswerSheet_Click;
             btnLockSmall = new EvnevexThemeSubButton();
             btnLockSmall.Click += BtnOpenStuLocker_Click;
-            btnUnLockSmall = new EvnevexThemeSubButton();
+            btnUnLockSmall = new EvnevexThemeSubButton { Content = "解锁" };
             btnUnLockSmall.Click += BtnCloseStuLocker_Click;
-            EvnevexThemeSubButton btnDesktopMonitorSmall = new EvnevexThemeSubButton();
+            EvnevexThemeSubButton btnDesktopMonitorSmall = new EvnevexThemeSubButton { Content = "桌面监控" };
             btnDesktopMonitorSmall.Click += BtnDesktopMonitor_Click;
-            btnTimerMini = new EvnevexThemeSubButton();
+            btnTimerMini = new EvnevexThemeSubButton { Content = "计时器" };
             btnTimerMini.Click += btnTime_Click;
-            btnSystemCheckMini = new EvnevexThemeSubButton();
+            btnSystemCheckMini = new EvnevexThemeSubButton { Content = "检测" };
             btnSystemCheckMini.Click += btnCheck_Click;
-            btnSettingMini = new EvnevexThemeSubButton();
+            btnSettingMini = new EvnevexThemeSubButton { Content = "设置" };
             btnSettingMini.Click += btnSetting_Click;
-            btnOpenPenBoardSmall = new EvnevexThemeSubButton();
+            btnOpenPenBoardSmall = new EvnevexThemeSubButton { Content = "打开手写板", Tag = "open" };
             btnOpenPenBoardSmall.Click += bztda_Click;
-            btnClosePenBoardSmall = new EvnevexThemeSubButton();
+            btnClosePenBoardSmall = new EvnevexThemeSubButton { Content = "关闭手写板", Tag = "close", Visibility = Visibility.Collapsed };
             btnClosePenBoardSmall.Click += bztda_Click;
-            btnStartLocalRecordSmall = new EvnevexThemeSubButton();
+            btnStartLocalRecordSmall = new EvnevexThemeSubButton { Content = "本地录制" };
             btnStartLocalRecordSmall.Click += BtnStartLocalRecord_Click;
-            btnStopLocalRecordSmall = new EvnevexThemeSubButton();
+            btnStopLocalRecordSmall = new EvnevexThemeSubButton { Content = "停止录制" };
             btnStopLocalRecordSmall.Click += BtnStopLocalRecord_Click;
             popTool = new Popup
             {
                 PlacementTarget = btnTool,
                 StaysOpen = false,
                 Child = CreatePopupBorder(btnCheckStudentSmall, btnCheckStudentResultSmall, btnAllowHandUpSmall, btnForbidHandUpSmall,
-                    btnAnswerCardSmall, btnLockSmall, btnUnLockSmall, btnDesktopMonitorSmall, btnTimerMini, btnSystemCheckMini,
+                    btnAnswerCardSmall, btnAnswerSheetSmall, btnLockSmall, btnUnLockSmall, btnDesktopMonitorSmall, btnTimerMini, btnSystemCheckMini,
                     btnSettingMini, btnOpenPenBoardSmall, btnClosePenBoardSmall, btnStartLocalRecordSmall, btnStopLocalRecordSmall)
             };
             popTool.Closed += popTool_Closed;
@@ -381,14 +387,15 @@ namespace LorvoTix
             StackPanel spDevice = new StackPanel { VerticalAlignment = VerticalAlignment.Bottom };
             splLeft.Children.Add(spDevice);
 
-            btnMic = new LorvoTix.CommonControl.MicrophoneUserControl();
+            btnMic = new LorvoTix.CommonControl.MicrophoneUserControl { Width = 32, Height = 32, Background = System.Windows.Media.Brushes.Transparent };
+            btnMic.MouseLeftButtonUp += btnMic_MouseLeftButtonUp;
             spDevice.Children.Add(btnMic);
 
-            btnCameraOpen = new EvnevexToolCommonButton();
+            btnCameraOpen = new EvnevexToolCommonButton { Content = "关闭摄像头", Tag = "open" };
             btnCameraOpen.Click += btnCamera_Click;
             spDevice.Children.Add(btnCameraOpen);
 
-            btnCameraClose = new EvnevexToolCommonButton();
+            btnCameraClose = new EvnevexToolCommonButton { Content = "打开摄像头", Tag = "close" };
             btnCameraClose.Click += btnCamera_Click;
             spDevice.Children.Add(btnCameraClose);
 
@@ -446,32 +453,32 @@ namespace LorvoTix
             gdSetting.Children.Add(gdCamButton);
 
             //摄像头清晰度：流畅、标清、高清
-            StackPanel spCamCap = new StackPanel { Orientation = System.Windows.Controls.Orientation.Horizontal };
+            StackPanel spCamCap = new StackPanel { Orientation = System.Windows.Controls.Orientation.Horizontal, HorizontalAlignment = System.Windows.HorizontalAlignment.Left, VerticalAlignment = VerticalAlignment.Bottom };
             gdCamButton.Children.Add(spCamCap);
 
-            liuchang = new System.Windows.Controls.Button();
+            liuchang = new System.Windows.Controls.Button { Content = "流畅", Tag = "liuchang" };
             liuchang.Click += SetCamCap_Click;
             spCamCap.Children.Add(liuchang);
 
-            biaoqing = new System.Windows.Controls.Button();
+            biaoqing = new System.Windows.Controls.Button { Content = "标清", Tag = "biaoqing" };
             biaoqing.Click += SetCamCap_Click;
             spCamCap.Children.Add(biaoqing);
 
-            gaoqing = new System.Windows.Controls.Button();
+            gaoqing = new System.Windows.Controls.Button { Content = "高清", Tag = "gaoqing" };
             gaoqing.Click += SetCamCap_Click;
             spCamCap.Children.Add(gaoqing);
 
-            liuchang1 = new System.Windows.Controls.Button();
+            liuchang1 = new System.Windows.Controls.Button { Content = "流畅", Tag = "liuchang" };
             liuchang1.Click += SetCamCapOk_Click;
-            biaoqing1 = new System.Windows.Controls.Button();
+            biaoqing1 = new System.Windows.Controls.Button { Content = "标清", Tag = "biaoqing" };
             biaoqing1.Click += SetCamCapOk_Click;
-            gaoqing1 = new System.Windows.Controls.Button();
+            gaoqing1 = new System.Windows.Controls.Button { Content = "高清", Tag = "gaoqing" };
             gaoqing1.Click += SetCamCapOk_Click;
             popCam = new Popup { PlacementTarget = gdCamButton, StaysOpen = false, Child = CreatePopupBorder(liuchang1, biaoqing1, gaoqing1) };
             popCam.Closed += popCam_Closed;
             gdCamButton.Children.Add(popCam);
 
-            btnSwitch = new EvnevexToolCommonButton();
+            btnSwitch = new EvnevexToolCommonButton { Content = "切换", HorizontalAlignment = System.Windows.HorizontalAlignment.Right, VerticalAlignment = VerticalAlignment.Bottom };
             btnSwitch.Click += btnSwitch_Click;
             gdSetting.Children.Add(btnSwitch);
 
@@ -505,7 +512,7 @@ namespace LorvoTix
             {
                 panel.Children.Add(item);
             }
-            Border border = new Border { Child = panel };
+            Border border = new Border { Child = panel, Background = System.Windows.Media.Brushes.White };
             border.MouseDown += Border_MouseDown;
             border.MouseLeftButtonUp += Border_MouseLeftButtonUp;
             return border;
