@@ -616,8 +616,35 @@ namespace LorvoTix
             };
             settingWindow = new TestTabWindow(InteractiveInfo.IsStartClass, InteractiveInfo.EvnevexCatureApi, InteractiveInfo.CurrentDevice,
                 startCameraParams, InteractiveInfo.CamDefUri, InteractiveInfo.Settings, readDbAction, InteractiveInfo.ImageSendPermissions, App.userRole, 10);
+            settingWindow.OnStuImgAuthorityClick += SettingWindow_OnStuImgAuthorityClick;
             settingWindow.Owner = this;
             settingWindow.ShowDialog();
+        }
+
+        /// <summary>
+        /// 允许或者禁止发送图片回调
+        /// </summary>
+        /// <param name="isOpen">是否允许</param>
+        private async void SettingWindow_OnStuImgAuthorityClick(bool isOpen)
+        {
+            try
+            {
+                int imageSendPermissions = isOpen ? 3 : 2;
+                bool flag = await this.messageApiHelper.UpdateStuImgAuthority(imageSendPermissions);
+                if (!flag)
+                {
+                    ShowToast("更新" + App.AppParams.StudentName + "发图权限失败");
+                    logger.Info("更新" + App.AppParams.StudentName + "发图权限接口失败");
+                }
+                else
+                {
+                    InteractiveInfo.ImageSendPermissions = imageSendPermissions;
+                }
+            }
+            catch (Exception ex)
+            {
+                logger.Error("SettingWindow_OnStuImgAuthorityClick Error:" + ex.Message, ex);
+            }
         }
 
         private void DisChangeTimer()
