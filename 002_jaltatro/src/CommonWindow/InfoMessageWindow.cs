@@ -131,7 +131,7 @@ namespace jaltatro.CommonWindow
                     {
                         url = "http://" + url;
                     }
-                    System.Diagnostics.Process.Start(url);
+                    System.Diagnostics.Process.Start(new ProcessStartInfo(url) { UseShellExecute = true });
                 }
                 else
                 {
