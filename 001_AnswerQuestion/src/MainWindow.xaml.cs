@@ -5,7 +5,10 @@
  * City courses (IsFamous 40) use the live4city paths under CityPath with the city token as cookie.
  * Through WM_COPYDATA the living window learns this window's handle (startselect), the answer
  * canvas area while an answer is drawn (startanswer) and its end (endanswer); it answers
- * haveanswer1 to bring this window forward and closeanswerwindow to close it.
+ * haveanswer1 to bring this window forward and closeanswerwindow to close it. The pen button asks
+ * it to open or close the pen (answeropenhypen/answerclosehypen); it reports the pen's state back
+ * (openedhypen, hypenconnect, openedbefore / cancelhypen, hypendisconnect, closedbefore), and the
+ * window starts from IsBeforeAnswerConnected.
  */
 using AnswerQuestion.Entity;
 using jaltatro.HelpWindows;
@@ -38,10 +41,14 @@ namespace AnswerQuestion
         //问题编号 -> 问题图片（画板随图片保留）
         private Dictionary<string, List<AttachmentImgEntity>> imgDic = new Dictionary<string, List<AttachmentImgEntity>>();
         private List<AnswerEntity> answerList = new List<AnswerEntity>();
+        //手写板是否打开
+        private bool isHypenOpen;
 
         public MainWindow()
         {
             InitializeComponent();
+            // 直播窗口传来的"True"/"False"：答疑前手写板是否已连接
+            ShowHypen(string.Equals(App.IsBeforeAnswerConnected, "true", StringComparison.OrdinalIgnoreCase));
             Directory.CreateDirectory(App.BASE_ANSWER_PATH);
             Loaded += (s, e) => LoadQuestions();
         }
@@ -105,13 +112,32 @@ namespace AnswerQuestion
                 {
                     Close();
                 }
+                else if (data.StartsWith("openedhypen") || data.StartsWith("hypenconnect") || data.StartsWith("openedbefore"))
+                {
+                    ShowHypen(true);
+                }
+                else if (data.StartsWith("cancelhypen") || data.StartsWith("hypendisconnect") || data.StartsWith("closedbefore"))
+                {
+                    ShowHypen(false);
+                }
             }
             return IntPtr.Zero;
         }
 
-        private void btnRefresh_Click(object sender, RoutedEventArgs e)
+        /// <summary>
+        /// 请直播窗口打开或关闭手写板；打开的结果由直播窗口回报
+        /// </summary>
+        private void btnHypen_Click(object sender, RoutedEventArgs e)
         {
-            LoadQuestions();
+            App.SendMessage(App.LivingWindowHandle, isHypenOpen ? "answerclosehypen" : "answeropenhypen");
+            if (isHypenOpen)
+                ShowHypen(false);
+        }
+
+        private void ShowHypen(bool open)
+        {
+            isHypenOpen = open;
+            btnHypen.Content = open ? "关闭手写板" : "打开手写板";
         }
 
         /// <summary>
