@@ -304,16 +304,17 @@ namespace SelviTix
             }
         }
 
-        public void StartRecordStream(int f, int vw, int vh, string outFileName, string tempFile = null)
+        public int StartRecordStream(int f, int vw, int vh, string outFileName, string tempFile = null)
         {
             try
             {
-                StartPushStream(f, vw, vh, outFileName, tempFile);
+                return StartPushStream(f, vw, vh, outFileName, tempFile);
             }
             catch (Exception ex)
             {
                 logger.Error("开始视频推流错误" + ex.Message, ex);
             }
+            return -1;
         }
 
         public void StopRecordStream()

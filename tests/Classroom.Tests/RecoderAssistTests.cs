@@ -17,5 +17,13 @@ namespace Classroom.Tests
             Assert.Equal(3, mic);
             Assert.Equal(7, spk);
         }
+
+        [Fact]
+        public void PushThatCannotStartReportsFailure()
+        {
+            // No capture library here: the push fails, and a result of 0 or less makes the recorder send stopRtmp.
+            int result = new EvnevexCaptureApi().StartRecordStream(15, 1920, 1080, "rtmp://127.0.0.1:1/live", "rec.flv");
+            Assert.True(result <= 0);
+        }
     }
 }
