@@ -842,9 +842,16 @@ namespace IxvoRix
                     else if (App.liveType == "xsjylive")
                     {
                         CheckJSVersion();
-                        this.Hide();
-                        this.InitialWebSocket();
-                        this.StartupDsyLive(wndmsg);
+                        // 在websocket线程上收到，窗口操作回到界面线程；页面经由的本地服务已开着，不再开第二个
+                        this.Dispatcher.Invoke(new Action(() =>
+                        {
+                            this.Hide();
+                            if (WebSocket == null)
+                            {
+                                this.InitialWebSocket();
+                            }
+                            this.StartupDsyLive(wndmsg);
+                        }));
                     }
                 }
             }

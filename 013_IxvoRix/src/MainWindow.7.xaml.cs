@@ -28,18 +28,26 @@ namespace IxvoRix
         private void HandlePageWsMessage(dynamic message)
         {
             isWaitCreateImg = true;
-            dynamic data = message.data;
-            if (message.state == "img")
+            try
             {
-                this.logger.Info((object)"base64开始生成图片");
-                this.Base64ToImage(data);
+                dynamic data = message.data;
+                if (message.state == "img")
+                {
+                    this.logger.Info((object)"base64开始生成图片");
+                    this.Base64ToImage(data);
+                }
+                else
+                {
+                    if (!(message.state == "area"))
+                        return;
+                    this.logger.Info((object)"根据area开始生成图片");
+                    this.GetScreenSnapshot(data);
+                }
             }
-            else
+            finally
             {
-                if (!(message.state == "area"))
-                    return;
-                this.logger.Info((object)"根据area开始生成图片");
-                this.GetScreenSnapshot(data);
+                // 截图、其他状态或出错后也不再等待，上传板书才能继续
+                isWaitCreateImg = false;
             }
         }
         /// <summary>

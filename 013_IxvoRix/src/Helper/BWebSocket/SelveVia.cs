@@ -50,7 +50,9 @@ namespace IxvoRix.Helper.BWebSocket
 
                     // 添加验证回调函数（可选）
 
-                    wsClient.SslConfiguration.ServerCertificateValidationCallback = (sender, certificate, chain, sslPolicyErrors) => sslPolicyErrors == SslPolicyErrors.None;
+                    // ws:// 地址取 SslConfiguration 会抛异常，只在 wss:// 时设置
+                    if (wsClient.IsSecure)
+                        wsClient.SslConfiguration.ServerCertificateValidationCallback = (sender, certificate, chain, sslPolicyErrors) => sslPolicyErrors == SslPolicyErrors.None;
                     wsClient.OnMessage += WsClient_OnMessage;
                     wsClient.OnOpen += WsClient_OnOpen;
                     wsClient.OnClose += WsClient_OnClose;
