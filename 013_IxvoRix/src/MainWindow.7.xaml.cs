@@ -27,26 +27,20 @@ namespace IxvoRix
         /// <param name="message"></param>
         private void HandlePageWsMessage(dynamic message)
         {
-            isWaitCreateImg = true;
-            try
+            // 只有生成图片的消息要等图片生成完，截图后或其他状态不再等待，上传板书才能继续
+            isWaitCreateImg = message.state == "img" || message.state == "area";
+            dynamic data = message.data;
+            if (message.state == "img")
             {
-                dynamic data = message.data;
-                if (message.state == "img")
-                {
-                    this.logger.Info((object)"base64开始生成图片");
-                    this.Base64ToImage(data);
-                }
-                else
-                {
-                    if (!(message.state == "area"))
-                        return;
-                    this.logger.Info((object)"根据area开始生成图片");
-                    this.GetScreenSnapshot(data);
-                }
+                this.logger.Info((object)"base64开始生成图片");
+                this.Base64ToImage(data);
             }
-            finally
+            else
             {
-                // 截图、其他状态或出错后也不再等待，上传板书才能继续
+                if (!(message.state == "area"))
+                    return;
+                this.logger.Info((object)"根据area开始生成图片");
+                this.GetScreenSnapshot(data);
                 isWaitCreateImg = false;
             }
         }
