@@ -201,6 +201,10 @@ namespace LorvoTix
                 this.gdCameraAndSetting.Visibility = Visibility.Hidden;
 
             }
+            else
+            {
+                gdCamera.Children.Add(camera);
+            }
             #endregion
         }
 

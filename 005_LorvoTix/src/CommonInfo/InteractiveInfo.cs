@@ -55,7 +55,7 @@ namespace LorvoTix.CommonInfo
 		/// <summary>
 		/// 直播房间对象
 		/// </summary>
-		public static LiveEntity liveEntity;
+		public static LiveEntity liveEntity = new LiveEntity();
 
 		/// <summary>
 		/// 直播房间实体类

@@ -261,6 +261,11 @@ namespace SelveVia.BWebSocket
                 {
                     foreach (CustomElemDataEntity data in GetCustomElems(msg))
                     {
+                        if (OnMessage == null && !MessageTagConst.MESSAGE_CLASS_CONFIRM_ONLINE.Equals(data.messageTag))
+                        {
+                            // 窗口还没订阅：留给它的GetHistoryMessages
+                            continue;
+                        }
                         if (long.TryParse(data.messageSequence, out long seq) && seq > 0 && !MarkHandled(seq))
                         {
                             continue;
