@@ -5,9 +5,7 @@ using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.IO;
 using System.Net;
-using System.Net.Sockets;
 using System.Text;
-using System.Threading.Tasks;
 using Xunit;
 
 namespace Classroom.Tests
@@ -19,47 +17,6 @@ namespace Classroom.Tests
     public class AnswerQuestionTests
     {
         private const long Part = 5 * 1024 * 1024;
-
-        /// <summary>
-        /// Serves every request with the handler (status, body, extra response headers) until disposed.
-        /// </summary>
-        private sealed class LoopServer : IDisposable
-        {
-            private readonly HttpListener listener = new HttpListener();
-            public readonly string Url;
-
-            public LoopServer(Func<HttpListenerRequest, string, (int, string, string)> handler)
-            {
-                TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-                probe.Start();
-                int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-                probe.Stop();
-                Url = "http://127.0.0.1:" + port + "/";
-                listener.Prefixes.Add(Url);
-                listener.Start();
-                Task.Run(() =>
-                {
-                    while (listener.IsListening)
-                    {
-                        HttpListenerContext ctx;
-                        try { ctx = listener.GetContext(); } catch { return; }
-                        string body = new StreamReader(ctx.Request.InputStream, Encoding.UTF8).ReadToEnd();
-                        (int status, string reply, string session) = handler(ctx.Request, body);
-                        ctx.Response.StatusCode = status;
-                        if (session != null)
-                            ctx.Response.Headers.Add("_sessionid4web_", session);
-                        byte[] bytes = Encoding.UTF8.GetBytes(reply);
-                        ctx.Response.OutputStream.Write(bytes, 0, bytes.Length);
-                        ctx.Response.Close();
-                    }
-                });
-            }
-
-            public void Dispose()
-            {
-                listener.Close();
-            }
-        }
 
         private static string TempFile(long length)
         {
@@ -75,14 +32,14 @@ namespace Classroom.Tests
         {
             string file = TempFile(2 * Part + 1000);
             List<string> ranges = new List<string>();
-            using LoopServer server = new LoopServer((req, body) =>
+            using var server = new LoopbackServer((req, body, resp) =>
             {
                 lock (ranges) ranges.Add(req.Headers["Content-Range"] + " " + body.Contains("name=\"chunkFile\""));
-                return (200, "{\"upoadFlag\":true,\"data\":[{\"id\":\"f1\"}]}", null);
+                return "{\"upoadFlag\":true,\"data\":[{\"id\":\"f1\"}]}";
             });
             NameValueCollection form = new NameValueCollection { { "chunkFile", file } };
 
-            string result = new HttpUtilize().UploadFileImg(server.Url + "dataDepot/chunkedDiskUpload.shtml", file, Part + 10, null, form, Encoding.UTF8);
+            string result = new HttpUtilize().UploadFileImg(server.BaseUrl + "/dataDepot/chunkedDiskUpload.shtml", file, Part + 10, null, form, Encoding.UTF8);
 
             Assert.Equal("f1", (string)JObject.Parse(result)["data"][0]["id"]);
             long len = 2 * Part + 1000;
@@ -96,16 +53,17 @@ namespace Classroom.Tests
             string file = TempFile(Part + 1000);
             int firstChunkTries = 0;
             List<string> ranges = new List<string>();
-            using LoopServer server = new LoopServer((req, body) =>
+            using var server = new LoopbackServer((req, body, resp) =>
             {
                 string range = req.Headers["Content-Range"];
                 lock (ranges) ranges.Add(range);
                 // chunk 0 fails once, then passes; chunk 1 always fails
                 bool ok = range.StartsWith("bytes 0-") && ++firstChunkTries > 1;
-                return ok ? (200, "{\"upoadFlag\":true}", null) : (500, "busy", null);
+                resp.StatusCode = ok ? 200 : 500;
+                return ok ? "{\"upoadFlag\":true}" : "busy";
             });
 
-            string result = new HttpUtilize().UploadFileImg(server.Url, file, 0, null, null, Encoding.UTF8);
+            string result = new HttpUtilize().UploadFileImg(server.BaseUrl + "/", file, 0, null, null, Encoding.UTF8);
 
             JObject json = JObject.Parse(result);
             Assert.False((bool)json["state"]);
@@ -118,33 +76,36 @@ namespace Classroom.Tests
         [Fact]
         public void LoginReturnsTheSessionHeaderOnlyOnSuccess()
         {
-            using LoopServer server = new LoopServer((req, body) =>
-                body.Contains("loginAccount=t1")
-                    ? (200, "{\"success\":true}", "abc123")
-                    : (200, "{\"success\":false}", "ignored"));
+            using var server = new LoopbackServer((req, body, resp) =>
+            {
+                bool ok = body.Contains("loginAccount=t1");
+                resp.Headers.Add("_sessionid4web_", ok ? "abc123" : "ignored");
+                return ok ? "{\"success\":true}" : "{\"success\":false}";
+            });
             HttpUtilize http = new HttpUtilize();
 
-            Assert.Equal("abc123", http.PostLogin_WebClient(server.Url + "public/login", "loginAccount=t1&token=x&timestamp=1"));
-            Assert.Null(http.PostLogin_WebClient(server.Url + "public/login", "loginAccount=t2&token=x&timestamp=1"));
+            Assert.Equal("abc123", http.PostLogin_WebClient(server.BaseUrl + "/public/login", "loginAccount=t1&token=x&timestamp=1"));
+            Assert.Null(http.PostLogin_WebClient(server.BaseUrl + "/public/login", "loginAccount=t2&token=x&timestamp=1"));
         }
 
         [Fact]
         public void FormPostSendsBodyCookieAndBasicAuthAndThrowsOnErrorStatus()
         {
             string seen = null;
-            using LoopServer server = new LoopServer((req, body) =>
+            using var server = new LoopbackServer((req, body, resp) =>
             {
                 seen = string.Join("|", req.ContentType, req.Headers["Cookie"], req.Headers["Authorization"], body);
-                return body.Contains("doubtCode=bad") ? (500, "err", null) : (200, "{\"success\":true}", null);
+                resp.StatusCode = body.Contains("doubtCode=bad") ? 500 : 200;
+                return resp.StatusCode == 500 ? "err" : "{\"success\":true}";
             });
             NameValueCollection headers = new NameValueCollection { { "Cookie", "_sessionid4web_=s1" } };
             HttpUtilize http = new HttpUtilize();
 
-            string reply = http.Post_WebClient(server.Url + "live/course/doubt/delete", "liveCourseCode=c1&doubtCode=d1", headers, null, "user", "pass");
+            string reply = http.Post_WebClient(server.BaseUrl + "/live/course/doubt/delete", "liveCourseCode=c1&doubtCode=d1", headers, null, "user", "pass");
 
             Assert.Equal("{\"success\":true}", reply);
             Assert.Equal("application/x-www-form-urlencoded|_sessionid4web_=s1|Basic dXNlcjpwYXNz|liveCourseCode=c1&doubtCode=d1", seen);
-            Assert.Throws<WebException>(() => http.Post_WebClient(server.Url + "live/course/doubt/delete", "doubtCode=bad", headers));
+            Assert.Throws<WebException>(() => http.Post_WebClient(server.BaseUrl + "/live/course/doubt/delete", "doubtCode=bad", headers));
         }
     }
 }

@@ -1,8 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.IO;
 using System.Net;
-using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using IxvoRix;
@@ -15,39 +15,16 @@ namespace Classroom.Tests
 {
     public class IxvoRixTests
     {
-        private static int FreePort()
+        /// <summary>Answers each request with the next reply (status, body).</summary>
+        private static LoopbackServer Serve(params (int status, string body)[] replies)
         {
-            var l = new TcpListener(IPAddress.Loopback, 0);
-            l.Start();
-            int port = ((IPEndPoint)l.LocalEndpoint).Port;
-            l.Stop();
-            return port;
-        }
-
-        /// <summary>Answers each POST with the next reply (status, body) and records its Content-Range.</summary>
-        private static (string url, List<string> ranges, Thread thread) Serve(params (int status, string body)[] replies)
-        {
-            string url = "http://127.0.0.1:" + FreePort() + "/upload/";
-            var listener = new HttpListener();
-            listener.Prefixes.Add(url);
-            listener.Start();
-            var ranges = new List<string>();
-            var thread = new Thread(() =>
+            var queue = new Queue<(int status, string body)>(replies);
+            return new LoopbackServer((req, body, resp) =>
             {
-                foreach (var (status, body) in replies)
-                {
-                    var ctx = listener.GetContext();
-                    ranges.Add(ctx.Request.Headers["Content-Range"]);
-                    ctx.Request.InputStream.CopyTo(Stream.Null);
-                    ctx.Response.StatusCode = status;
-                    byte[] b = Encoding.UTF8.GetBytes(body);
-                    ctx.Response.OutputStream.Write(b, 0, b.Length);
-                    ctx.Response.Close();
-                }
-                listener.Stop();
+                var (status, text) = queue.Dequeue();
+                resp.StatusCode = status;
+                return text;
             });
-            thread.Start();
-            return (url, ranges, thread);
         }
 
         private static string TempFile(long length)
@@ -65,32 +42,30 @@ namespace Classroom.Tests
         {
             const long MiB = 1024 * 1024;
             string file = TempFile(11 * MiB);
-            var (url, ranges, thread) = Serve((500, "busy"), (200, "{\"upoadFlag\":true}"), (200, "{\"upoadFlag\":true,\"url\":\"v.mp4\"}"));
+            using var server = Serve((500, "busy"), (200, "{\"upoadFlag\":true}"), (200, "{\"upoadFlag\":true,\"url\":\"v.mp4\"}"));
 
-            string result = new HttpUtilize().UploadFile(new VideoInfoEntity(), url, file, 5 * MiB + 1000, null, null, Encoding.UTF8);
+            string result = new HttpUtilize().UploadFile(new VideoInfoEntity(), server.BaseUrl + "/upload/", file, 5 * MiB + 1000, null, null, Encoding.UTF8);
 
-            thread.Join();
             Assert.Contains("v.mp4", result);
-            Assert.Equal(new[] { "bytes 5242880-10485759/11534336", "bytes 5242880-10485759/11534336", "bytes 10485760-11534335/11534336" }, ranges);
+            Assert.Equal(new[] { "bytes 5242880-10485759/11534336", "bytes 5242880-10485759/11534336", "bytes 10485760-11534335/11534336" }, server.Received.Select(r => r.Headers["Content-Range"]));
         }
 
         [Fact]
         public void UploadFile_StopsAtRejectedSegment()
         {
             string file = TempFile(6 * 1024 * 1024);
-            var (url, ranges, thread) = Serve((200, "{\"upoadFlag\":false}"));
+            using var server = Serve((200, "{\"upoadFlag\":false}"));
 
-            string result = new HttpUtilize().UploadFile(new VideoInfoEntity(), url, file, 0, null, null, Encoding.UTF8);
+            string result = new HttpUtilize().UploadFile(new VideoInfoEntity(), server.BaseUrl + "/upload/", file, 0, null, null, Encoding.UTF8);
 
-            thread.Join();
             Assert.Contains("false", result);
-            Assert.Single(ranges);
+            Assert.Single(server.Received);
         }
 
         [Fact]
         public void LocalServer_RaisesMessageEvent_AndRepliesToSender()
         {
-            int port = FreePort();
+            int port = LoopbackServer.FreePort();
             var server = new WebSocketServer(IPAddress.Loopback, port);
             string received = null;
             var opened = new ManualResetEventSlim();
