@@ -879,6 +879,11 @@ namespace LorvoTix
                 setHypenWindow.ChangeStatus(HyPenAssis.HyPenAssis.MacAddr, "open");
                 hypenAssis.IsClose = false;
             }
+            //已连接：换成关闭手写板按钮
+            this.btnOpenPenBoard.Visibility = Visibility.Collapsed;
+            this.btnOpenPenBoardSmall.Visibility = Visibility.Collapsed;
+            this.btnClosePenBoard.Visibility = Visibility.Visible;
+            this.btnClosePenBoardSmall.Visibility = Visibility.Visible;
         }
 
         /// <summary>
