@@ -881,6 +881,7 @@ namespace LorvoTix
                     int success = await messageApiHelper.RollCall(true, App.userCode);
                     if (success >= 0)
                     {
+                        App.checkInId = success;
                         checkTimeWindow.isOne = false;
                         checkTimeWindow.StartTime(10);
                     }

@@ -847,6 +847,11 @@ namespace LorvoTix
             try
             {
                 hypenAssis.Dispose();
+                //已断开：换回打开手写板按钮
+                this.btnOpenPenBoard.Visibility = Visibility.Visible;
+                this.btnOpenPenBoardSmall.Visibility = Visibility.Visible;
+                this.btnClosePenBoard.Visibility = Visibility.Collapsed;
+                this.btnClosePenBoardSmall.Visibility = Visibility.Collapsed;
             }
             catch (Exception ex)
             {

@@ -1524,7 +1524,7 @@ namespace LorvoTix.Views
         {
             if (isConnect)
             {
-                RefreshDevices4Microphone();
+                RefreshDevices4Speaker();
                 if (string.IsNullOrEmpty(InteractiveInfo.CurrentSpeaker))
                 {
                     InteractiveInfo.CurrentSpeaker = spk;

@@ -10,6 +10,7 @@ namespace Microsoft.Office.Interop.Word
 	[global::System.Runtime.InteropServices.TypeIdentifier()]
 	public interface Documents : global::System.Collections.IEnumerable
 	{
+		void _VtblGap1_15();
 		[global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.InternalCall)]
 		[global::System.Runtime.InteropServices.DispId(19)]
 		[return: global::System.Runtime.InteropServices.MarshalAs(global::System.Runtime.InteropServices.UnmanagedType.Interface)]
