@@ -5,10 +5,11 @@
  * City courses (IsFamous 40) use the live4city paths under CityPath with the city token as cookie.
  * Through WM_COPYDATA the living window learns this window's handle (startselect), the answer
  * canvas area while an answer is drawn (startanswer) and its end (endanswer); it answers
- * haveanswer1 to bring this window forward and closeanswerwindow to close it. The pen button asks
- * it to open or close the pen (answeropenhypen/answerclosehypen); it reports the pen's state back
- * (openedhypen, hypenconnect, openedbefore / cancelhypen, hypendisconnect, closedbefore), and the
- * window starts from IsBeforeAnswerConnected.
+ * haveanswer1 to bring this window forward and reload the questions, and closeanswerwindow to close
+ * it. The pen button in AskImgWindow's tool panel asks it to open or close the pen
+ * (answeropenhypen/answerclosehypen); it reports the pen's state back to this window (openedhypen,
+ * hypenconnect, openedbefore / cancelhypen, hypendisconnect, closedbefore), which shows it on that
+ * button; the state starts from IsBeforeAnswerConnected.
  */
 using AnswerQuestion.Entity;
 using jaltatro.HelpWindows;
@@ -43,6 +44,8 @@ namespace AnswerQuestion
         private List<AnswerEntity> answerList = new List<AnswerEntity>();
         //手写板是否打开
         private bool isHypenOpen;
+        //作答窗口，手写板按钮在其工具栏
+        private AskImgWindow askImgWindow;
 
         public MainWindow()
         {
@@ -107,6 +110,7 @@ namespace AnswerQuestion
                     if (WindowState == WindowState.Minimized)
                         WindowState = WindowState.Normal;
                     Activate();
+                    LoadQuestions();
                 }
                 else if (data.StartsWith("closeanswerwindow"))
                 {
@@ -137,7 +141,8 @@ namespace AnswerQuestion
         private void ShowHypen(bool open)
         {
             isHypenOpen = open;
-            btnHypen.Content = open ? "关闭手写板" : "打开手写板";
+            if (askImgWindow != null)
+                askImgWindow.btnHypen.Content = open ? "关闭手写板" : "打开手写板";
         }
 
         /// <summary>
@@ -248,6 +253,9 @@ namespace AnswerQuestion
         private void AnswerOnImage(List<AttachmentImgEntity> imgs, int attachmentId)
         {
             AskImgWindow win = new AskImgWindow(imgs, attachmentId, answerList);
+            askImgWindow = win;
+            win.btnHypen.Click += btnHypen_Click;
+            ShowHypen(isHypenOpen);
             win.ContentRendered += (s, e) =>
             {
                 Point p1 = win.gridBd.PointToScreen(new Point(0, 0));
@@ -255,7 +263,7 @@ namespace AnswerQuestion
                 string hand = new WindowInteropHelper(win).Handle.ToInt64().ToString();
                 App.SendMessage(App.LivingWindowHandle, string.Format("startanswer,{0},{1},{2},{3},{4}", hand, (int)(p2.X - p1.X), (int)(p2.Y - p1.Y), (int)p1.X, (int)p1.Y));
             };
-            win.Closed += (s, e) => App.SendMessage(App.LivingWindowHandle, "endanswer");
+            win.Closed += (s, e) => { askImgWindow = null; App.SendMessage(App.LivingWindowHandle, "endanswer"); };
             win.ShowDialog();
         }
 

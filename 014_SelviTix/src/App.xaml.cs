@@ -2,6 +2,7 @@ using log4net;
 using System;
 using System.Linq;
 using System.Windows;
+using System.Windows.Interop;
 
 namespace SelviTix
 {
@@ -48,7 +49,8 @@ namespace SelviTix
             InteractiveInfo.EvnevexCatureApi.GetDevices();
             InteractiveInfo.CurrentMicrophone = InteractiveInfo.MicDic.Keys.FirstOrDefault();
             InteractiveInfo.CurrentSpeaker = InteractiveInfo.SpkDic.Keys.FirstOrDefault();
-            new MainWindow().Show();
+            //窗口先隐藏（直播助手托盘菜单"显示推流设置"才显示），只建句柄，SourceInitialized挂消息并开始推流
+            new WindowInteropHelper(new MainWindow()).EnsureHandle();
         }
     }
 }

@@ -1,3 +1,4 @@
+using System.Linq;
 using System.Windows;
 
 namespace IxvoRix.HelpWindows
@@ -14,6 +15,8 @@ namespace IxvoRix.HelpWindows
 
         public void ShowWindow()
         {
+            //随启动窗口关闭，隐藏的本窗口不让程序留在后台
+            Owner = Application.Current.Windows.OfType<LauncherWindow>().FirstOrDefault();
             Show();
             Hide();
         }
