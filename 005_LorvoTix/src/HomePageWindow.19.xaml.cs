@@ -291,16 +291,40 @@ namespace LorvoTix
             try
             {
                 renderBmp.Clear();
-                renderBmp.Render(gdPlay);
-                if (vbDrawWindow != null)
+                DrawingVisual dv = new DrawingVisual();
+                using (DrawingContext dc = dv.RenderOpen())
                 {
-                    DrawingVisual dv = new DrawingVisual();
-                    using (DrawingContext dc = dv.RenderOpen())
+                    dc.PushTransform(new ScaleTransform(App.dpiScale, App.dpiScale));
+                    Rect playRect = new Rect(gdPlay.RenderSize);
+                    dc.DrawRectangle(new VisualBrush(gdPlay) { ViewboxUnits = BrushMappingMode.Absolute, Viewbox = playRect, Stretch = Stretch.None }, null, playRect);
+                    IntPtr pptHwnd = pptView == null ? IntPtr.Zero : ((ElreVio.PPTHwndHost)pptView.Content).pptHwnd;
+                    if (pptHwnd != IntPtr.Zero)
                     {
-                        dc.DrawRectangle(vbDrawWindow, null, new Rect(0, 0, gdPlay.ActualWidth, gdPlay.ActualHeight));
+                        //PPT是原生窗口，RenderTargetBitmap拍不到，从其窗口DC复制
+                        int w = Convert.ToInt32(pptView.ActualWidth * App.dpiScale);
+                        int h = Convert.ToInt32(pptView.ActualHeight * App.dpiScale);
+                        IntPtr hdcSrc = GetWindowDC(pptHwnd);
+                        IntPtr hdcMem = CreateCompatibleDC(hdcSrc);
+                        IntPtr hBmp = CreateCompatibleBitmap(hdcSrc, w, h);
+                        IntPtr hOld = SelectObject(hdcMem, hBmp);
+                        BitBlt(hdcMem, 0, 0, w, h, hdcSrc, 0, 0, CopyPixelOperation.SourceCopy);
+                        SelectObject(hdcMem, hOld);
+                        DeleteDC(hdcMem);
+                        ReleaseDC(pptHwnd, hdcSrc);
+                        dc.DrawImage(System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(hBmp, IntPtr.Zero, Int32Rect.Empty, System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions()),
+                            new Rect(pptView.TranslatePoint(new System.Windows.Point(0, 0), gdPlay), pptView.RenderSize));
+                        DeleteObject(hBmp);
                     }
-                    renderBmp.Render(dv);
+                    if (vbDrawWindow != null)
+                    {
+                        //画板窗口与gdPlay重合：画布按其在画板窗口中的位置原样绘制
+                        Rect inkRect = new Rect(drawWindow.srcCav.RenderSize);
+                        vbDrawWindow.Viewbox = inkRect;
+                        dc.PushTransform((Transform)drawWindow.srcCav.TransformToAncestor(drawWindow));
+                        dc.DrawRectangle(vbDrawWindow, null, inkRect);
+                    }
                 }
+                renderBmp.Render(dv);
                 lock (foreBmp)
                 {
                     Rectangle rect = new Rectangle(0, 0, foreBmp.Width, foreBmp.Height);
@@ -431,7 +455,7 @@ namespace LorvoTix
         /// </summary>
         private void SetBing()
         {
-            vbDrawWindow = new VisualBrush(drawWindow.srcCav);
+            vbDrawWindow = new VisualBrush(drawWindow.srcCav) { ViewboxUnits = BrushMappingMode.Absolute, Stretch = Stretch.None };
             SetForeKeyFrame();
         }
 

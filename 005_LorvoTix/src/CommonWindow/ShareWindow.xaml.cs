@@ -57,6 +57,12 @@ namespace LorvoTix.CommonWindow
             if (shareType == 0)
             {
                 this.Title = "全屏幕分享";
+                // 透明无边框覆盖工作区：未绘制处点击穿透，只留结束按钮
+                this.WindowStyle = WindowStyle.None;
+                this.AllowsTransparency = true;
+                this.Background = Brushes.Transparent;
+                this.Left = SystemParameters.WorkArea.Left;
+                this.Top = SystemParameters.WorkArea.Top;
                 gdProgram.Visibility = Visibility.Hidden;
                 gdMin.Visibility = Visibility.Hidden;
                 gdMax.Visibility = Visibility.Visible;
@@ -69,12 +75,16 @@ namespace LorvoTix.CommonWindow
                 gdProgram.Visibility = Visibility.Hidden;
                 gdMax.Visibility = Visibility.Hidden;
                 gdMin.Visibility = Visibility.Visible;
-                this.Width = 704;
-                this.Height = 454;
+                // 开在采集起点(0,0)，704x454像素换成逻辑单位
+                this.Left = 0;
+                this.Top = 0;
+                this.Width = 704 / App.dpiScale;
+                this.Height = 454 / App.dpiScale;
             }
             else
             {
                 this.Title = "程序分享";
+                this.SizeToContent = SizeToContent.WidthAndHeight;
                 gdMax.Visibility = Visibility.Hidden;
                 gdProgram.Visibility = Visibility.Visible;
                 gdMin.Visibility = Visibility.Hidden;
@@ -99,6 +109,7 @@ namespace LorvoTix.CommonWindow
                 LocationChanged += new System.EventHandler(ShareWindow_LocationChanged);
                 this.SizeChanged += new SizeChangedEventHandler(ShareWindow_SizeChanged);
                 StateChanged += ShareWindow_StateChanged;
+                ChangeShareSize();
             }
         }
 
@@ -186,6 +197,11 @@ namespace LorvoTix.CommonWindow
             {
                 EvnevexCatureApi.SetWnd(Convert.ToInt32(this.Left * App.dpiScale) + 4, Convert.ToInt32(this.Top * App.dpiScale) + 36, Convert.ToInt32(this.ActualWidth * App.dpiScale) - 8, Convert.ToInt32(this.ActualHeight * App.dpiScale) - 40);
             }
+        }
+
+        private void gdMin_MouseLeftButtonDown(object sender, System.Windows.Input.MouseButtonEventArgs e)
+        {
+            DragMove();
         }
 
         private void btnClose_Click(object sender, RoutedEventArgs e)
