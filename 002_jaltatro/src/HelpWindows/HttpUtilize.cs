@@ -72,7 +72,8 @@ namespace jaltatro.HelpWindows
             // is 10485760*100/13631488 = 76.
             uploadedCount += uploadedsize / PartSize * PartSize;
             maybeUploadedCount_pre = uploadedCount;
-            UploadProgress?.Invoke(uploadedCount * 100 / fileInfo.Length);
+            if (fileInfo.Length > 0)
+                UploadProgress?.Invoke(uploadedCount * 100 / fileInfo.Length);
 
             //分块上传          
             for (long i = uploadedsize / PartSize * PartSize; i < fileInfo.Length; i += PartSize)
@@ -238,7 +239,7 @@ namespace jaltatro.HelpWindows
                         reuploadCount = 0;
                         logger.Error(string.Format("UploadFile上传文件异常(file={0},{1}/{2})", file, uploadedCount, fileInfo.Length), ee);
                         WebExceptionLogger(logger, ee, "上传文件异常网络回复:");
-                        return JsonConvert.SerializeObject(new { state = false, seek = i, exMsg = ee.Message });
+                        return JsonConvert.SerializeObject(new { state = false, seek = uploadStart, exMsg = ee.Message });
                     }
                 }
             }
@@ -403,13 +404,16 @@ namespace jaltatro.HelpWindows
             {
                 if (ex is WebException) {
                     var wex = ex as WebException;
-                    var resp = wex.Response;
-                    var result = new StreamReader(resp.GetResponseStream()).ReadToEnd();
-                    if(string.IsNullOrEmpty(msg))
-                        msg =  "网络请求异常：url=" + resp.ResponseUri.AbsoluteUri + ", " + wex.Message + "\n" + result;
-                    else
-                        msg = msg + ": url=" + resp.ResponseUri.AbsoluteUri + ", " + wex.Message + "\n" + result;
-                    logger.Error(msg, wex);
+                    using (var resp = wex.Response)
+                    using (var reader = new StreamReader(resp.GetResponseStream()))
+                    {
+                        var result = reader.ReadToEnd();
+                        if(string.IsNullOrEmpty(msg))
+                            msg =  "网络请求异常：url=" + resp.ResponseUri.AbsoluteUri + ", " + wex.Message + "\n" + result;
+                        else
+                            msg = msg + ": url=" + resp.ResponseUri.AbsoluteUri + ", " + wex.Message + "\n" + result;
+                        logger.Error(msg, wex);
+                    }
                 }
             }
             catch (Exception er) {
