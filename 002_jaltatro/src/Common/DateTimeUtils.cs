@@ -4,7 +4,7 @@ namespace jaltatro.Common
 {
     public static class DateTimeUtils
     {
-        public static readonly DateTime ORIGIN_TIME = new DateTime(1970, 1, 1).ToUniversalTime();
+        public static readonly DateTime ORIGIN_TIME = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc).ToUniversalTime();
 
         public static bool IsSameDay(this DateTime time, DateTime other)
         {
@@ -37,8 +37,8 @@ namespace jaltatro.Common
         /// </summary>
         public static long GetTimestamp(this DateTime time)
         {
-            DateTime startTime = TimeZone.CurrentTimeZone.ToLocalTime(new DateTime(1970, 1, 1));
-            long timestamp = (long)(time - startTime).TotalMilliseconds;
+            DateTime startTime = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+            long timestamp = (long)(time.ToUniversalTime() - startTime).TotalMilliseconds;
 
             return timestamp;
         }
