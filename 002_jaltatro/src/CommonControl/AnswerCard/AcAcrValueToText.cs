@@ -12,7 +12,7 @@ namespace jaltatro.CommonControl.AnswerCard
             try
             {
                 var percent = System.Convert.ToDouble(value);
-                double count = Math.Floor(percent * 100);
+                double count = Math.Floor(Math.Round(percent * 100, 9));
                 return count.ToString();
             }
             catch (Exception)
