@@ -142,6 +142,7 @@ namespace jaltatro.CommonControl.AnswerCard
         /// <param name="e"></param>
         private void TestResultViewControl_Loaded(object sender, RoutedEventArgs e)
         {
+            pageControl.OnChangeCurrentSize -= PageControl_OnChangeCurrentSize;
             pageControl.OnChangeCurrentSize += PageControl_OnChangeCurrentSize;
         }
 
