@@ -826,14 +826,20 @@ namespace jaltatro.CommonControl.ChatArea
             }
         }
 
+        private int info4Version = 0;
+
         private void Timeout4Info() 
         {
+            int version = ++info4Version;
             Task.Run(() => 
             {
                 Thread.Sleep(2200);
                 this.Dispatcher.BeginInvoke(new System.Action(() => 
                 {
-                    this.txtInfo.Text = "";
+                    if (version == info4Version && this.txtInfo.Text == "上传图片失败")
+                    {
+                        this.txtInfo.Text = "";
+                    }
                 }), null);
             });
         }
@@ -869,26 +875,39 @@ namespace jaltatro.CommonControl.ChatArea
             }
         }
 
+        private int qr4Version = 0;
+
         private void OnQrUploadImageCompleted()
         {
+            int version = ++qr4Version;
+            int remaining = time4Qr;
             Task.Run(() =>
             {
-                while (time4Qr > 0)
+                while (remaining > 0)
                 {
                     Thread.Sleep(1000);
-                    time4Qr--;
-                    if (time4Qr <= 0)
+                    remaining--;
+                    if (remaining <= 0)
                     {
                         break;
                     }
+                    int shown = remaining;
                     this.Dispatcher.Invoke(() =>
                     {
-                        txtQrInfo.Text = $"上传成功，{time4Qr}秒后关闭...";
+                        if (version == qr4Version)
+                        {
+                            time4Qr = shown;
+                            txtQrInfo.Text = $"上传成功，{shown}秒后关闭...";
+                        }
                     });
                 }
                 this.Dispatcher.Invoke(() =>
                 {
-                    popupScanQr.IsOpen = false;
+                    if (version == qr4Version)
+                    {
+                        time4Qr = 0;
+                        popupScanQr.IsOpen = false;
+                    }
                 });
             });
         }
