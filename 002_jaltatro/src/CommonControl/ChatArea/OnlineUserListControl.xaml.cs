@@ -334,11 +334,11 @@ namespace jaltatro.CommonControl.ChatArea
 
                 lstOnlineUser.Sort(delegate (OnlineUserEntity a, OnlineUserEntity b)
                 {
-                    if (a.userRole == (int)UserRole.Teacher)
+                    if (a.userRole == (int)UserRole.Teacher && b.userRole != (int)UserRole.Teacher)
                     {
                         return -1;
                     }
-                    else if (b.userRole == (int)UserRole.Teacher)
+                    else if (b.userRole == (int)UserRole.Teacher && a.userRole != (int)UserRole.Teacher)
                     {
                         return 1;
                     }
@@ -349,11 +349,11 @@ namespace jaltatro.CommonControl.ChatArea
                         {
                             return a.userRole.Value - b.userRole.Value;
                         }
-                        if (a.userCode == meUserCode)
+                        if (a.userCode == meUserCode && b.userCode != meUserCode)
                         {
                             return -1;
                         }
-                        else if (b.userCode == meUserCode)
+                        else if (b.userCode == meUserCode && a.userCode != meUserCode)
                         {
                             return 1;
                         }
