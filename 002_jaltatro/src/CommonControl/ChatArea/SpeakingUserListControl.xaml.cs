@@ -97,6 +97,8 @@ namespace jaltatro.CommonControl.ChatArea
             try
             {
                 jaltatro.CourseSub.DeviceTest.DeviceUserControl.SpeakerSet.OnSpeakerRepaired -= SpeakerSet_OnSpeakerRepaired;
+                bztVideo.IsStreamBreak -= BztVideo_IsStreamBreak;
+                bztVideo.playStatus -= BztVideo_playStatus;
             }
             catch (Exception ex)
             {
