@@ -166,6 +166,7 @@ namespace jaltatro.CommonControl.NetStatus
         {
             StopNetCheck();
             dispWin?.Close();
+            dispWin = null;
         }
 
         private void NetStatusControl_MouseEnter(object sender, MouseEventArgs e)
@@ -174,6 +175,8 @@ namespace jaltatro.CommonControl.NetStatus
             {
                 if (!isCheckStart)
                     return;
+                if (dispWin == null)
+                    dispWin = new NetStatusDisplayWindow(this);
                 if (dispWin != null)
                 {
                     Point pScreen = new Point(0, 0);
@@ -278,6 +281,7 @@ namespace jaltatro.CommonControl.NetStatus
                
                 isStopCheck = false;
                 netThread = new Thread(new ThreadStart(NetCheckTimerInvoker));
+                netThread.IsBackground = true;
                 netThread.Start();
 
                 isCheckStart = true;
@@ -435,14 +439,17 @@ namespace jaltatro.CommonControl.NetStatus
         {
             try
             {
-                var mos = new ManagementObjectSearcher("select * from Win32_OperatingSystem");
-                var memoryRt = mos.Get().Cast<ManagementObject>().Select(mo => new { FreePhysicalMemory = Double.Parse(mo["FreePhysicalMemory"].ToString()), TotalVisibleMemorySize = Double.Parse(mo["TotalVisibleMemorySize"].ToString()) }).FirstOrDefault();
-                if (memoryRt != null)
+                using (var mos = new ManagementObjectSearcher("select * from Win32_OperatingSystem"))
+                using (var moc = mos.Get())
                 {
-                    double memoryPType = (memoryRt.TotalVisibleMemorySize - memoryRt.FreePhysicalMemory) / memoryRt.TotalVisibleMemorySize * 100;
-                    return memoryPType;
+                    var memoryRt = moc.Cast<ManagementObject>().Select(mo => new { FreePhysicalMemory = Double.Parse(mo["FreePhysicalMemory"].ToString()), TotalVisibleMemorySize = Double.Parse(mo["TotalVisibleMemorySize"].ToString()) }).FirstOrDefault();
+                    if (memoryRt != null)
+                    {
+                        double memoryPType = (memoryRt.TotalVisibleMemorySize - memoryRt.FreePhysicalMemory) / memoryRt.TotalVisibleMemorySize * 100;
+                        return memoryPType;
+                    }
+                    return -1;
                 }
-                return -1;                
             }
             catch (Exception ex)
             {
