@@ -45,6 +45,10 @@ namespace jaltatro.CommonControl.WarmField
         /// or a delayed reopen.
         /// </summary>
         private bool isError;
+        /// <summary>
+        /// Advanced by CloseWarm so a delayed reopen scheduled before the close is skipped.
+        /// </summary>
+        private int warmSession;
 
         public WarmFieldContorl()
         {
@@ -109,6 +113,7 @@ namespace jaltatro.CommonControl.WarmField
         {
             try
             {
+                warmSession++;
                 if (isPlayerUse)
                 {
                     // Handlers are removed only after the player is closed, and from then on no
@@ -192,11 +197,13 @@ namespace jaltatro.CommonControl.WarmField
                         // brings the reopen back to the control's dispatcher thread. For example,
                         // an error then a close at t gives a reopen at t+10 s, and another failure
                         // starts the cycle again.
+                        int session = warmSession;
                         System.Threading.Tasks.Task.Run(() =>
                          {
                              System.Threading.Thread.Sleep(10000);
                              this.Dispatcher.BeginInvoke(new Action(() =>
                              {
+                                 if (session != warmSession) return;
                                  videoWarmField.OpenFile(videoFilePath, BztCaptureApi.GetPushMusic());
                              }));
                          });
