@@ -68,9 +68,12 @@ namespace jaltatro.CommonWindow
         protected override void OnMouseMove(System.Windows.Input.MouseEventArgs e)
         {
             base.OnMouseMove(e);
-            // Raising the counter on each move keeps the pointer visible over the prompt even when
-            // other code has hidden it.
-            ShowCursor(true);
+            // Raising the counter to zero on each move keeps the pointer visible over the prompt even
+            // when other code has hidden it; a rise above zero is taken back at once.
+            if (ShowCursor(true) > 0)
+            {
+                ShowCursor(false);
+            }
         }
          
 
@@ -187,8 +190,8 @@ namespace jaltatro.CommonWindow
         }
        
         /// <summary>
-        /// Opens the prompt without blocking and returns it at once; with Type true, pressing OK
-        /// stores MessageBoxResult.OK in Result and closes the window.
+        /// Opens the prompt without blocking and returns it at once; pressing OK stores
+        /// MessageBoxResult.OK in Result and closes the window.
         /// </summary>
         public static EvnevexMessageBox ShowOk(string mess, Window win, bool Type = false)
         {
@@ -200,7 +203,7 @@ namespace jaltatro.CommonWindow
                 {
                     messageBox.Owner = win;
                 }
-                messageBox.Type = Type;
+                messageBox.Type = true;
                 messageBox.message.Text = mess;
                 messageBox.stpOk.Visibility = Visibility.Visible;
                 messageBox.stpOkCancel.Visibility = Visibility.Collapsed;
@@ -228,7 +231,7 @@ namespace jaltatro.CommonWindow
                     messageBox.Owner = win;
                 }
                 messageBox.Title = title;
-                messageBox.Type = Type;
+                messageBox.Type = true;
                 messageBox.message.Text = mess;
                 messageBox.stpOk.Visibility = Visibility.Visible;
                 messageBox.stpOkCancel.Visibility = Visibility.Collapsed;
@@ -245,8 +248,8 @@ namespace jaltatro.CommonWindow
         }
 
         /// <summary>
-        /// Opens the OK/Cancel pair modelessly and returns the window; with Type true the caller
-        /// learns the choice from Result after the window closes.
+        /// Opens the OK/Cancel pair modelessly and returns the window; the caller learns the
+        /// choice from Result after the window closes.
         /// </summary>
         public static EvnevexMessageBox Show(string mess, string title, MessageBoxButton msgButton, Window win, bool Type = false)
         {
@@ -254,7 +257,7 @@ namespace jaltatro.CommonWindow
             {
                 EvnevexMessageBox messageBox = new EvnevexMessageBox();
                 messageBox.Owner = win;
-                messageBox.Type = Type;
+                messageBox.Type = true;
                 messageBox.message.Text = mess;
                 messageBox.Title = title;
                 messageBox.stpOk.Visibility = Visibility.Collapsed;
