@@ -147,12 +147,13 @@ namespace jaltatro.CommonWindow
                 txtInfo.Text = "加载中...";
                 // Assigning Url starts the load, and the outcome arrives through the two callbacks
                 // attached in the Loaded handler; an exception thrown by the assignment itself is
-                // only logged.
+                // logged and shown as a failure.
                 imgMain.Url = this.ImageUrl;
             }
             catch (Exception ex)
             {
                 logger.Error("加载图片错误" + ex.Message, ex);
+                ImgMain_OnImageSetError();
             }
         }
 
