@@ -48,7 +48,7 @@ namespace jaltatro.CommonWindow
         {
             this.helpUrl = helpUrl == null ? null : helpUrl.Trim();
 
-            if (!string.IsNullOrEmpty(helpUrl))
+            if (!string.IsNullOrEmpty(this.helpUrl))
             {
                 btnOk.Visibility = Visibility.Visible;
             }
