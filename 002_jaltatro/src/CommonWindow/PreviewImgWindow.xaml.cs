@@ -71,10 +71,10 @@ namespace jaltatro.CommonWindow
         private void PreviewImgWindow_Loaded(object sender, RoutedEventArgs e)
         {
             CalcDpiScale();
-            System.Windows.Forms.Screen winScreen = System.Windows.Forms.Screen.FromRectangle(new System.Drawing.Rectangle((int)Left, (int)Top, (int)ActualWidth, (int)ActualHeight));
+            System.Windows.Forms.Screen winScreen = System.Windows.Forms.Screen.FromRectangle(new System.Drawing.Rectangle((int)(Left * dpiScale), (int)(Top * dpiScale), (int)(ActualWidth * dpiScale), (int)(ActualHeight * dpiScale)));
             System.Drawing.Rectangle rect = winScreen.WorkingArea;
-            Left = rect.Left;
-            Top = rect.Top;
+            Left = rect.Left / dpiScale;
+            Top = rect.Top / dpiScale;
             Width = rect.Width / dpiScale;
             Height = rect.Height / dpiScale;
             Common.DispatcherExtension.BeginInvoke0(Dispatcher, new Action(() =>
@@ -108,6 +108,8 @@ namespace jaltatro.CommonWindow
                 catch (Exception ex)
                 {
                     logger.Error("设置图片预览错误：" + ex.Message, ex);
+                    EvnevexMessageBox.ShowOk("图片预览加载失败", Owner, true);
+                    Close();
                 }
             }));
         }
