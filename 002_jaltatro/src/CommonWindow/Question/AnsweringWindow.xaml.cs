@@ -334,7 +334,7 @@ namespace jaltatro.CommonWindow.Question
             }
 
             #region 设置正确答案
-            lstRightAnswer = questionInfo.optionList.FindAll((op) => op.IsRightAnswer == true);
+            lstRightAnswer = questionInfo.optionList?.FindAll((op) => op.IsRightAnswer == true) ?? new List<QuestionOptionEntity>();
             HasRightAnswer = lstRightAnswer.Count > 0;
             if (HasRightAnswer)
             {
