@@ -210,7 +210,7 @@ namespace jaltatro.CommonWindow.Question
 
             #region 是否显示正确答案
 
-            lstRightAnswer = questionInfo.optionList.FindAll(op => op.IsRightAnswer);
+            lstRightAnswer = questionInfo.optionList?.FindAll(op => op.IsRightAnswer) ?? new List<QuestionOptionEntity>();
             canShowAnswer = questionInfo.flagShowAnswer && lstRightAnswer.Count > 0;
             if (canShowAnswer)
             {
@@ -307,7 +307,7 @@ namespace jaltatro.CommonWindow.Question
                 RefreshTimerText(currSecond);
                 return;
             }
-            DoSubmit(true, true);
+            DoSubmit(true);
         }
 
         /// <summary>
