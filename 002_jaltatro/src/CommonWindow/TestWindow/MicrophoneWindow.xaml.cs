@@ -340,14 +340,11 @@ namespace jaltatro.CommonWindow.TestWindow
                 return;
             }
 
-            if (lastMicVol < 0)
-            {
-                lastMicVol = v;
-            }
-            else if (lastMicVol == v)
+            if (lastMicVol == v)
             {
                 return;
             }
+            lastMicVol = v;
            
             Dispatcher.BeginInvoke(new Action(() =>
             {
