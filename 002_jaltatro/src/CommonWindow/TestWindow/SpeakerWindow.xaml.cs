@@ -67,6 +67,18 @@ namespace jaltatro.CommonWindow.TestWindow
 
             musicPath = AppDomain.CurrentDomain.BaseDirectory + "Data/test.mp3";
             this.Loaded += SpeakerWindow_Loaded;
+            this.Closed += (s, e) =>
+            {
+                try
+                {
+                    if (!isClosing)
+                        this.CloseBefore();
+                }
+                catch (Exception ex)
+                {
+                    logger.Error("SpeakerWindow_Closed:" + ex.Message);
+                }
+            };
         }
         private void GetSpeakerList()
         {
@@ -79,6 +91,7 @@ namespace jaltatro.CommonWindow.TestWindow
             if (!System.IO.File.Exists(musicPath))
             {
                 EvnevexMessageBox.ShowDialog("播放文件不存在，需要下载", this);
+                spk = currentDevice.CurrentSpeaker;
                 return;
             }
             LoadSpeakList();
