@@ -92,6 +92,8 @@ namespace jaltatro.CommonWindow.TestWindow
             catch (Exception ex)
             {
                 logger.Error("ShowCamera:" + ex.Message);
+                currentDevice.IsTestTab = false;//返回设备测试选项卡
+                CloseTestWin?.Invoke();
             }
         }
 
@@ -117,6 +119,8 @@ namespace jaltatro.CommonWindow.TestWindow
             catch (Exception ex)
             {
                 logger.Error("ShowSpeaker:" + ex.Message);
+                currentDevice.IsTestTab = false;//返回设备测试选项卡
+                CloseTestWin?.Invoke();
             }
         }
 
@@ -142,6 +146,8 @@ namespace jaltatro.CommonWindow.TestWindow
             catch (Exception ex)
             {
                 logger.Error("ShowMicrophone:" + ex.Message);
+                currentDevice.IsTestTab = false;//返回设备测试选项卡
+                CloseTestWin?.Invoke();
             }
         }
 
@@ -167,6 +173,8 @@ namespace jaltatro.CommonWindow.TestWindow
             catch (Exception ex)
             {
                 logger.Error("ShowResult:" + ex.Message);
+                currentDevice.IsTestTab = false;//返回设备测试选项卡
+                CloseTestWin?.Invoke();
             }
         }
 
