@@ -323,6 +323,7 @@ namespace jaltatro.CommonWindow
                 RefreshTimer(currSecond);
                 if (currSecond >= totalSecond)
                 {
+                    isStart = false;
                     StopTimer();
                     btnRefresh.Visibility = Visibility.Visible;
                     btnMinRefresh.Visibility = Visibility.Visible;
