@@ -27,6 +27,7 @@ namespace jaltatro.CourseSub.DeviceTest.DeviceUserControl
         string cam;
         bool isCameraOpen;
         bool isStartClass;//是否已经开启了课程,主教使用
+        bool isCameraInUse;
         /// <summary>
         /// 摄像头宽度值
         /// </summary>
@@ -75,7 +76,8 @@ namespace jaltatro.CourseSub.DeviceTest.DeviceUserControl
             {
                 try
                 {
-                    LoadCameraList();
+                    if (!isCameraInUse)
+                        LoadCameraList();
                 }
                 catch (Exception ex)
                 {
@@ -112,10 +114,12 @@ namespace jaltatro.CourseSub.DeviceTest.DeviceUserControl
                     }
                     gdParameter.Visibility = Visibility.Hidden;
                     camera.imgTip.Visibility = Visibility.Hidden;
+                    isCameraInUse = true;
                     return;
                 }
             }
 
+            isCameraInUse = false;
             gdParameter.Visibility = Visibility.Visible;
             LoadCameraList();
             if (currentDevice.Beauty == 1)
@@ -292,6 +296,7 @@ namespace jaltatro.CourseSub.DeviceTest.DeviceUserControl
                 fnSave?.Invoke();
             }
             evnevexCatureApi.IsConnectionCamera -= EvnevexCatureApi_IsConnectionCamera;
+            evnevexCatureApi.OnCameraCaptureErrorReturn -= EvnevexCatureApi_OnCameraCaptureErrorReturn;
         }
 
         /// <summary>
