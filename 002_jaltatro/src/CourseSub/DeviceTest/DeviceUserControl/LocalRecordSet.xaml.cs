@@ -270,7 +270,11 @@ namespace jaltatro.CourseSub.DeviceTest.DeviceUserControl
                             }
                         }
                     }
-                    recordPath = maxDrive.ToString() + LOCAL_RECORD_DIR_NAME;
+                    if (maxDrive == null)
+                    {
+                        maxDrive = sysDrive;
+                    }
+                    recordPath = maxDrive == null ? AppDomain.CurrentDomain.BaseDirectory + LOCAL_RECORD_DIR_NAME : maxDrive.ToString() + LOCAL_RECORD_DIR_NAME;
                 }
                 logger.Info("查找所得的录播保存路径:" + recordPath);
                 return recordPath;
