@@ -364,6 +364,7 @@ namespace jaltatro.CourseSub.DeviceTest.DeviceUserControl
                 {
                     return;//重复的值，不处理
                 }
+                this.lastMicVolumn = v;
 
                 this.Dispatcher.BeginInvoke(new Action(() =>
                 {
