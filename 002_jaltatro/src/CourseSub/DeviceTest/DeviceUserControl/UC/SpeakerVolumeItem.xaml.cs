@@ -33,7 +33,7 @@ namespace jaltatro.CourseSub.DeviceTest.DeviceUserControl.UC
             {
                 var curr = spVolume.Children[i];
                 int true_i = child_count - 1 - i;
-                if (true_i <= v)
+                if (true_i < v)
                 {
                     curr.Visibility = Visibility.Visible;
                 }
