@@ -243,8 +243,9 @@ namespace jaltatro.CourseSub
 
 
 
-                    if (locateMixX == 0 && locateMixY == 0 && squWidth <= 0 && squHeigth <= 0)
+                    if (squWidth <= 0 || squHeigth <= 0)
                     {
+                        imgView.Source = null;
                         return;
                     }
 
@@ -296,6 +297,11 @@ namespace jaltatro.CourseSub
 
                 TheoryWidth = mousePoint.X - OriginalPoint.X + borderWidth;
                 TheoryHeight = isRectangle ? TheoryWidth : mousePoint.Y - OriginalPoint.Y + borderWidth;
+                if (TheoryWidth <= 0 || TheoryHeight <= 0)
+                {
+                    TheoryWidth = ImageArea.ActualWidth;
+                    TheoryHeight = ImageArea.ActualHeight;
+                }
 
                 TheoryPoint = new Point(OriginalPoint.X - borderWidth / 2, OriginalPoint.Y - borderWidth / 2);
             }
@@ -407,7 +413,7 @@ namespace jaltatro.CourseSub
                 Point cp = e.GetPosition(ImageArea);
 
                 //点在裁剪范围内
-                if (cp.X >= 0 && cp.Y >= 0)
+                if (cp.X >= 0 && cp.Y >= 0 && cp.X <= ImageArea.ActualWidth && cp.Y <= ImageArea.ActualHeight)
                 {
                     //当前鼠标点相对于放大按钮的位置
                     Point bp = e.GetPosition(R_RightDown);
