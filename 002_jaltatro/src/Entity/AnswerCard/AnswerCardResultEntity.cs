@@ -28,7 +28,7 @@ namespace jaltatro.Entity.AnswerCard {
                     return "";
                 }
 
-                return Convert.ToString(Math.Floor(RightRate.Value * 100)) + "%";
+                return Convert.ToString(Math.Floor((decimal)RightRate.Value * 100)) + "%";
             }
         }
 
