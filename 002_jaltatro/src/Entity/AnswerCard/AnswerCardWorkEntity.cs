@@ -66,6 +66,7 @@ namespace jaltatro.Entity.AnswerCard
                 if (isChange)
                 {
                     PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("SubmitCount"));
+                    PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("UnsubmitCount"));
                 }
             }
         }
@@ -79,6 +80,7 @@ namespace jaltatro.Entity.AnswerCard
                 if (isChange)
                 {
                     PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("PublishedCopies"));
+                    PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("UnsubmitCount"));
                 }
             }
         }
