@@ -2,7 +2,7 @@
  * Models one meeting participant for WPF binding: identity, role, device, join time, window state
  * and a camera snapshot. Most setters raise PropertyChanged only when the value actually changes.
  * Setting ScreenshotUrl to a new non-empty value starts a background download of the image to a
- * temp file. When the download finishes, ScreenshotLocalPath and IsCameraOpen = true are set on
+ * temp file. When the latest download finishes, ScreenshotLocalPath and IsCameraOpen = true are set on
  * the UI thread; an empty URL clears both at once. The file from the previous download, tracked in
  * lastSaveFilePath, is deleted before each new download.
  */
@@ -187,7 +187,7 @@ namespace jaltatro.Entity.Meeting
             {
                 if (!string.IsNullOrEmpty(enterTime) && enterTime.Length > 11)
                 {
-                    enterTime = enterTime.Substring(11, 5);
+                    return enterTime.Substring(11, 5);
                 }
                 return enterTime;
             }
@@ -196,7 +196,7 @@ namespace jaltatro.Entity.Meeting
                 bool isChange = enterTime != value;
                 if (!string.IsNullOrEmpty(value))
                 {
-                    enterTime = value.Substring(11, 5);
+                    enterTime = value.Length >= 16 ? value.Substring(11, 5) : value;
                 }
                 if (isChange)
                 {
@@ -260,6 +260,7 @@ namespace jaltatro.Entity.Meeting
         /// <param name="imgUrl"></param>
         private void StartDownloadSnapshotImage(string imgUrl)
         {
+            int version = Interlocked.Increment(ref downloadVersion);
             // An empty URL means there is no snapshot. The path is cleared and the camera marked
             // closed synchronously, on the calling thread.
             if (string.IsNullOrEmpty(imgUrl))
@@ -293,27 +294,38 @@ namespace jaltatro.Entity.Meeting
                     // Each call builds a fresh timestamped name, which keeps the new file apart
                     // from the one a view may still show.
                     string saveFilePath = GetSaveFilePath();
-                    CustomWebClient wc = new CustomWebClient();
-                    wc.DownloadFile(imgUrl, saveFilePath);
+                    using (CustomWebClient wc = new CustomWebClient())
+                    {
+                        wc.DownloadFile(imgUrl, saveFilePath);
+                    }
                     // The properties that drive bindings are set on the WPF dispatcher.
-                    // BeginInvoke queues that work without waiting, so the line below can run
-                    // before the UI sees the new path.
+                    // BeginInvoke queues that work without waiting.
                     Application.Current.Dispatcher.BeginInvoke(new Action(() =>
                     {
 
                         try
                         {
+                            if (version != downloadVersion)
+                            {
+                                try
+                                {
+                                    File.Delete(saveFilePath);
+                                }
+                                catch (Exception) { }
+                                return;
+                            }
                             ScreenshotLocalPath = saveFilePath;
                             IsCameraOpen = true;
+                            // This is recorded only for the download that is shown, so a failed or
+                            // superseded attempt keeps the old value; the File.Exists check
+                            // tolerates it if it is already gone.
+                            lastSaveFilePath = saveFilePath;
                         }
                         catch (Exception ex)
                         {
                             logger.Error("StartDownloadSnapshotImage更新UI错误：" + ex.Message, ex);
                         }
                     }));
-                    // This is recorded only after DownloadFile returns, so a failed attempt keeps
-                    // the old value; the File.Exists check tolerates it if it is already gone.
-                    lastSaveFilePath = saveFilePath;
                 }
                 catch (WebException ex)
                 {
@@ -329,10 +341,11 @@ namespace jaltatro.Entity.Meeting
             });
         }
         /// <summary>
-        /// Path of this instance's last downloaded snapshot. The background task writes it, and the
+        /// Path of this instance's last shown snapshot. The UI thread writes it, and the
         /// next download reads it to delete the old file.
         /// </summary>
         string lastSaveFilePath;
+        private int downloadVersion;
         /// <summary>
         /// 获取保存截图的路径
         /// </summary>
