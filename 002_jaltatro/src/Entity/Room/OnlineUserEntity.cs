@@ -255,7 +255,7 @@ namespace jaltatro.Entity.Room
                 this._isSelf = value;
                 if (isChanged)
                 {
-                    PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("isOnlySound"));
+                    PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("isSelf"));
                 }
             }
         }
