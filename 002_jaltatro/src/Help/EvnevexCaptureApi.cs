@@ -716,7 +716,7 @@ namespace jaltatro.Help
 
                 }
                 //设备插拔
-                else if (id == 3)
+                else if (id == 3 && (message == null || message.IndexOf(cameraStartCaptureText) < 0))
                 {
                     logger.Info("设备插拔：" + message);
                     if (message?.StartsWith(@"device {0.0.1.00000000}.") ?? false)
@@ -755,13 +755,18 @@ namespace jaltatro.Help
                         string spkId = message.Substring("device ".Length, 55);
                         if (message.EndsWith(@"8") || message.EndsWith(@"4"))
                         {
-                            int index = lstSpeaker.FindIndex(m => m.Key == spkId);
-                            if (index >= 0)
+                            bool removed = false;
+                            lock (spk_locker)
                             {
-                                lock (spk_locker)
+                                int index = lstSpeaker.FindIndex(m => m.Key == spkId);
+                                if (index >= 0)
                                 {
                                     lstSpeaker.RemoveAt(index);
+                                    removed = true;
                                 }
+                            }
+                            if (removed)
+                            {
                                 IsConnectionSpk?.Invoke(false, spkId);
                             }
                         }
