@@ -41,7 +41,7 @@ namespace ZaltaVex
                     if (respStr != null)
                     {
                         string cookie = "_sessionid4web_=" + respStr;
-                        if (platform == BusinessPlatform.YJZS)
+                        if (platform == BusinessPlatform.YJZS || this.platform == BusinessPlatform.YJZS)
                         {
                             cookie = "longlifesessionid4managepad=" + respStr;
                         }
