@@ -704,8 +704,9 @@ namespace BridaLix.Business
                 proc.StartInfo = sInfo;
                 proc.Start();
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                logger.Error("启动问答客户端错误:" + ex.Message, ex);
                 MessageBox.Show("打开答疑窗口错误,请重试。", "错误", MessageBoxButton.OK);
             }
         }
