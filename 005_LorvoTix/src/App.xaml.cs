@@ -282,6 +282,8 @@ namespace LorvoTix
             catch (Exception e)
             {
                 logger.Error("StartupMain:" + e.Message);
+                MessageBox.Show("启动时发生错误，程序将退出！");
+                Shutdown();
             }
         }
 
