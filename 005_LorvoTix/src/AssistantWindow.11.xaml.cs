@@ -285,6 +285,7 @@ namespace LorvoTix
 			{
 				if (rtmpUrl == null)
 				{
+					this.currOtherMicConnectPath = null;
 					try
 					{
 						var result = await this.roomService.GetMicPullStream(user.userCode);
