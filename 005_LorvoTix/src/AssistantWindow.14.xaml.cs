@@ -87,7 +87,7 @@ namespace LorvoTix
 
                 if (InteractiveInfo.IsStartClass)
                 {
-                    Dispatcher.Invoke(new Action(async () =>
+                    await await Dispatcher.InvokeAsync(new Func<Task>(async () =>
                     {
                         logger.Info("SwitchRoom: 开始下课");
                         var overRes = await DoClassOver();
@@ -227,6 +227,7 @@ namespace LorvoTix
                     catch (Exception exp)
                     {
                         logger.Error("SwitchRoom: 开始设置聊天区域和用户列表Error, " + exp.Message, exp);
+                        busyWindow?.HideBusyIndicator();
                     }
                 }));
 
