@@ -67,10 +67,14 @@ namespace LorvoTix
                                 logger.Info("上麦消息人员不在用户列表里:" + userCode);
                                 userInfo = new OnlineUserEntity();
                                 userInfo.userCode = userCode;
-                                userInfo.userName = user.userName;
-                                userInfo.userRole = Convert.ToInt32(user.userRole);
-                                userInfo.deviceType = Convert.ToInt32(user.deviceType);
-                                string avatar = user.avatar;
+                                string avatar = null;
+                                if (user != null)
+                                {
+                                    userInfo.userName = user.userName;
+                                    userInfo.userRole = Convert.ToInt32(user.userRole);
+                                    userInfo.deviceType = Convert.ToInt32(user.deviceType);
+                                    avatar = user.avatar;
+                                }
                                 userInfo.avatar = LorvoTix.Help.CommonHelper.GetAvatar(avatar, userInfo.userCode, null, null);
                             }
                             chatArea.SpeakingControl.gdCamera.Visibility = Visibility.Collapsed;
@@ -124,6 +128,11 @@ namespace LorvoTix
                     //在主线程中关闭连麦
                     Dispatcher.BeginInvoke0(new Action(() =>
                     {
+                        if (!needCloseMicLink)
+                        {
+                            logger.Info("取消异步关闭连麦");
+                            return;
+                        }
                         isClosingMicLink = true;
                         logger.Info("开始异步关闭连麦");
 
