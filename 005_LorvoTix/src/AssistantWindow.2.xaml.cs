@@ -258,9 +258,12 @@ namespace LorvoTix
             // 必须先调用init在线用户，再调用获取聊天历史记录。
             // 获取聊天记录的时候要依赖在线用户列表中人员信息来渲染聊天记录UI
             var resultOnlineUser = await GetOnlineUserListV2();
-            InitOnlineUserList(resultOnlineUser.OnlineUserList);
-            // 设置姓名下方的人数显示
-            chatArea.SetOnlineUserCount(resultOnlineUser.UserCount);
+            if (resultOnlineUser != null)
+            {
+                InitOnlineUserList(resultOnlineUser.OnlineUserList);
+                // 设置姓名下方的人数显示
+                chatArea.SetOnlineUserCount(resultOnlineUser.UserCount);
+            }
             // 获取聊天记录
             GetChatHistory();
 
