@@ -149,7 +149,7 @@ namespace LorvoTix
                     try
                     {
                         IsCamShowBtnPull = false;
-                        this.isCameraPullBreak = true;
+                        this.isCameraPullBreak = false;
                         this.isCameraPulling = false;
                         this.repullCameraAutoCount = 0;
 
@@ -167,7 +167,7 @@ namespace LorvoTix
                 {
                     try
                     {
-                        if (!IsCamShowBtnPull)
+                        if (IsCamShowBtnPull == true)
                         {
                             IsCamShowBtnPull = false;
                             this.isCameraPullBreak = false;
