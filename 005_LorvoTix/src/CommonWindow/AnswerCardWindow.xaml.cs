@@ -400,7 +400,7 @@ namespace LorvoTix.CommonWindow
                     {
                         workEntity.WorkStatus = AcWorkStatus.PublishCompleted;
                     }
-                    workEntity.RightRatePencent  =workEntity.RightRatePencent+ Math.Round(correctRate, 1) * 100;
+                    workEntity.RightRatePencent  =(workEntity.RightRatePencent * (workEntity.SubmitCount - 1) + Math.Round(correctRate, 1) * 100) / workEntity.SubmitCount;
                 }
             }
         }
@@ -616,7 +616,6 @@ namespace LorvoTix.CommonWindow
                     }
 
                 }
-                else
                 {
                     if (parent != null)
                     {
@@ -942,7 +941,7 @@ namespace LorvoTix.CommonWindow
                 {
                     // 读题目信息，并将题目信息填充到testWork中
                     var result = await service.GetExerciseQuestionList(testWork.TestCode);
-                    if (result != null)
+                    if (result != null && result.data != null && result.data.chapterList != null && result.data.chapterList.Any())
                     {
                         var structureList = result.data.chapterList[0].testStructureList;
                         if (structureList != null && structureList.Count > 0)
