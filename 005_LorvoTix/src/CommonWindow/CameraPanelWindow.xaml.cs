@@ -110,6 +110,7 @@ namespace LorvoTix.CommonWindow
 
                         this.UpdateLayout();
                         DragMove();//可以直接调用，不需要使用鼠标左按钮params
+                        CameraPanelWindow_MouseLeftButtonUp(this, e);
 
                         if (ResizeMode != preResizeMode)
                         {
@@ -230,9 +231,9 @@ namespace LorvoTix.CommonWindow
                 else
                 {
                     width = x;
-                    if (width > maxLeft - minLeft)
+                    if (width > (maxLeft - minLeft) * App.dpiScale)
                     {
-                        width = maxLeft - minLeft;
+                        width = (maxLeft - minLeft) * App.dpiScale;
                     }
                 }
 
@@ -244,9 +245,9 @@ namespace LorvoTix.CommonWindow
                 {
                     height = width * 0.5625;            //16：9
                 }
-                if (height > maxTop - minTop)
+                if (height > (maxTop - minTop) * App.dpiScale)
                 {
-                    height = maxTop - minTop;
+                    height = (maxTop - minTop) * App.dpiScale;
                     if (InteractiveInfo.Rate == 0)
                     {
                         width = height / 0.75;            //4：3比例
@@ -299,9 +300,9 @@ namespace LorvoTix.CommonWindow
                 else
                 {
                     width = x;
-                    if (width > maxLeft - minLeft)
+                    if (width > (maxLeft - minLeft) * App.dpiScale)
                     {
-                        width = maxLeft - minLeft;
+                        width = (maxLeft - minLeft) * App.dpiScale;
                     }
                 }
 
@@ -313,9 +314,9 @@ namespace LorvoTix.CommonWindow
                 {
                     height = width * 0.5625;            //16：9
                 }
-                if (height > maxTop - minTop)
+                if (height > (maxTop - minTop) * App.dpiScale)
                 {
-                    height = maxTop - minTop;
+                    height = (maxTop - minTop) * App.dpiScale;
                     if (InteractiveInfo.Rate == 0)
                     {
                         width = height / 0.75;            //4：3比例
@@ -367,9 +368,9 @@ namespace LorvoTix.CommonWindow
                 else
                 {
                     width = x;
-                    if (width > maxLeft - minLeft)
+                    if (width > (maxLeft - minLeft) * App.dpiScale)
                     {
-                        width = maxLeft - minLeft;
+                        width = (maxLeft - minLeft) * App.dpiScale;
                     }
                 }
 
@@ -381,9 +382,9 @@ namespace LorvoTix.CommonWindow
                 {
                     height = width * 0.5625;            //16：9
                 }
-                if (height > maxTop - minTop)
+                if (height > (maxTop - minTop) * App.dpiScale)
                 {
-                    height = maxTop - minTop;
+                    height = (maxTop - minTop) * App.dpiScale;
                     if (InteractiveInfo.Rate == 0)
                     {
                         width = height / 0.75;            //4：3比例
@@ -435,9 +436,9 @@ namespace LorvoTix.CommonWindow
                 else
                 {
                     width = x;
-                    if (width > maxLeft - minLeft)
+                    if (width > (maxLeft - minLeft) * App.dpiScale)
                     {
-                        width = maxLeft - minLeft;
+                        width = (maxLeft - minLeft) * App.dpiScale;
                     }
                 }
 
@@ -449,9 +450,9 @@ namespace LorvoTix.CommonWindow
                 {
                     height = width * 0.5625;            //16：9
                 }
-                if (height > maxTop - minTop)
+                if (height > (maxTop - minTop) * App.dpiScale)
                 {
-                    height = maxTop - minTop;
+                    height = (maxTop - minTop) * App.dpiScale;
                     if (InteractiveInfo.Rate == 0)
                     {
                         width = height / 0.75;            //4：3比例
