@@ -253,10 +253,12 @@ namespace LorvoTix.CommonWindow
 			{
 				if (string.IsNullOrEmpty(fileName)) return null;
 
-				var image = System.Drawing.Icon.ExtractAssociatedIcon(fileName);
-				return Imaging.CreateBitmapSourceFromHIcon(
-					image.Handle, new Int32Rect(0, 0, image.Width, image.Height),
-					BitmapSizeOptions.FromEmptyOptions());
+				using (var image = System.Drawing.Icon.ExtractAssociatedIcon(fileName))
+				{
+					return Imaging.CreateBitmapSourceFromHIcon(
+						image.Handle, new Int32Rect(0, 0, image.Width, image.Height),
+						BitmapSizeOptions.FromEmptyOptions());
+				}
 			}
 			catch (Exception ex)
 			{
@@ -318,18 +320,20 @@ namespace LorvoTix.CommonWindow
 				//后面的子句是WHERE语句，过滤符合ProcessId等于指定值的进程
 				string queryString = "SELECT *  FROM Win32_Process WHERE ProcessId=" + proId;
 				//创建一个ManagementObjectSearcher对象，查询符合WHERE子句中指定条件的进程
-				ManagementObjectSearcher moSearcher = new ManagementObjectSearcher(queryString);
+				using (ManagementObjectSearcher moSearcher = new ManagementObjectSearcher(queryString))
 				//查询得到的符合查询条件的结果集
-				ManagementObjectCollection moCollection = moSearcher.Get();
-				//如果查询到结果，则输出进程的路径信息
-				//公共对象 ExecutablePath ，这里mo可理解为具体的进程对象
-				if (moCollection.Count > 0)
+				using (ManagementObjectCollection moCollection = moSearcher.Get())
 				{
-					foreach (ManagementObject mo in moCollection)
+					//如果查询到结果，则输出进程的路径信息
+					//公共对象 ExecutablePath ，这里mo可理解为具体的进程对象
+					if (moCollection.Count > 0)
 					{
-						string processPath = (string)mo["ExecutablePath"];
-						processPath = processPath.ToLower();
-						return processPath;
+						foreach (ManagementObject mo in moCollection)
+						{
+							string processPath = (string)mo["ExecutablePath"];
+							processPath = processPath.ToLower();
+							return processPath;
+						}
 					}
 				}
 			}
@@ -347,27 +351,29 @@ namespace LorvoTix.CommonWindow
 			//后面的子句是WHERE语句，过滤符合ProcessId等于指定值的进程
 			string queryString = "SELECT *  FROM Win32_Process WHERE ProcessId=" + proId;
 			//创建一个ManagementObjectSearcher对象，查询符合WHERE子句中指定条件的进程
-			ManagementObjectSearcher moSearcher = new ManagementObjectSearcher(queryString);
+			using (ManagementObjectSearcher moSearcher = new ManagementObjectSearcher(queryString))
 			//查询得到的符合查询条件的结果集
-			ManagementObjectCollection moCollection = moSearcher.Get();
-			string processPath = "";
-			//如果查询到结果，则输出进程的路径信息
-			//公共对象 ExecutablePath ，这里mo可理解为具体的进程对象
-			if (moCollection.Count > 0)
+			using (ManagementObjectCollection moCollection = moSearcher.Get())
 			{
-				foreach (ManagementObject mo in moCollection)
+				string processPath = "";
+				//如果查询到结果，则输出进程的路径信息
+				//公共对象 ExecutablePath ，这里mo可理解为具体的进程对象
+				if (moCollection.Count > 0)
 				{
-					processPath = (string)mo["ExecutablePath"];
-					var proPath1 = processPath.ToLower();
-					if (proPath1.StartsWith(winPath) || proPath1.StartsWith(sysAppsPath))
+					foreach (ManagementObject mo in moCollection)
 					{
-						proPath = "";
-						return true;
+						processPath = (string)mo["ExecutablePath"];
+						var proPath1 = processPath.ToLower();
+						if (proPath1.StartsWith(winPath) || proPath1.StartsWith(sysAppsPath))
+						{
+							proPath = "";
+							return true;
+						}
 					}
 				}
+				proPath = processPath;
+				return false;
 			}
-			proPath = processPath;
-			return false;
 		}
 		#endregion
 	}
