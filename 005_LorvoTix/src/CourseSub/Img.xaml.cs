@@ -93,7 +93,7 @@ namespace LorvoTix.CourseSub
                 }
 
                 // 创建当前文件对应画布
-                AddCanvas(res.address);
+                if (!AddCanvas(res.address)) return false;
 
                 // 获取最近一次图片索引位置
                 res.index = 0;
@@ -161,15 +161,16 @@ namespace LorvoTix.CourseSub
             img.Source = currCanvas.ImageSource;
 
             // 设置次画布缩放级别
-            sliderSize.Value = currCanvas.Size;
+            double size = currCanvas.Size;
+            sliderSize.Value = size;
 
             // 发送次级按钮状态
-            IsImgShowSizeChange = (int)currCanvas.Size;
+            IsImgShowSizeChange = (int)size;
 
             // 进行画布缩放
             sliderSize.Maximum = currCanvas.MaxSize;
             sliderSize.Minimum = currCanvas.MinSize;
-            sliderSize.Value = currCanvas.Size;
+            sliderSize.Value = size;
             img.Width = currCanvas.WinWidth * currCanvas.Size;
             img.Height = currCanvas.WinHeight * currCanvas.Size;
 
@@ -203,7 +204,7 @@ namespace LorvoTix.CourseSub
             currCanvas.FilePath = filePath;
 
             // 处理画布图片Source
-            BitmapImage src = new BitmapImage(new Uri(LorvoTix.CommonInfo.InteractiveInfo.CurrentCourse.cover, UriKind.RelativeOrAbsolute));
+            BitmapImage src = new BitmapImage(new Uri(filePath, UriKind.RelativeOrAbsolute));
             currCanvas.ImageSource = src;
             currCanvas.Width = src.PixelWidth;
             currCanvas.Height = src.PixelHeight;
@@ -262,7 +263,7 @@ namespace LorvoTix.CourseSub
                 double zoomHeight = sHeight / el.ActualHeight;
 
                 double zoom = 1;
-                if (zoomWidth > zoomHeight)
+                if (zoomWidth >= zoomHeight)
                 {
                     zoom = zoomWidth;
                 }
@@ -440,7 +441,7 @@ namespace LorvoTix.CourseSub
                 {
                     currCanvas.Size = e.NewValue;
 
-                    ZoomHandle();
+                    if (!zoomSyncing) ZoomHandle();
                 }
             }
             catch (Exception msg)
@@ -454,6 +455,9 @@ namespace LorvoTix.CourseSub
         /// </summary>
         private void ZoomHandle()
         {
+            // 更新UI
+            SyncSlider();
+
             currCanvas.scale = new ScaleTransform();
             currCanvas.scale.ScaleX = currCanvas.Size;
             currCanvas.scale.ScaleY = currCanvas.Size;
@@ -463,12 +467,20 @@ namespace LorvoTix.CourseSub
             img.Height = currCanvas.WinHeight * currCanvas.Size;
             // 画版
             drawWindow.canvas.LayoutTransform = currCanvas.scale;
-            // 更新UI
-
-            sliderSize.Value = currCanvas.Size;
-
             // 保存关键帧
             drawWindow.SetForeKeyFrame();
+        }
+
+        private bool zoomSyncing;
+
+        /// <summary>
+        /// 同步滑块值
+        /// </summary>
+        private void SyncSlider()
+        {
+            zoomSyncing = true;
+            try { sliderSize.Value = currCanvas.Size; }
+            finally { zoomSyncing = false; }
         }
 
         /// <summary>
@@ -509,7 +521,7 @@ namespace LorvoTix.CourseSub
                         {
                             currCanvas.Size = currCanvas.MaxSize;
                         }
-                        sliderSize.Value = currCanvas.Size;
+                        SyncSlider();
                         ZoomHandle();
                         return;
                     }
@@ -520,11 +532,11 @@ namespace LorvoTix.CourseSub
                     if (e.KeyboardDevice.IsKeyDown(Key.Subtract))
                     {
                         currCanvas.Size = currCanvas.Size - 0.1;
-                        if (currCanvas.Size < 1)
+                        if (currCanvas.Size < currCanvas.MinSize)
                         {
-                            currCanvas.Size = 1;
+                            currCanvas.Size = currCanvas.MinSize;
                         }
-                        sliderSize.Value = currCanvas.Size;
+                        SyncSlider();
                         ZoomHandle();
                     }
                 }
@@ -542,7 +554,7 @@ namespace LorvoTix.CourseSub
         /// <param name="e"></param>
         private void btnMagnify_Click(object sender, RoutedEventArgs e)
         {
-            if (IsImgShowSizeChange == 2) return;
+            if (IsImgShowSizeChange == 2 && currCanvas != null && currCanvas.Size == 2) return;
             try
             {
                 if (currCanvas != null)
@@ -566,7 +578,7 @@ namespace LorvoTix.CourseSub
         /// <param name="e"></param>
         private void btnReduce_Click(object sender, RoutedEventArgs e)
         {
-            if (IsImgShowSizeChange == 1) return;
+            if (IsImgShowSizeChange == 1 && currCanvas != null && currCanvas.Size == 1) return;
             try
             {
                 if (currCanvas != null)
