@@ -60,7 +60,7 @@ namespace LorvoTix.CourseSub
 
         public void PPTFocus()
         {
-            currPptView.PPTFocus();
+            currPptView?.PPTFocus();
         }
 
         public void PPTPause()
@@ -248,6 +248,11 @@ namespace LorvoTix.CourseSub
                     pptEntity.PPTview.PPTChange -= PPT_Change;
                     pptEntity.PPTview.PPTClose();
                     pptList.Remove(pptEntity);
+                    if (pptEntity == currPpt)
+                    {
+                        currPpt = null;
+                        currPptView = null;
+                    }
                 }
 
                 return true;
