@@ -38,6 +38,10 @@ namespace LorvoTix.CourseSub
                 currPpt = new PptEntity();
                 currPage = new PptPageEntity();
                 evnevexDw = dw;
+                if (ppt != null)
+                {
+                    ppt.OnPptNewChange -= Ppt_OnPptNewChange;
+                }
                 ppt = p;
                 ppt.OnPptNewChange += Ppt_OnPptNewChange;
                 if (pptList.Any((PptEntity q) => q.FilePath == ppt.FilePath))
@@ -91,7 +95,7 @@ namespace LorvoTix.CourseSub
             try
             {
                 currPpt = pptList[index];
-                currPage = currPpt.PptPageEntities[0];
+                currPage = currPpt.PptPageEntities.FirstOrDefault() ?? new PptPageEntity();
                 evnevexDw.SetEvnevexCustomCanvas(currPage.CustomCanvas, null, null);
                 return true;
             }
