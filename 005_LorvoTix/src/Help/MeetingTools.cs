@@ -141,6 +141,10 @@ namespace LorvoTix.Help
                                         int nextIndex = MeetingUserList.Count;
                                         foreach (MeetingUserEntity newUserEntity in lstNewUser)
                                         {
+                                            if (MeetingUserList.Exists(u => u.UserCode == newUserEntity.userCode))
+                                            {
+                                                continue;//已由其他刷新加入
+                                            }
                                             MeetingOnlineUserVo userVo = new MeetingOnlineUserVo()
                                             {
                                                 UserEntity = newUserEntity,
