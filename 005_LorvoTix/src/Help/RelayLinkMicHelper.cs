@@ -66,5 +66,10 @@ namespace LorvoTix.Help
         {
             return string.Format("tcp://127.0.0.1:{0}", this.port);
         }
+
+        ~RelayLinkMicHelper()
+        {
+            Marshal.FreeCoTaskMem(bContinue);
+        }
     }
 }
