@@ -20,6 +20,8 @@ namespace LorvoTix.Help
 
         private Microsoft.Office.Interop.Word.Application wordApp;
 
+        private HashSet<int> existingWordPids = new HashSet<int>();
+
 
         public bool IsExitByKill { get; set; }
 
@@ -41,7 +43,10 @@ namespace LorvoTix.Help
                 Directory.CreateDirectory(App.TEMP_PATH);
             }
 
-            var pdfPath = $"{App.TEMP_PATH}{Path.DirectorySeparatorChar}{Path.GetFileNameWithoutExtension(wordPath)}.pdf";
+            // 同名文档按完整路径分目录存放，文件名保持不变
+            var pdfDir = Path.Combine(App.TEMP_PATH, jaltatro.Common.Md5.MD5.GetMd5String(Path.GetFullPath(wordPath).ToLowerInvariant()).Substring(0, 8));
+            Directory.CreateDirectory(pdfDir);
+            var pdfPath = $"{pdfDir}{Path.DirectorySeparatorChar}{Path.GetFileNameWithoutExtension(wordPath)}.pdf";
 
             if (File.Exists(pdfPath))
             {
@@ -68,6 +73,9 @@ namespace LorvoTix.Help
 
             try
             {
+
+                existingWordPids = new HashSet<int>(System.Diagnostics.Process.GetProcesses()
+                    .Where(p => p.ProcessName.ToLower().Equals("winword")).Select(p => p.Id));
 
                 //开启检查WordAppTimer计时器
                 StartCheckWordTimer();
@@ -138,7 +146,7 @@ namespace LorvoTix.Help
                 //根据进程名称杀掉相应的exe进程
                 Process[] processes = System.Diagnostics.Process.GetProcesses();
                 System.Collections.Generic.IEnumerable<Process> enumerable =
-                    processes.Where(p => p.ProcessName.ToLower().Equals("winword"));
+                    processes.Where(p => p.ProcessName.ToLower().Equals("winword") && !existingWordPids.Contains(p.Id));
                 int num = enumerable.Count();
                 if (num >= 1)
                 {
