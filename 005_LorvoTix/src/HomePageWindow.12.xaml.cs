@@ -132,6 +132,10 @@ namespace LorvoTix
                 Thread.Sleep(500);//等一下看看是否有新消息，如果没看到则关闭
                 if (needCloseMicLink) {
                     this.Dispatcher.BeginInvoke0(new Action(() => {
+                        if (!needCloseMicLink) {
+                            logger.Info("取消异步关闭连麦");
+                            return;
+                        }
                         this.isClosingMicLink = true;
                         logger.Info("开始异步关闭连麦");
                         chatArea.SpeakingControl.RemoveIsStreamBreak();
