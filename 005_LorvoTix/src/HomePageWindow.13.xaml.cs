@@ -219,7 +219,7 @@ namespace LorvoTix
 
                 if (taskWaitSaveRecordFileEnd != null)
                 {
-                    taskWaitSaveRecordFileEnd.Wait();
+                    await taskWaitSaveRecordFileEnd;
                 }
 
                 if (cb != null) this.Dispatcher.BeginInvoke0(cb, null);
