@@ -192,7 +192,8 @@ namespace LorvoTix
             string strPath = System.Environment.GetEnvironmentVariable("TEMP");
             string filePath = strPath + Path.DirectorySeparatorChar + "canvasImg.png";
 
-            FileStream fs = new FileStream(filePath, FileMode.Create);
+            using (FileStream fs = new FileStream(filePath, FileMode.Create))
+            {
             RenderTargetBitmap bmp = new RenderTargetBitmap((int)ucPDF.imgPdf.Width, (int)ucPDF.imgPdf.Height, 96d, 96d, PixelFormats.Pbgra32);
             bmp.Render(ucPDF.imgPdf);
 
@@ -200,6 +201,7 @@ namespace LorvoTix
             p.Frames.Add(BitmapFrame.Create(bmp));
             p.Save(fs);
             fs.Close();
+            }
         }
 
 
@@ -381,9 +383,9 @@ namespace LorvoTix
                 if (CameraList == null || CameraList.Count == 0)
                 {
                     btnCameraOpen.IsEnabled = false;
-                    btnCameraClose.Visibility = Visibility.Collapsed;
-                    btnCameraOpen.Visibility = System.Windows.Visibility.Visible;
-                    btnCameraOpen.IsEnabled = true;
+                    btnCameraOpen.Visibility = Visibility.Collapsed;
+                    btnCameraClose.Visibility = System.Windows.Visibility.Visible;
+                    btnCameraClose.IsEnabled = false;
                 }
                 else
                 {
