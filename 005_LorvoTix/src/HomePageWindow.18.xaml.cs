@@ -120,6 +120,8 @@ namespace LorvoTix
                     catch (Exception ex)
                     {
                         logger.Error("选择课件时发生错误：" + ex.Message, ex);
+                        busyWindow?.HideBusyIndicator();
+                        EvnevexMessageBox.ShowOk("选择课件时发生错误", this, true);
                     }
                 }));
             });
@@ -250,7 +252,7 @@ namespace LorvoTix
                     }
                     else
                     {
-                        isAudio = true;
+                        isAudio = false;
                     }
                     break;
                 case 3: //清除所有
