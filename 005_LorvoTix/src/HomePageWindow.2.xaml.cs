@@ -12,6 +12,7 @@ using System.Xml.Linq;
 using System.Windows.Interop;
 using System.Management;
 using System.Threading;
+using System.Threading.Tasks;
 using System.Web;
 using System.Windows.Threading;
 using HyPenAssis;
@@ -785,7 +786,7 @@ namespace LorvoTix
         /// <summary>
         /// 重新连接手写板
         /// </summary>
-        public void HypenConnect()
+        public async void HypenConnect()
         {
             try
             {
@@ -798,7 +799,8 @@ namespace LorvoTix
                     logger.Info($"第{i}次尝试连接手写板结果：{isFirstConnect}");
                     if (isFirstConnect == false)
                     {
-                        Thread.Sleep(1000);
+                        await Task.Delay(1000);
+                        if (this.setHypenWindow != null && this.setHypenWindow.isClose) return;//等待时已取消连接
                         isFirstConnect = hypenAssis.FirstConnectHyPen();
                     }
                 }
