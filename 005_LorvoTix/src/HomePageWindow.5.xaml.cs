@@ -80,7 +80,7 @@ namespace LorvoTix
                 int flagAllowHelp = (int)msgBody.flagAllowHelp;
                 string helpUrl = msgBody.helpUrl;
                 int flagOpenMicConnect = (int)msgBody.flagOpenMicConnect;
-                int? chatFrequency = (int)msgBody.chatFrequency;
+                int? chatFrequency = (int?)msgBody.chatFrequency;
 
                 if (flagOpenMicConnect == 0)
                 {
