@@ -508,6 +508,15 @@ namespace LorvoTix
             catch (Exception ex)
             {
                 logger.Error("HomePageWindow Loaded Error:" + ex.Message, ex);
+                this.Dispatcher.BeginInvoke0(new Action(() =>
+                {
+                    EvnevexMessageBox.ShowDialog("主窗口初始化失败，程序将关闭，请重新启动本程序！", this);
+                    DoCloseHomePageWindow(() =>
+                    {
+                        isDirectClose = true;
+                        this.Close();
+                    });
+                }), null);
             }
         }
         /// <summary>
