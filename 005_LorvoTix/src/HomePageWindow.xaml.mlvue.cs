@@ -206,16 +206,23 @@ namespace LorvoTix
         /// <param name="tabIndex"></param>
         private async void ChatArea_ChangeTab(int tabIndex)
         {
-            if (tabIndex == 3)  // 用户Tab
+            try
             {
-                logger.Info("选中用户Tab，刷新数据");
-                // 加载直播间在线用户列表
-                var result = await GetOnlineUserListV2();
-                var userListRes = result;
-                CheckGetOnlineUser(userListRes.OnlineUserList, userListRes.UserCount);
-                // 加载黑名单用户列表
-                var lstBlackUser = await GetBlackUserList();
-                CheckGetBlakUserList(lstBlackUser);
+                if (tabIndex == 3)  // 用户Tab
+                {
+                    logger.Info("选中用户Tab，刷新数据");
+                    // 加载直播间在线用户列表
+                    var result = await GetOnlineUserListV2();
+                    var userListRes = result;
+                    CheckGetOnlineUser(userListRes.OnlineUserList, userListRes.UserCount);
+                    // 加载黑名单用户列表
+                    var lstBlackUser = await GetBlackUserList();
+                    CheckGetBlakUserList(lstBlackUser);
+                }
+            }
+            catch (Exception ex)
+            {
+                logger.Error("ChatArea_ChangeTab Error:" + ex.Message, ex);
             }
         }
         /// <summary>
@@ -461,7 +468,7 @@ namespace LorvoTix
                             this.ReConnectWs();
                             var msgSeq = await this.roomService.GetMessageSequenct(App.partnerId, App.roomId);
                             App.messageSequence = msgSeq;
-                            this.RefreshRoomInfo();
+                            await this.RefreshRoomInfo();
                         }
                         catch (Exception ex)
                         {
