@@ -497,6 +497,7 @@ namespace LorvoTix
                 {
                     logger.Error("本地录制程序不存在:" + recordAppPath);
                     EvnevexMessageBox.ShowOk("本地录制程序不存在", this, true);
+                    btnStartLocalRecord.IsEnabled = true;
                     return;
                 }
                 string dirpath = jaltatro.CourseSub.DeviceTest.DeviceUserControl.LocalRecordSet.GetRecordFileSaveDir(LorvoTix.CommonInfo.InteractiveInfo.Settings.LocalRecordSettings);
