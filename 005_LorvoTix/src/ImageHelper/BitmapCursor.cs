@@ -39,6 +39,7 @@ namespace LorvoTix.ImageHelper
                 ms.Seek(0, System.IO.SeekOrigin.Begin);
                 System.Drawing.Bitmap icon = new System.Drawing.Bitmap(ms);
                 IntPtr ptr = icon.GetHicon();
+                icon.Dispose();
                 return System.Windows.Interop.CursorInteropHelper.Create(new BitmapCursor(ptr));
             }
         }
