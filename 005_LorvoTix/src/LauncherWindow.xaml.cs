@@ -314,11 +314,8 @@ namespace LorvoTix
                     }
                     else
                     {
-                        DispatcherExtension.BeginInvoke0(this.Dispatcher, new Action(() =>
-                        {
-                            logger.Info("本地打开不需要更新");
-                            this.CheckedToDo();
-                        }), "Teacher开始检查");
+                        logger.Info("本地打开不需要更新");
+                        this.CheckedToDo();
                     }
                 }
                 catch (Exception exp)
@@ -1205,6 +1202,17 @@ namespace LorvoTix
                     logger.Error("下载文件异常", exp);
                     this.Dispatcher.Invoke(new Action(() =>
                     {
+                        string msg = "下载文件失败，请检查网络后重试。\n确定：重新下载\n取消：退出程序";
+                        MessageBoxResult result = EvnevexMessageBox.ShowDialog(msg, "提示", MessageBoxButton.OKCancel, this);
+                        if (result == MessageBoxResult.OK)
+                        {
+                            DownLoadFile(updateInfo, updateurl, updateFileDir);
+                        }
+                        else
+                        {
+                            Close();
+                            Environment.Exit(0);
+                        }
                     }));
                 }
             });
