@@ -416,7 +416,7 @@ namespace LorvoTix.Service
                 var result = await httpHelper.PostInvoker<BaseEntity>(serverUrl, "/evnevex/live/api/exercise/delete",
                     new
                     {
-                        userCode =1,
+                        userCode = App.userCode,
                         testId = testId,
                         sign = sign,
                         partnerId = App.partnerId,
