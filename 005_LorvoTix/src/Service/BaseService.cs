@@ -41,11 +41,17 @@ namespace LorvoTix.Service
                     var stream = response.GetResponseStream();
                     if (stream != null)
                     {
-                        StreamReader sr = new StreamReader(stream);
-                        data = sr.ReadToEnd();
+                        using (StreamReader sr = new StreamReader(stream))
+                        {
+                            data = sr.ReadToEnd();
+                        }
                     }
                 }
                 string url = response != null && response.ResponseUri != null ? response.ResponseUri.AbsoluteUri : "";
+                if (response != null)
+                {
+                    response.Close();
+                }
                 if (string.IsNullOrEmpty(msg))
                 {
                     msg = "网络请求异常：url=" + url + ", " + webEx.Message + "\n" + data;
