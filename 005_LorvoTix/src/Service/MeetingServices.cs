@@ -34,7 +34,7 @@ namespace LorvoTix.Service
                 DateTime dateStart = TimeZone.CurrentTimeZone.ToLocalTime(new System.DateTime(1970, 1, 1));
                 long timestamp = (long)(DateTime.Now - dateStart).TotalMilliseconds;
                 var sign = MD5.GetMd5String(App.appKey + timestamp);
-                var result = await httpHelper.PostInvoker<MeetingUserListEntity>(App.serverUrl, "/evnevex/live/api/room/online/user/list/V3",
+                var result = await httpHelper.PostInvoker<MeetingUserListEntity>(this.serverUrl, "/evnevex/live/api/room/online/user/list/V3",
                     new { roomId = App.roomId, sign = sign, partnerId = App.partnerId, timestamp = timestamp });
                 if (!result.success)
                 {
