@@ -40,8 +40,8 @@ namespace LorvoTix.Service
             logger.Info("开播时间:" + DateTime.Now);
             try
             {
-                DateTime sTime = TimeZone.CurrentTimeZone.ToLocalTime(new DateTime(1970, 1, 1));
-                long t = (long)((DateTime.Now - sTime).TotalMilliseconds);
+                DateTime sTime = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+                long t = (long)((DateTime.UtcNow - sTime).TotalMilliseconds);
                 string s = MD5.GetMd5String(App.appKey + t);
 
                 BaseEntity result = await this.httpHelper.PostInvoker<BaseEntity>(this.serverUrl, "/evnevex/live/api/room/start/broadcast", new
@@ -55,7 +55,7 @@ namespace LorvoTix.Service
 
                 if (result?.code != 1)
                 {
-                    logger.Error("开播失败：" + result.bizMsg);
+                    logger.Error("开播失败：" + result?.bizMsg);
                 }
                 return result;
             }
@@ -75,8 +75,8 @@ namespace LorvoTix.Service
             try
             {
                 logger.Info("获取拉流地址开始:" + DateTime.Now);
-                DateTime sTime = TimeZone.CurrentTimeZone.ToLocalTime(new DateTime(1970, 1, 1));
-                long t = (long)((DateTime.Now - sTime).TotalMilliseconds);
+                DateTime sTime = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+                long t = (long)((DateTime.UtcNow - sTime).TotalMilliseconds);
                 string s = MD5.GetMd5String(App.appKey + t);
 
                 PushStreamEntity result = await this.httpHelper.GetInvoker<PushStreamEntity>(this.serverUrl, "/evnevex/live/api/room/get/push/stream", new
@@ -110,8 +110,8 @@ namespace LorvoTix.Service
         {
             try
             {
-                DateTime sTime = TimeZone.CurrentTimeZone.ToLocalTime(new DateTime(1970, 1, 1));
-                long t = (long)((DateTime.Now - sTime).TotalMilliseconds);
+                DateTime sTime = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+                long t = (long)((DateTime.UtcNow - sTime).TotalMilliseconds);
                 string s = MD5.GetMd5String(App.appKey + t);
 
                 jaltatro.Entity.Room.RoomEntity result = await this.httpHelper.GetInvoker<jaltatro.Entity.Room.RoomEntity>(this.serverUrl, "/evnevex/live/api/room/get/id", new
@@ -135,8 +135,8 @@ namespace LorvoTix.Service
         {
             try
             {
-                DateTime sTime = TimeZone.CurrentTimeZone.ToLocalTime(new DateTime(1970, 1, 1));
-                long t = (long)((DateTime.Now - sTime).TotalMilliseconds);
+                DateTime sTime = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+                long t = (long)((DateTime.UtcNow - sTime).TotalMilliseconds);
                 string s = MD5.GetMd5String(App.appKey + t);
 
                 jaltatro.Entity.Room.RoomEntity result = await this.httpHelper.PostInvoker<jaltatro.Entity.Room.RoomEntity>(this.serverUrl, "/evnevex/live/api/room/finish", new
@@ -162,8 +162,8 @@ namespace LorvoTix.Service
         {
             try
             {
-                DateTime sTime = TimeZone.CurrentTimeZone.ToLocalTime(new DateTime(1970, 1, 1));
-                long t = (long)((DateTime.Now - sTime).TotalMilliseconds);
+                DateTime sTime = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+                long t = (long)((DateTime.UtcNow - sTime).TotalMilliseconds);
                 string s = MD5.GetMd5String(App.appKey + t);
                 int roomId = Convert.ToInt32(App.roomId);
                 int partnerId = Convert.ToInt32(App.partnerId);
@@ -192,8 +192,8 @@ namespace LorvoTix.Service
         {
             try
             {
-                DateTime sTime = TimeZone.CurrentTimeZone.ToLocalTime(new DateTime(1970, 1, 1));
-                long t = (long)((DateTime.Now - sTime).TotalMilliseconds);
+                DateTime sTime = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+                long t = (long)((DateTime.UtcNow - sTime).TotalMilliseconds);
                 string s = MD5.GetMd5String(App.appKey + t);
                 int roomId = Convert.ToInt32(App.roomId);
                 int partnerId = Convert.ToInt32(App.partnerId);
@@ -227,8 +227,8 @@ namespace LorvoTix.Service
         {
             try
             {
-                DateTime sTime = TimeZone.CurrentTimeZone.ToLocalTime(new DateTime(1970, 1, 1));
-                long t = (long)((DateTime.Now - sTime).TotalMilliseconds);
+                DateTime sTime = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+                long t = (long)((DateTime.UtcNow - sTime).TotalMilliseconds);
                 string s = MD5.GetMd5String(App.appKey + t);
                 int roomId = Convert.ToInt32(App.roomId);
                 int partnerId = Convert.ToInt32(App.partnerId);
@@ -260,8 +260,8 @@ namespace LorvoTix.Service
         {
             try
             {
-                DateTime sTime = TimeZone.CurrentTimeZone.ToLocalTime(new DateTime(1970, 1, 1));
-                long t = (long)((DateTime.Now - sTime).TotalMilliseconds);
+                DateTime sTime = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+                long t = (long)((DateTime.UtcNow - sTime).TotalMilliseconds);
                 string s = MD5.GetMd5String(App.appKey + t);
                 int roomId = Convert.ToInt32(App.roomId);
                 int partnerId = Convert.ToInt32(App.partnerId);
@@ -293,8 +293,8 @@ namespace LorvoTix.Service
         {
             try
             {
-                DateTime sTime = TimeZone.CurrentTimeZone.ToLocalTime(new DateTime(1970, 1, 1));
-                long t = (long)((DateTime.Now - sTime).TotalMilliseconds);
+                DateTime sTime = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+                long t = (long)((DateTime.UtcNow - sTime).TotalMilliseconds);
                 string s = MD5.GetMd5String(App.appKey + t);
                 int roomId = Convert.ToInt32(App.roomId);
                 int partnerId = Convert.ToInt32(App.partnerId);
@@ -319,8 +319,8 @@ namespace LorvoTix.Service
         {
             try
             {
-                DateTime sTime = TimeZone.CurrentTimeZone.ToLocalTime(new DateTime(1970, 1, 1));
-                long t = (long)((DateTime.Now - sTime).TotalMilliseconds);
+                DateTime sTime = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+                long t = (long)((DateTime.UtcNow - sTime).TotalMilliseconds);
                 string s = MD5.GetMd5String(App.appKey + t);
                 int roomId = Convert.ToInt32(App.roomId);
                 int partnerId = Convert.ToInt32(App.partnerId);
@@ -354,8 +354,8 @@ namespace LorvoTix.Service
         {
             try
             {
-                DateTime sTime = TimeZone.CurrentTimeZone.ToLocalTime(new DateTime(1970, 1, 1));
-                long t = (long)((DateTime.Now - sTime).TotalMilliseconds);
+                DateTime sTime = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+                long t = (long)((DateTime.UtcNow - sTime).TotalMilliseconds);
                 string s = MD5.GetMd5String(App.appKey + t);
                 int roomId = Convert.ToInt32(App.roomId);
                 int partnerId = Convert.ToInt32(App.partnerId);
@@ -385,8 +385,8 @@ namespace LorvoTix.Service
         {
             try
             {
-                DateTime sTime = TimeZone.CurrentTimeZone.ToLocalTime(new DateTime(1970, 1, 1));
-                long t = (long)((DateTime.Now - sTime).TotalMilliseconds);
+                DateTime sTime = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+                long t = (long)((DateTime.UtcNow - sTime).TotalMilliseconds);
                 string s = MD5.GetMd5String(App.appKey + t);
                 int roomId = Convert.ToInt32(App.roomId);
                 int partnerId = Convert.ToInt32(App.partnerId);
@@ -414,8 +414,8 @@ namespace LorvoTix.Service
         {
             try
             {
-                DateTime sTime = TimeZone.CurrentTimeZone.ToLocalTime(new DateTime(1970, 1, 1));
-                long t = (long)((DateTime.Now - sTime).TotalMilliseconds);
+                DateTime sTime = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+                long t = (long)((DateTime.UtcNow - sTime).TotalMilliseconds);
                 string s = MD5.GetMd5String(App.appKey + t);
                 int roomId = Convert.ToInt32(App.roomId);
                 int partnerId = Convert.ToInt32(App.partnerId);
@@ -445,8 +445,8 @@ namespace LorvoTix.Service
         {
             try
             {
-                DateTime sTime = TimeZone.CurrentTimeZone.ToLocalTime(new DateTime(1970, 1, 1));
-                long t = (long)((DateTime.Now - sTime).TotalMilliseconds);
+                DateTime sTime = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+                long t = (long)((DateTime.UtcNow - sTime).TotalMilliseconds);
                 string s = MD5.GetMd5String(App.appKey + t);
                 int roomId = Convert.ToInt32(App.roomId);
                 int partnerId = Convert.ToInt32(App.partnerId);
@@ -476,8 +476,8 @@ namespace LorvoTix.Service
         {
             try
             {
-                DateTime sTime = TimeZone.CurrentTimeZone.ToLocalTime(new DateTime(1970, 1, 1));
-                long t = (long)((DateTime.Now - sTime).TotalMilliseconds);
+                DateTime sTime = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+                long t = (long)((DateTime.UtcNow - sTime).TotalMilliseconds);
                 string s = MD5.GetMd5String(App.appKey + t);
                 int roomId = Convert.ToInt32(App.roomId);
                 int partnerId = Convert.ToInt32(App.partnerId);
@@ -510,8 +510,8 @@ namespace LorvoTix.Service
         {
             try
             {
-                DateTime sTime = TimeZone.CurrentTimeZone.ToLocalTime(new DateTime(1970, 1, 1));
-                long t = (long)((DateTime.Now - sTime).TotalMilliseconds);
+                DateTime sTime = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+                long t = (long)((DateTime.UtcNow - sTime).TotalMilliseconds);
                 string s = MD5.GetMd5String(App.appKey + t);
                 int roomId = Convert.ToInt32(App.roomId);
                 int partnerId = Convert.ToInt32(App.partnerId);
@@ -542,8 +542,8 @@ namespace LorvoTix.Service
         {
             try
             {
-                DateTime sTime = TimeZone.CurrentTimeZone.ToLocalTime(new DateTime(1970, 1, 1));
-                long t = (long)((DateTime.Now - sTime).TotalMilliseconds);
+                DateTime sTime = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+                long t = (long)((DateTime.UtcNow - sTime).TotalMilliseconds);
                 string s = MD5.GetMd5String(App.appKey + t);
                 int roomId = Convert.ToInt32(App.roomId);
                 int partnerId = Convert.ToInt32(App.partnerId);
@@ -575,8 +575,8 @@ namespace LorvoTix.Service
         {
             try
             {
-                DateTime sTime = TimeZone.CurrentTimeZone.ToLocalTime(new DateTime(1970, 1, 1));
-                long t = (long)((DateTime.Now - sTime).TotalMilliseconds);
+                DateTime sTime = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+                long t = (long)((DateTime.UtcNow - sTime).TotalMilliseconds);
                 string s = MD5.GetMd5String(App.appKey + t);
                 CourseResListEntity result = await this.httpHelper.PostInvoker<CourseResListEntity>(this.serverUrl, "/evnevex/live/api/upload/list", new
                 {
@@ -601,8 +601,8 @@ namespace LorvoTix.Service
         {
             try
             {
-                DateTime sTime = TimeZone.CurrentTimeZone.ToLocalTime(new DateTime(1970, 1, 1));
-                long t = (long)((DateTime.Now - sTime).TotalMilliseconds);
+                DateTime sTime = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+                long t = (long)((DateTime.UtcNow - sTime).TotalMilliseconds);
                 string s = MD5.GetMd5String(App.appKey + t);
 
                 CourseResEntity result = await this.httpHelper.PostInvoker<CourseResEntity>(this.serverUrl, "/evnevex/live/api/upload/build", new
@@ -635,8 +635,8 @@ namespace LorvoTix.Service
         {
             try
             {
-                DateTime sTime = TimeZone.CurrentTimeZone.ToLocalTime(new DateTime(1970, 1, 1));
-                long t = (long)((DateTime.Now - sTime).TotalMilliseconds);
+                DateTime sTime = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+                long t = (long)((DateTime.UtcNow - sTime).TotalMilliseconds);
                 string s = MD5.GetMd5String(App.appKey + t);
 
                 BaseEntity result = await this.httpHelper.PostInvoker<BaseEntity>(this.serverUrl, "/evnevex/live/api/upload/delete", new
@@ -665,8 +665,8 @@ namespace LorvoTix.Service
         {
             try
             {
-                DateTime sTime = TimeZone.CurrentTimeZone.ToLocalTime(new DateTime(1970, 1, 1));
-                long t = (long)((DateTime.Now - sTime).TotalMilliseconds);
+                DateTime sTime = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+                long t = (long)((DateTime.UtcNow - sTime).TotalMilliseconds);
                 string s = MD5.GetMd5String(App.appKey + t);
 
                 logger.Info("添加课件画板 ");
@@ -698,8 +698,8 @@ namespace LorvoTix.Service
         {
             try
             {
-                DateTime sTime = TimeZone.CurrentTimeZone.ToLocalTime(new DateTime(1970, 1, 1));
-                long t = (long)((DateTime.Now - sTime).TotalMilliseconds);
+                DateTime sTime = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+                long t = (long)((DateTime.UtcNow - sTime).TotalMilliseconds);
                 string s = MD5.GetMd5String(App.appKey + t);
                 int roomId = Convert.ToInt32(App.roomId);
 
@@ -736,8 +736,8 @@ namespace LorvoTix.Service
         {
             try
             {
-                DateTime sTime = TimeZone.CurrentTimeZone.ToLocalTime(new DateTime(1970, 1, 1));
-                long t = (long)((DateTime.Now - sTime).TotalMilliseconds);
+                DateTime sTime = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+                long t = (long)((DateTime.UtcNow - sTime).TotalMilliseconds);
                 string s = MD5.GetMd5String(App.appKey + t);
 
                 int roomId = Convert.ToInt32(App.roomId);
@@ -785,8 +785,8 @@ namespace LorvoTix.Service
         {
             try
             {
-                DateTime sTime = TimeZone.CurrentTimeZone.ToLocalTime(new DateTime(1970, 1, 1));
-                long t = (long)((DateTime.Now - sTime).TotalMilliseconds);
+                DateTime sTime = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+                long t = (long)((DateTime.UtcNow - sTime).TotalMilliseconds);
                 string s = MD5.GetMd5String(App.appKey + t);
 
                 jaltatro.Entity.Room.TimUserSigEntity result = await this.httpHelper.PostInvoker<jaltatro.Entity.Room.TimUserSigEntity>(this.serverUrl, "/evnevex/live/api/message/tencent/get/sig", new
@@ -808,8 +808,10 @@ namespace LorvoTix.Service
                     var responseStream = response.GetResponseStream();
                     if (responseStream != null)
                     {
-                        StreamReader reader = new StreamReader(responseStream);
-                        errInfo = reader.ReadToEnd();
+                        using (StreamReader reader = new StreamReader(responseStream))
+                        {
+                            errInfo = reader.ReadToEnd();
+                        }
                     }
                 }
                 if (string.IsNullOrEmpty(methodName))
@@ -821,6 +823,7 @@ namespace LorvoTix.Service
                     methodName += ": url=" + response?.ResponseUri?.AbsoluteUri + ", " + webEx.Message + "\n" + errInfo;
                 }
                 logger.Error(methodName, webEx);
+                response?.Close();
                 return null;
             }
             catch (Exception e)
@@ -841,8 +844,8 @@ namespace LorvoTix.Service
         {
             try
             {
-                DateTime sTime = TimeZone.CurrentTimeZone.ToLocalTime(new DateTime(1970, 1, 1));
-                long t = (long)((DateTime.Now - sTime).TotalMilliseconds);
+                DateTime sTime = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+                long t = (long)((DateTime.UtcNow - sTime).TotalMilliseconds);
                 string s = MD5.GetMd5String(App.appKey + t);
 
                 BaseEntity result = await this.httpHelper.PostInvoker<BaseEntity>(this.serverUrl, "/evnevex/live/api/message/onLine", new
