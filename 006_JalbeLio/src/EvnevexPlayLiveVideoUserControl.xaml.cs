@@ -1,5 +1,6 @@
     using System;
     using System.Runtime.ExceptionServices;
+    using System.Runtime.InteropServices;
     using System.Security;
     using System.Threading;
     using System.Windows;
@@ -58,6 +59,7 @@
                 catch (Exception ex)
                 {
                     logger.Error("InitEvnevexPlay:" + ex.Message);
+                    throw;
                 }
             }
             public void ClearImgCa()
@@ -475,13 +477,15 @@
                 try
                 {
                     if (isClosing) return 0;
+                    byte[] frame = new byte[bufferSize];
+                    Marshal.Copy(pic, frame, 0, bufferSize);
                     Action action = () =>
                     {
                         try
                         {
                             if (isClosing) return;
                             Int32Rect pRect = new Int32Rect(0, 0, cw, ch);
-                            WritePixelsOnCallback(pRect, pic, bufferSize, stride);
+                            writeableBitmap.WritePixels(pRect, frame, stride, 0);
                         }
                         catch (Exception ex)
                         {
