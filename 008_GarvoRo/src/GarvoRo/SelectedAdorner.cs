@@ -26,6 +26,7 @@ namespace GarvoRo
         private Point orgPt = new Point(-1, -1);
         private Point testPt = new Point(0, 0); 
         bool isModify = false;
+        private RoutedEventHandler editHandler;
         public SelectedAdorner(CustomCanvas adornedElement) : base(adornedElement)
         {
             AddVisualChild(gridSelect);
@@ -64,7 +65,7 @@ namespace GarvoRo
             (gridSelect.Children[10] as Image).ContextMenu = menu;
             gridSelect.Children[10].MouseLeftButtonDown += Menu_MouseLeftButtonDown;
             gridSelect.Children[11].MouseLeftButtonDown += Layer_MouseLeftButtonDown;
-            gridSelect.MouseDown += SelectElem_MouseLeftButtonDown;
+            gridSelect.MouseLeftButtonDown += SelectElem_MouseLeftButtonDown;
             gridSelect.MouseMove += SelectElem_MouseMove;
             gridSelect.MouseLeftButtonUp += SelectElem_MouseLeftButtonUp;
 
@@ -244,10 +245,9 @@ namespace GarvoRo
                     {
                         double shilft0 = Canvas.GetLeft(pline);
                         double shilft1 = Canvas.GetTop(pline);
-                        stylus.Add(new StylusPointCollection(pline.Points.Select(x => new Point(x.X + shilft0, x.Y + shilft1))));
+                        allStroke.Add(new Stroke(new StylusPointCollection(pline.Points.Select(x => new Point(x.X + shilft0, x.Y + shilft1)))));
                     }
                 }
-                allStroke.Add(new Stroke(stylus));
                 using (InkAnalyzer analyzer = new InkAnalyzer())
                 {
                     analyzer.AddStrokes(allStroke , 2052);
@@ -301,12 +301,17 @@ namespace GarvoRo
                 if (seledEl.Where(x => x.Name == "Text").Count() == 1)
                 {
                     MenuItem editmenu = menu.Items[1] as MenuItem;
-                    editmenu.Click += (s, er) =>
+                    if (editHandler != null)
+                    {
+                        editmenu.Click -= editHandler;
+                    }
+                    editHandler = (s, er) =>
                     {
                         AdornerLayer.GetAdornerLayer(theCanvas).Remove(this);
                         seledEl.FirstOrDefault()?.RaiseEvent(new MouseButtonEventArgs(Mouse.PrimaryDevice ,0,MouseButton.Right) { RoutedEvent = Mouse.MouseUpEvent });
                         e.Handled = true;
                     };
+                    editmenu.Click += editHandler;
                     editmenu.IsEnabled = true;
                 }             
             }
