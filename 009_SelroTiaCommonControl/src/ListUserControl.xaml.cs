@@ -41,7 +41,8 @@ namespace SelroTia.CommonControl
         /// <param name="e"></param>
         private void ListUserControl_Loaded(object sender, RoutedEventArgs e)
         {
-            this.gdNotYet.Visibility = Visibility.Collapsed;
+            List<MeetingOnlineUserVo> userList = this.MeetingUserList;
+            this.gdNotYet.Visibility = (userList != null && userList.Count > 0) ? Visibility.Collapsed : Visibility.Visible;
         }
 
         /// <summary>
