@@ -9,6 +9,7 @@ using log4net;
 using System;
 using System.Linq;
 using System.Runtime.ExceptionServices;
+using System.Runtime.InteropServices;
 using System.Security;
 using System.Threading.Tasks;
 using System.Windows;
@@ -150,23 +151,27 @@ namespace SelroTia.CommonControl
                 {
                     return 0;
                 }
+                byte[] frame = new byte[bufferSize];
+                Marshal.Copy((System.IntPtr)pic, frame, 0, bufferSize);
                 Dispatcher.BeginInvoke((Action)(() =>
                 {
+                    GCHandle frameHandle = GCHandle.Alloc(frame, GCHandleType.Pinned);
                     try
                     {
                         if (isClosing)
                         {
                             return;
                         }
+                        System.IntPtr framePtr = frameHandle.AddrOfPinnedObject();
                         Int32Rect int32Rect = new Int32Rect(0, 0, (int)writeableBitmap.Width, (int)writeableBitmap.Height);
-                        WritePixelsOnCallback(int32Rect, (System.IntPtr)pic, bufferSize, stride);
+                        WritePixelsOnCallback(int32Rect, framePtr, bufferSize, stride);
                         if (HasSnapshot)
                         {
                             var nowTime = DateTime.Now;
                             var k = nowTime - lastSnapshotTime;
                             if (k.TotalMilliseconds > SnapshotInterval)
                             {
-                                WritePixelsOnCallback(int32Rect, (System.IntPtr)pic, bufferSize, stride, writeableBitmap4Snapshot);
+                                WritePixelsOnCallback(int32Rect, framePtr, bufferSize, stride, writeableBitmap4Snapshot);
                                 SaveSnapshot();
                             }
                         }
@@ -174,6 +179,10 @@ namespace SelroTia.CommonControl
                     catch (Exception e)
                     {
                         logger.Error("CameraOsrRende Error:" + e.Message, e);
+                    }
+                    finally
+                    {
+                        frameHandle.Free();
                     }
 
                 }));
@@ -231,7 +240,10 @@ namespace SelroTia.CommonControl
             {
                 lastSaveFilePath = SaveWriteableBitmapToFiile(writeableBitmap4Snapshot, lastSaveFilePath);
 
-                OnCameraSnapshotCreated?.Invoke(lastSaveFilePath);
+                if (lastSaveFilePath != null)
+                {
+                    OnCameraSnapshotCreated?.Invoke(lastSaveFilePath);
+                }
 
                 lastSnapshotTime = DateTime.Now;
             }
@@ -290,7 +302,7 @@ namespace SelroTia.CommonControl
             catch (Exception ex)
             {
                 logger.Error("SaveWriteableBitmapToFiile Error:" + ex.Message, ex);
-                return filePath;
+                return null;
             }
         }
         /// <summary>
