@@ -39,6 +39,8 @@ namespace SelroTia.CommonControl
 
         public MeetingMasterMaxGridControl()
         {
+            SetCurrentValue(MeetingUserHorizontalListProperty, new List<MeetingOnlineUserVo>());
+            SetCurrentValue(MeetingUserVerticalListProperty, new List<MeetingOnlineUserVo>());
             InitializeComponent();
 
             this.Loaded += MeetingMasterMaxGridControl_Loaded;
@@ -68,7 +70,7 @@ namespace SelroTia.CommonControl
             {
                 BoxWidth = width;
             }
-            if (tempHeight * Math.Sqrt(boxNumber) > this.ActualHeight)
+            if (tempHeight * Math.Sqrt(boxNumber) > height - 14)
             {
                 BoxHeight = tempHeight - 1;
             }
