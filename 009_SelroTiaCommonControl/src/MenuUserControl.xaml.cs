@@ -147,7 +147,7 @@ namespace SelroTia.CommonControl
             else
             {
                 control.btnLeveaMeeting.Visibility = Visibility.Collapsed;
-                control.btnStartMeeting.Visibility = Visibility.Visible;
+                control.btnStartMeeting.Visibility = control.HasMeetingButton ? Visibility.Visible : Visibility.Collapsed;
             }
         }
 
