@@ -20,8 +20,12 @@ namespace ElreVio
 
         [DllImport("User32.dll")]
         public static extern void SetWindowLong(IntPtr handle, Int32 oldStyle, Int32 newStyle);
-        [DllImport("User32.dll")]
-        public static extern Int64 GetWindowLong(IntPtr handle, Int32 style);
+        [DllImport("User32.dll", EntryPoint = "GetWindowLong")]
+        private static extern Int32 GetWindowLong32(IntPtr handle, Int32 style);
+        public static Int64 GetWindowLong(IntPtr handle, Int32 style)
+        {
+            return (UInt32)GetWindowLong32(handle, style);
+        }
         [DllImport("User32.dll")]
         public static extern Int32 SetWindowRgn(IntPtr handle, IntPtr handleRegion, Boolean regraw);
         [DllImport("gdi32.dll")]  //画圆角矩形
@@ -35,7 +39,15 @@ namespace ElreVio
         [DllImport("user32.dll")]
         public static extern IntPtr CallWindowProc(SubWndProc lpPrevWndFunc, IntPtr hWnd, int Msg, IntPtr wParam, IntPtr lParam);
         [DllImport("user32.dll", EntryPoint = "SetWindowLongW")]
-        public static extern Int64 SetWindowLongPtr(IntPtr hwnd, int index, IntPtr dwNewLong);
+        private static extern Int32 SetWindowLong32(IntPtr hwnd, int index, IntPtr dwNewLong);
+        [DllImport("user32.dll", EntryPoint = "SetWindowLongPtrW")]
+        private static extern IntPtr SetWindowLongPtr64(IntPtr hwnd, int index, IntPtr dwNewLong);
+        public static Int64 SetWindowLongPtr(IntPtr hwnd, int index, IntPtr dwNewLong)
+        {
+            if (IntPtr.Size == 8)
+                return SetWindowLongPtr64(hwnd, index, dwNewLong).ToInt64();
+            return SetWindowLong32(hwnd, index, dwNewLong);
+        }
         [DllImport("user32.dll", EntryPoint = "GetWindowLongW")]
         public static extern IntPtr GetWindowLongPtr(IntPtr hWnd, int nIndex);
 
@@ -101,6 +113,7 @@ namespace ElreVio
         [DllImport("dwmapi.dll")]
         public static extern int DwmUpdateThumbnailProperties(IntPtr hThumbnail, ref DWM_THUMBNAIL_PROPERTIES props);
 
+        [StructLayout(LayoutKind.Sequential)]
         public class COMRECT
         {
             public int left;
