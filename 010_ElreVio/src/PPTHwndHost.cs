@@ -291,8 +291,14 @@ namespace ElreVio
             {
                 this.ClosePptHwnd();
             }
-            catch
-            { }
+            catch (Exception ex)
+            {
+                logger.Error("DestroyWindowCore Error: " + ex.Message, ex);
+            }
+            finally
+            {
+                _form?.Dispose();
+            }
         }
         #endregion
         #region 方法
@@ -324,6 +330,7 @@ namespace ElreVio
             isMonitoring = true;
             lastMonitoringTime = DateTime.Now;
             monitoringPptViewThread = new Thread(MonitoringPptViewTimerInvoker);
+            monitoringPptViewThread.IsBackground = true;
 
             // 设置线程的单元模型为 STA 这里出了大问题，直接就是空白渲染，改了之后就解决问题了。
 
@@ -483,14 +490,16 @@ namespace ElreVio
 
         private void KillProcessForce(int pid)
         {
-            Process proc = new Process();
-            ProcessStartInfo processStartInfo = new ProcessStartInfo("taskkill.exe");
-            processStartInfo.UseShellExecute = false;
-            processStartInfo.CreateNoWindow = true;
-            processStartInfo.Arguments = string.Format("/F /PID {0}", pid);
-            proc.StartInfo = processStartInfo;
-            proc.Start();
-            proc.WaitForExit(2000);
+            using (Process proc = new Process())
+            {
+                ProcessStartInfo processStartInfo = new ProcessStartInfo("taskkill.exe");
+                processStartInfo.UseShellExecute = false;
+                processStartInfo.CreateNoWindow = true;
+                processStartInfo.Arguments = string.Format("/F /PID {0}", pid);
+                proc.StartInfo = processStartInfo;
+                proc.Start();
+                proc.WaitForExit(2000);
+            }
         }
 
         #endregion
