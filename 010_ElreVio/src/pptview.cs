@@ -132,6 +132,7 @@ namespace ElreVio
             {
                 this.pptHost?.ClosePptHwnd();
                 this.pptHost.PlayPptFile(FilePath, 0);
+                isPause = false;
             }
             else
             {
