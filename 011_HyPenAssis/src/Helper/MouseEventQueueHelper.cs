@@ -56,7 +56,10 @@ namespace HyPenAssis.Helper
 
         public void EnqueueMouseEvent(PenMouseEvent mouseEvent)
         {
-            this.mouseEventQueue.Enqueue(mouseEvent);
+            lock (this.mouseEventQueue)
+            {
+                this.mouseEventQueue.Enqueue(mouseEvent);
+            }
         }
 
         private bool IsCanvasSaving = false;
@@ -114,6 +117,8 @@ namespace HyPenAssis.Helper
                         break;
                     }
 
+                    lock (this.mouseEventQueue)
+                    {
                     if (this.mouseEventQueue.Count > 0)
                     {
                         if (IsCanvasSaving)
@@ -212,6 +217,7 @@ namespace HyPenAssis.Helper
                             }
                         }
                     }
+                    }
 
                 }
                 catch (Exception ex)
@@ -220,6 +226,7 @@ namespace HyPenAssis.Helper
                     {
                         break;
                     }
+                    this.logger.Error("鼠标事件处理错误:" + ex.Message, ex);
                 }
             }
 
