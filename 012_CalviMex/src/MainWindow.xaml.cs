@@ -262,24 +262,25 @@ namespace CalviMex
                     {
                         continue;
                     }
+                    bool connected = false;
                     try
                     {
                         // The MAC text is encoded and its first byte passed by reference, which
                         // gives the native side a pointer to the bytes; a negative status means
                         // the connection failed, and the pen is skipped without a message.
-                        if (connectDeviceByMac(ref Encoding.Default.GetBytes(empty)[0]) < 0)
+                        if (connectDeviceByMac(ref Encoding.Default.GetBytes(empty + "\0")[0]) < 0)
                         {
                             continue;
                         }
+                        connected = true;
                         // An empty name shows a prompt instead of writing anything.
                         if (string.IsNullOrEmpty(txtName.Text))
                         {
                             MessageBox.Show("请输入设备名", "提示", MessageBoxButton.OK, MessageBoxImage.Asterisk);
-                            DisConnect();
                         }
                         else
                         {
-                            byte[] bytes = Encoding.Default.GetBytes(txtName.Text);
+                            byte[] bytes = Encoding.Default.GetBytes(txtName.Text + "\0");
                             // The name is written and then read back into a 50-byte buffer, so the
                             // list and labels show what the pen actually stored rather than the
                             // typed text.
@@ -293,7 +294,6 @@ namespace CalviMex
                             pridalinInfoEntity.DeviceName = str;
                             currPridaLin = pridalinInfoEntity;
                             NewPridalinInfo();
-                            DisConnect();
                         }
                     }
                     catch (Exception)
@@ -301,6 +301,13 @@ namespace CalviMex
                         // Any exception from encoding or the native calls ends up here, once for
                         // each selected entry that fails.
                         MessageBox.Show("设置失败，请重新设置", "错误", MessageBoxButton.OK, MessageBoxImage.Hand);
+                    }
+                    finally
+                    {
+                        if (connected)
+                        {
+                            DisConnect();
+                        }
                     }
                 }
             }
