@@ -190,6 +190,7 @@ namespace IxvoRix.EvnevexMessageBoxStyle
                 EvnevexMessageBox msgEvent = new EvnevexMessageBox();
                 // Swaps the exten panel for the copy panel: ext1 confirms (Yes) and no1 cancels
                 // (No).
+                msgEvent.message1.Text = mess;
                 msgEvent.exten.Visibility = Visibility.Collapsed;
                 msgEvent.copy.Visibility = Visibility.Visible;
                 bool? result = msgEvent.ShowDialog();
