@@ -62,7 +62,10 @@ namespace IxvoRix.HelpWindows
         {
             try
             {
-                TranImg(ImageUtils.ToBitmap((this.img.Source as BitmapImage)));
+                using (Bitmap bmp = ImageUtils.ToBitmap((this.img.Source as BitmapImage)))
+                {
+                    TranImg(bmp);
+                }
                 this.Close();
             }
             catch (Exception ex)
