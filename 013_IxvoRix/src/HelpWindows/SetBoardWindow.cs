@@ -145,7 +145,8 @@ namespace IxvoRix.HelpWindows
 
         private void txtMinishLeft_TextChanged(object sender, TextChangedEventArgs e)
         {
-            if (((TextBox)sender).Text == "" || Convert.ToSingle(txtMinishLeft.Text) < 0)
+            float minishLeft;
+            if (((TextBox)sender).Text == "" || !float.TryParse(txtMinishLeft.Text, out minishLeft) || minishLeft < 0)
             {
                 txtMinishLeft.Text = "0";
             }
@@ -189,6 +190,11 @@ namespace IxvoRix.HelpWindows
                 txtSetX.Text = "0";
                 return;
             }
+            float setX;
+            if (!float.TryParse(((TextBox)sender).Text, out setX))
+            {
+                return;
+            }
             if (Convert.ToSingle(((TextBox)sender).Text) < -20)
             {
                 txtSetX.Text = "-20";
@@ -204,6 +210,11 @@ namespace IxvoRix.HelpWindows
             if (((TextBox)sender).Text == "")
             {
                 txtSetY.Text = "0";
+                return;
+            }
+            float setY;
+            if (!float.TryParse(((TextBox)sender).Text, out setY))
+            {
                 return;
             }
             if (Convert.ToSingle(((TextBox)sender).Text) < -20)
