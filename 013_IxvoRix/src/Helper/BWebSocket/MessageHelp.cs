@@ -38,8 +38,7 @@ namespace IxvoRix.Helper.BWebSocket
             }
             catch (Exception)
             {
-                // ignored
-                return null;
+                throw;
             }
         }
 
@@ -69,8 +68,7 @@ namespace IxvoRix.Helper.BWebSocket
             }
             catch (Exception)
             {
-                // ignored
-                return null;
+                throw;
             }
         }
     }
