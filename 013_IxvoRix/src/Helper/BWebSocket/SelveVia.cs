@@ -108,6 +108,7 @@ namespace IxvoRix.Helper.BWebSocket
                 IsHeart = true;
                 if (!heartThead.IsAlive)
                 {
+                    heartThead = new Thread(new ThreadStart(SendHeartBeat));
                     heartThead.Start();
                 }
             }
@@ -123,7 +124,7 @@ namespace IxvoRix.Helper.BWebSocket
             try
             {
                 var start = MessageHelp.DeSerialize(e.RawData);
-                var body = Encoding.UTF8.GetString(start.body);
+                var body = start?.body != null ? Encoding.UTF8.GetString(start.body) : "";
                 logger.Info("msg:" + body);
                 if (MessageDelegate != null)
                 {
@@ -206,19 +207,20 @@ namespace IxvoRix.Helper.BWebSocket
         /// </summary>
         private void SendHeartBeat()
         {
-            try
-            {
                 while (!App.IsStopHeart)
                 {
+            try
+            {
                     if ((System.DateTime.Now - currentDateTime).TotalSeconds >= 5)
                     {
-                        if (wsClient != null)
+                        var client = wsClient;
+                        if (client != null)
                         {
-                            logger.Info("SendHeartBeat:" + wsClient.ReadyState.ToString());
+                            logger.Info("SendHeartBeat:" + client.ReadyState.ToString());
                         }
                        
 
-                        if (wsClient != null && wsClient.ReadyState == WebSocketState.Open)
+                        if (client != null && client.ReadyState == WebSocketState.Open)
                         {
                             //发送心跳
                             HeadersEntity headers = new HeadersEntity();
@@ -233,19 +235,19 @@ namespace IxvoRix.Helper.BWebSocket
                             }));
                            
                             var msgData = MessageHelp.Serialize(msg);
-                            wsClient.Send(msgData);
+                            client.Send(msgData);
                             App.CONNECT_COUNT = 0;
                         }
                         currentDateTime = System.DateTime.Now;
 
                     }
-                    Thread.Sleep(1000);
-                }
             }
             catch (Exception ex)
             {
                 logger.Error("SendHeartBeat:" + ex.Message, ex);
             }
+                    Thread.Sleep(1000);
+                }
         }
         /// <summary>
         /// 重连
