@@ -37,9 +37,10 @@ namespace IxvoRix
                 }
 
                 logger.Info("板书上传：" + url);
+                int dispOrder = 0;
                 foreach (WhiteBoardInfoEntity imgInfo in whiteBoardInfoList)
                 {
-                    int dispOrder = 1;
+                    dispOrder++;
                     string data = "dispOrder=" + dispOrder + "&imgPath=" + imgInfo.imgAddress + "&imgType=20&questionId=" + questionId;
                     dynamic resultObj = JsonConvert.DeserializeObject(httpUtilize.Post_WebClient(url, data, nvc, null, null, null));
                     if (resultObj.code == 0)
@@ -87,10 +88,12 @@ namespace IxvoRix
                     .Replace("data:image/jpg;base64,", "")
                     .Replace("data:image/jpeg;base64,", "");
 
-                System.IO.MemoryStream ms = new System.IO.MemoryStream(Convert.FromBase64String(base64));
-                System.Drawing.Image image = System.Drawing.Image.FromStream(ms);
-                System.Drawing.Bitmap bitMap = new System.Drawing.Bitmap(image);
-                bitMap.Save(filePath, System.Drawing.Imaging.ImageFormat.Png);
+                using (System.IO.MemoryStream ms = new System.IO.MemoryStream(Convert.FromBase64String(base64)))
+                using (System.Drawing.Image image = System.Drawing.Image.FromStream(ms))
+                using (System.Drawing.Bitmap bitMap = new System.Drawing.Bitmap(image))
+                {
+                    bitMap.Save(filePath, System.Drawing.Imaging.ImageFormat.Png);
+                }
 
                 logger.Info("Base64ToImage图片保存" + filePath + "时间：" + DateTime.Now);
                 isWaitCreateImg = false;
