@@ -51,6 +51,7 @@ namespace IxvoRix
                     gp.CopyFromScreen(rect.X, rect.Y, 0, 0, rect.Size, CopyPixelOperation.SourceCopy);
                 }
                 bmp.Save(savePicFileNameAndPath);
+                bmp.Dispose();
 
 
                 logger.Info("GetScreenSnapshot图片保存" + savePicFileNameAndPath + "时间：" + DateTime.Now);
@@ -82,6 +83,11 @@ namespace IxvoRix
             catch (Exception e)
             {
                 MessageBox.Show("压缩出错" + e.Message);
+                return;
+            }
+            finally
+            {
+                image.Dispose();
             }
 
             Thread.Sleep(200);
@@ -98,7 +104,10 @@ namespace IxvoRix
             g.FillRectangle(System.Drawing.Brushes.White, new System.Drawing.Rectangle(0, 0, width, height));
             g.DrawImage(map, 0, 10, picImge.Width, picImge.Height);
             map.Dispose();
+            g.Dispose();
+            picImge.Dispose();
             map2.Save(App.tutorA4TmpPath);
+            map2.Dispose();
         }
     }
 }
