@@ -39,7 +39,7 @@ namespace IxvoRix
                 {
                     header.Add(App.cookieKey, App.cookieVal);
                 }
-                String httpParams = "filePath=" + filePath + "&thirdPartyCheckResult=" + thirdPartyCheckResult;
+                String httpParams = "filePath=" + Uri.EscapeDataString(filePath ?? "") + "&thirdPartyCheckResult=" + Uri.EscapeDataString(thirdPartyCheckResult ?? "");
                 logger.Info("鉴黄记录日志reqUrl：" + reqUrl);
                 string resp = "";
                 resp = httpUtilize.Post_WebClient(reqUrl, httpParams, header, null, null, null);
