@@ -191,6 +191,10 @@ namespace IxvoRix
             try
             {
                 NativeMethods.DestroyWindow(bjyHandle);
+                if (_form != null)
+                {
+                    _form.Dispose();
+                }
             }
             catch (Exception e)
             {
