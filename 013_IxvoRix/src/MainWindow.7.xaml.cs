@@ -59,7 +59,7 @@ namespace IxvoRix
             }
             catch (Exception ex)
             {
-                this.logger.Error("连接失败");
+                this.logger.Error("连接失败" + ex.Message, ex);
             }
         }
 
