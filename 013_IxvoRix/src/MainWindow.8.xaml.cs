@@ -91,6 +91,7 @@ namespace IxvoRix
             {
                 bool ret = false;
                 mutex = new System.Threading.Mutex(true, exeName, out ret);
+                isMutexOwned = ret;
                 if (!ret)
                 {
                     this.Dispatcher.Invoke(() =>
@@ -117,6 +118,8 @@ namespace IxvoRix
 
 
         }
+
+        private bool isMutexOwned;
 
         //转义命令行参数中的引号和反斜杠
         private static string EscapeArgument(string value)
@@ -157,7 +160,11 @@ namespace IxvoRix
                 if (mutex != null)
                 {
                     iState = 0;
-                    mutex.ReleaseMutex();
+                    if (isMutexOwned)
+                    {
+                        mutex.ReleaseMutex();
+                        isMutexOwned = false;
+                    }
                     mutex.Close();
                     mutex = null;
                     GC.Collect();
@@ -282,6 +289,11 @@ namespace IxvoRix
                         psi.CreateNoWindow = true;
                         ffmegProc.StartInfo = psi;
                         ffmegProc.OutputDataReceived += FfmegProc_OutputDataReceived;
+                        ffmegProc.EnableRaisingEvents = true;
+                        ffmegProc.Exited += (s, args) => {
+                            ffmegProc.WaitForExit();
+                            ffmegProc.Dispose();
+                        };
                         ffmegProc.Start();
                         ffmegProc.BeginOutputReadLine();
                         ffmegProc.StandardInput.WriteLine(inputFlvPath);
@@ -290,14 +302,16 @@ namespace IxvoRix
                         ffmegProc.StandardInput.WriteLine("0");
                         //防止网络传输问题导致无法保存视频信息
                         IsSave = false;
-                        this.Dispatcher.Invoke(() => {
-                            Thread.Sleep(3000);
+                        System.Threading.Tasks.Task.Delay(3000).ContinueWith(_ => this.Dispatcher.Invoke(() => {
                             if (!IsSave) {
+                                IsSave = true;
                                 logger.Info("开始保存到文件中");
-                                SaveVideoInfo();
+                                if (SaveVideoInfo() == null) {
+                                    IsSave = false;
+                                }
                                 OnRecordChange?.Invoke(new OnRecordChangeEventArgs() { Type = "end" });
                             }
-                        });
+                        }));
                     }
                 }
                 catch (Exception ex) {
