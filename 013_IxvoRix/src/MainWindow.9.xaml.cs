@@ -57,7 +57,7 @@ namespace IxvoRix
                 hypenAssis.Dispose();
                 Dispatcher.Invoke(delegate
                 {
-                    setBoardWindow.Hide();
+                    setBoardWindow?.Hide();
                     HyPenAssis.HyPenAssis.isSetting = false;
                     setHypenWindow.Close();
                 });
@@ -105,7 +105,7 @@ namespace IxvoRix
                 }
                 else if (data == "rest")//消除算法计算坐标，回到初始位置
                 {
-                    if (setHypenWindow != null)
+                    if (setBoardWindow != null)
                     {
                         Dispatcher.Invoke(delegate {
                             setBoardWindow.txtSetX.Text = "0";
