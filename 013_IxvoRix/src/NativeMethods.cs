@@ -6,7 +6,7 @@ namespace IxvoRix
     public class NativeMethods
     {
         public const int WS_EX_TRANSPARENT = 0x00000020;
-        public const int WS_CAPTION = 0x000C0000;
+        public const int WS_CAPTION = 0x00C00000;
         /// <summary>
         /// The window has a window menu on its title bar. The WS_CAPTION style must also be specified.
         /// </summary>
@@ -66,8 +66,18 @@ namespace IxvoRix
 
 
 
+        public static long SetWindowLongPtr(IntPtr hwnd, int index, IntPtr dwNewLong)
+        {
+            if (IntPtr.Size == 8)
+                return SetWindowLongPtr64(hwnd, index, dwNewLong).ToInt64();
+            return SetWindowLong32(hwnd, index, dwNewLong.ToInt32());
+        }
+
         [DllImport("user32.dll", EntryPoint = "SetWindowLongW")]
-        public static extern long SetWindowLongPtr(IntPtr hwnd, int index, IntPtr dwNewLong);
+        private static extern int SetWindowLong32(IntPtr hwnd, int index, int dwNewLong);
+
+        [DllImport("user32.dll", EntryPoint = "SetWindowLongPtrW")]
+        private static extern IntPtr SetWindowLongPtr64(IntPtr hwnd, int index, IntPtr dwNewLong);
 
 
         /// <summary>
@@ -76,8 +86,16 @@ namespace IxvoRix
         /// <param name="hWnd">窗口句柄</param>
         /// <param name="nIndex">offset to value to get</param>
         /// <returns>value at given offset</returns>
+        public static IntPtr GetWindowLongPtr(IntPtr hWnd, int nIndex)
+        {
+            return IntPtr.Size == 8 ? GetWindowLongPtr64(hWnd, nIndex) : GetWindowLong32(hWnd, nIndex);
+        }
+
         [DllImport("user32.dll", EntryPoint = "GetWindowLongW")]
-        public extern static IntPtr GetWindowLongPtr(IntPtr hWnd, int nIndex);
+        private extern static IntPtr GetWindowLong32(IntPtr hWnd, int nIndex);
+
+        [DllImport("user32.dll", EntryPoint = "GetWindowLongPtrW")]
+        private extern static IntPtr GetWindowLongPtr64(IntPtr hWnd, int nIndex);
 
         [DllImport("user32")]
         public static extern bool IsTouchWindow(IntPtr hWnd,
@@ -153,6 +171,7 @@ namespace IxvoRix
            IntPtr hrgnUpdate,
            int flags
          );
+        [StructLayoutAttribute(LayoutKind.Sequential)]
         public class COMRECT
         {
             public int left;
