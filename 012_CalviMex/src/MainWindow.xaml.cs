@@ -377,7 +377,7 @@ namespace CalviMex
                         // Because of &&, the pen is only contacted when the listed name fails the
                         // pattern, such as a name with spaces or non-ASCII characters; a negative
                         // connect status keeps the listed name.
-                        if (!Regex.Match(pridalinInfoEntity.DeviceName, this.pattern).Success && connectDeviceByMac(ref Encoding.Default.GetBytes(tag.MacAddr)[0]) >= 0)
+                        if (!Regex.Match(pridalinInfoEntity.DeviceName, this.pattern).Success && connectDeviceByMac(ref Encoding.Default.GetBytes(tag.MacAddr + "\0")[0]) >= 0)
                         {
                            byte[] numArray = new byte[50];
                            getDeviceName(ref numArray[0]);
