@@ -506,7 +506,7 @@ namespace HyPenAssis
             int ret = -1;
             if (!string.IsNullOrEmpty(MacAddr))
             {
-                ret = connectDeviceByMac(ref System.Text.Encoding.Default.GetBytes(MacAddr)[0]);
+                ret = connectDeviceByMac(ref System.Text.Encoding.Default.GetBytes(MacAddr + "\0")[0]);
             }
             else
             {
