@@ -61,7 +61,7 @@ namespace SelroTia.CommonControl
             {
                 BoxWidth = width;
             }
-            if (tempHeight * Math.Sqrt(boxNumber) > this.ActualHeight)
+            if (tempHeight * Math.Sqrt(boxNumber) > height - 14)
             {
                 BoxHeight = tempHeight - 1;
             }
