@@ -10,6 +10,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Runtime.ExceptionServices;
+using System.Runtime.InteropServices;
 using System.Security;
 using System.Threading.Tasks;
 using System.Windows;
@@ -1233,6 +1234,8 @@ namespace jaltatro.CourseSub
                 {
                     return 0;
                 }
+                byte[] frame = new byte[bufferSize];
+                Marshal.Copy(new IntPtr(pic), frame, 0, bufferSize);
                 Dispatcher.BeginInvoke(new Action(() =>
                 {
                     try
@@ -1242,7 +1245,7 @@ namespace jaltatro.CourseSub
                             return;
                         }
                         Int32Rect int32Rect = new Int32Rect(0, 0, (int)writeableBitmap.Width, (int)writeableBitmap.Height);
-                        WritePixelsOnCallback(int32Rect, new IntPtr(pic), bufferSize, stride);
+                        writeableBitmap.WritePixels(int32Rect, frame, stride, 0);
                     }
                     catch (Exception e)
                     {
