@@ -101,14 +101,16 @@ namespace LorvoTix.Help
 
         private static void KillProcessForce(int pid)
         {
-            Process process = new Process();
-            ProcessStartInfo startInfo = new ProcessStartInfo("taskkill.exe");
-            startInfo.UseShellExecute = false;
-            startInfo.CreateNoWindow = true;
-            startInfo.Arguments = string.Format("/F /PID {0}", pid);
-            process.StartInfo = startInfo;
-            process.Start();
-            process.WaitForExit(2000);
+            using (Process process = new Process())
+            {
+                ProcessStartInfo startInfo = new ProcessStartInfo("taskkill.exe");
+                startInfo.UseShellExecute = false;
+                startInfo.CreateNoWindow = true;
+                startInfo.Arguments = string.Format("/F /PID {0}", pid);
+                process.StartInfo = startInfo;
+                process.Start();
+                process.WaitForExit(2000);
+            }
         }
     }
 }
