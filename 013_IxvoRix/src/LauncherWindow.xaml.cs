@@ -1356,14 +1356,16 @@ namespace IxvoRix
 
         private void KillProcessForce(int pid)
         {
-            Process p = new Process();
-            ProcessStartInfo info = new ProcessStartInfo("taskkill.exe");
-            info.UseShellExecute = false;
-            info.CreateNoWindow = true;
-            info.Arguments = string.Format("/F /PID {0}", pid);
-            p.StartInfo = info;
-            p.Start();
-            p.WaitForExit(2000);
+            using (Process p = new Process())
+            {
+                ProcessStartInfo info = new ProcessStartInfo("taskkill.exe");
+                info.UseShellExecute = false;
+                info.CreateNoWindow = true;
+                info.Arguments = string.Format("/F /PID {0}", pid);
+                p.StartInfo = info;
+                p.Start();
+                p.WaitForExit(2000);
+            }
         }
 
         private static string EscapeArgument(string arg)
