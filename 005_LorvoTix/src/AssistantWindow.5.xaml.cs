@@ -56,7 +56,7 @@ namespace LorvoTix
                 int flagAllowHelp = (int)msgBody.flagAllowHelp;
                 string helpUrl = (string)msgBody.helpUrl;
                 int flagOpenMicConnect = (int)msgBody.flagOpenMicConnect;
-                int chatFrequency = (int)msgBody.chatFrequency;
+                int? chatFrequency = (int?)msgBody.chatFrequency;
                 if (flagAllowHelp != 1)
                 {
                     helpUrl = null;
