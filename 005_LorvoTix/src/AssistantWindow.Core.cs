@@ -184,6 +184,13 @@ namespace LorvoTix
             catch (Exception ex)
             {
                 logger.Error("AssistantWindow Loaded Error:" + ex.Message, ex);
+                this.Dispatcher.BeginInvoke0(new Action(() =>
+                {
+                    EvnevexMessageBox.ShowDialog("主窗口初始化失败，程序将关闭，请重新启动本程序！", this);
+                    DoCloseAssistantWindow();
+                    isDirectClose = true;
+                    Close();
+                }), null);
             }
         }
 
