@@ -412,6 +412,15 @@ namespace LorvoTix.Views
             catch (Exception ex)
             {
                 logger.Error("MeetingWindow Loaded Error:" + ex.Message, ex);
+                this.Dispatcher.BeginInvoke0(new Action(() =>
+                {
+                    EvnevexMessageBox.ShowDialog("主窗口初始化失败，程序将关闭，请重新启动本程序！", this);
+                    DoCloseHomePageWindow(() =>
+                    {
+                        isDirectClose = true;
+                        Close();
+                    });
+                }));
             }
         }
 
