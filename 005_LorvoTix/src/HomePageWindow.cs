@@ -375,8 +375,7 @@ namespace LorvoTix
                             int fileCount = 1;
                             while (File.Exists(localFilePath))
                             {
-                                localFilePath = localFilePath.Replace("(" + (fileCount - 1) + ")", "");
-                                localFilePath = localFilePath.Replace(fileNameOnly, fileNameOnly + "(" + fileCount + ")");
+                                localFilePath = path + "\\" + fileNameOnly + "(" + fileCount + ")" + fileNameExt.Substring(fileNameOnly.Length);
                                 fileCount++;
                             }
 
@@ -461,8 +460,7 @@ namespace LorvoTix
                 int fileCount = 1;
                 while (File.Exists(localFilePath))
                 {
-                    localFilePath = localFilePath.Replace("(" + (fileCount - 1) + ")", "");
-                    localFilePath = localFilePath.Replace(fileNameOnly, fileNameOnly + "(" + fileCount + ")");
+                    localFilePath = path + "\\" + fileNameOnly + "(" + fileCount + ")" + fileNameExt.Substring(fileNameOnly.Length);
                     fileCount++;
                 }
 
