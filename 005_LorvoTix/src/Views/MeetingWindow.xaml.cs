@@ -1193,8 +1193,7 @@ namespace LorvoTix.Views
                     int count = 1;
                     while (File.Exists(localFilePath))
                     {
-                        localFilePath = localFilePath.Replace("(" + (count - 1) + ")", "");
-                        localFilePath = localFilePath.Replace(fileNameNoExt, fileNameNoExt + "(" + count + ")");
+                        localFilePath = saveFileFolder + "\\" + fileNameNoExt + "(" + count + ")" + fileName.Substring(fileNameNoExt.Length);
                         count++;
                     }
 
