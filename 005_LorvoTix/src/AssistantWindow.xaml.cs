@@ -913,7 +913,10 @@ namespace LorvoTix
                 logger.Info("选中用户Tab，刷新数据");
 
                 OnlineUserDataV2 userData = await GetOnlineUserListV2();
-                this.CheckGetOnlineUser(userData.OnlineUserList, userData.UserCount);
+                if (userData != null)
+                {
+                    this.CheckGetOnlineUser(userData.OnlineUserList, userData.UserCount);
+                }
 
                 List<OnlineUserEntity> blackUserList = await GetBlackUserList();
                 this.CheckGetBlakUserList(blackUserList);
