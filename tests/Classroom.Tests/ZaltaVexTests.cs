@@ -39,6 +39,13 @@ namespace Classroom.Tests
         }
 
         [Fact]
+        public async Task Login_YjzsServiceWithoutPlatformArgumentGivesManagepadCookie()
+        {
+            using var server = new LoopbackServer((p, b, resp) => { resp.Headers.Add("_sessionid4web_", "S1"); return "{\"success\":true}"; });
+            Assert.Equal("longlifesessionid4managepad=S1", await new BaseBusinessService(BusinessPlatform.YJZS, server.BaseUrl).Login(new LoginParams { loginAccount = "t01", tokenKey = "key" }));
+        }
+
+        [Fact]
         public async Task Login_RefusedAnswerGivesNull()
         {
             using var server = new LoopbackServer((p, b, resp) => "{\"success\":false}");
