@@ -68,7 +68,10 @@ namespace jaltatro.CommonWindow
         protected override void OnMouseMove(MouseEventArgs e)
         {
             base.OnMouseMove(e);
-            ShowCursor(true);
+            if (ShowCursor(true) > 0)
+            {
+                ShowCursor(false);
+            }
         }
 
         private void InfoMessageWindow_Loaded(object sender, RoutedEventArgs e)
