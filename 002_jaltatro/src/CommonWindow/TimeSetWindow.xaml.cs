@@ -31,7 +31,10 @@ namespace jaltatro.CommonWindow
         protected override void OnMouseMove(MouseEventArgs e)
         {
             base.OnMouseMove(e);
-            ShowCursor(true);
+            if (ShowCursor(true) > 0)
+            {
+                ShowCursor(false);
+            }
         }
 
         private void MessageBox_MouseDown(object sender, MouseButtonEventArgs e)
