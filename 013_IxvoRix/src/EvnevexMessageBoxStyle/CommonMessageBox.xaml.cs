@@ -40,9 +40,12 @@ namespace IxvoRix.EvnevexMessageBoxStyle
         protected override void OnMouseMove(MouseEventArgs e)
         {
             base.OnMouseMove(e);
-            // Each move raises the Win32 cursor display count, so a hidden cursor shows again over
-            // the dialog.
-            ShowCursor(true);
+            // Each move raises the Win32 cursor display count to zero, so a hidden cursor shows again
+            // over the dialog; a rise above zero is taken back at once.
+            if (ShowCursor(true) > 0)
+            {
+                ShowCursor(false);
+            }
         }
         /// <summary>
         /// Placement is left to WindowStartupLocation=CenterScreen in XAML, so nothing is adjusted
