@@ -38,7 +38,10 @@ namespace IxvoRix.EvnevexMessageBoxStyle
         protected override void OnMouseMove(MouseEventArgs e)
         {
             base.OnMouseMove(e);
-            ShowCursor(true);
+            if (ShowCursor(true) > 0)
+            {
+                ShowCursor(false);
+            }
         }
         private void MessageBox_Loaded(object sender, RoutedEventArgs e)
         {
