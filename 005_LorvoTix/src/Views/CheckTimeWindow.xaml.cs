@@ -100,7 +100,10 @@ namespace LorvoTix.Views
         protected override void OnMouseMove(MouseEventArgs e)
         {
             base.OnMouseMove(e);
-            ShowCursor(true);
+            if (ShowCursor(true) > 0)
+            {
+                ShowCursor(false);
+            }
         }
 
         [DllImport("user32.dll", CharSet = CharSet.Auto, CallingConvention = CallingConvention.StdCall)]
