@@ -69,6 +69,18 @@ namespace jaltatro.CommonWindow.TestWindow
             this.evnevexCatureApi.IsConnectionMic += EvnevexCatureApi_IsConnectionMic;
             this.evnevexCatureApi.IsConnectionSpk += EvnevexCatureApi_IsConnectionSpk;
             Loaded += MicrophoneWindow_Loaded;
+            this.Closed += (s, e) =>
+            {
+                try
+                {
+                    if (!isClosing)
+                        this.CloseBefore();
+                }
+                catch (Exception ex)
+                {
+                    logger.Error("MicrophoneWindow_Closed:" + ex.Message);
+                }
+            };
         }
 
         /// <summary>
