@@ -21,6 +21,7 @@ namespace jaltatro.CommonWindow.TestWindow
         private ILog logger = LogManager.GetLogger(nameof(CameraWindow));
         private string cam;
         private bool isOpened;
+        private bool isClosing;
         /// <summary>
         /// bzt接口调用
         /// </summary>
@@ -59,6 +60,18 @@ namespace jaltatro.CommonWindow.TestWindow
             this.cameraView.InitParams(this.evnevexCatureApi, this.currentDevice, this.cameraParam, this.camDefUri);
             Loaded += Camera_Loaded;
             this.evnevexCatureApi.IsConnectionCamera += EvnevexCatureApi_IsConnectionCamera;
+            this.Closed += (s, e) =>
+            {
+                try
+                {
+                    if (!isClosing)
+                        CloseBefore();
+                }
+                catch (Exception ex)
+                {
+                    logger.Error("CameraWindow_Closed:" + ex.Message);
+                }
+            };
         }
 
         /// <summary>
@@ -222,6 +235,7 @@ namespace jaltatro.CommonWindow.TestWindow
 
         private void CloseBefore()
         {
+            isClosing = true;
             //记录设置的摄像头ID
             currentDevice.CurrentCamera = cam;
             //记录调用参数
