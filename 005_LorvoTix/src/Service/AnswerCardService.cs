@@ -54,8 +54,8 @@ namespace LorvoTix.Service
             logger.Info(string.Format("查询{0}做题的题目列表", App.AppParams.StudentName) + DateTime.Now);
             try
             {
-                DateTime dateStart = TimeZone.CurrentTimeZone.ToLocalTime(new System.DateTime(1970, 1, 1));
-                long timestamp = (long)(DateTime.Now - dateStart).TotalMilliseconds;
+                DateTime dateStart = new System.DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+                long timestamp = (long)(DateTime.UtcNow - dateStart).TotalMilliseconds;
                 var sign = MD5.GetMd5String(App.appKey + timestamp);
                 var result = await httpHelper.PostInvoker<BaseEntity>(serverUrl, "/evnevex/live/api/exercise/student/exercise",
                     new { testId = testId, sign = sign, partnerId = App.partnerId, timestamp = timestamp });
@@ -78,8 +78,8 @@ namespace LorvoTix.Service
             logger.Info("创建作业" + DateTime.Now);
             try
             {
-                DateTime dateStart = TimeZone.CurrentTimeZone.ToLocalTime(new System.DateTime(1970, 1, 1));
-                long timestamp = (long)(DateTime.Now - dateStart).TotalMilliseconds;
+                DateTime dateStart = new System.DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+                long timestamp = (long)(DateTime.UtcNow - dateStart).TotalMilliseconds;
                 var sign = MD5.GetMd5String(App.appKey + timestamp);
                 var result = new CreateExerciseResEntity();
                 result = await httpHelper.PostInvoker<CreateExerciseResEntity>(serverUrl, "/evnevex/live/api/exercise/create",
@@ -245,8 +245,8 @@ namespace LorvoTix.Service
             logger.Info("查询题目列表" + DateTime.Now);
             try
             {
-                DateTime dateStart = TimeZone.CurrentTimeZone.ToLocalTime(new System.DateTime(1970, 1, 1));
-                long timestamp = (long)(DateTime.Now - dateStart).TotalMilliseconds;
+                DateTime dateStart = new System.DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+                long timestamp = (long)(DateTime.UtcNow - dateStart).TotalMilliseconds;
                 var sign = MD5.GetMd5String(App.appKey + timestamp);
                 var result = await httpHelper.PostInvoker<BaseEntity>(serverUrl, "/evnevex/live/api/exercise/question/questiontype/list",
                     new { sign = sign, partnerId = App.partnerId, timestamp = timestamp });
@@ -372,8 +372,8 @@ namespace LorvoTix.Service
             logger.Info(string.Format("查询{0}列表", App.AppParams.StudentName) + DateTime.Now);
             try
             {
-                DateTime dateStart = TimeZone.CurrentTimeZone.ToLocalTime(new System.DateTime(1970, 1, 1));
-                long timestamp = (long)(DateTime.Now - dateStart).TotalMilliseconds;
+                DateTime dateStart = new System.DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+                long timestamp = (long)(DateTime.UtcNow - dateStart).TotalMilliseconds;
                 var sign = MD5.GetMd5String(App.appKey + timestamp);
                 int? studentStatus = null;
                 if (20 != status)
