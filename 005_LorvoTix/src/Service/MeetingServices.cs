@@ -31,8 +31,8 @@ namespace LorvoTix.Service
             logger.Info("获取参会人员列表开始时间:" + DateTime.Now);
             try
             {
-                DateTime dateStart = TimeZone.CurrentTimeZone.ToLocalTime(new System.DateTime(1970, 1, 1));
-                long timestamp = (long)(DateTime.Now - dateStart).TotalMilliseconds;
+                DateTime dateStart = new System.DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+                long timestamp = (long)(DateTime.UtcNow - dateStart).TotalMilliseconds;
                 var sign = MD5.GetMd5String(App.appKey + timestamp);
                 var result = await httpHelper.PostInvoker<MeetingUserListEntity>(this.serverUrl, "/evnevex/live/api/room/online/user/list/V3",
                     new { roomId = App.roomId, sign = sign, partnerId = App.partnerId, timestamp = timestamp });
