@@ -39,8 +39,8 @@ namespace LorvoTix.Service
             try
             {
                 // 构造时间戳
-                var start = TimeZone.CurrentTimeZone.ToLocalTime(new DateTime(1970, 1, 1));
-                long timestamp = (long)(DateTime.Now - start).TotalMilliseconds;
+                var start = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+                long timestamp = (long)(DateTime.UtcNow - start).TotalMilliseconds;
                 // 鉴权秘钥
                 var key = jaltatro.Common.Md5.MD5.GetMd5String(App.appKey + timestamp);
                 var authentication = await httpHelper.PostInvoker<AuthenticationEntity>(serverUrl,
