@@ -382,8 +382,8 @@ namespace LorvoTix
                             #region  调用后台接口导出
 
                             #region  生成签名
-                            System.DateTime startTime = TimeZone.CurrentTimeZone.ToLocalTime(new System.DateTime(1970, 1, 1));
-                            long timestamp = (long)(DateTime.Now - startTime).TotalMilliseconds;
+                            System.DateTime startTime = new System.DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+                            long timestamp = (long)(DateTime.UtcNow - startTime).TotalMilliseconds;
                             string plainText = App.appKey + timestamp;
                             string md5plainText = MD5.GetMd5String(plainText);
                             #endregion
@@ -465,8 +465,8 @@ namespace LorvoTix
                 }
 
                 #region  生成签名
-                System.DateTime startTime = TimeZone.CurrentTimeZone.ToLocalTime(new System.DateTime(1970, 1, 1));
-                long timestamp = (long)(DateTime.Now - startTime).TotalMilliseconds;
+                System.DateTime startTime = new System.DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+                long timestamp = (long)(DateTime.UtcNow - startTime).TotalMilliseconds;
                 string plainText = App.appKey + timestamp;
                 string md5plainText = MD5.GetMd5String(plainText);
                 #endregion
