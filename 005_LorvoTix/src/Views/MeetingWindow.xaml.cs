@@ -1197,8 +1197,8 @@ namespace LorvoTix.Views
                         count++;
                     }
 
-                    var dateStart = TimeZone.CurrentTimeZone.ToLocalTime(new DateTime(1970, 1, 1));
-                    long millis = (long)(DateTime.Now - dateStart).TotalMilliseconds;
+                    var dateStart = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+                    long millis = (long)(DateTime.UtcNow - dateStart).TotalMilliseconds;
                     var sign = MD5.GetMd5String(App.appKey + millis);
                     string url = App.serverUrl + TeacherConst.CLASS_ALL_NAME + "?roomId=" + System.Web.HttpUtility.UrlEncode(App.roomId) + "&sign=" + System.Web.HttpUtility.UrlEncode(sign) + "&partnerId=" + System.Web.HttpUtility.UrlEncode(App.partnerId) + "&timestamp=" + System.Web.HttpUtility.UrlEncode(millis.ToString());
                     if (!string .IsNullOrEmpty(App.joinCode))
