@@ -33,8 +33,8 @@ namespace jaltatro.Service
         {
             try
             {
-                DateTime sTime = TimeZone.CurrentTimeZone.ToLocalTime(new DateTime(1970, 1, 1));
-                long t = (long)((DateTime.Now - sTime).TotalMilliseconds);
+                DateTime sTime = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+                long t = (long)((DateTime.UtcNow - sTime).TotalMilliseconds);
                 string s = MD5.GetMd5String(appKey + t);
 
                 NewQuestionRepEntity result = await httpHelper.PostInvoker<NewQuestionRepEntity>(serverUrl, "/evnevex/live/api/questionset/report", new
