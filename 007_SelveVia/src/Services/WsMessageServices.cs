@@ -87,13 +87,10 @@ namespace SelveVia.Services
         {
             try
             {
-                // Computes milliseconds since the Unix epoch from local clocks. ToLocalTime treats
-                // this unspecified-kind epoch as UTC, so in a UTC+8 zone it becomes 08:00 local,
-                // and subtracting it from DateTime.Now gives the same count as UTC now minus the
-                // UTC epoch.
+                // Computes milliseconds since the Unix epoch as UTC now minus the UTC epoch, so the
+                // count does not depend on the machine's time zone or daylight saving.
                 DateTime start = new DateTime(1970, 1, 1);
-                start = TimeZone.CurrentTimeZone.ToLocalTime(start);
-                long requestTime = (long)(DateTime.Now - start).TotalMilliseconds;
+                long requestTime = (long)(DateTime.UtcNow - start).TotalMilliseconds;
 
                 // The signature is MD5 over appKey and the decimal timestamp joined together: with
                 // appKey "k" and requestTime 1000 the hashed text is "k1000". The same requestTime
@@ -126,8 +123,7 @@ namespace SelveVia.Services
             try
             {
                 DateTime start = new DateTime(1970, 1, 1);
-                start = TimeZone.CurrentTimeZone.ToLocalTime(start);
-                long requestTime = (long)(DateTime.Now - start).TotalMilliseconds;
+                long requestTime = (long)(DateTime.UtcNow - start).TotalMilliseconds;
 
                 string sign = MD5.GetMd5String(appParam.appKey + requestTime);
                 // Adds uid from appParam.userCode to the room payload, so the current user is sent
@@ -157,8 +153,7 @@ namespace SelveVia.Services
             try
             {
                 DateTime start = new DateTime(1970, 1, 1);
-                start = TimeZone.CurrentTimeZone.ToLocalTime(start);
-                long requestTime = (long)(DateTime.Now - start).TotalMilliseconds;
+                long requestTime = (long)(DateTime.UtcNow - start).TotalMilliseconds;
 
                 string sign = MD5.GetMd5String(appParam.appKey + requestTime);
                 // maxSecond is fixed at 60 in this payload; callers cannot change it.
@@ -187,8 +182,7 @@ namespace SelveVia.Services
             try
             {
                 DateTime start = new DateTime(1970, 1, 1);
-                start = TimeZone.CurrentTimeZone.ToLocalTime(start);
-                long requestTime = (long)(DateTime.Now - start).TotalMilliseconds;
+                long requestTime = (long)(DateTime.UtcNow - start).TotalMilliseconds;
 
                 string sign = MD5.GetMd5String(appParam.appKey + requestTime);
                 // Same payload as RespMessageWithUid plus the fixed maxSecond of 60, but the
@@ -220,8 +214,7 @@ namespace SelveVia.Services
             try
             {
                 DateTime start = new DateTime(1970, 1, 1);
-                start = TimeZone.CurrentTimeZone.ToLocalTime(start);
-                long requestTime = (long)(DateTime.Now - start).TotalMilliseconds;
+                long requestTime = (long)(DateTime.UtcNow - start).TotalMilliseconds;
 
                 string sign = MD5.GetMd5String(appParam.appKey + requestTime);
                 // The gid argument is sent under the name requestId, alongside uid and roomId.
@@ -253,8 +246,7 @@ namespace SelveVia.Services
             try
             {
                 DateTime start = new DateTime(1970, 1, 1);
-                start = TimeZone.CurrentTimeZone.ToLocalTime(start);
-                long requestTime = (long)(DateTime.Now - start).TotalMilliseconds;
+                long requestTime = (long)(DateTime.UtcNow - start).TotalMilliseconds;
 
                 string sign = MD5.GetMd5String(appParam.appKey + requestTime);
                 // partnerId, roomId and uid come from the arguments rather than appParam, yet the
@@ -286,8 +278,7 @@ namespace SelveVia.Services
             try
             {
                 DateTime start = new DateTime(1970, 1, 1);
-                start = TimeZone.CurrentTimeZone.ToLocalTime(start);
-                long requestTime = (long)(DateTime.Now - start).TotalMilliseconds;
+                long requestTime = (long)(DateTime.UtcNow - start).TotalMilliseconds;
 
                 string sign = MD5.GetMd5String(appParam.appKey + requestTime);
                 // Same payload shape as TimOnline, posted to the confirm-online path instead.
@@ -318,8 +309,7 @@ namespace SelveVia.Services
             try
             {
                 DateTime start = new DateTime(1970, 1, 1);
-                start = TimeZone.CurrentTimeZone.ToLocalTime(start);
-                long requestTime = (long)(DateTime.Now - start).TotalMilliseconds;
+                long requestTime = (long)(DateTime.UtcNow - start).TotalMilliseconds;
 
                 string sign = MD5.GetMd5String(appParam.appKey + requestTime);
                 // Content is sent as messageBody rather than body, with the recipient groups as
