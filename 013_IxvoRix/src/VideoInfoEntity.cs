@@ -817,10 +817,10 @@ namespace IxvoRix
             HttpUtilize httpUtilize = new HttpUtilize();
 
             //msdn上的毫秒级随机数生成方法：获得自 1970 年 1 月 1 日 00:00（UTC）到指定时间的时间间隔总毫秒数。
-            DateTime startTime = TimeZone.CurrentTimeZone.ToLocalTime(new DateTime(1970, 1, 1));
-            // Milliseconds since the Unix epoch, taken by subtracting the epoch as local time from
-            // the local current time; it goes into both the hash and the request.
-            long timestamp = (long)(DateTime.Now - startTime).TotalMilliseconds;
+            DateTime startTime = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+            // Milliseconds since the Unix epoch, taken by subtracting the UTC epoch from the UTC
+            // current time; it goes into both the hash and the request.
+            long timestamp = (long)(DateTime.UtcNow - startTime).TotalMilliseconds;
             Console.WriteLine(timestamp);
 
             MD5CryptoServiceProvider md5 = new MD5CryptoServiceProvider();
