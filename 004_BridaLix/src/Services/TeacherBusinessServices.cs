@@ -217,11 +217,10 @@ namespace BridaLix.Services
 
         private string GetParamString4Login(LoginParams param)
         {
-            // Converting the epoch to local time before subtracting it from DateTime.Now makes the
-            // difference the milliseconds elapsed since the Unix epoch regardless of the machine's
-            // time-zone offset.
-            var startTime = TimeZone.CurrentTimeZone.ToLocalTime(new DateTime(1970, 1, 1));
-            var time = Convert.ToInt64((DateTime.Now - startTime).TotalMilliseconds);
+            // Subtracting the UTC epoch from UTC now gives the milliseconds elapsed since the Unix
+            // epoch regardless of the machine's time-zone offset or daylight saving.
+            var startTime = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+            var time = Convert.ToInt64((DateTime.UtcNow - startTime).TotalMilliseconds);
             // Signature input is account, token key and timestamp joined with no separator; for
             // example account t1, key k and time 12345 give the string "t1k12345". The same time
             // value is sent in the form so the server can rebuild the hash.
