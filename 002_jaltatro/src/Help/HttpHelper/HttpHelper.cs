@@ -114,11 +114,17 @@ namespace jaltatro.Help.HttpHelper
                     var stream = response.GetResponseStream();
                     if (stream != null)
                     {
-                        StreamReader sr = new StreamReader(stream);
-                        data = sr.ReadToEnd();
+                        using (StreamReader sr = new StreamReader(stream))
+                        {
+                            data = sr.ReadToEnd();
+                        }
                     }
                 }
                 string url = response != null && response.ResponseUri != null ? response.ResponseUri.AbsoluteUri : "";
+                if (response != null)
+                {
+                    response.Close();
+                }
                 if (string.IsNullOrEmpty(msg))
                 {
                     msg = "网络请求异常：url=" + url + ", " + webEx.Message + "\n" + data;
