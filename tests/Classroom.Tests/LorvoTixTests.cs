@@ -156,6 +156,16 @@ namespace Classroom.Tests
         }
 
         [Fact]
+        public async Task AnswerCard_DeleteExercise_SendsTheCurrentUser()
+        {
+            Assert.True(await new AnswerCardService().DeleteExercise(5));
+            var call = server.Next();
+            Assert.Equal("/evnevex/live/api/exercise/delete", call.Path);
+            Assert.Equal(("5", "t1"), (call.Params["testId"], call.Params["userCode"]));
+            AssertSigned(call.Params, "sign", "timestamp");
+        }
+
+        [Fact]
         public async Task Meeting_UserListComesFromTheV3List()
         {
             answer = path => "{\"code\":1,\"data\":{\"userList\":[{\"userCode\":\"s1\",\"userName\":\"A\"},{\"userCode\":\"s2\",\"userName\":\"B\"}]}}";
@@ -165,6 +175,18 @@ namespace Classroom.Tests
             var call = server.Next();
             Assert.Equal("/evnevex/live/api/room/online/user/list/V3", call.Path);
             AssertSigned(call.Params, "sign", "timestamp");
+        }
+
+        [Fact]
+        public async Task Meeting_UserListAsksTheServerTheServiceWasGiven()
+        {
+            answer = path => "{\"code\":1,\"data\":{\"userList\":[{\"userCode\":\"s1\",\"userName\":\"A\"}]}}";
+            App.serverUrl = "http://127.0.0.1:" + LoopbackServer.FreePort(); // nothing listens there
+
+            var users = await new MeetingServices(server.BaseUrl).GetMeetingUserList();
+            Assert.NotNull(users);
+            Assert.Equal("s1", Assert.Single(users.data.userList).userCode);
+            Assert.Equal("/evnevex/live/api/room/online/user/list/V3", server.Next().Path);
         }
 
         [Fact]
