@@ -217,7 +217,10 @@ namespace LorvoTix
         protected override void OnMouseMove(MouseEventArgs e)
         {
             base.OnMouseMove(e);
-            ShowCursor(true);
+            if (ShowCursor(true) > 0)
+            {
+                ShowCursor(false);
+            }
         }
 
         private void MessageBox_MouseDown(object sender, MouseButtonEventArgs e)
