@@ -160,7 +160,10 @@ namespace LorvoTix
         {
             try
             {
-                ShowCursor(true);
+                if (ShowCursor(true) > 0)
+                {
+                    ShowCursor(false);
+                }
             }
             catch (Exception ex)
             {
