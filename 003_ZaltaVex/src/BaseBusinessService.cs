@@ -62,8 +62,8 @@ namespace ZaltaVex
         private string GetParamString4Login(LoginParams param)
         {
             string token;
-            DateTime startTime = TimeZone.CurrentTimeZone.ToLocalTime(new System.DateTime(1970, 1, 1));
-            var timestamp = (long)(DateTime.Now - startTime).TotalMilliseconds;
+            DateTime startTime = new System.DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+            var timestamp = (long)(DateTime.UtcNow - startTime).TotalMilliseconds;
             string text = param.loginAccount + param.tokenKey + timestamp;
             token = new string(new MD5CryptoServiceProvider().ComputeHash(Encoding.UTF8.GetBytes(text)).SelectMany(x => x.ToString("X2")).ToArray()).ToLower();
             switch (platform)
