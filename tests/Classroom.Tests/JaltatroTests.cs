@@ -1,4 +1,7 @@
 using jaltatro.CommonControl.Question;
+using jaltatro.Entity.AnswerCard;
+using jaltatro.Entity.Meeting;
+using jaltatro.HelpWindows;
 using jaltatro.Help.HttpHelper;
 using jaltatro.Help.Upload;
 using jaltatro.Service;
@@ -75,6 +78,25 @@ namespace Classroom.Tests
                 Assert.Equal(type, QuestionTypeEnumHelper.GetQuestionTypeFromCode(QuestionTypeEnumHelper.GetTypeCode(type).ToLower()));
             }
             Assert.Equal(QuestionType.Choose, QuestionTypeEnumHelper.GetQuestionTypeFromCode("XXXX"));
+        }
+
+        [Fact]
+        public void UploadOfEmptyFileReportsNoProgressAndSendsNothing()
+        {
+            string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".png");
+            File.WriteAllBytes(file, new byte[0]);
+            var http = new HttpUtilize();
+            http.UploadProgress += value => true;
+            Assert.Equal("{state = false}", http.UploadFileImg("http://127.0.0.1:" + LoopbackServer.FreePort(), file, 0, null, null, Encoding.UTF8));
+        }
+
+        [Fact]
+        public void RightRateTextAndEnterTimeShowTheTrueValues()
+        {
+            Assert.Equal("57%", new AnswerCardResultEntity { RightRate = 0.57 }.RightRateText);
+            var user = new MeetingOnlineUserVo { EnterTime = "2021-01-28 11:20:57" };
+            Assert.Equal("11:20", user.EnterTimeStr);
+            Assert.Equal("2021-01-28 11:20:57", user.EnterTime);
         }
 
         /// <summary>The participant snapshot is fetched with CustomWebClient (MeetingOnlineUserVo itself needs WPF's dispatcher).</summary>
