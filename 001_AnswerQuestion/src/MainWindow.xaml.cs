@@ -336,7 +336,7 @@ namespace AnswerQuestion
             if (up.data != null && up.data[0].checkRes != null && up.data[0].checkRes.suggestion != "pass")
             {
                 string blockId = up.data[0].id;
-                string blockParams = "filePath=" + blockId + "&thirdPartyCheckResult=" + JsonConvert.SerializeObject(up.data[0]);
+                string blockParams = "filePath=" + HttpUtility.UrlEncode(blockId) + "&thirdPartyCheckResult=" + HttpUtility.UrlEncode(JsonConvert.SerializeObject(up.data[0]));
                 logger.Info("鉴黄记录日志resp：" + http.Post_WebClient(App.BaseUrl + App.URL_SAVEBLOCKLOG, blockParams, Headers()));
             }
             logger.Error("上传答案图片失败：" + img.localPath + "," + up);
