@@ -99,5 +99,13 @@ namespace Classroom.Tests
                 server.Stop();
             }
         }
+
+        [Fact]
+        public void MessageHelp_TruncatedMessage_RaisesTheParseError()
+        {
+            byte[] data = IxvoRix.Helper.BWebSocket.MessageHelp.Serialize(new IxvoRix.Helper.BWebSocket.Entity.Message { id = 1, req = true, body = Encoding.UTF8.GetBytes("{\"messageType\":\"live_course_answered_student\"}") });
+
+            Assert.ThrowsAny<Exception>(() => IxvoRix.Helper.BWebSocket.MessageHelp.DeSerialize(data.Take(data.Length - 5).ToArray()));
+        }
     }
 }
