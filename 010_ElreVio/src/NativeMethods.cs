@@ -6,7 +6,7 @@ namespace ElreVio
    public class NativeMethods
     {
         public const Int32 WS_EX_TRANSPARENT = 0x00000020;
-        public const Int32 WS_CAPTION = 0xC0000;
+        public const Int32 WS_CAPTION = 0xC00000;
         public const Int32 WS_SYSMENU = 0x80000;
         public const Int32 WS_EX_LAYERED = 0x00080000;
         public const Int32 LWA_ALPHA = 0x00000002;
@@ -49,7 +49,13 @@ namespace ElreVio
             return SetWindowLong32(hwnd, index, dwNewLong);
         }
         [DllImport("user32.dll", EntryPoint = "GetWindowLongW")]
-        public static extern IntPtr GetWindowLongPtr(IntPtr hWnd, int nIndex);
+        private static extern IntPtr GetWindowLongPtr32(IntPtr hWnd, int nIndex);
+        [DllImport("user32.dll", EntryPoint = "GetWindowLongPtrW")]
+        private static extern IntPtr GetWindowLongPtr64(IntPtr hWnd, int nIndex);
+        public static IntPtr GetWindowLongPtr(IntPtr hWnd, int nIndex)
+        {
+            return IntPtr.Size == 8 ? GetWindowLongPtr64(hWnd, nIndex) : GetWindowLongPtr32(hWnd, nIndex);
+        }
 
         [DllImport("user32")]
         public static extern bool IsTouchWindow(IntPtr hWnd, out UInt32 ulFlags);
