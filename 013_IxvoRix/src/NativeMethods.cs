@@ -24,7 +24,7 @@ namespace IxvoRix
         public static extern void SetWindowLong(IntPtr handle, int oldStyle, int newStyle);
 
         [DllImport("User32.DLL", EntryPoint = "GetWindowLong")]
-        public static extern long GetWindowLong(IntPtr handle, int style);
+        public static extern int GetWindowLong(IntPtr handle, int style);
 
         /// <summary>
         /// 重置窗体区域
