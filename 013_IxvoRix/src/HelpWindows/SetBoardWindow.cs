@@ -160,7 +160,8 @@ namespace IxvoRix.HelpWindows
 
         private void txtMinishTop_TextChanged(object sender, TextChangedEventArgs e)
         {
-            if (((TextBox)sender).Text == "" || Convert.ToSingle(txtMinishTop.Text) < 0)
+            float minishTop;
+            if (((TextBox)sender).Text == "" || !float.TryParse(txtMinishTop.Text, out minishTop) || minishTop < 0)
             {
                 txtMinishTop.Text = "0";
             }
@@ -168,7 +169,8 @@ namespace IxvoRix.HelpWindows
 
         private void txtMinishRight_TextChanged(object sender, TextChangedEventArgs e)
         {
-            if (((TextBox)sender).Text == "" || Convert.ToSingle(txtMinishRight.Text) < 0)
+            float minishRight;
+            if (((TextBox)sender).Text == "" || !float.TryParse(txtMinishRight.Text, out minishRight) || minishRight < 0)
             {
                 txtMinishRight.Text = "0";
             }
@@ -177,7 +179,8 @@ namespace IxvoRix.HelpWindows
         private void txtMinishBottom_TextChanged(object sender, TextChangedEventArgs e)
         {
             TextBox t = sender as TextBox;
-            if (t.Text == "" || Convert.ToSingle(txtMinishBottom.Text) < 0)
+            float minishBottom;
+            if (t.Text == "" || !float.TryParse(txtMinishBottom.Text, out minishBottom) || minishBottom < 0)
             {
                 t.Text = "0";
             }
@@ -248,7 +251,8 @@ namespace IxvoRix.HelpWindows
 
         private void txtZoom_TextChanged(object sender, TextChangedEventArgs e)
         {
-            if (((TextBox)sender).Text == "" || Convert.ToSingle(txtZoom.Text) < 0 || Convert.ToSingle(txtZoom.Text) > 100)
+            float zoom;
+            if (((TextBox)sender).Text == "" || !float.TryParse(txtZoom.Text, out zoom) || zoom < 0 || zoom > 100)
             {
                 txtZoom.Text = "100";
             }
