@@ -149,7 +149,7 @@ namespace LorvoTix
                     try
                     {
                         IsCamShowBtnPull = false;
-                        this.isCameraPullBreak = true;
+                        this.isCameraPullBreak = false;
                         this.isCameraPulling = false;
                         this.repullCameraAutoCount = 0;
 
@@ -167,7 +167,7 @@ namespace LorvoTix
                 {
                     try
                     {
-                        if (!IsCamShowBtnPull)
+                        if (IsCamShowBtnPull == true)
                         {
                             IsCamShowBtnPull = false;
                             this.isCameraPullBreak = false;
@@ -913,7 +913,10 @@ namespace LorvoTix
                 logger.Info("选中用户Tab，刷新数据");
 
                 OnlineUserDataV2 userData = await GetOnlineUserListV2();
-                this.CheckGetOnlineUser(userData.OnlineUserList, userData.UserCount);
+                if (userData != null)
+                {
+                    this.CheckGetOnlineUser(userData.OnlineUserList, userData.UserCount);
+                }
 
                 List<OnlineUserEntity> blackUserList = await GetBlackUserList();
                 this.CheckGetBlakUserList(blackUserList);

@@ -375,16 +375,15 @@ namespace LorvoTix
                             int fileCount = 1;
                             while (File.Exists(localFilePath))
                             {
-                                localFilePath = localFilePath.Replace("(" + (fileCount - 1) + ")", "");
-                                localFilePath = localFilePath.Replace(fileNameOnly, fileNameOnly + "(" + fileCount + ")");
+                                localFilePath = path + "\\" + fileNameOnly + "(" + fileCount + ")" + fileNameExt.Substring(fileNameOnly.Length);
                                 fileCount++;
                             }
 
                             #region  调用后台接口导出
 
                             #region  生成签名
-                            System.DateTime startTime = TimeZone.CurrentTimeZone.ToLocalTime(new System.DateTime(1970, 1, 1));
-                            long timestamp = (long)(DateTime.Now - startTime).TotalMilliseconds;
+                            System.DateTime startTime = new System.DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+                            long timestamp = (long)(DateTime.UtcNow - startTime).TotalMilliseconds;
                             string plainText = App.appKey + timestamp;
                             string md5plainText = MD5.GetMd5String(plainText);
                             #endregion
@@ -461,14 +460,13 @@ namespace LorvoTix
                 int fileCount = 1;
                 while (File.Exists(localFilePath))
                 {
-                    localFilePath = localFilePath.Replace("(" + (fileCount - 1) + ")", "");
-                    localFilePath = localFilePath.Replace(fileNameOnly, fileNameOnly + "(" + fileCount + ")");
+                    localFilePath = path + "\\" + fileNameOnly + "(" + fileCount + ")" + fileNameExt.Substring(fileNameOnly.Length);
                     fileCount++;
                 }
 
                 #region  生成签名
-                System.DateTime startTime = TimeZone.CurrentTimeZone.ToLocalTime(new System.DateTime(1970, 1, 1));
-                long timestamp = (long)(DateTime.Now - startTime).TotalMilliseconds;
+                System.DateTime startTime = new System.DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+                long timestamp = (long)(DateTime.UtcNow - startTime).TotalMilliseconds;
                 string plainText = App.appKey + timestamp;
                 string md5plainText = MD5.GetMd5String(plainText);
                 #endregion

@@ -6,7 +6,7 @@ namespace ElreVio
    public class NativeMethods
     {
         public const Int32 WS_EX_TRANSPARENT = 0x00000020;
-        public const Int32 WS_CAPTION = 0xC0000;
+        public const Int32 WS_CAPTION = 0xC00000;
         public const Int32 WS_SYSMENU = 0x80000;
         public const Int32 WS_EX_LAYERED = 0x00080000;
         public const Int32 LWA_ALPHA = 0x00000002;
@@ -20,8 +20,12 @@ namespace ElreVio
 
         [DllImport("User32.dll")]
         public static extern void SetWindowLong(IntPtr handle, Int32 oldStyle, Int32 newStyle);
-        [DllImport("User32.dll")]
-        public static extern Int64 GetWindowLong(IntPtr handle, Int32 style);
+        [DllImport("User32.dll", EntryPoint = "GetWindowLong")]
+        private static extern Int32 GetWindowLong32(IntPtr handle, Int32 style);
+        public static Int64 GetWindowLong(IntPtr handle, Int32 style)
+        {
+            return (UInt32)GetWindowLong32(handle, style);
+        }
         [DllImport("User32.dll")]
         public static extern Int32 SetWindowRgn(IntPtr handle, IntPtr handleRegion, Boolean regraw);
         [DllImport("gdi32.dll")]  //画圆角矩形
@@ -35,9 +39,23 @@ namespace ElreVio
         [DllImport("user32.dll")]
         public static extern IntPtr CallWindowProc(SubWndProc lpPrevWndFunc, IntPtr hWnd, int Msg, IntPtr wParam, IntPtr lParam);
         [DllImport("user32.dll", EntryPoint = "SetWindowLongW")]
-        public static extern Int64 SetWindowLongPtr(IntPtr hwnd, int index, IntPtr dwNewLong);
+        private static extern Int32 SetWindowLong32(IntPtr hwnd, int index, IntPtr dwNewLong);
+        [DllImport("user32.dll", EntryPoint = "SetWindowLongPtrW")]
+        private static extern IntPtr SetWindowLongPtr64(IntPtr hwnd, int index, IntPtr dwNewLong);
+        public static Int64 SetWindowLongPtr(IntPtr hwnd, int index, IntPtr dwNewLong)
+        {
+            if (IntPtr.Size == 8)
+                return SetWindowLongPtr64(hwnd, index, dwNewLong).ToInt64();
+            return SetWindowLong32(hwnd, index, dwNewLong);
+        }
         [DllImport("user32.dll", EntryPoint = "GetWindowLongW")]
-        public static extern IntPtr GetWindowLongPtr(IntPtr hWnd, int nIndex);
+        private static extern IntPtr GetWindowLongPtr32(IntPtr hWnd, int nIndex);
+        [DllImport("user32.dll", EntryPoint = "GetWindowLongPtrW")]
+        private static extern IntPtr GetWindowLongPtr64(IntPtr hWnd, int nIndex);
+        public static IntPtr GetWindowLongPtr(IntPtr hWnd, int nIndex)
+        {
+            return IntPtr.Size == 8 ? GetWindowLongPtr64(hWnd, nIndex) : GetWindowLongPtr32(hWnd, nIndex);
+        }
 
         [DllImport("user32")]
         public static extern bool IsTouchWindow(IntPtr hWnd, out UInt32 ulFlags);
@@ -101,6 +119,7 @@ namespace ElreVio
         [DllImport("dwmapi.dll")]
         public static extern int DwmUpdateThumbnailProperties(IntPtr hThumbnail, ref DWM_THUMBNAIL_PROPERTIES props);
 
+        [StructLayout(LayoutKind.Sequential)]
         public class COMRECT
         {
             public int left;

@@ -48,7 +48,7 @@ namespace jaltatro.CommonWindow
         {
             this.helpUrl = helpUrl == null ? null : helpUrl.Trim();
 
-            if (!string.IsNullOrEmpty(helpUrl))
+            if (!string.IsNullOrEmpty(this.helpUrl))
             {
                 btnOk.Visibility = Visibility.Visible;
             }
@@ -68,7 +68,10 @@ namespace jaltatro.CommonWindow
         protected override void OnMouseMove(MouseEventArgs e)
         {
             base.OnMouseMove(e);
-            ShowCursor(true);
+            if (ShowCursor(true) > 0)
+            {
+                ShowCursor(false);
+            }
         }
 
         private void InfoMessageWindow_Loaded(object sender, RoutedEventArgs e)

@@ -412,6 +412,15 @@ namespace LorvoTix.Views
             catch (Exception ex)
             {
                 logger.Error("MeetingWindow Loaded Error:" + ex.Message, ex);
+                this.Dispatcher.BeginInvoke0(new Action(() =>
+                {
+                    EvnevexMessageBox.ShowDialog("主窗口初始化失败，程序将关闭，请重新启动本程序！", this);
+                    DoCloseHomePageWindow(() =>
+                    {
+                        isDirectClose = true;
+                        Close();
+                    });
+                }));
             }
         }
 
@@ -1184,13 +1193,12 @@ namespace LorvoTix.Views
                     int count = 1;
                     while (File.Exists(localFilePath))
                     {
-                        localFilePath = localFilePath.Replace("(" + (count - 1) + ")", "");
-                        localFilePath = localFilePath.Replace(fileNameNoExt, fileNameNoExt + "(" + count + ")");
+                        localFilePath = saveFileFolder + "\\" + fileNameNoExt + "(" + count + ")" + fileName.Substring(fileNameNoExt.Length);
                         count++;
                     }
 
-                    var dateStart = TimeZone.CurrentTimeZone.ToLocalTime(new DateTime(1970, 1, 1));
-                    long millis = (long)(DateTime.Now - dateStart).TotalMilliseconds;
+                    var dateStart = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+                    long millis = (long)(DateTime.UtcNow - dateStart).TotalMilliseconds;
                     var sign = MD5.GetMd5String(App.appKey + millis);
                     string url = App.serverUrl + TeacherConst.CLASS_ALL_NAME + "?roomId=" + System.Web.HttpUtility.UrlEncode(App.roomId) + "&sign=" + System.Web.HttpUtility.UrlEncode(sign) + "&partnerId=" + System.Web.HttpUtility.UrlEncode(App.partnerId) + "&timestamp=" + System.Web.HttpUtility.UrlEncode(millis.ToString());
                     if (!string .IsNullOrEmpty(App.joinCode))
