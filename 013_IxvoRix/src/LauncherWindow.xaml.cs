@@ -300,15 +300,15 @@ namespace IxvoRix
                                 if (App.userRole == 10 || App.userRole == 15)
                                 {
                                     // 教师身份进入直播间
-                                    string customembeddedexelottery = AppDomain.CurrentDomain.BaseDirectory + @"jaltatro\BridaLix.exe";
-                                    if (!File.Exists(customembeddedexelottery))
+                                    string teacherExePath = AppDomain.CurrentDomain.BaseDirectory + @"jaltatro\BridaLix.exe";
+                                    if (!File.Exists(teacherExePath))
                                     {
                                         MessageBox.Show("独树云直播程序已损坏或丢失，请重新安装后再试");
                                         DoExit();
                                         return;
                                     }
 
-                                    ProcessStartInfo info = new ProcessStartInfo(customembeddedexelottery);
+                                    ProcessStartInfo info = new ProcessStartInfo(teacherExePath);
                                     info.Arguments = string.Format("\"{0}\" \"{1}\"", EscapeArgument(param), ((Int32)LauncherWindowHandle).ToString());
                                     info.WindowStyle = ProcessWindowStyle.Normal;
                                     info.UseShellExecute = false;
