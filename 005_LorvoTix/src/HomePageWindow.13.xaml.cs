@@ -435,7 +435,7 @@ namespace LorvoTix
         }
 
         //设置画笔
-        private void bztda_Click(object sender, RoutedEventArgs e)
+        private void PenBoardButton_Click(object sender, RoutedEventArgs e)
         {
             try
             {
@@ -485,7 +485,7 @@ namespace LorvoTix
             }
             catch (Exception ex)
             {
-                logger.Error("bztda_Click:" + ex.Message, ex);
+                logger.Error("PenBoardButton_Click:" + ex.Message, ex);
             }
         }
 

@@ -324,10 +324,10 @@ namespace LorvoTix
             //手写板
             gridPenBoard = new Grid();
             btnOpenPenBoard = new EvnevexVerSubButton { Content = "打开手写板", Tag = "open" };
-            btnOpenPenBoard.Click += bztda_Click;
+            btnOpenPenBoard.Click += PenBoardButton_Click;
             gridPenBoard.Children.Add(btnOpenPenBoard);
             btnClosePenBoard = new EvnevexVerSubButton { Content = "关闭手写板", Tag = "close", Visibility = Visibility.Collapsed };
-            btnClosePenBoard.Click += bztda_Click;
+            btnClosePenBoard.Click += PenBoardButton_Click;
             gridPenBoard.Children.Add(btnClosePenBoard);
             splLeft1.Children.Add(gridPenBoard);
 
@@ -361,9 +361,9 @@ namespace LorvoTix
             btnSettingMini = new EvnevexThemeSubButton { Content = "设置" };
             btnSettingMini.Click += btnSetting_Click;
             btnOpenPenBoardSmall = new EvnevexThemeSubButton { Content = "打开手写板", Tag = "open" };
-            btnOpenPenBoardSmall.Click += bztda_Click;
+            btnOpenPenBoardSmall.Click += PenBoardButton_Click;
             btnClosePenBoardSmall = new EvnevexThemeSubButton { Content = "关闭手写板", Tag = "close", Visibility = Visibility.Collapsed };
-            btnClosePenBoardSmall.Click += bztda_Click;
+            btnClosePenBoardSmall.Click += PenBoardButton_Click;
             btnStartLocalRecordSmall = new EvnevexThemeSubButton { Content = "本地录制" };
             btnStartLocalRecordSmall.Click += BtnStartLocalRecord_Click;
             btnStopLocalRecordSmall = new EvnevexThemeSubButton { Content = "停止录制" };
