@@ -61,8 +61,8 @@ namespace LorvoTix
         internal jaltatro.CommonControl.NetStatus.NetStatusControl netStatusCtr;
         internal EvnevexThemeSubButton btnHelp;
         internal Popup popHelp;
-        internal EvnevexThemeSubButton help1;
-        internal EvnevexThemeSubButton help2;
+        internal EvnevexThemeSubButton btnAskAssistant;
+        internal EvnevexThemeSubButton btnAskSupport;
         internal Grid gdLeft;
         internal Grid splLeft;
         internal StackPanel splLeft1;
@@ -188,11 +188,11 @@ namespace LorvoTix
             btnHelp.Click += btnHelp_Click;
             spCornerTools.Children.Add(btnHelp);
 
-            help1 = new EvnevexThemeSubButton { Content = "求助助教" };
-            help1.Click += help1_Click;
-            help2 = new EvnevexThemeSubButton { Content = "求助客服" };
-            help2.Click += help2_Click;
-            popHelp = new Popup { PlacementTarget = btnHelp, StaysOpen = false, Child = CreatePopupBorder(help1, help2) };
+            btnAskAssistant = new EvnevexThemeSubButton { Content = "求助助教" };
+            btnAskAssistant.Click += btnAskAssistant_Click;
+            btnAskSupport = new EvnevexThemeSubButton { Content = "求助客服" };
+            btnAskSupport.Click += btnAskSupport_Click;
+            popHelp = new Popup { PlacementTarget = btnHelp, StaysOpen = false, Child = CreatePopupBorder(btnAskAssistant, btnAskSupport) };
             spCornerTools.Children.Add(popHelp);
 
             EvnevexToolCommonButton btnMin = new EvnevexToolCommonButton { Content = "最小化" };

@@ -486,7 +486,7 @@ namespace LorvoTix
             }
         }
 
-        private async void help1_Click(object sender, RoutedEventArgs e)
+        private async void btnAskAssistant_Click(object sender, RoutedEventArgs e)
         {
             try
             {
@@ -505,7 +505,7 @@ namespace LorvoTix
                 logger.Error("求助助教Error：" + ex.Message, ex);
             }
         }
-        private void help2_Click(object sender, RoutedEventArgs e)
+        private void btnAskSupport_Click(object sender, RoutedEventArgs e)
         {
             this.popHelp.IsOpen = false;
             if (this.infowin == null)
