@@ -550,7 +550,7 @@ namespace LorvoTix
                     isRightCamera = false;
 
                     //切换图片
-                    GetSwibackBmp();
+                    CaptureSwitchFrame();
                     logger.Info("生成切换用的显示图片");
 
                     drawWindow.Visibility = System.Windows.Visibility.Hidden;

@@ -334,7 +334,7 @@ namespace LorvoTix
                 }
                 if (gdPlay.IsVisible)
                 {
-                    isswibackBmp = false;
+                    isPushingSwitchFrame = false;
                 }
                 needForeKeyFrame = false;
                 lastRenderTime = now;
@@ -357,7 +357,7 @@ namespace LorvoTix
                     IntPtr hbitmap;
                     lock (foreBmp)
                     {
-                        hbitmap = (isswibackBmp ? _swibackBmp : foreBmp).GetHbitmap();
+                        hbitmap = (isPushingSwitchFrame ? switchFrameBmp : foreBmp).GetHbitmap();
                     }
                     EvnevexCaptureApi.PushVideoFrame(hbitmap, -1, -1);
                     EvnevexCaptureApi.DeleteObject(hbitmap);
@@ -374,17 +374,17 @@ namespace LorvoTix
         /// <summary>
         /// 摄像头切到主屏前，保存当前主屏画面（hRightBitmap为其句柄）
         /// </summary>
-        private void GetSwibackBmp()
+        private void CaptureSwitchFrame()
         {
             lock (foreBmp)
             {
-                using (Graphics g = Graphics.FromImage(_swibackBmp))
+                using (Graphics g = Graphics.FromImage(switchFrameBmp))
                 {
                     g.DrawImage(foreBmp, 0, 0);
                 }
             }
-            isswibackBmp = true;
-            hRightBitmap = _swibackBmp.GetHbitmap();
+            isPushingSwitchFrame = true;
+            hRightBitmap = switchFrameBmp.GetHbitmap();
         }
 
         #endregion

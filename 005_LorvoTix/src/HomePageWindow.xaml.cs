@@ -243,8 +243,8 @@ namespace LorvoTix
         private Bitmap foreBmp;
         private Bitmap _backBmp;
         private bool _ChangeMin;
-        private Bitmap _swibackBmp;
-        private bool isswibackBmp;
+        private Bitmap switchFrameBmp;
+        private bool isPushingSwitchFrame;
         private RenderTargetBitmap renderBmp;
         private LastShapeGeometryInfo lastGeometryInfo;
 
@@ -398,7 +398,7 @@ namespace LorvoTix
                 foreBmp = new Bitmap(width, height, System.Drawing.Imaging.PixelFormat.Format32bppPArgb);
                 foreBmp.SetResolution((float)renderBmp.DpiX, (float)renderBmp.DpiY);
                 _backBmp = new Bitmap(width, height);
-                _swibackBmp = new Bitmap(width, height);
+                switchFrameBmp = new Bitmap(width, height);
 
                 logger.Info("主讲登录");
                 //状态检测
