@@ -584,7 +584,7 @@ namespace LorvoTix
                     //页面滚动条
                     if (ucPDF.Visibility == Visibility.Visible)
                     {
-                        isOrginTop = aiSet.Top;
+                        originTop = aiSet.Top;
                         if (HyPenAssis.HyPenAssis.AiType == "one")
                         {
                             if (aiSet.Top > ucPDF.ActualHeight + ScrollHeightTop - ucPDF.ActualHeight * 0.1)//onetype防止计算的点过于底部按钮，于是进行向上滚动
@@ -602,16 +602,16 @@ namespace LorvoTix
                             }
                             else
                             {
-                                aiSet.Top = isOrginTop - ScrollHeightTop;
+                                aiSet.Top = originTop - ScrollHeightTop;
                             }
                         }
                         else
                         {
-                            aiSet.Top = isOrginTop - ScrollHeightTop;
+                            aiSet.Top = originTop - ScrollHeightTop;
                         }
                     }
                     aiSet.Left = (leftX / App.dpiScale) - 20;
-                    isOrginLeft = aiSet.Left;
+                    originLeft = aiSet.Left;
                 }));
             }
         }

@@ -185,8 +185,8 @@ namespace LorvoTix
         private object lockerChangeSize = new object();
         private bool needLogoutIm = true;
         private bool isSettings;
-        private double isOrginTop;
-        private double isOrginLeft;
+        private double originTop;
+        private double originLeft;
         private double ScrollHeightTop;
         private double ScrollWidthLeft;
         private System.Threading.Timer authSessionCheckTimer;
