@@ -279,7 +279,7 @@ namespace LorvoTix
         /// </summary>
         private void CompositionTarget_Rendering(object sender, EventArgs e)
         {
-            if (!isPush || _ChangeMin || renderBmp == null)
+            if (!isPush || isMinimized || renderBmp == null)
             {
                 return;
             }

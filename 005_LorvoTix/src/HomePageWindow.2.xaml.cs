@@ -53,11 +53,11 @@ namespace LorvoTix
                 if (window.WindowState == WindowState.Minimized)//最小化
                 {
                     OnWindowMinimized4SubWindows();
-                    _ChangeMin = true;
+                    isMinimized = true;
                 }
                 else if (window.WindowState == WindowState.Maximized || window.WindowState == WindowState.Normal)//还原
                 {
-                    _ChangeMin = false;
+                    isMinimized = false;
                     if (btnClass.Visibility == Visibility.Visible)
                     {
                         classWindow.Show();

@@ -242,7 +242,7 @@ namespace LorvoTix
         private int canvasCount;
         private Bitmap foreBmp;
         private Bitmap _backBmp;
-        private bool _ChangeMin;
+        private bool isMinimized;
         private Bitmap switchFrameBmp;
         private bool isPushingSwitchFrame;
         private RenderTargetBitmap renderBmp;
