@@ -428,7 +428,7 @@ namespace LorvoTix
         /// <summary>
         /// 画板显示位置发生改变（如果有滚动条）
         /// </summary>
-        private void BoardScrLocaionChange(double aaa)
+        private void BoardScrLocaionChange(double offset)
         {
 
 
