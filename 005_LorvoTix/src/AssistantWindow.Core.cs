@@ -62,7 +62,7 @@ namespace LorvoTix
         private System.Threading.Timer CheckUserTimer;
         private System.Threading.Timer CheckIpTimer;
         private System.Threading.Timer authSessionCheckTimer;
-        private object locker1 = new object();
+        private object ipTimerLocker = new object();
         private int countIp;
         private DateTime lastShowCpuOverloadTime = DateTime.Now;
         private int showCpuOverloadInterval = 2 * 60 * 1000;

@@ -377,7 +377,7 @@ namespace LorvoTix
         public void ConnectIpTimerInvoker(object obj)
         {
 
-            lock (this.locker1)
+            lock (this.ipTimerLocker)
             {
                 try
                 {

@@ -180,7 +180,7 @@ namespace LorvoTix
         public System.Threading.Timer checkUserTimer;
         public System.Threading.Timer checkIptimer;
         private object locker = new object();
-        private object locker1 = new object();
+        private object ipTimerLocker = new object();
         public System.Threading.Timer changeSizeTimer;
         private object lockerChangeSize = new object();
         private bool needLogoutIm = true;

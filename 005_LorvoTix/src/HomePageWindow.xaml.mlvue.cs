@@ -300,7 +300,7 @@ namespace LorvoTix
         /// </summary>
         public void ConnectIpTimerInvoker(object obj)
         {
-            lock (locker1)
+            lock (ipTimerLocker)
             {
                 try
                 {
