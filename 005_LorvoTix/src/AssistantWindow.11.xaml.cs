@@ -279,7 +279,7 @@ namespace LorvoTix
             InteractiveInfo.CameraIsOpen = false;
 		}
 
-		private async Task<bool> OtherConnectMicTrue1(OnlineUserEntity user, string rtmpUrl = null)
+		private async Task<bool> PlayOtherUserMicLink(OnlineUserEntity user, string rtmpUrl = null)
 		{
 			try
 			{
@@ -345,7 +345,7 @@ namespace LorvoTix
 			}
 			catch (Exception ex)
 			{
-				this.logger.Error("OtherConnectMicTrue1 Error:" + ex.Message, ex);
+				this.logger.Error("PlayOtherUserMicLink Error:" + ex.Message, ex);
 			}
 			return false;
 		}

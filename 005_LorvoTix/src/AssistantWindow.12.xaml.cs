@@ -676,7 +676,7 @@ namespace LorvoTix
                             };
                         }
                         logger.Info("获取连麦列表: return1;" + userCode+ "entity.data[0].mic.rtmpUrl:"+entity.data[0].mic.rtmpUrl);
-                        OtherConnectMicTrue1(user, entity.data[0].mic.rtmpUrl);
+                        PlayOtherUserMicLink(user, entity.data[0].mic.rtmpUrl);
                         return true;
                     }
                     else

@@ -78,7 +78,7 @@ namespace LorvoTix
                                 userInfo.avatar = LorvoTix.Help.CommonHelper.GetAvatar(avatar, userInfo.userCode, null, null);
                             }
                             chatArea.SpeakingControl.gdCamera.Visibility = Visibility.Collapsed;
-                            OtherConnectMicTrue1(userInfo, null);
+                            PlayOtherUserMicLink(userInfo, null);
                         }
                         else
                         {

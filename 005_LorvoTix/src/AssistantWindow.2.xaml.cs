@@ -758,7 +758,7 @@ namespace LorvoTix
 
                 if (micUser != null)
                 {
-                    bool rslt = await OtherConnectMicTrue1(micUser);
+                    bool rslt = await PlayOtherUserMicLink(micUser);
                     if (rslt)
                     {
                         logger.Info("RePullLinkMic: 直接重新上麦成功");
@@ -785,7 +785,7 @@ namespace LorvoTix
                             logger.Info("RePullLinkMic: 用户列表里没有找到" + userCode);
                             otherUser = new OnlineUserEntity() { userCode = userCode, userName = u.userName };
                         }
-                        bool rslt = await OtherConnectMicTrue1(otherUser);
+                        bool rslt = await PlayOtherUserMicLink(otherUser);
                         logger.Info(string.Format("重新上麦结果：{0}", rslt));
                     }
                 }
