@@ -25,7 +25,7 @@ namespace LorvoTix
 		{
 			try
 			{
-				QuestionInfo1 questionInfo1 = new QuestionInfo1();
+				QuestionDetails questionInfo1 = new QuestionDetails();
 				List<Lsteditquestion> list = new List<Lsteditquestion>();
 				Lsteditquestion lsteditquestion = new Lsteditquestion();
 				List<OptionTextContent> list2 = new List<OptionTextContent>();
@@ -56,7 +56,7 @@ namespace LorvoTix
 				return new QuestionInfoEntity
 				{
 					questionType = text,
-					QuestionInfo1 = questionInfo1,
+					QuestionDetails = questionInfo1,
 					desc = entity.data.description,
 					answerTime = entity.data.answerTime,
 					flagShowAnswer = (entity.data.flagShowAnswer == 1),

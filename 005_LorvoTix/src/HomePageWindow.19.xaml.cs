@@ -706,7 +706,7 @@ namespace LorvoTix
 
         #region 答题器
 
-        private async void CreateQuestionAnswer(int answerTime, string desc, int flagShowAnswer, QuestionInfo1 questionInfo)
+        private async void CreateQuestionAnswer(int answerTime, string desc, int flagShowAnswer, QuestionDetails questionInfo)
         {
             try
             {

@@ -577,7 +577,7 @@ namespace LorvoTix
             if (quesWindow.isStartAnswer)
             {
                 quesInfo = this.quesWindow.GetQuestionInfo();
-                CreateQuestionAnswer(quesInfo.answerTime, quesInfo.desc, (quesInfo.flagShowAnswer ? 1 : 0), quesInfo.QuestionInfo1);
+                CreateQuestionAnswer(quesInfo.answerTime, quesInfo.desc, (quesInfo.flagShowAnswer ? 1 : 0), quesInfo.QuestionDetails);
             }
         }
 

@@ -920,7 +920,7 @@ namespace LorvoTix.Service
             }
         }
 
-        public async Task<MessageApiRespData4Detail> CreateQuestionAnswer(int answerTime, string desc, int flagShowAnswer, QuestionInfo1 questionInfo, string userCode)
+        public async Task<MessageApiRespData4Detail> CreateQuestionAnswer(int answerTime, string desc, int flagShowAnswer, QuestionDetails questionInfo, string userCode)
         {
             try
             {

@@ -315,7 +315,7 @@ namespace LorvoTix.Service
             }
         }
 
-        public async Task<QuestionRepEntity> CreateQuestionAnswer_Old(int answerTime, string desc, int flagShowAnswer, QuestionInfo1 questionInfo)
+        public async Task<QuestionRepEntity> CreateQuestionAnswer_Old(int answerTime, string desc, int flagShowAnswer, QuestionDetails questionInfo)
         {
             try
             {

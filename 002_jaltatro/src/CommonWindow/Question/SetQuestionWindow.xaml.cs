@@ -251,7 +251,7 @@ namespace jaltatro.CommonWindow.Question
             string memo = this.tbMemo.Text.Trim();
             bool isshowAnswer = this.rbShowAnswerYes.IsChecked == true;
 
-            QuestionInfo1 _QuestionInfo1 = new QuestionInfo1();
+            QuestionDetails questionDetails = new QuestionDetails();
 
             List<Lsteditquestion> lstEditqu = new List<Lsteditquestion>();
 
@@ -291,12 +291,12 @@ namespace jaltatro.CommonWindow.Question
             _Lsteditquestion.typeAtomCode = typeAtomCode;
             lstEditqu.Add(_Lsteditquestion);
 
-            _QuestionInfo1.lstEditQuestion = lstEditqu;
-            _QuestionInfo1.typeCode = typeAtomCode;
+            questionDetails.lstEditQuestion = lstEditqu;
+            questionDetails.typeCode = typeAtomCode;
 
             QuestionInfoEntity questionInfo = new QuestionInfoEntity();
             questionInfo.questionType = typeAtomCode;
-            questionInfo.QuestionInfo1 = _QuestionInfo1;
+            questionInfo.QuestionDetails = questionDetails;
 
             questionInfo.desc = memo;
             questionInfo.answerTime = totalSecond;

@@ -8,14 +8,14 @@ namespace jaltatro.Entity.Question {
         public bool flagShowAnswer { get; set; }
 
         public string desc { get; set; }
-        public QuestionInfo1 QuestionInfo1 = new QuestionInfo1();
+        public QuestionDetails QuestionDetails = new QuestionDetails();
     }
 
     public class QuestionEntity {
     }
 
 
-    public class QuestionInfo1
+    public class QuestionDetails
     {
         public string questionCode { get; set; }
         public string typeCode { get; set; }

@@ -673,7 +673,7 @@ namespace LorvoTix.Help.MessageApi
         /// <param name="questionInfo">题目信息</param>
         /// <param name="userCode">用户</param>
         /// <returns></returns>
-        public async Task<QuestionData> CreateQuestionAnswer(int answerTime, string desc, int flagShowAnswer, QuestionInfo1 questionInfo, string userCode)
+        public async Task<QuestionData> CreateQuestionAnswer(int answerTime, string desc, int flagShowAnswer, QuestionDetails questionInfo, string userCode)
         {
             MessageApiRespData4Detail resData4Detail = await msgApiService.CreateQuestionAnswer(answerTime, desc, flagShowAnswer, questionInfo, userCode);
             if (resData4Detail == null)
