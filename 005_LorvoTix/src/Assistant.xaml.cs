@@ -40,7 +40,7 @@ namespace LorvoTix
                                     {
                                         if (toUserCode == App.userCode)
                                         {
-                                            this.Dispatcher.BeginInvoke0(new Action(() =>
+                                            this.Dispatcher.BeginInvokeLogged(new Action(() =>
                                             {
                                                 toast.ShowToast("information", userName + repString);
                                             }), null);
@@ -55,14 +55,14 @@ namespace LorvoTix
 
                                 };
 
-                this.Dispatcher.BeginInvoke0(action, imMessageDispatcherPriority, "MicInviteCasll");
+                this.Dispatcher.BeginInvokeLogged(action, imMessageDispatcherPriority, "MicInviteCasll");
 
             }
         }
 
         private void HandleMessage4HandUp(dynamic msgBody)
         {
-            this.Dispatcher.BeginInvoke0(new Action(() =>
+            this.Dispatcher.BeginInvokeLogged(new Action(() =>
             {
                 int result = msgBody.flagOn;
                 string userCode = msgBody.user.userCode;

@@ -67,11 +67,11 @@ namespace LorvoTix
                         logger.Error("摄像头开关" + ex.Message, ex);
                     }
                 };
-            this.Dispatcher.BeginInvoke0(action, imMessageDispatcherPriority);
+            this.Dispatcher.BeginInvokeLogged(action, imMessageDispatcherPriority);
         }
         private void HandleMessage4InviteCamera(dynamic msgBody)
         {
-            this.Dispatcher.BeginInvoke0(new Action(async () =>
+            this.Dispatcher.BeginInvokeLogged(new Action(async () =>
             {
                 try
                 {
@@ -144,7 +144,7 @@ namespace LorvoTix
                         this.ShowStudentAnswerWindow(currQuestionSetCode);
                     }
                 };
-                this.Dispatcher.BeginInvoke0(action, imMessageDispatcherPriority);
+                this.Dispatcher.BeginInvokeLogged(action, imMessageDispatcherPriority);
             }
             catch (Exception ex)
             {
@@ -158,7 +158,7 @@ namespace LorvoTix
         private void HandleMessage4AnswerMachineStop()
         {
 
-            this.Dispatcher.BeginInvoke0(new Action(() =>
+            this.Dispatcher.BeginInvokeLogged(new Action(() =>
             {
                 try
                 {

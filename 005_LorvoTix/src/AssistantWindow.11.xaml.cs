@@ -36,7 +36,7 @@ namespace LorvoTix
 		{
 			if (this.currAssisCamPath != null)
 			{
-				this.Dispatcher.BeginInvoke0(new Action(() => {
+				this.Dispatcher.BeginInvokeLogged(new Action(() => {
 					this.OpenCamLiveVideo();
 				}), null);
 			}
@@ -46,7 +46,7 @@ namespace LorvoTix
 				var s = await this.GetPullS();
 				if (s)
 				{
-					this.Dispatcher.BeginInvoke0(new Action(() => {
+					this.Dispatcher.BeginInvokeLogged(new Action(() => {
 						if (this.currAssisCamPath != null)
 							this.OpenCamLiveVideo();
 					}), null);
@@ -72,7 +72,7 @@ namespace LorvoTix
 					this.isMicConnecting = false;
 				}
 			});
-			this.Dispatcher.BeginInvoke0(b, null);
+			this.Dispatcher.BeginInvokeLogged(b, null);
 			this.isMicConnecting = true;
 		}
 
@@ -505,7 +505,7 @@ namespace LorvoTix
                     this.logger.Info("硬件信息调用消息接口失败");
                 }
             }
-            this.Dispatcher.BeginInvoke0(new Action(delegate
+            this.Dispatcher.BeginInvokeLogged(new Action(delegate
             {
                 this.camera.lblTips.Text = "已关闭摄像头";
                 this.camera.imgTip.Visibility = Visibility.Visible;
@@ -522,7 +522,7 @@ namespace LorvoTix
                 {
                     InteractiveInfo.CurrentSpeaker = spk;
                 }
-                this.Dispatcher.BeginInvoke0(new Action(delegate
+                this.Dispatcher.BeginInvokeLogged(new Action(delegate
                 {
                     this.toast.ShowToast("information", "当前扬声器切换到新插入的设备");
                 }), null);
@@ -535,7 +535,7 @@ namespace LorvoTix
                     InteractiveInfo.CurrentSpeaker = text;
                     if (!InteractiveInfo.IsTestTab)
                     {
-                        this.Dispatcher.BeginInvoke0(new Action(delegate
+                        this.Dispatcher.BeginInvokeLogged(new Action(delegate
                         {
                             this.toast.ShowToast("information", "扬声器设备插入，已切换到默认设备");
                         }), null);
@@ -544,7 +544,7 @@ namespace LorvoTix
                 }
                 if (!InteractiveInfo.IsTestTab)
                 {
-                    this.Dispatcher.BeginInvoke0(new Action(delegate
+                    this.Dispatcher.BeginInvokeLogged(new Action(delegate
                     {
                         this.toast.ShowToast("information", "扬声器设备已拔出");
                     }), null);

@@ -38,7 +38,7 @@ namespace LorvoTix
             if (isConnect) // 连线
             {
                 RefreshDevices4Microphone();
-                this.Dispatcher.BeginInvoke0((Action)(() =>
+                this.Dispatcher.BeginInvokeLogged((Action)(() =>
                 {
                     if (string.IsNullOrEmpty(InteractiveInfo.CurrentMicrophone))
                     {
@@ -48,7 +48,7 @@ namespace LorvoTix
                 }));
                 if (!InteractiveInfo.IsTestTab)
                 {
-                    this.Dispatcher.BeginInvoke0((Action)(() =>
+                    this.Dispatcher.BeginInvokeLogged((Action)(() =>
                     {
                         toast.ShowToast("information", "当前麦克风切换到新插入的设备");
                     }));
@@ -72,14 +72,14 @@ namespace LorvoTix
                         InteractiveInfo.CurrentMicrophone = MicrophoneList.FirstOrDefault(m => m.Key!=null).Key;
                     }
                 }
-                this.Dispatcher.BeginInvoke0((Action)(() =>
+                this.Dispatcher.BeginInvokeLogged((Action)(() =>
                 {
                     InitializationMic();                    
                 }));
 
                 if (!InteractiveInfo.IsTestTab)
                 {
-                    this.Dispatcher.BeginInvoke0((Action)(() =>
+                    this.Dispatcher.BeginInvokeLogged((Action)(() =>
                     {
                         toast.ShowToast("information", "麦克风设备拔出，已切换到默认设备");
                     }));
@@ -119,7 +119,7 @@ namespace LorvoTix
             {
                 if (isConnect) // 连线
                 {
-                    this.Dispatcher.BeginInvoke0((Action)(() =>
+                    this.Dispatcher.BeginInvokeLogged((Action)(() =>
                     {
                         if (!CameraList.Contains(cam))
                         {
@@ -137,7 +137,7 @@ namespace LorvoTix
                         }
                         if (!InteractiveInfo.IsTestTab && !InteractiveInfo.IsStartClass)
                         {
-                            this.Dispatcher.BeginInvoke0((Action)(() =>
+                            this.Dispatcher.BeginInvokeLogged((Action)(() =>
                             {
                                 toast.ShowToast("information", "当前摄像头切换到新插入的设备");
                             }));
@@ -146,7 +146,7 @@ namespace LorvoTix
                 }
                 else//拔出 
                 {
-                    this.Dispatcher.BeginInvoke0((Action)(() =>
+                    this.Dispatcher.BeginInvokeLogged((Action)(() =>
                     {
                         CameraList.Remove(cam);
                         if (cam.Equals(InteractiveInfo.CurrentCamera))
@@ -156,7 +156,7 @@ namespace LorvoTix
                                 InteractiveInfo.CurrentCamera = null;
                                 if (!InteractiveInfo.IsTestTab)
                                 {
-                                    this.Dispatcher.BeginInvoke0((Action)(() =>
+                                    this.Dispatcher.BeginInvokeLogged((Action)(() =>
                                     {
                                         toast.ShowToast("information", "摄像头设备拔出");
                                     }));
@@ -173,7 +173,7 @@ namespace LorvoTix
 
                                 if (!InteractiveInfo.IsTestTab)
                                 {
-                                    this.Dispatcher.BeginInvoke0((Action)(() =>
+                                    this.Dispatcher.BeginInvokeLogged((Action)(() =>
                                     {
                                         toast.ShowToast("information", "摄像头设备拔出，已切换到默认设备");
                                     }));
@@ -207,7 +207,7 @@ namespace LorvoTix
                 try
                 {
                     logger.Info("OnDefaultDeviceChanged: DefaultSpeaker -- " + devId);
-                    this.Dispatcher.BeginInvoke0(new Action(() =>
+                    this.Dispatcher.BeginInvokeLogged(new Action(() =>
                     {
                         if (string.IsNullOrEmpty(InteractiveInfo.CurrentSpeaker) || InteractiveInfo.CurrentSpeaker != devId)
                         {
@@ -327,7 +327,7 @@ namespace LorvoTix
         #region 握手、音量监听、用户列表、点赞、新消息
         private void SpeakerSet_SetSpkV(int v)
         {
-            this.Dispatcher.BeginInvoke0((Action)(() =>
+            this.Dispatcher.BeginInvokeLogged((Action)(() =>
             {
                 try
                 {
@@ -414,7 +414,7 @@ namespace LorvoTix
             if (pushStreamType == PushStreamType.CameraPushStream)
             {
                 // 显示推流线程返回错误
-                this.Dispatcher.BeginInvoke0(new Action(() =>
+                this.Dispatcher.BeginInvokeLogged(new Action(() =>
                 {
                     // 未下课时才这样处理
                     if (InteractiveInfo.IsStartClass)
@@ -510,7 +510,7 @@ namespace LorvoTix
                 {
                     try { toast.ShowToast("information", "请在下课后再检测设备"); } catch (Exception ex) { logger.Error("BtnSystemCheck_Click:" + ex.Message, ex); }
                 };
-                this.Dispatcher.BeginInvoke0(action);
+                this.Dispatcher.BeginInvokeLogged(action);
                 return;
             }
             if (InteractiveInfo.IsMicCamLinking)
@@ -519,7 +519,7 @@ namespace LorvoTix
                  {
                      toast.ShowToast("information", "请在连麦结束后检测设备");
                  };
-                this.Dispatcher.BeginInvoke0(action);
+                this.Dispatcher.BeginInvokeLogged(action);
                 return;
             }
             InteractiveInfo.IsTestTab = true;
@@ -541,7 +541,7 @@ namespace LorvoTix
                     try
                     {
                         evnevexVideoTeacherCam.StopEx();                       
-                        this.Dispatcher.BeginInvoke0((Action)(() =>
+                        this.Dispatcher.BeginInvokeLogged((Action)(() =>
                         {
                             logger.Info("关闭摄像头流StopCamFile");
                             IsCamShowBtnPull = false;
@@ -794,7 +794,7 @@ namespace LorvoTix
             Task.Run(() =>
             {
                 Thread.Sleep(3000);
-                App.Current.Dispatcher.BeginInvoke0(new Action(() => {
+                App.Current.Dispatcher.BeginInvokeLogged(new Action(() => {
                     foreach (var ele in elements)
                     {
                         ele.IsEnabled = true;
@@ -855,7 +855,7 @@ namespace LorvoTix
                     //超过1分钟再说
                     if ((DateTime.Now - lastShowCpuOverloadTime).TotalMilliseconds >= showCpuOverloadInterval)
                     {
-                        this.Dispatcher.BeginInvoke0(new Action(() =>
+                        this.Dispatcher.BeginInvokeLogged(new Action(() =>
                         {
                             toast.ShowToast("warning", "CPU负载过高，请关闭其他程序！");
                         }));

@@ -168,7 +168,7 @@ namespace LorvoTix
                 else if (authRes != AuthenticationResult.Success)
                 {
                     logger.Info("SwitchRoom: 根据鉴权结果，发生错误，退出");
-                    Dispatcher.BeginInvoke0(new Action(() =>
+                    Dispatcher.BeginInvokeLogged(new Action(() =>
                     {
                         if ("A000009".Equals(errCode))
                         {
@@ -213,7 +213,7 @@ namespace LorvoTix
                 App.ImClient.OnMessage += ImClient_OnMessage;
                 App.ImClient.OnKickedOut += ImClient_OnKickedOut;
 
-                Dispatcher.BeginInvoke0(new Action(() =>
+                Dispatcher.BeginInvokeLogged(new Action(() =>
                 {
                     try
                     {
@@ -246,7 +246,7 @@ namespace LorvoTix
             {
                 logger.Error("LiveRoomSwitch Error:" + exp.Message, exp);
 
-                Dispatcher.BeginInvoke0(new Action(() =>
+                Dispatcher.BeginInvokeLogged(new Action(() =>
                 {
                     var errInfo = "重新进入直播间时发生错误，请尝试重新启动程序后进入！";
                     EvnevexMessageBox.ShowDialog(errInfo, this);
@@ -264,7 +264,7 @@ namespace LorvoTix
                 if (this.needStartClass4SwitchRoom)
                 {
                     //需要进入直播
-                    Dispatcher.BeginInvoke0(new Action(() =>
+                    Dispatcher.BeginInvokeLogged(new Action(() =>
                     {
                         try
                         {
@@ -293,7 +293,7 @@ namespace LorvoTix
                 {
                     try
                     {
-                        Dispatcher.BeginInvoke0(new Action(() =>
+                        Dispatcher.BeginInvokeLogged(new Action(() =>
                         {
                             info.Visibility = Visibility.Collapsed;
 
@@ -369,7 +369,7 @@ namespace LorvoTix
                             if (InteractiveInfo.IsStartClass)
                             {
                                 //已经上课了
-                                Dispatcher.BeginInvoke0(new Action(() =>
+                                Dispatcher.BeginInvokeLogged(new Action(() =>
                                 {
                                     try
                                     {

@@ -22,7 +22,7 @@ namespace LorvoTix
         private void HandleMessage4ClassMicLine(dynamic msgBody)
         {
             //上下麦消息改到从调度线程处理
-            Dispatcher.BeginInvoke0(new Action(() => {
+            Dispatcher.BeginInvokeLogged(new Action(() => {
                 try {
                     //openCloseFlag开关标志 1开 2关
                     int openCloseFlag = msgBody.flagOn;
@@ -126,7 +126,7 @@ namespace LorvoTix
                 if (needCloseMicLink)
                 {
                     //在主线程中关闭连麦
-                    Dispatcher.BeginInvoke0(new Action(() =>
+                    Dispatcher.BeginInvokeLogged(new Action(() =>
                     {
                         if (!needCloseMicLink)
                         {
@@ -161,7 +161,7 @@ namespace LorvoTix
         /// <param name="msgBody">公告消息体</param>
         private void HandleMessage4Notice(dynamic msgBody)
         {
-            Dispatcher.BeginInvoke0(new Action(() => {
+            Dispatcher.BeginInvokeLogged(new Action(() => {
                 //公告内容不为空就显示公告
                 if (msgBody != null)
                 {

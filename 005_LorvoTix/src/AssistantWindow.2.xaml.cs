@@ -36,7 +36,7 @@ namespace LorvoTix
             chatMsgItem.NeedReSend = false;
             if (chatMsgItem.ReSendData != null)
             {
-                DispatcherExtension.BeginInvoke0(this.Dispatcher, new Action(() =>
+                DispatcherExtension.BeginInvokeLogged(this.Dispatcher, new Action(() =>
                 {
                     this.chatArea.RemoveChatMsg(chatMsgItem);
                     SendChatMsgType(chatMsgItem.ReSendData.msg, chatMsgItem.ReSendData.chatToUser,
@@ -130,7 +130,7 @@ namespace LorvoTix
                         {
                             ((ChatMsgListItemEntity)entity).NeedReSend = false;
                             ((ChatMsgListItemEntity)entity).ReSendData = null;
-                            DispatcherExtension.BeginInvoke0(this.Dispatcher, new Action(() =>
+                            DispatcherExtension.BeginInvokeLogged(this.Dispatcher, new Action(() =>
                             {
                                 EvnevexMessageBox.ShowOk("你发送的内容含有敏感信息，未能发送成功", this, true);
                             }), null);
@@ -828,7 +828,7 @@ namespace LorvoTix
                         }
                         else
                         {
-                            DispatcherExtension.BeginInvoke0(this.Dispatcher, new Action(() =>
+                            DispatcherExtension.BeginInvokeLogged(this.Dispatcher, new Action(() =>
                             {
                                 toast.ShowToast("information", "当前没有麦克风，无法打开");
                             }), null);

@@ -66,7 +66,7 @@ namespace LorvoTix
             }
             else if (messageTag.Equals("EVNEVEX:MESSAGE_CLASS_FOR_HELP"))
             {
-                Dispatcher.BeginInvoke0(new Action(() =>
+                Dispatcher.BeginInvokeLogged(new Action(() =>
                 {
                     toast.ShowToast("information", "主讲需要帮助，在等待您联系");
                 }), "showToast");

@@ -33,7 +33,7 @@ namespace LorvoTix
                 if (imageSendPermissions != LorvoTix.CommonInfo.InteractiveInfo.ImageSendPermissions)
                 {
                     LorvoTix.CommonInfo.InteractiveInfo.ImageSendPermissions = imageSendPermissions;
-                    Dispatcher.BeginInvoke0(new Action(() =>
+                    Dispatcher.BeginInvokeLogged(new Action(() =>
                     {
                         chatArea.CanUploadImage = imageSendPermissions != 1;
                         if (settingWindow != null)
@@ -64,7 +64,7 @@ namespace LorvoTix
                 if (flagOpenMicConnect == 0)
                 {
                     LorvoTix.CommonInfo.InteractiveInfo.IsBlodLink = true;
-                    Dispatcher.BeginInvoke0(new Action(() =>
+                    Dispatcher.BeginInvokeLogged(new Action(() =>
                     {
                         btnForbidHandUp.Visibility = Visibility.Collapsed;
                         btnAllowHandUp.Visibility = Visibility.Visible;
@@ -73,7 +73,7 @@ namespace LorvoTix
                 else
                 {
                     LorvoTix.CommonInfo.InteractiveInfo.IsBlodLink = false;
-                    Dispatcher.BeginInvoke0(new Action(() =>
+                    Dispatcher.BeginInvokeLogged(new Action(() =>
                     {
                         btnAllowHandUp.Visibility = Visibility.Collapsed;
                         btnForbidHandUp.Visibility = Visibility.Visible;
@@ -82,7 +82,7 @@ namespace LorvoTix
                 if (helpUrl != LorvoTix.CommonInfo.InteractiveInfo.HelpUrl)
                 {
                     LorvoTix.CommonInfo.InteractiveInfo.HelpUrl = helpUrl;
-                    Dispatcher.BeginInvoke0(new Action(() =>
+                    Dispatcher.BeginInvokeLogged(new Action(() =>
                     {
                         if (infowin != null)
                         {
@@ -94,7 +94,7 @@ namespace LorvoTix
                 if (chatFrequency != LorvoTix.CommonInfo.InteractiveInfo.LiveRoomInfo.chatFrequency)
                 {
                     LorvoTix.CommonInfo.InteractiveInfo.LiveRoomInfo.chatFrequency = chatFrequency;
-                    Dispatcher.BeginInvoke0(new Action(() =>
+                    Dispatcher.BeginInvokeLogged(new Action(() =>
                     {
                         if (LorvoTix.CommonInfo.InteractiveInfo.LiveRoomInfo.chatFrequency != null)
                         {
@@ -110,7 +110,7 @@ namespace LorvoTix
                 if (imageSendPermissions != LorvoTix.CommonInfo.InteractiveInfo.ImageSendPermissions)
                 {
                     LorvoTix.CommonInfo.InteractiveInfo.ImageSendPermissions = imageSendPermissions;
-                    Dispatcher.BeginInvoke0(new Action(() =>
+                    Dispatcher.BeginInvokeLogged(new Action(() =>
                     {
                         chatArea.CanUploadImage = imageSendPermissions != 1;
                         if (settingWindow != null)
@@ -130,7 +130,7 @@ namespace LorvoTix
         /// </summary>
         private void HandleMessage4CameraImg(dynamic msgBody)
         {
-            Dispatcher.BeginInvoke0(new Action(() =>
+            Dispatcher.BeginInvokeLogged(new Action(() =>
             {
                 logger.Info("更新主讲摄像头头像...");
                 gdCameraImg.Visibility = Visibility.Visible;
@@ -141,7 +141,7 @@ namespace LorvoTix
 
         public void HandleMessageSysTokenChange()
         {
-            Dispatcher.BeginInvoke0(new Action(async () =>
+            Dispatcher.BeginInvokeLogged(new Action(async () =>
             {
                 try
                 {
@@ -171,7 +171,7 @@ namespace LorvoTix
         private void HandleMessage4UseAlreadyLogin()
         {
             logger.Info("Const.MSG_USER_ALREADY_LOGIN被挤出");
-            Dispatcher.BeginInvoke0(new Action(() =>
+            Dispatcher.BeginInvokeLogged(new Action(() =>
             {
                 try
                 {

@@ -30,7 +30,7 @@ namespace LorvoTix
         /// <param name="msgBody"></param>
         private void HandleMessage4LoginState(dynamic msgBody)
         {
-            this.Dispatcher.BeginInvoke0(new Action(() =>
+            this.Dispatcher.BeginInvokeLogged(new Action(() =>
             {
                 try
                 {
@@ -91,7 +91,7 @@ namespace LorvoTix
                 int flagAll = (int)msgBody.flagAll;
                 if (flagAll == 1)//全体禁言
                 {
-                    this.Dispatcher.BeginInvoke0(new Action(delegate ()
+                    this.Dispatcher.BeginInvokeLogged(new Action(delegate ()
                     {
                         try
                         {
@@ -109,7 +109,7 @@ namespace LorvoTix
                     List<string> userList = msgBody.userList.ToObject<List<string>>();
                     if (userList != null && userList.Count > 0)
                     {
-                        this.Dispatcher.BeginInvoke0(new Action(delegate ()
+                        this.Dispatcher.BeginInvokeLogged(new Action(delegate ()
                         {
                             try
                             {
@@ -146,7 +146,7 @@ namespace LorvoTix
         /// <param name="msgBody"></param>
         private void HandleMessage4ChatAllow(dynamic msgBody)
         {
-            this.Dispatcher.BeginInvoke0(new Action(delegate ()
+            this.Dispatcher.BeginInvokeLogged(new Action(delegate ()
             {
                 try
                 {

@@ -16,7 +16,7 @@ namespace LorvoTix {
     {
 
         private void HandleMessage4UserFree(dynamic msgBody) {
-            jaltatro.Common.DispatcherExtension.BeginInvoke0(this.Dispatcher, new Action(() => {
+            jaltatro.Common.DispatcherExtension.BeginInvokeLogged(this.Dispatcher, new Action(() => {
                 try
                 {
                     
@@ -55,7 +55,7 @@ namespace LorvoTix {
         {
 
 
-            jaltatro.Common.DispatcherExtension.BeginInvoke0(this.Dispatcher, new Action(() =>
+            jaltatro.Common.DispatcherExtension.BeginInvokeLogged(this.Dispatcher, new Action(() =>
             {
                 this.logger.Info("课件变化");
                 string _userCode = msgBody.user.userCode;
@@ -79,7 +79,7 @@ namespace LorvoTix {
             int _flagOn = msgBody.flagOn;
             if (_flagOn==1)
             {
-                jaltatro.Common.DispatcherExtension.BeginInvoke0(this.Dispatcher, new Action(() => {
+                jaltatro.Common.DispatcherExtension.BeginInvokeLogged(this.Dispatcher, new Action(() => {
                     if (this.WindowState == WindowState.Minimized)
                     {
                         this.WindowState = WindowState.Normal;
@@ -95,7 +95,7 @@ namespace LorvoTix {
        
 
         private void HandleMessage4MicInvite(dynamic msgBody) {
-            jaltatro.Common.DispatcherExtension.BeginInvoke0(this.Dispatcher, new Action(async () => {
+            jaltatro.Common.DispatcherExtension.BeginInvokeLogged(this.Dispatcher, new Action(async () => {
 
                 try
                 {
@@ -131,7 +131,7 @@ namespace LorvoTix {
 
         private void HandleMessage4HandUpCall(dynamic msgBody)
         {
-            jaltatro.Common.DispatcherExtension.BeginInvoke0(this.Dispatcher, new Action(() => {
+            jaltatro.Common.DispatcherExtension.BeginInvokeLogged(this.Dispatcher, new Action(() => {
                 try
                 {
                     int _flagOn = msgBody.flagOn;

@@ -24,7 +24,7 @@ namespace LorvoTix
     {
         private void HandleMessage4StudentLock(dynamic msgBody)
         {
-            DispatcherExtension.BeginInvoke0(Dispatcher, new Action(() =>
+            DispatcherExtension.BeginInvokeLogged(Dispatcher, new Action(() =>
             {
                 int flag = (int)msgBody.flagOn;
                 if (flag == 1)
@@ -48,7 +48,7 @@ namespace LorvoTix
         }
         private void HandleMessage4LinkMic(dynamic msgBody)
         {
-            DispatcherExtension.BeginInvoke0(Dispatcher, new Action(() =>
+            DispatcherExtension.BeginInvokeLogged(Dispatcher, new Action(() =>
             {
                 int flag = (int)msgBody.flagOn;
                 if (flag == 1)
@@ -79,7 +79,7 @@ namespace LorvoTix
         /// <param name="msgBody"> message body</param>
         private void HandleMessage4InviteCameraResponse(dynamic msgBody)
         {
-            DispatcherExtension.BeginInvoke0(Dispatcher, new Action(() =>
+            DispatcherExtension.BeginInvokeLogged(Dispatcher, new Action(() =>
             {
                 string interactiveUserCode = (string)msgBody.user.userCode;
                 var user = msgBody.user;
@@ -99,7 +99,7 @@ namespace LorvoTix
                         App.MicCameraOpenStatus = false;
                         if (msgBody.flagAgree == 0 && toUserCode == App.userCode)
                         {
-                            DispatcherExtension.BeginInvoke0(Dispatcher, new Action(() =>
+                            DispatcherExtension.BeginInvokeLogged(Dispatcher, new Action(() =>
                             {
                                 toast.ShowToast("information", string.Format("{0}拒绝打开摄像头", App.AppParams.StudentName));
                             }));
@@ -124,7 +124,7 @@ namespace LorvoTix
                     {
                         DoClassStart();
                     };
-                    DispatcherExtension.BeginInvoke0(Dispatcher, clssStart, imMessageDispatcherPriority, "上课");
+                    DispatcherExtension.BeginInvokeLogged(Dispatcher, clssStart, imMessageDispatcherPriority, "上课");
                 }
                 else
                 {
@@ -133,7 +133,7 @@ namespace LorvoTix
                     {
                         DoClassOver();
                     };
-                    DispatcherExtension.BeginInvoke0(Dispatcher, clssOver, imMessageDispatcherPriority, "下课");
+                    DispatcherExtension.BeginInvokeLogged(Dispatcher, clssOver, imMessageDispatcherPriority, "下课");
                 }
             }
             catch (Exception ex)
@@ -188,7 +188,7 @@ namespace LorvoTix
                     chatArea.OnSpeakingEnd();
                     if (isSelfSpeaking)
                     {
-                        DispatcherExtension.BeginInvoke0(this.Dispatcher, new Action(() =>
+                        DispatcherExtension.BeginInvokeLogged(this.Dispatcher, new Action(() =>
                         {
                             btnHandUp.Visibility = Visibility.Visible;
                             btnEndHandUp.Visibility = Visibility.Collapsed;

@@ -163,7 +163,7 @@ namespace LorvoTix
                 AddHomeInfo();
                 if (!App.IsSwitchRoom && InteractiveInfo.Settings.OtherSettings.IsAutoCheck)
                 {
-                    this.Dispatcher.BeginInvoke0(new Action(() => ShowTestWindow()), null);
+                    this.Dispatcher.BeginInvokeLogged(new Action(() => ShowTestWindow()), null);
                 }
 
                 //拉流：已上课时打开老师屏幕与摄像头
@@ -184,7 +184,7 @@ namespace LorvoTix
             catch (Exception ex)
             {
                 logger.Error("AssistantWindow Loaded Error:" + ex.Message, ex);
-                this.Dispatcher.BeginInvoke0(new Action(() =>
+                this.Dispatcher.BeginInvokeLogged(new Action(() =>
                 {
                     EvnevexMessageBox.ShowDialog("主窗口初始化失败，程序将关闭，请重新启动本程序！", this);
                     DoCloseAssistantWindow();

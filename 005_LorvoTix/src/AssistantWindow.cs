@@ -37,7 +37,7 @@ namespace LorvoTix
     {
 		private void HandleMessage4ChatContent(dynamic msgBody)
 		{
-			DispatcherExtension.BeginInvoke0(base.Dispatcher, new Action(delegate()
+			DispatcherExtension.BeginInvokeLogged(base.Dispatcher, new Action(delegate()
 			{
 				string text = (string)msgBody.suggestion;
 				string text2 = (string)msgBody.user.userCode;

@@ -12,7 +12,7 @@ namespace LorvoTix
     {
         private void HandleMessage4StudentLock(dynamic msgBody)
         {
-            this.Dispatcher.BeginInvoke0(new Action(() =>
+            this.Dispatcher.BeginInvokeLogged(new Action(() =>
             {
                 //禁封学生
                 int flagOn = (int)msgBody.flagOn;
@@ -37,7 +37,7 @@ namespace LorvoTix
 
         private void HandleMessage4InviteCameraResponse(dynamic msgBody)
         {
-            this.Dispatcher.BeginInvoke0(new Action(() =>
+            this.Dispatcher.BeginInvokeLogged(new Action(() =>
             {
                 string userCode = msgBody.user.userCode;
                 int flagAgree = (int)msgBody.flagAgree;
@@ -59,7 +59,7 @@ namespace LorvoTix
                         //对消息的目标对象进行判断,只有toUserCode==mycode才做弹出提示
                         if (flagAgree == 0 && toUserCode == App.userCode)
                         {
-                            this.Dispatcher.BeginInvoke0(new Action(() =>
+                            this.Dispatcher.BeginInvokeLogged(new Action(() =>
                             {
                                 toast.ShowToast("information", string.Format("{0}拒绝打开摄像头", App.AppParams.StudentName));
                             }), null);
@@ -71,7 +71,7 @@ namespace LorvoTix
 
         private void HandleMessage4LinkMic(dynamic msgBody)
         {
-            this.Dispatcher.BeginInvoke0(new Action(() =>
+            this.Dispatcher.BeginInvokeLogged(new Action(() =>
             {
                 //是否允许学生上麦
                 int flagOn = (int)msgBody.flagOn;
@@ -99,7 +99,7 @@ namespace LorvoTix
 
         private void HandleMessage4MicInviteCall(dynamic msgBody)
         {
-            this.Dispatcher.BeginInvoke0(new Action(() =>
+            this.Dispatcher.BeginInvokeLogged(new Action(() =>
             {
                 int flagOn = (int)msgBody.flagOn;
                 string toUserCode = msgBody.toUserCode;
@@ -114,7 +114,7 @@ namespace LorvoTix
                     {
                         userName = userName.Substring(0, 8) + "…";
                     }
-                    this.Dispatcher.BeginInvoke0(new Action(() =>
+                    this.Dispatcher.BeginInvokeLogged(new Action(() =>
                     {
                         toast.ShowToast("information", userName + repString);
                     }), null);

@@ -33,7 +33,7 @@ namespace LorvoTix
         /// <param name="msgBody"></param>
         private void HandleMessage4MicLine(Object msgBody)
         {
-            this.Dispatcher.BeginInvoke0(new Action(async () => {
+            this.Dispatcher.BeginInvokeLogged(new Action(async () => {
                 logger.Info($"处理{App.AppParams.StudentName}上下麦消息");
                 dynamic body = msgBody;
                 int flag = (int)body.flagOn;
@@ -131,7 +131,7 @@ namespace LorvoTix
                 logger.Info("准备异步关闭连麦");
                 Thread.Sleep(500);//等一下看看是否有新消息，如果没看到则关闭
                 if (needCloseMicLink) {
-                    this.Dispatcher.BeginInvoke0(new Action(() => {
+                    this.Dispatcher.BeginInvokeLogged(new Action(() => {
                         if (!needCloseMicLink) {
                             logger.Info("取消异步关闭连麦");
                             return;
@@ -162,7 +162,7 @@ namespace LorvoTix
         /// </summary>
         private void HandleMessage4AnswerMachineStart(Object msgBody, string gid)
         {
-            this.Dispatcher.BeginInvoke0(new Action(() => {
+            this.Dispatcher.BeginInvokeLogged(new Action(() => {
                 try {
                     //过滤本客户端发出的消息
                     if (gid == null || gid == pushgid) {
@@ -190,7 +190,7 @@ namespace LorvoTix
         /// </summary>
         private void HandleMessage4AnswerMachineStop()
         {
-            this.Dispatcher.BeginInvoke0(new Action(() => {
+            this.Dispatcher.BeginInvokeLogged(new Action(() => {
                 try {
                     if (!isOwnerFinish) {
                         ansWin?.GetFinishQuestion();

@@ -112,7 +112,7 @@ namespace LorvoTix
 
                     thisApp?.BusinessCallbacks.LiveClassEnded(this);
 
-                    this.Dispatcher.BeginInvoke0((Action)(() =>
+                    this.Dispatcher.BeginInvokeLogged((Action)(() =>
                     {
                         this.Activate();
                         busyWindow?.HideBusyIndicator();
@@ -222,7 +222,7 @@ namespace LorvoTix
                     await taskWaitSaveRecordFileEnd;
                 }
 
-                if (cb != null) this.Dispatcher.BeginInvoke0(cb, null);
+                if (cb != null) this.Dispatcher.BeginInvokeLogged(cb, null);
             }
             catch (Exception ex)
             {
@@ -327,7 +327,7 @@ namespace LorvoTix
                 }
             });
 
-            this.Dispatcher.BeginInvoke0(act, null);
+            this.Dispatcher.BeginInvokeLogged(act, null);
         }
 
         /// <summary>
@@ -396,7 +396,7 @@ namespace LorvoTix
                 }
             });
 
-            this.Dispatcher.BeginInvoke0(act, null);
+            this.Dispatcher.BeginInvokeLogged(act, null);
         }
 
         /// <summary>

@@ -359,7 +359,7 @@ namespace LorvoTix
                     this.btnMic.IsE = false;
                     if (!isAutoCheck)
                     {
-                        DispatcherExtension.BeginInvoke0(Dispatcher, new Action(() =>
+                        DispatcherExtension.BeginInvokeLogged(Dispatcher, new Action(() =>
                        {
                            EvnevexMessageBox.ShowDialog($"打开麦克风失败，请重启空中课堂{App.AppParams.TeacherName}端", this);
                        }), null);
@@ -374,7 +374,7 @@ namespace LorvoTix
                 {
                     if (!isAutoCheck)
                     {
-                        DispatcherExtension.BeginInvoke0(Dispatcher, new Action(() =>
+                        DispatcherExtension.BeginInvokeLogged(Dispatcher, new Action(() =>
                        {
                            EvnevexMessageBox.ShowDialog($"打开扬声器失败，请重启空中课堂{App.AppParams.TeacherName}端", this);
                        }), null);
@@ -524,7 +524,7 @@ namespace LorvoTix
             {
                 RefreshDevices4Microphone();
 
-                DispatcherExtension.BeginInvoke0(Dispatcher, new Action(() =>
+                DispatcherExtension.BeginInvokeLogged(Dispatcher, new Action(() =>
                 {
                     if (string.IsNullOrEmpty(InteractiveInfo.CurrentMicrophone))
                     {
@@ -575,7 +575,7 @@ namespace LorvoTix
                         }
                         InteractiveInfo.CurrentMicrophone = MicrophoneList[0].Key;
                     }
-                    DispatcherExtension.BeginInvoke0(Dispatcher, new Action(() =>
+                    DispatcherExtension.BeginInvokeLogged(Dispatcher, new Action(() =>
                     {
                         InitializationMic();
                     }), null);

@@ -51,7 +51,7 @@ namespace LorvoTix
                 if (!isConnect)
                 {
                     ///摄像头设备拔出
-                    this.Dispatcher.BeginInvoke0(new Action(async () =>
+                    this.Dispatcher.BeginInvokeLogged(new Action(async () =>
                     {
                         CameraList.Remove(cam);
                         if (cam.Equals(InteractiveInfo.CurrentCamera))
@@ -110,7 +110,7 @@ namespace LorvoTix
                 else
                 {
                     ///摄像头设备插入
-                    this.Dispatcher.BeginInvoke0(new Action(() =>
+                    this.Dispatcher.BeginInvokeLogged(new Action(() =>
                     {
                         if (!CameraList.Contains(cam))
                         {
@@ -138,7 +138,7 @@ namespace LorvoTix
                         }
                         if (!InteractiveInfo.IsTestTab && !InteractiveInfo.IsStartClass)
                         {
-                            this.Dispatcher.BeginInvoke0(new Action(() =>
+                            this.Dispatcher.BeginInvokeLogged(new Action(() =>
                             {
                                 toast.ShowToast("information", "当前摄像头切换到新插入的设备");
                             }), null);
@@ -176,7 +176,7 @@ namespace LorvoTix
                 {
                     logger.Info("OnDefaultDeviceChanged: DefaultSpeaker -- " + devId);
 
-                    this.Dispatcher.BeginInvoke0(new Action(() =>
+                    this.Dispatcher.BeginInvokeLogged(new Action(() =>
                     {
                         ///声音输出设备拔出
                         InteractiveInfo.CurrentSpeaker = devId;
@@ -276,7 +276,7 @@ namespace LorvoTix
 
         void SpeakerSet_SetSpkV(int v)
         {
-            this.Dispatcher.BeginInvoke0(new Action(() =>
+            this.Dispatcher.BeginInvokeLogged(new Action(() =>
             {
                 try
                 {
@@ -314,7 +314,7 @@ namespace LorvoTix
             logger.Info($"OnPushStreamThreadReturnError: pushStreamType={pushStreamType}, returnCode={returnCode}");
             if (pushStreamType == jaltatro.Help.PushStreamType.MainPushStream)
             {
-                this.Dispatcher.BeginInvoke0(new Action(() =>
+                this.Dispatcher.BeginInvokeLogged(new Action(() =>
                 {
                     if (InteractiveInfo.IsStartClass)
                     {
@@ -328,7 +328,7 @@ namespace LorvoTix
             }
             else if (pushStreamType == jaltatro.Help.PushStreamType.CameraPushStream)
             {
-                this.Dispatcher.BeginInvoke0(new Action(() =>
+                this.Dispatcher.BeginInvokeLogged(new Action(() =>
                 {
                     if (InteractiveInfo.IsStartClass)
                     {
@@ -420,7 +420,7 @@ namespace LorvoTix
                         {
                             rePushMainStreamCount4NetError = 0;
 
-                            this.Dispatcher.BeginInvoke0(new Action(() =>
+                            this.Dispatcher.BeginInvokeLogged(new Action(() =>
                             {
                                 logger.Info("RePushMainStream4NetError: 多次推流失败");
 
@@ -743,7 +743,7 @@ namespace LorvoTix
             {
                 if (InteractiveInfo.CurrentCourse.resType == "PPT" || InteractiveInfo.CurrentCourse.resType == "PDF" || InteractiveInfo.CurrentCourse.resType == "Image")
                 {
-                    this.Dispatcher.BeginInvoke0(new Action(() =>
+                    this.Dispatcher.BeginInvokeLogged(new Action(() =>
                     {
                         EvnevexMessageBox.ShowOk("课件下载失败，无法打开！", this, true);
                     }), null);
@@ -784,7 +784,7 @@ namespace LorvoTix
 
                     if (!isShow)
                     {
-                        this.Dispatcher.BeginInvoke0(new Action(() =>
+                        this.Dispatcher.BeginInvokeLogged(new Action(() =>
                         {
                             toast.ShowToast("information", "打开课件失败");
                         }), null);
@@ -817,7 +817,7 @@ namespace LorvoTix
                     ucWhiteBoard.OpenWhiteBoard(InteractiveInfo.CurrentCourse, drawWindow);
                     ucWhiteBoardSl.Visibility = System.Windows.Visibility.Visible;
                     BindSrcOffset(ucWhiteBoardSl);
-                    this.Dispatcher.BeginInvoke0(new Action(() =>
+                    this.Dispatcher.BeginInvokeLogged(new Action(() =>
                     {
                         ResetCurrCanvasCommand();
                     }), null);
@@ -906,7 +906,7 @@ namespace LorvoTix
 
                 if (!InteractiveInfo.IsStartClass)
                 {
-                    this.Dispatcher.BeginInvoke0(new Action(() =>
+                    this.Dispatcher.BeginInvokeLogged(new Action(() =>
                     {
                         toast.ShowToast("information", "请先点击上课");
                     }), null);

@@ -187,7 +187,7 @@ namespace LorvoTix
             catch (Exception ex)
             {
                 logger.Error("DoStartClass Error:" + ex.Message, ex);
-                Dispatcher.BeginInvoke0(new Action(() => busyWindow?.HideBusyIndicator()), null);
+                Dispatcher.BeginInvokeLogged(new Action(() => busyWindow?.HideBusyIndicator()), null);
                 return false;
             }
         }
@@ -230,7 +230,7 @@ namespace LorvoTix
 
         private void RePushMainStream()
         {
-            Dispatcher.BeginInvoke0(new Action(() =>
+            Dispatcher.BeginInvokeLogged(new Action(() =>
             {
                 try
                 {
@@ -247,7 +247,7 @@ namespace LorvoTix
 
         private void RePushCameraStream()
         {
-            Dispatcher.BeginInvoke0(new Action(() =>
+            Dispatcher.BeginInvokeLogged(new Action(() =>
             {
                 try
                 {

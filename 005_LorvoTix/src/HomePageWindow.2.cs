@@ -309,7 +309,7 @@ namespace LorvoTix
             {
                 if (!InteractiveInfo.IsStartClass)
                 {
-                    this.Dispatcher.BeginInvoke0(new Action(() =>
+                    this.Dispatcher.BeginInvokeLogged(new Action(() =>
                      {
                          toast.ShowToast(WindowToast.information, "请先点击上课");
                      }));
@@ -544,14 +544,14 @@ namespace LorvoTix
             }
             if (isAnswering)
             {
-                this.Dispatcher.BeginInvoke0(new Action(() =>
+                this.Dispatcher.BeginInvokeLogged(new Action(() =>
                 {
                     this.toast.ShowToast(WindowToast.information, "正在答题中...");
                 }));
                 return;
             }
 
-            this.Dispatcher.BeginInvoke0(new Action(() =>
+            this.Dispatcher.BeginInvokeLogged(new Action(() =>
             {
                 this.quesWindow.ShowDialog();
             }));
@@ -754,7 +754,7 @@ namespace LorvoTix
             Task.Run(() =>
             {
                 System.Threading.Thread.Sleep(3000);
-                App.Current.Dispatcher.BeginInvoke0(new Action(() =>
+                App.Current.Dispatcher.BeginInvokeLogged(new Action(() =>
                 {
                     foreach (var item in elements)
                     {

@@ -61,7 +61,7 @@ namespace LorvoTix
                     if (btnClass.Visibility == Visibility.Visible)
                     {
                         classWindow.Show();
-                        this.Dispatcher.BeginInvoke0(new Action(() =>
+                        this.Dispatcher.BeginInvokeLogged(new Action(() =>
                         {
                             // 置前
                             classWindow.Activate();
@@ -491,7 +491,7 @@ namespace LorvoTix
 
         private void HyPenAssis_OnFirstMouseDownAfterAiLoacte()
         {
-            this.Dispatcher.BeginInvoke0(new Action(() =>
+            this.Dispatcher.BeginInvokeLogged(new Action(() =>
             {
                 try
                 {
@@ -534,7 +534,7 @@ namespace LorvoTix
                 ScrollHeightTop = 0;
                 HyPenAssis.HyPenAssis.HasAILocate = true;
 
-                this.Dispatcher.BeginInvoke0(new Action(() =>
+                this.Dispatcher.BeginInvokeLogged(new Action(() =>
                 {
                     if (currentCanvasSelect == CanvasSelect.mouse)
                         SetCanvasCurrPencil();
@@ -547,7 +547,7 @@ namespace LorvoTix
             {
                 logger.Info("args.type == 0定位结束");
                 isSettings = false;
-                this.Dispatcher.BeginInvoke0(new Action(() =>
+                this.Dispatcher.BeginInvokeLogged(new Action(() =>
                 {
                     if (this.ucVideo.Visibility != Visibility.Visible)
                     {
@@ -629,7 +629,7 @@ namespace LorvoTix
                 {
                     setHypenWindow.ChangeStatus(HyPenAssis.HyPenAssis.MacAddr, "close");
                 };
-                this.Dispatcher.BeginInvoke0(updateUi, null);
+                this.Dispatcher.BeginInvokeLogged(updateUi, null);
             }
             else
             {
@@ -637,7 +637,7 @@ namespace LorvoTix
                 {
                     setHypenWindow.ChangeStatus(HyPenAssis.HyPenAssis.MacAddr, "open");
                 };
-                this.Dispatcher.BeginInvoke0(updateUi, null);
+                this.Dispatcher.BeginInvokeLogged(updateUi, null);
             }
         }
 
@@ -649,7 +649,7 @@ namespace LorvoTix
         {
             if (!HyPenAssis.HyPenAssis.isSetting)
             {
-                this.Dispatcher.BeginInvoke0(new Action(() =>
+                this.Dispatcher.BeginInvokeLogged(new Action(() =>
                 {
                     String log = " HyPenAssis.HyPenAssis.ViewAreaBottom：" + HyPenAssis.HyPenAssis.ViewAreaBottom
                       + " HyPenAssis.HyPenAssis.ViewAreaTop:" + HyPenAssis.HyPenAssis.ViewAreaTop
@@ -720,7 +720,7 @@ namespace LorvoTix
         /// <param name="args"></param>
         private void HypenAssis_OnPenLocationLeftChange(HyPenAssis.OnPenLocationChangeEventArgs args)
         {
-            this.Dispatcher.BeginInvoke0(new Action(() =>
+            this.Dispatcher.BeginInvokeLogged(new Action(() =>
             {
                 String log = " HyPenAssis.HyPenAssis.ViewAreaLeftBottom：" + HyPenAssis.HyPenAssis.ViewAreaLeftBottom
                    + " HyPenAssis.HyPenAssis.ViewAreaLeft:" + HyPenAssis.HyPenAssis.ViewAreaLeft

@@ -28,7 +28,7 @@ namespace LorvoTix
                 {
                     string testCode = msgBody.testCode;
                     double correctRate = msgBody.correctRate != null ? msgBody.correctRate : 0;
-                    Dispatcher.BeginInvoke0(new Action(() =>
+                    Dispatcher.BeginInvokeLogged(new Action(() =>
                     {
                         answerCardWin.ResponseAnswer(testCode, correctRate);
                     }));
@@ -52,7 +52,7 @@ namespace LorvoTix
                 if (imageSendPermissions != LorvoTix.CommonInfo.InteractiveInfo.ImageSendPermissions)
                 {
                     LorvoTix.CommonInfo.InteractiveInfo.ImageSendPermissions = imageSendPermissions;
-                    Dispatcher.BeginInvoke0(new Action(() =>
+                    Dispatcher.BeginInvokeLogged(new Action(() =>
                     {
                         chatArea.CanUploadImage = imageSendPermissions != 1;
                         if (settingWindow != null)
@@ -85,7 +85,7 @@ namespace LorvoTix
                 if (flagOpenMicConnect == 0)
                 {
                     LorvoTix.CommonInfo.InteractiveInfo.IsBlodLink = true;
-                    Dispatcher.BeginInvoke0(new Action(() =>
+                    Dispatcher.BeginInvokeLogged(new Action(() =>
                     {
                         this.btnForbidHandUp.Visibility = Visibility.Collapsed;
                         this.btnAllowHandUp.Visibility = Visibility.Visible;
@@ -94,7 +94,7 @@ namespace LorvoTix
                 else
                 {
                     LorvoTix.CommonInfo.InteractiveInfo.IsBlodLink = false;
-                    Dispatcher.BeginInvoke0(new Action(() =>
+                    Dispatcher.BeginInvokeLogged(new Action(() =>
                     {
                         this.btnAllowHandUp.Visibility = Visibility.Collapsed;
                         this.btnForbidHandUp.Visibility = Visibility.Visible;
@@ -107,7 +107,7 @@ namespace LorvoTix
                 if (helpUrl != LorvoTix.CommonInfo.InteractiveInfo.HelpUrl)
                 {
                     LorvoTix.CommonInfo.InteractiveInfo.HelpUrl = helpUrl;
-                    Dispatcher.BeginInvoke0(new Action(() =>
+                    Dispatcher.BeginInvokeLogged(new Action(() =>
                     {
                         if (infowin != null)
                             infowin.ChangeHelpUrl(LorvoTix.CommonInfo.InteractiveInfo.HelpUrl);
@@ -116,7 +116,7 @@ namespace LorvoTix
                 if (chatFrequency != LorvoTix.CommonInfo.InteractiveInfo.LiveRoomInfo.chatFrequency)
                 {
                     LorvoTix.CommonInfo.InteractiveInfo.LiveRoomInfo.chatFrequency = chatFrequency;
-                    Dispatcher.BeginInvoke0(new Action(() =>
+                    Dispatcher.BeginInvokeLogged(new Action(() =>
                     {
                         if (LorvoTix.CommonInfo.InteractiveInfo.LiveRoomInfo.chatFrequency != null)
                             this.chatArea.ChatControl.SendChatMsgLimitTime = (LorvoTix.CommonInfo.InteractiveInfo.LiveRoomInfo.chatFrequency.Value) * 1000;
@@ -127,7 +127,7 @@ namespace LorvoTix
                 if (imageSendPermissions != LorvoTix.CommonInfo.InteractiveInfo.ImageSendPermissions)
                 {
                     LorvoTix.CommonInfo.InteractiveInfo.ImageSendPermissions = imageSendPermissions;
-                    Dispatcher.BeginInvoke0(new Action(() =>
+                    Dispatcher.BeginInvokeLogged(new Action(() =>
                     {
                         chatArea.CanUploadImage = imageSendPermissions != 1;
                         if (settingWindow != null)
@@ -148,7 +148,7 @@ namespace LorvoTix
         /// </summary>
         public void HandleMessageSysTokenChange()
         {
-            Dispatcher.BeginInvoke0(new Action(async () =>
+            Dispatcher.BeginInvokeLogged(new Action(async () =>
             {
                 try
                 {

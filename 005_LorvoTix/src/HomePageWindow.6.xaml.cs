@@ -22,7 +22,7 @@ namespace LorvoTix
        #region 处理 "用户上线" 消息
         private void HandleMessage4UserOnline(dynamic msgBody)
         {
-            base.Dispatcher.BeginInvoke0(new Action(() =>
+            base.Dispatcher.BeginInvokeLogged(new Action(() =>
             {
                 logger.Info("用户上线" + msgBody.user.userName);
 

@@ -24,7 +24,7 @@ namespace LorvoTix
         /// <param name="msgBody"></param>
         private void HandleMessage4UserLoginState(dynamic msgBody)
         {
-            this.Dispatcher.BeginInvoke0(new Action(() =>
+            this.Dispatcher.BeginInvokeLogged(new Action(() =>
             {
                 OnlineUserEntity cUser = new OnlineUserEntity()
                 {
@@ -83,7 +83,7 @@ namespace LorvoTix
             //1全员禁言
             if (flagAll==1)
             {
-                this.Dispatcher.BeginInvoke0(new Action(() =>
+                this.Dispatcher.BeginInvokeLogged(new Action(() =>
                 {
                     try {
                         InteractiveInfo.FlagAllowChat = true;
@@ -99,7 +99,7 @@ namespace LorvoTix
                 List<string> userList = msgBody.userList.ToObject<List<string>>();
                 if (userList!=null && userList.Count>0)
                 {
-                    this.Dispatcher.BeginInvoke0(new Action(() =>
+                    this.Dispatcher.BeginInvokeLogged(new Action(() =>
                     {
                         try {
                             List<OnlineUserEntity> users = null;
@@ -131,7 +131,7 @@ namespace LorvoTix
         /// <param name="msgBody"></param>
         private void HandleMessage4ChatAllow(dynamic msgBody)
         {
-            this.Dispatcher.BeginInvoke0(new Action(() =>
+            this.Dispatcher.BeginInvokeLogged(new Action(() =>
             {
                 try
                 {

@@ -21,7 +21,7 @@ namespace LorvoTix
     {
         private void HandleMessage4UserDevice(dynamic msgBody)
         {                      
-            this.Dispatcher.BeginInvoke0(new Action(() => {
+            this.Dispatcher.BeginInvokeLogged(new Action(() => {
                 OnlineUserEntity online = new OnlineUserEntity()
                 {
                     userCode = (string)msgBody.user.userCode,
@@ -54,7 +54,7 @@ namespace LorvoTix
 
         private void HandleMessage4UserKick(dynamic msgBody)
         {
-            this.Dispatcher.BeginInvoke0(new Action(() =>
+            this.Dispatcher.BeginInvokeLogged(new Action(() =>
             {
                 try
                 {

@@ -27,7 +27,7 @@ namespace LorvoTix
     {
         private void HandleMessage4UserFree(dynamic msgBody)
         {
-            this.Dispatcher.BeginInvoke0(new Action(() =>
+            this.Dispatcher.BeginInvokeLogged(new Action(() =>
             {
                 try
                 {
@@ -58,7 +58,7 @@ namespace LorvoTix
 
         private void HandleMessage4CourseChange(dynamic msgBody)
         {
-            this.Dispatcher.BeginInvoke0(new Action(() =>
+            this.Dispatcher.BeginInvokeLogged(new Action(() =>
             {
                 string userCode = (string)msgBody.user.userCode;
                 int courseId = Convert.ToInt32(msgBody.courseId);
@@ -71,7 +71,7 @@ namespace LorvoTix
         }
         private void HandleMessage4HandUpCall(dynamic msgBody)
         {
-            this.Dispatcher.BeginInvoke0(new Action(() =>
+            this.Dispatcher.BeginInvokeLogged(new Action(() =>
             {
                 try
                 {
@@ -98,7 +98,7 @@ namespace LorvoTix
             int flagOn = (int)msgBody.flagOn;
             if (flagOn == 1)//开启
             {
-                this.Dispatcher.BeginInvoke0(new Action(() =>
+                this.Dispatcher.BeginInvokeLogged(new Action(() =>
                 {
                     if (this.WindowState == WindowState.Minimized)
                     {
@@ -111,7 +111,7 @@ namespace LorvoTix
         }
         private void HandleMessage4Notice(dynamic msgBody)
         {
-            this.Dispatcher.BeginInvoke0(new Action(() =>
+            this.Dispatcher.BeginInvokeLogged(new Action(() =>
             {
                 if (msgBody != null)
                 {

@@ -22,7 +22,7 @@ namespace LorvoTix
         /// <param name="msgBody"></param>
         private void HandleMessage4AnswerMachineResponse(object msgBody)
         {
-            Dispatcher.BeginInvoke0(new Action(() => {
+            Dispatcher.BeginInvokeLogged(new Action(() => {
                 try
                 {
                     dynamic dynObj = msgBody;
@@ -38,7 +38,7 @@ namespace LorvoTix
                     if (string.IsNullOrEmpty(questionsetCode))//兼容没有题集的回答
                     {
                         questionsetCode = this.currQuestionSetCode;
-                        Dispatcher.BeginInvoke0(new Action(() => {
+                        Dispatcher.BeginInvokeLogged(new Action(() => {
                             this.StudentSubMit(answer, flagRight, questionCode, questionsetCode);
                         }));
                         submitCount++;
@@ -47,7 +47,7 @@ namespace LorvoTix
                     {
                         if (this.currQuestionSetCode == questionsetCode)//确定消息对应的题集
                         {
-                            Dispatcher.BeginInvoke0(new Action(() => {
+                            Dispatcher.BeginInvokeLogged(new Action(() => {
                                 this.StudentSubMit(answer, flagRight, questionCode, questionsetCode);
                             }));
                             submitCount++;
@@ -81,7 +81,7 @@ namespace LorvoTix
         /// </summary>
         private void HandleMessage4ClassFuse()
         {
-            Dispatcher.BeginInvoke0(new Action(() => {
+            Dispatcher.BeginInvokeLogged(new Action(() => {
                 this.logger.Info($"处理熔断消息...");
                 Action action = () => 
                 {
@@ -128,7 +128,7 @@ namespace LorvoTix
         /// </summary>
         private void OnKickedOut()
         {
-            Dispatcher.BeginInvoke0(new Action(() => {
+            Dispatcher.BeginInvokeLogged(new Action(() => {
                 try
                 {
                     needLogoutIm = false;

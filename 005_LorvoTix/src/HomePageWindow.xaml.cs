@@ -422,7 +422,7 @@ namespace LorvoTix
                     bool isAutoCheck = InteractiveInfo.Settings.OtherSettings.IsAutoCheck;
                     if (isAutoCheck)
                     {
-                        App.Current.Dispatcher.BeginInvoke0(new Action(() =>
+                        App.Current.Dispatcher.BeginInvokeLogged(new Action(() =>
                         {
                             ShowTestWindow();
                         }), null);
@@ -490,7 +490,7 @@ namespace LorvoTix
                     camera.IsShowImage = true;
                     camera.ImageSource = LorvoTix.App.serverUrl + "/assetsView" + InteractiveInfo.LiveRoomInfo.cameraImgUrl;
                 }
-                this.Dispatcher.BeginInvoke0(new Action(() =>
+                this.Dispatcher.BeginInvokeLogged(new Action(() =>
                 {
                     DoSwitchRoomAfterLoaded();
                 }), null);
@@ -508,7 +508,7 @@ namespace LorvoTix
             catch (Exception ex)
             {
                 logger.Error("HomePageWindow Loaded Error:" + ex.Message, ex);
-                this.Dispatcher.BeginInvoke0(new Action(() =>
+                this.Dispatcher.BeginInvokeLogged(new Action(() =>
                 {
                     EvnevexMessageBox.ShowDialog("主窗口初始化失败，程序将关闭，请重新启动本程序！", this);
                     DoCloseHomePageWindow(() =>
@@ -541,7 +541,7 @@ namespace LorvoTix
                 this.Height = currWorkareaHeight;
                 GetPlaySize();
                 ResetDrawWindowLocation();
-                this.Dispatcher.BeginInvoke0(new Action(() =>
+                this.Dispatcher.BeginInvokeLogged(new Action(() =>
                 {
                     string tips = "发现主窗口尺寸发生变化，可能由于系统分辨率改变导致，直播程序不支持启动后改变尺寸，为保证直播效果正常，建议重启本程序！";
                     EvnevexMessageBox.ShowOk(tips, this, true);

@@ -249,7 +249,7 @@ namespace LorvoTix
                 var onlineUserDataRes = await GetOnlineUserListV2();
                 var onlineUserData = onlineUserDataRes;
                 var lstBlackUser = await GetBlackUserList();
-                await DispatcherExtension.BeginInvoke0(this.Dispatcher, new Action(() =>
+                await DispatcherExtension.BeginInvokeLogged(this.Dispatcher, new Action(() =>
                 {
                     CheckGetOnlineUser(onlineUserData.OnlineUserList, onlineUserData.UserCount);
                     CheckGetBlakUserList(lstBlackUser);
@@ -274,7 +274,7 @@ namespace LorvoTix
         /// </summary>
         public void OnLiveTypeChanged()
         {
-            DispatcherExtension.BeginInvoke0(this.Dispatcher, new Action(() =>
+            DispatcherExtension.BeginInvokeLogged(this.Dispatcher, new Action(() =>
             {
                 EvnevexMessageBox.ShowDialog("直播课已切换，请重新进入", Window.GetWindow(this));
                 this.Close();
@@ -326,7 +326,7 @@ namespace LorvoTix
                         {
                             ShowToast("网络恢复，重新推流", "information");
                             logger.Info("网络恢复 上课状态：" + InteractiveInfo.IsStartClass.ToString());
-                            DispatcherExtension.BeginInvoke0(this.Dispatcher, new Action(async () =>
+                            DispatcherExtension.BeginInvokeLogged(this.Dispatcher, new Action(async () =>
                             {
                                 logger.Info("网络恢复，重新推流");
                                 try
@@ -418,7 +418,7 @@ namespace LorvoTix
                     if ((DateTime.Now - this.lastShowCpuOverloadTime).TotalMilliseconds >= this.showCpuOverloadInterval)
                     {
                         logger.Info(string.Format("CPU负载过高:cpu={0}, memory={1}", cpu, memory));
-                        DispatcherExtension.BeginInvoke0(this.Dispatcher, new Action(() =>
+                        DispatcherExtension.BeginInvokeLogged(this.Dispatcher, new Action(() =>
                         {
                             this.toast.ShowToast("warning", "CPU负载过高，请关闭其他程序！");
                         }), null);
@@ -696,7 +696,7 @@ namespace LorvoTix
             chatMsgItem.NeedReSend = false;
             if (chatMsgItem.ReSendData != null)
             {
-                DispatcherExtension.BeginInvoke0(this.Dispatcher, new Action(() =>
+                DispatcherExtension.BeginInvokeLogged(this.Dispatcher, new Action(() =>
                 {
                     this.chatArea.RemoveChatMsg(chatMsgItem);
                     this.SendChatMsgType(chatMsgItem.ReSendData.msg, chatMsgItem.ReSendData.chatToUser, chatMsgItem.ReSendData.type, chatMsgItem.ReSendData.imgcontent);
@@ -784,7 +784,7 @@ namespace LorvoTix
                             // 触发服务器敏感拦截，提示不能发送
                             chatEntity.NeedReSend = false;
                             chatEntity.ReSendData = null;
-                            DispatcherExtension.BeginInvoke0(this.Dispatcher, new Action(() =>
+                            DispatcherExtension.BeginInvokeLogged(this.Dispatcher, new Action(() =>
                             {
                                 EvnevexMessageBox.ShowOk("你发送的内容含有敏感信息，未能发送成功", this, true);
                             }), null);

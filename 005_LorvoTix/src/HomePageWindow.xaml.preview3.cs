@@ -314,7 +314,7 @@ namespace LorvoTix
         public void ShowToast(string msg, string toastType = "information")
         {
             if (toast == null) return;
-            DispatcherExtension.BeginInvoke0(Dispatcher, new Action(() =>
+            DispatcherExtension.BeginInvokeLogged(Dispatcher, new Action(() =>
             {
                 toast.ShowToast(toastType, msg);
             }), DispatcherPriority.ApplicationIdle);
@@ -737,7 +737,7 @@ namespace LorvoTix
         
         private void OnStartLocalRecorderCompleted()
         {
-            DispatcherExtension.BeginInvoke0(Dispatcher, new Action(() =>
+            DispatcherExtension.BeginInvokeLogged(Dispatcher, new Action(() =>
             {
                 try
                 {
@@ -752,7 +752,7 @@ namespace LorvoTix
 
         private void OnStopLocalRecorderCompleted()
         {
-            DispatcherExtension.BeginInvoke0(Dispatcher, new Action(() =>
+            DispatcherExtension.BeginInvokeLogged(Dispatcher, new Action(() =>
             {
                 try
                 {
@@ -931,7 +931,7 @@ namespace LorvoTix
             catch (Exception ex)
             {
                 logger.Error("LiveRoomSwitch Error:" + ex.Message, ex);
-                DispatcherExtension.BeginInvoke0(Dispatcher, new Action(() =>
+                DispatcherExtension.BeginInvokeLogged(Dispatcher, new Action(() =>
                 {
                     string msg = "重新进入直播间时发生错误，请尝试重新启动程序后进入！";
                     EvnevexMessageBox.ShowDialog(msg, this);

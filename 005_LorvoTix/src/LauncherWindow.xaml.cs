@@ -235,7 +235,7 @@ namespace LorvoTix
             {
                 try
                 {
-                    DispatcherExtension.BeginInvoke0(Application.Current.Dispatcher, new Action(() =>
+                    DispatcherExtension.BeginInvokeLogged(Application.Current.Dispatcher, new Action(() =>
                     {
                         progress.ProValue = 0.1;
                         check1.IsCheckStatus = 1;
@@ -250,7 +250,7 @@ namespace LorvoTix
 
                         if (!flag)
                         {
-                            DispatcherExtension.BeginInvoke0(Application.Current.Dispatcher, new Action(() =>
+                            DispatcherExtension.BeginInvokeLogged(Application.Current.Dispatcher, new Action(() =>
                             {
                                 progress.ProValue = 0.2;
                                 check1.IsCheckStatus = 1;
@@ -263,7 +263,7 @@ namespace LorvoTix
                                 {
                                     int res = CheckUpdateStatus();
 
-                                    DispatcherExtension.BeginInvoke0(Application.Current.Dispatcher, new Action(() =>
+                                    DispatcherExtension.BeginInvokeLogged(Application.Current.Dispatcher, new Action(() =>
                                     {
                                         progress.ProValue = 0.3;
                                         check1.IsCheckStatus = 3;
@@ -276,7 +276,7 @@ namespace LorvoTix
                                         //当前版本过低，无法在线升级
                                         if (errmsg == -1)
                                         {
-                                            DispatcherExtension.BeginInvoke0(Application.Current.Dispatcher, new Action(() =>
+                                            DispatcherExtension.BeginInvokeLogged(Application.Current.Dispatcher, new Action(() =>
                                             {
                                                 this.gdUpdateOne.Visibility = Visibility.Visible;
 
@@ -292,7 +292,7 @@ namespace LorvoTix
                                         }
                                         else if (errmsg == 1)
                                         {
-                                            DispatcherExtension.BeginInvoke0(Application.Current.Dispatcher, new Action(() =>
+                                            DispatcherExtension.BeginInvokeLogged(Application.Current.Dispatcher, new Action(() =>
                                             {
                                                 this.gdUpdateOne.Visibility = Visibility.Visible;
 
@@ -472,7 +472,7 @@ namespace LorvoTix
                         //鉴权完成
                         this.check4.IsCheckStatus = 3;
                         //认证成功,进入直播间
-                        DispatcherExtension.BeginInvoke0(Application.Current.Dispatcher, new Action(() =>
+                        DispatcherExtension.BeginInvokeLogged(Application.Current.Dispatcher, new Action(() =>
                         {
                             //检查完成，开始进入直播间
                             logger.Info("准备进入直播间");
@@ -607,14 +607,14 @@ namespace LorvoTix
 
         private void UpdateMessageNormal(TextBlock text, string msg)
         {
-            DispatcherExtension.BeginInvoke0(App.Current.Dispatcher, new Action(() =>
+            DispatcherExtension.BeginInvokeLogged(App.Current.Dispatcher, new Action(() =>
             {
                 text.Text = msg;
             }));
         }
         private void UpdateMessageFailed(TextBlock text, string msg)
         {
-            DispatcherExtension.BeginInvoke0(App.Current.Dispatcher, new Action(() =>
+            DispatcherExtension.BeginInvokeLogged(App.Current.Dispatcher, new Action(() =>
             {
                 text.Text = msg;
                 text.Foreground = new SolidColorBrush(Colors.Red);
@@ -622,7 +622,7 @@ namespace LorvoTix
         }
         private void UpdateMessageSuss(TextBlock text, string msg)
         {
-            DispatcherExtension.BeginInvoke0(App.Current.Dispatcher, new Action(() =>
+            DispatcherExtension.BeginInvokeLogged(App.Current.Dispatcher, new Action(() =>
             {
                 text.Text = msg;
                 text.Foreground = new SolidColorBrush(Colors.Blue);
@@ -919,7 +919,7 @@ namespace LorvoTix
         /// </summary>
         private void CheckedToDo()
         {
-            DispatcherExtension.BeginInvoke0(Application.Current.Dispatcher, new Action(() =>
+            DispatcherExtension.BeginInvokeLogged(Application.Current.Dispatcher, new Action(() =>
             {
                 progress.ProValue = 0.4;
                 check2.IsCheckStatus = 1;
@@ -932,7 +932,7 @@ namespace LorvoTix
                 this.lstErrMsg.Add($"您的系统版本过低，空中课堂{App.AppParams.TeacherName}端需要Windows 7及以上操作系统");
                 logger.Error($"您的系统版本过低，空中课堂{App.AppParams.TeacherName}端需要Windows 7及以上操作系统");
 
-                DispatcherExtension.BeginInvoke0(Application.Current.Dispatcher, new Action(() =>
+                DispatcherExtension.BeginInvokeLogged(Application.Current.Dispatcher, new Action(() =>
                 {
                     progress.ProValue = 0.5;
                     check2.IsCheckStatus = 2;
@@ -940,7 +940,7 @@ namespace LorvoTix
             }
             else
             {
-                DispatcherExtension.BeginInvoke0(Application.Current.Dispatcher, new Action(() =>
+                DispatcherExtension.BeginInvokeLogged(Application.Current.Dispatcher, new Action(() =>
                 {
                     progress.ProValue = 0.5;
                     check2.IsCheckStatus = 3;
@@ -949,7 +949,7 @@ namespace LorvoTix
 
             System.Threading.Thread.Sleep(2000);
 
-            DispatcherExtension.BeginInvoke0(Application.Current.Dispatcher, new Action(() =>
+            DispatcherExtension.BeginInvokeLogged(Application.Current.Dispatcher, new Action(() =>
             {
                 progress.ProValue = 0.6;
                 check3.IsCheckStatus = 1;
@@ -962,7 +962,7 @@ namespace LorvoTix
                 this.lstErrMsg.Add("部分文件丢失，请重新下载安装");
                 logger.Error("部分文件丢失，请重新下载安装");
 
-                DispatcherExtension.BeginInvoke0(Application.Current.Dispatcher, new Action(() =>
+                DispatcherExtension.BeginInvokeLogged(Application.Current.Dispatcher, new Action(() =>
                 {
                     progress.ProValue = 0.7;
                     check3.IsCheckStatus = 2;
@@ -970,14 +970,14 @@ namespace LorvoTix
             }
             else
             {
-                DispatcherExtension.BeginInvoke0(Application.Current.Dispatcher, new Action(() =>
+                DispatcherExtension.BeginInvokeLogged(Application.Current.Dispatcher, new Action(() =>
                 {
                     progress.ProValue = 0.7;
                     check3.IsCheckStatus = 3;
                 }));
             }
 
-            DispatcherExtension.BeginInvoke0(Application.Current.Dispatcher, new Action(() =>
+            DispatcherExtension.BeginInvokeLogged(Application.Current.Dispatcher, new Action(() =>
             {
                 progress.ProValue = 0.8;
                 check4.IsCheckStatus = 1;
@@ -1194,7 +1194,7 @@ namespace LorvoTix
                         {
                             File.Delete(tempFilePath);
                         }
-                        DispatcherExtension.BeginInvoke0(this.Dispatcher, new Action(() =>
+                        DispatcherExtension.BeginInvokeLogged(this.Dispatcher, new Action(() =>
                         {
                             OnMd5CheckError();
                         }));

@@ -69,7 +69,7 @@ namespace LorvoTix
         /// <param name="msgBody"></param>
         private void HandleMessage4UserKick(dynamic msgBody)
         {
-            DispatcherExtension.BeginInvoke0(this.Dispatcher, new Action(() =>
+            DispatcherExtension.BeginInvokeLogged(this.Dispatcher, new Action(() =>
             {
                 try
                 {

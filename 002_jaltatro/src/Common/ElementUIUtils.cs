@@ -52,7 +52,7 @@ namespace jaltatro.Common
             Task.Run(() =>
             {
                 System.Threading.Thread.Sleep(Const.CLICK_LIMIT_TIME);
-                Application.Current.Dispatcher.BeginInvoke0(new Action(() =>
+                Application.Current.Dispatcher.BeginInvokeLogged(new Action(() =>
                 {
                     foreach (FrameworkElement fe in elements)
                     {

@@ -90,7 +90,7 @@ namespace jaltatro.CommonWindow
         {
             // The callback may arrive off the UI thread, so the work is queued on this window's
             // dispatcher before any control is touched.
-            DispatcherExtension.BeginInvoke0(this.Dispatcher, new Action(() =>
+            DispatcherExtension.BeginInvokeLogged(this.Dispatcher, new Action(() =>
             {
                 SetWindowPositionByImage();
             }), null);
@@ -131,7 +131,7 @@ namespace jaltatro.CommonWindow
         /// </summary>
         private void ImgMain_OnImageSetError()
         {
-            DispatcherExtension.BeginInvoke0(this.Dispatcher, new Action(() =>
+            DispatcherExtension.BeginInvokeLogged(this.Dispatcher, new Action(() =>
             {
                 txtInfo.Text = "加载失败";
                 txtInfo.Visibility = Visibility.Visible;

@@ -53,7 +53,7 @@ namespace jaltatro.CommonWindow
 
         private void Img_OnImageSetError()
         {
-            Common.DispatcherExtension.BeginInvoke0(Dispatcher, new Action(() =>
+            Common.DispatcherExtension.BeginInvokeLogged(Dispatcher, new Action(() =>
             {
                 try
                 {
@@ -77,7 +77,7 @@ namespace jaltatro.CommonWindow
             Top = rect.Top / dpiScale;
             Width = rect.Width / dpiScale;
             Height = rect.Height / dpiScale;
-            Common.DispatcherExtension.BeginInvoke0(Dispatcher, new Action(() =>
+            Common.DispatcherExtension.BeginInvokeLogged(Dispatcher, new Action(() =>
             {
                 try
                 {

@@ -1126,7 +1126,7 @@ namespace jaltatro.CourseSub
             {
                 logger.Info("重置图片");
                 uploadImageUrl = "";
-                DispatcherExtension.BeginInvoke0(this.Dispatcher, new Action(() =>
+                DispatcherExtension.BeginInvokeLogged(this.Dispatcher, new Action(() =>
                 {
                     this.imgUpload.Url = "";
                     this.IsShowImage = false;
@@ -1144,7 +1144,7 @@ namespace jaltatro.CourseSub
                     logger.Info("上传摄像头图片成功--" + upload.data);
                     string imgPath = serverUrl + "/assetsView" + upload.data;
                     uploadImageUrl = imgPath;
-                    DispatcherExtension.BeginInvoke0(this.Dispatcher, new Action(() =>
+                    DispatcherExtension.BeginInvokeLogged(this.Dispatcher, new Action(() =>
                     {
                         this.imgUpload.Url = imgPath;
                         this.IsShowImage = true;
@@ -1155,7 +1155,7 @@ namespace jaltatro.CourseSub
 
                 logger.Info("上传摄像头图片失败");
                 uploadImageUrl = "";
-                DispatcherExtension.BeginInvoke0(this.Dispatcher, new Action(() =>
+                DispatcherExtension.BeginInvokeLogged(this.Dispatcher, new Action(() =>
                 {
                     this.imgUpload.Url = "";
                     this.IsShowImage = false;

@@ -818,14 +818,14 @@ namespace BridaLix.Business
             }
             else if (lpData.StartsWith("answeropenhypen"))
             {
-                jaltatro.Common.DispatcherExtension.BeginInvoke0(window.Dispatcher, new Action(() =>
+                jaltatro.Common.DispatcherExtension.BeginInvokeLogged(window.Dispatcher, new Action(() =>
                 {
                     window.ShowHypenSetWindow();
                 }), null);
             }
             else if (lpData.StartsWith("answerclosehypen"))
             {
-                jaltatro.Common.DispatcherExtension.BeginInvoke0(window.Dispatcher, new Action(() =>
+                jaltatro.Common.DispatcherExtension.BeginInvokeLogged(window.Dispatcher, new Action(() =>
                 {
                     window.CloseHypenAssis();
                 }), null);

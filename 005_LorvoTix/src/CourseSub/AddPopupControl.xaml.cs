@@ -200,7 +200,7 @@ namespace LorvoTix.CourseSub
                     }
                     if (!string.IsNullOrEmpty(result))
                     {
-                        Dispatcher.BeginInvoke0(new Action(() =>
+                        Dispatcher.BeginInvokeLogged(new Action(() =>
                         {
                             try
                             {
@@ -219,7 +219,7 @@ namespace LorvoTix.CourseSub
                     else
                     {
                         logger.Error("多次下载课件(" + res.path + ")失败");
-                        Dispatcher.BeginInvoke0(new Action(() =>
+                        Dispatcher.BeginInvokeLogged(new Action(() =>
                         {
                             try
                             {
@@ -263,7 +263,7 @@ namespace LorvoTix.CourseSub
                     {
                         res.id = Convert.ToInt32(data.data);
                         res.LocalId = res.id.ToString();
-                        App.Current.Dispatcher.BeginInvoke0(new Action(() =>
+                        App.Current.Dispatcher.BeginInvokeLogged(new Action(() =>
                         {
                             res.Handle = (int)CourseResHandleType.NotNeedHandle;
                             ChangeCourseById?.Invoke(res.id);
@@ -306,7 +306,7 @@ namespace LorvoTix.CourseSub
                         {
                             res.id = Convert.ToInt32(data.data);
                             res.LocalId = res.id.ToString();
-                            App.Current.Dispatcher.BeginInvoke0(new Action(() =>
+                            App.Current.Dispatcher.BeginInvokeLogged(new Action(() =>
                             {
                                 res.Handle = (int)CourseResHandleType.NotNeedHandle;
                                 ChangeCourseById?.Invoke(res.id);
@@ -417,7 +417,7 @@ namespace LorvoTix.CourseSub
                     {
                         toast.ShowToast("information", "已有相同的课件！");
                     };
-                    Dispatcher.BeginInvoke0(show, "showToast");
+                    Dispatcher.BeginInvokeLogged(show, "showToast");
                     if (!exist.IsSelect) SelectCourseRes4UI(exist, false);
                 }
                 else

@@ -171,7 +171,7 @@ namespace LorvoTix.CourseSub
                 Task.Run(delegate
                 {
                     Thread.Sleep(200);
-                    App.Current.Dispatcher.BeginInvoke0(new Action(delegate
+                    App.Current.Dispatcher.BeginInvokeLogged(new Action(delegate
                     {
                         pv.PPTPlay();
                     }), "播放PPT");

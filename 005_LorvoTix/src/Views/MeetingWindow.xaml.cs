@@ -362,7 +362,7 @@ namespace LorvoTix.Views
 
             if (callback != null)
             {
-                this.Dispatcher.BeginInvoke0(callback);
+                this.Dispatcher.BeginInvokeLogged(callback);
             }
         }
 
@@ -403,7 +403,7 @@ namespace LorvoTix.Views
                     var isAutoCheck = InteractiveInfo.Settings.OtherSettings.IsAutoCheck;
                     if (isAutoCheck)
                     {
-                        this.Dispatcher.BeginInvoke0(new Action(()=> {
+                        this.Dispatcher.BeginInvokeLogged(new Action(()=> {
                             ShowSystemCheckWindow();
                         }));
                     }
@@ -412,7 +412,7 @@ namespace LorvoTix.Views
             catch (Exception ex)
             {
                 logger.Error("MeetingWindow Loaded Error:" + ex.Message, ex);
-                this.Dispatcher.BeginInvoke0(new Action(() =>
+                this.Dispatcher.BeginInvokeLogged(new Action(() =>
                 {
                     EvnevexMessageBox.ShowDialog("主窗口初始化失败，程序将关闭，请重新启动本程序！", this);
                     DoCloseHomePageWindow(() =>
@@ -1309,7 +1309,7 @@ namespace LorvoTix.Views
             {
                 if (!isAutoCheck)
                 {
-                    this.Dispatcher.BeginInvoke0(new Action(() =>
+                    this.Dispatcher.BeginInvokeLogged(new Action(() =>
                     {
                         EvnevexMessageBox.ShowDialog("打开麦克风失败，请重启", this);
                     }));
@@ -1323,7 +1323,7 @@ namespace LorvoTix.Views
             {
                 if (!isAutoCheck)
                 {
-                    this.Dispatcher.BeginInvoke0(new Action(() =>
+                    this.Dispatcher.BeginInvokeLogged(new Action(() =>
                     {
                         EvnevexMessageBox.ShowDialog("打开扬声器失败，请重启", this);
                     }));
@@ -1455,7 +1455,7 @@ namespace LorvoTix.Views
             {
                 if (!isConnect)
                 {
-                    this.Dispatcher.BeginInvoke0(new Action(async () =>
+                    this.Dispatcher.BeginInvokeLogged(new Action(async () =>
                     {
                         CameraList.Remove(cam);
                         if (cam.Equals(InteractiveInfo.CurrentCamera))
@@ -1495,7 +1495,7 @@ namespace LorvoTix.Views
                 }
                 else
                 {
-                    this.Dispatcher.BeginInvoke0(new Action(() =>
+                    this.Dispatcher.BeginInvokeLogged(new Action(() =>
                     {
                         if (!CameraList.Contains(cam))
                         {
@@ -1542,7 +1542,7 @@ namespace LorvoTix.Views
                     }
                     if (!InteractiveInfo.IsTestTab)
                     {
-                        this.Dispatcher.BeginInvoke0(new Action(() =>
+                        this.Dispatcher.BeginInvokeLogged(new Action(() =>
                         {
                             toast.ShowToast("information", "扬声器设备插入，已切换到默认设备");
                         }));
@@ -1561,7 +1561,7 @@ namespace LorvoTix.Views
                         }
                         if (!InteractiveInfo.IsTestTab)
                         {
-                            this.Dispatcher.BeginInvoke0(new Action(() =>
+                            this.Dispatcher.BeginInvokeLogged(new Action(() =>
                             {
                                 toast.ShowToast("information", "扬声器设备插入，已切换到默认设备");
                             }));
@@ -1585,7 +1585,7 @@ namespace LorvoTix.Views
                     }
                     if (!InteractiveInfo.IsTestTab)
                     {
-                        this.Dispatcher.BeginInvoke0(new Action(() =>
+                        this.Dispatcher.BeginInvokeLogged(new Action(() =>
                         {
                             toast.ShowToast("information", "扬声器设备已全部拔出");
                         }));
@@ -1600,7 +1600,7 @@ namespace LorvoTix.Views
                     }
                     if (!InteractiveInfo.IsTestTab)
                     {
-                        this.Dispatcher.BeginInvoke0(new Action(() =>
+                        this.Dispatcher.BeginInvokeLogged(new Action(() =>
                         {
                             toast.ShowToast("information", "扬声器设备插入，已切换到默认设备");
                         }));
@@ -1613,7 +1613,7 @@ namespace LorvoTix.Views
             if (isConnect)
             {
                 RefreshDevices4Microphone();
-                this.Dispatcher.BeginInvoke0(new Action(() =>
+                this.Dispatcher.BeginInvokeLogged(new Action(() =>
                 {
                     if (string.IsNullOrEmpty(InteractiveInfo.CurrentMicrophone))
                     {
@@ -1666,7 +1666,7 @@ namespace LorvoTix.Views
                         InteractiveInfo.CurrentMicrophone = MicrophoneList[0].Key;
                     }
 
-                    this.Dispatcher.BeginInvoke0(new Action(() =>
+                    this.Dispatcher.BeginInvokeLogged(new Action(() =>
                     {
                         InitializationMic();
                     }));
@@ -1745,7 +1745,7 @@ namespace LorvoTix.Views
                 if (deviceFlow == (int)StreamFlow.e_rstore)
                 {
                     logger.Info("OnDefaultDeviceChanged: DefaultSpeaker -- " + devId);
-                    this.Dispatcher.BeginInvoke0(new Action(() =>
+                    this.Dispatcher.BeginInvokeLogged(new Action(() =>
                     {
                         //如果没有默认设备，则任然重置为此
                         if (string.IsNullOrEmpty(InteractiveInfo.CurrentSpeaker) || InteractiveInfo.CurrentSpeaker != devId)
@@ -2001,7 +2001,7 @@ namespace LorvoTix.Views
         /// </summary>
         private void HandleMessage4UserLoginState(dynamic msgBody)
         {
-            this.Dispatcher.BeginInvoke0(new Action(() =>
+            this.Dispatcher.BeginInvokeLogged(new Action(() =>
             {
                 var userEntity = new MeetingUserEntity()
                 {
@@ -2027,7 +2027,7 @@ namespace LorvoTix.Views
         /// </summary>
         private void HandleMessage4ClassFuse()
         {
-            this.Dispatcher.BeginInvoke0(new Action(() =>
+            this.Dispatcher.BeginInvokeLogged(new Action(() =>
             {
                 logger.Info("处理熔断消息...");
                 Action action = () =>
@@ -2048,7 +2048,7 @@ namespace LorvoTix.Views
 
         private void OnKickedOut()
         {
-            this.Dispatcher.BeginInvoke0(new Action(() =>
+            this.Dispatcher.BeginInvokeLogged(new Action(() =>
             {
                 try
                 {
@@ -2081,7 +2081,7 @@ namespace LorvoTix.Views
 
         private void HandleMessage4SysTokenChange()
         {
-            this.Dispatcher.BeginInvoke0(new Action(async () =>
+            this.Dispatcher.BeginInvokeLogged(new Action(async () =>
             {
                 try
                 {
@@ -2121,7 +2121,7 @@ namespace LorvoTix.Views
         /// <param name="msgBody"></param>
         private void HandleMessage4UpdateSnapshot(dynamic msgBody)
         {
-            this.Dispatcher.BeginInvoke0(new Action(() =>
+            this.Dispatcher.BeginInvokeLogged(new Action(() =>
             {
                 string userCode = msgBody.userCode;
                 string snapshotUrl = msgBody.snapshotUrl;
@@ -2201,7 +2201,7 @@ namespace LorvoTix.Views
                 if (sessionResult != null && sessionResult.success && sessionResult.data != null)
                 {
                     string remoteSessionId = sessionResult.data.session;
-                    await this.Dispatcher.BeginInvoke0(new Action(async() =>
+                    await this.Dispatcher.BeginInvokeLogged(new Action(async() =>
                     {
                         try
                         {
@@ -2290,7 +2290,7 @@ namespace LorvoTix.Views
 
             if (InteractiveInfo.IsStartClass && !isStartClass)
             {
-                this.Dispatcher.BeginInvoke0(new Action(() => {
+                this.Dispatcher.BeginInvokeLogged(new Action(() => {
                     logger.Info("刷新房间信息: 开始上课");
                     DoStartMeeting();
                 }));

@@ -886,7 +886,7 @@ namespace jaltatro.CommonControl.ChatArea
                 logger.Info("上传聊天图片开始");
                 string localImagePath = chatEntity.LocalImagePath;
 
-                this.Dispatcher.BeginInvoke0(new Action(() =>
+                this.Dispatcher.BeginInvokeLogged(new Action(() =>
                 {
                     chatEntity.IsLoading = true;
                 }), null);
@@ -902,7 +902,7 @@ namespace jaltatro.CommonControl.ChatArea
                     chatEntity.RemoteImageHref = imgPath;
                     imgcontent.path = imgPath;
 
-                    this.Dispatcher.BeginInvoke0(new Action(() =>
+                    this.Dispatcher.BeginInvokeLogged(new Action(() =>
                     {
                         chatEntity.IsLoading = false;
                         if (OnChatImageUploadCompleted != null)
@@ -914,7 +914,7 @@ namespace jaltatro.CommonControl.ChatArea
                 else
                 {
                     logger.Info("上传聊天图片失败");
-                    this.Dispatcher.BeginInvoke0(new Action(() =>
+                    this.Dispatcher.BeginInvokeLogged(new Action(() =>
                     {
                         chatEntity.IsLoading = false;
                         if (OnChatImageUploadCompleted != null)
@@ -1134,7 +1134,7 @@ namespace jaltatro.CommonControl.ChatArea
             Task.Run(() => 
             {
                 Thread.Sleep(3000);
-                Application.Current.Dispatcher.BeginInvoke0(new Action(() =>
+                Application.Current.Dispatcher.BeginInvokeLogged(new Action(() =>
                 {
                     foreach (var ele in elements)
                     {

@@ -184,14 +184,14 @@ namespace jaltatro.CommonControl.ChatArea
             if (isBreak)
             {
                 logger.Info("连麦BztVideo_IsStreamBreak 断流");
-                DispatcherExtension.BeginInvoke0(this.Dispatcher, new Action(() =>
+                DispatcherExtension.BeginInvokeLogged(this.Dispatcher, new Action(() =>
                 {
                     StudentCamBtnPull = true;
                 }), null);
             }
             else
             {
-                DispatcherExtension.BeginInvoke0(this.Dispatcher, new Action(() =>
+                DispatcherExtension.BeginInvokeLogged(this.Dispatcher, new Action(() =>
                 {
                     StudentCamBtnPull = false;
                 }), null);
@@ -322,7 +322,7 @@ namespace jaltatro.CommonControl.ChatArea
         public void RePullMicLinkStream()
         {
             logger.Info("RePullMicLinkStream");
-            DispatcherExtension.BeginInvoke0(this.Dispatcher, new Action(() =>
+            DispatcherExtension.BeginInvokeLogged(this.Dispatcher, new Action(() =>
             {
                 if (StudentCamBtnPull)
                 {
@@ -387,7 +387,7 @@ namespace jaltatro.CommonControl.ChatArea
             Task.Run(() =>
             {
                 Thread.Sleep(2000);
-                DispatcherExtension.BeginInvoke0(Application.Current.Dispatcher, new Action(() =>
+                DispatcherExtension.BeginInvokeLogged(Application.Current.Dispatcher, new Action(() =>
                 {
                     foreach (FrameworkElement element in elements)
                     {

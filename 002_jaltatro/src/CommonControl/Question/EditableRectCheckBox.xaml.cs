@@ -100,7 +100,7 @@ namespace jaltatro.CommonControl.Question
 
         private void InitTextBlock_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
-            DispatcherExtension.BeginInvoke0(this.Dispatcher, new Action(() =>
+            DispatcherExtension.BeginInvokeLogged(this.Dispatcher, new Action(() =>
             {
                 GoToEdit();
             }), null);

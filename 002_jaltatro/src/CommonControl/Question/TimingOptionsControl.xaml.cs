@@ -195,7 +195,7 @@ namespace jaltatro.CommonControl.Question
         private void InitTextBlock_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
             IsChecked = true;
-            Dispatcher.BeginInvoke0(new Action(() =>
+            Dispatcher.BeginInvokeLogged(new Action(() =>
             {
                 GoToEdit();
             }));

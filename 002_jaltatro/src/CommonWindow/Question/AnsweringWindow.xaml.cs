@@ -176,7 +176,7 @@ namespace jaltatro.CommonWindow.Question
                 var r = EvnevexMessageBox.ShowDialog("答题正在进行中，是否需要结束答题并关闭？", "询问", MessageBoxButton.YesNo, this);
                 if (r == MessageBoxResult.Yes || r == MessageBoxResult.OK)
                 {
-                    DispatcherExtension.BeginInvoke0(this.Dispatcher, new Action(() =>
+                    DispatcherExtension.BeginInvokeLogged(this.Dispatcher, new Action(() =>
                        {
                            EndAnswering(false);
                        }), null);
@@ -539,7 +539,7 @@ namespace jaltatro.CommonWindow.Question
                 logger.Info("GetQuestionAnswer:" + JsonHelper.ToJson(entity));
                 if (entity.code == 1)
                 {
-                    DispatcherExtension.BeginInvoke0(Dispatcher, new Action(() =>
+                    DispatcherExtension.BeginInvokeLogged(Dispatcher, new Action(() =>
                     {
                         SetQuestionInfo(entity);
                     }), null);
@@ -629,7 +629,7 @@ namespace jaltatro.CommonWindow.Question
                     proTimer?.Dispose();
                     proTimer = null;
                     SelectGd.Visibility = Visibility.Hidden;
-                    DispatcherExtension.BeginInvoke0(this.Dispatcher, new Action(() =>
+                    DispatcherExtension.BeginInvokeLogged(this.Dispatcher, new Action(() =>
                     {
                         EndAnswering();
                     }), null);

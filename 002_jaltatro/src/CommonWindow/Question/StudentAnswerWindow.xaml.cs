@@ -360,7 +360,7 @@ namespace jaltatro.CommonWindow.Question
                             {
                                 this.btnClose.Visibility = Visibility.Visible;
                             });
-                            Common.DispatcherExtension.BeginInvoke0(this.Dispatcher, DelPushFile, null);
+                            Common.DispatcherExtension.BeginInvokeLogged(this.Dispatcher, DelPushFile, null);
                         }
                         else
                         {
@@ -376,7 +376,7 @@ namespace jaltatro.CommonWindow.Question
                             {
                                 this.btnClose.Visibility = Visibility.Visible;
                             });
-                            Common.DispatcherExtension.BeginInvoke0(this.Dispatcher, DelPushFile, null);
+                            Common.DispatcherExtension.BeginInvokeLogged(this.Dispatcher, DelPushFile, null);
                             this.IsInAnswer = false;
                             this.IsShowRightAnswer = true;
                         }

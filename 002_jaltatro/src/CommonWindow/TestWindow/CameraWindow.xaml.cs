@@ -81,7 +81,7 @@ namespace jaltatro.CommonWindow.TestWindow
         /// <param name="cam">摄像头名称</param>
         private void EvnevexCatureApi_IsConnectionCamera(bool isConnect, string cam)
         {
-            DispatcherExtension.BeginInvoke0(Application.Current.Dispatcher, new Action(() =>
+            DispatcherExtension.BeginInvokeLogged(Application.Current.Dispatcher, new Action(() =>
             {
                 LoadCameraList();
             }), null);

@@ -143,7 +143,7 @@ namespace jaltatro.CommonWindow.TestWindow
         /// </summary>
         private void EvnevexCatureApi_IsConnectionMic(bool isConnect, string mic)
         {
-            DispatcherExtension.BeginInvoke0(Dispatcher, new Action(() =>
+            DispatcherExtension.BeginInvokeLogged(Dispatcher, new Action(() =>
             {
                 GetMicList();
                 LoadMicrophoneList();
@@ -155,7 +155,7 @@ namespace jaltatro.CommonWindow.TestWindow
         /// </summary>
         private void EvnevexCatureApi_IsConnectionSpk(bool isConnect, string mic)
         {
-            DispatcherExtension.BeginInvoke0(Dispatcher, new Action(() =>
+            DispatcherExtension.BeginInvokeLogged(Dispatcher, new Action(() =>
             {
                 var isEmpty = string.IsNullOrEmpty(currSpkId);
                 LoadCurrentSpk();
