@@ -16,7 +16,7 @@ namespace SelveVia.BWebSocket
 {
     public class ImClientFactory
     {
-        public static ImClientInterface GetImClient0(ImClientType type)
+        public static ImClientInterface CreateImClient(ImClientType type)
         {
             switch (type)
             {
