@@ -5,7 +5,7 @@
  * selected entry and, when its name is not plain letters and digits, connects by MAC to read the
  * name again. The set button connects to each selected pen, writes the name from txtName, reads it
  * back, shows it and disconnects, while txtName only keeps letters and digits because invalid
- * edits are rolled back to the text kept in param1.
+ * edits are rolled back to the text kept in lastValidName.
  */
 using System;
 using System.Collections.ObjectModel;
@@ -53,7 +53,7 @@ namespace CalviMex
         /// Last accepted content of txtName, or null after the box was emptied; txtName_TextChanged
         /// restores it when an edit breaks the pattern.
         /// </summary>
-        private string param1;
+        private string lastValidName;
 
         [DllImport("DigitNoteController.dll", EntryPoint = "SetCallBackForConnectDeviceSuccess")]
         public static extern void SetCallBackForConnectDeviceSuccess([MarshalAs(UnmanagedType.FunctionPtr)] MainWindow.ProgressCallbackForConnectDeviceSuccess stProgressCallbackForConnectDeviceSuccess);
@@ -432,19 +432,19 @@ namespace CalviMex
             // An empty box is allowed and forgets the last valid text.
             if (string.IsNullOrEmpty(txtName.Text))
             {
-                param1 = null;
+                lastValidName = null;
                 return;
             }
             // Valid text becomes the new fallback.
             if (Regex.Match(txtName.Text, pattern).Success)
             {
-                param1 = txtName.Text;
+                lastValidName = txtName.Text;
                 return;
             }
             // Rolls back an invalid edit: typing "-" after "ab" turns "ab-" back into "ab". This
-            // assignment fires TextChanged again, which then matches and keeps param1, and the
+            // assignment fires TextChanged again, which then matches and keeps lastValidName, and the
             // caret is moved to the end so typing continues after the restored text.
-            txtName.Text = param1;
+            txtName.Text = lastValidName;
             txtName.SelectionStart = txtName.Text.Length;
         }
     }
