@@ -240,7 +240,7 @@ namespace CalviMex
 
         private void btnSetName_Click(object sender, RoutedEventArgs e)
         {
-            string empty = "";
+            string macAddr = "";
             // Selection is checked up front so the warning shows once; the click handler keeps at
             // most one entry selected, so the loop below normally acts on a single pen.
             if (baseHypenlist.Where<PridalinInfoEntity>((PridalinInfoEntity a) => a.IsSelect).Count<PridalinInfoEntity>() == 0)
@@ -255,10 +255,10 @@ namespace CalviMex
                     {
                         continue;
                     }
-                    empty = pridalinInfoEntity.MacAddr;
+                    macAddr = pridalinInfoEntity.MacAddr;
                     // Entries without a MAC cannot be connected to and are skipped without a
                     // message.
-                    if (string.IsNullOrEmpty(empty))
+                    if (string.IsNullOrEmpty(macAddr))
                     {
                         continue;
                     }
@@ -268,7 +268,7 @@ namespace CalviMex
                         // The MAC text is encoded and its first byte passed by reference, which
                         // gives the native side a pointer to the bytes; a negative status means
                         // the connection failed, and the pen is skipped without a message.
-                        if (connectDeviceByMac(ref Encoding.Default.GetBytes(empty + "\0")[0]) < 0)
+                        if (connectDeviceByMac(ref Encoding.Default.GetBytes(macAddr + "\0")[0]) < 0)
                         {
                             continue;
                         }
