@@ -5,7 +5,7 @@
  * through the application Dispatcher when one exists, so it can be called from a background
  * thread. The constructor records the rectangle of the window active at that moment, and Loaded
  * uses it to center the dialog over that window. Button handlers set DialogResult, which closes
- * the dialog and decides the result, and Select_Command records which radio was chosen for Show3.
+ * the dialog and decides the result, and Select_Command records which radio was chosen for ShowScreenChoice.
  */
 using System;
 using System.Windows;
@@ -41,7 +41,7 @@ namespace IxvoRix.EvnevexMessageBoxStyle
 
         /// <summary>
         /// Name of the last clicked radio button, "one" or "two". It starts as "one" to match the
-        /// radio checked in XAML, and Show3 reads it after the dialog closes.
+        /// radio checked in XAML, and ShowScreenChoice reads it after the dialog closes.
         /// </summary>
         public string SelectScreen = "one";
 
@@ -123,7 +123,7 @@ namespace IxvoRix.EvnevexMessageBoxStyle
             }
 
         }
-        public static MessageBoxResult Show2(string mess, string title, MessageBoxButton msgButton)
+        public static MessageBoxResult ShowWithTitle(string mess, string title, MessageBoxButton msgButton)
         {
             Func<MessageBoxResult> func = delegate
             {
@@ -152,7 +152,7 @@ namespace IxvoRix.EvnevexMessageBoxStyle
             }
         }
 
-        public static MessageBoxResult Show4(string mess, string title, MessageBoxButton msgButton)
+        public static MessageBoxResult ShowCloseOnly(string mess, string title, MessageBoxButton msgButton)
         {
             Func<MessageBoxResult> func = delegate
             {
@@ -213,7 +213,7 @@ namespace IxvoRix.EvnevexMessageBoxStyle
             }
         }
         //此弹窗特殊需求
-        public static MessageBoxResult Show3(string mess, string title, MessageBoxButton msgButton)
+        public static MessageBoxResult ShowScreenChoice(string mess, string title, MessageBoxButton msgButton)
         {
             Func<MessageBoxResult> func = delegate
             {
@@ -282,7 +282,7 @@ namespace IxvoRix.EvnevexMessageBoxStyle
         {
             RadioButton selected = sender as RadioButton;
             // The radio's x:Name becomes the selection, so renaming the radios in XAML changes
-            // what Show3 compares against.
+            // what ShowScreenChoice compares against.
             this.SelectScreen = selected.Name;
             selected.IsChecked = true;
         }
