@@ -121,7 +121,7 @@ namespace AnswerQuestion
                     }
 
                 }
-                else if (currBztInkCanvas.IsChange1)
+                else if (currBztInkCanvas.IsChanged)
                 {
                     string imgLoaclpath = App.BASE_ANSWER_PATH + "\\" + currimgEntity.DoubtCode + "_" + (imgEntities.IndexOf(currimgEntity) + 1) + "_img.png";
 
@@ -140,7 +140,7 @@ namespace AnswerQuestion
                         stream.Close();
                     }
 
-                    currBztInkCanvas.IsChange1 = false;
+                    currBztInkCanvas.IsChanged = false;
                     LocalImg _img = new LocalImg
                     {
                         localPath = imgLoaclpath,
@@ -176,7 +176,7 @@ namespace AnswerQuestion
             }
             catch (Exception e)
             {
-                currBztInkCanvas.IsChange1 = true;
+                currBztInkCanvas.IsChanged = true;
                 MessageBox.Show("保存失败，请重试！", "错误", MessageBoxButton.OK, MessageBoxImage.Error);
                 logger.Error("创建答疑的图片的画板" + e.Message, e);
             }

@@ -1,6 +1,6 @@
 /*
  * The answer board laid over a question image: a WPF InkCanvas with black, red and blue pens, an
- * eraser, undo of the last stroke change and clear. IsChange1 turns true on every stroke change,
+ * eraser, undo of the last stroke change and clear. IsChanged turns true on every stroke change,
  * and the answer window sets it back to false once it has saved the picture.
  */
 using System.Collections.Generic;
@@ -17,7 +17,7 @@ namespace BztCustomCanvas
         /// <summary>
         /// 画板内容在上次保存后是否改变
         /// </summary>
-        public bool IsChange1 { get; set; }
+        public bool IsChanged { get; set; }
 
         /// <summary>
         /// 每次笔迹变化（加入、擦除、清空）依次入栈，撤销时倒回
@@ -33,7 +33,7 @@ namespace BztCustomCanvas
 
         private void Strokes_StrokesChanged(object sender, StrokeCollectionChangedEventArgs e)
         {
-            IsChange1 = true;
+            IsChanged = true;
             if (!undoing)
                 history.Push(e);
         }
