@@ -1834,21 +1834,21 @@ namespace IxvoRix
                 string flvFile = App.BASE_VIDEO_RECODE_PATH + ".flv";
                 if (File.Exists(flvFile))
                 {
-                    Process ffmegProc = new Process();
-                    ProcessStartInfo ffmeg = new ProcessStartInfo(AppDomain.CurrentDomain.BaseDirectory + "Recoder\\ConverterMap4.exe");
-                    ffmeg.RedirectStandardInput = true;
-                    ffmeg.RedirectStandardOutput = true;
-                    ffmeg.UseShellExecute = false;
-                    ffmeg.WindowStyle = ProcessWindowStyle.Hidden;
-                    ffmeg.CreateNoWindow = true;
-                    ffmegProc.StartInfo = ffmeg;
-                    ffmegProc.OutputDataReceived += FfmegProc_OutputDataReceived;
-                    ffmegProc.Start();
-                    ffmegProc.BeginOutputReadLine();
-                    ffmegProc.StandardInput.WriteLine(flvFile);
+                    Process converterProc = new Process();
+                    ProcessStartInfo converterStartInfo = new ProcessStartInfo(AppDomain.CurrentDomain.BaseDirectory + "Recoder\\ConverterMap4.exe");
+                    converterStartInfo.RedirectStandardInput = true;
+                    converterStartInfo.RedirectStandardOutput = true;
+                    converterStartInfo.UseShellExecute = false;
+                    converterStartInfo.WindowStyle = ProcessWindowStyle.Hidden;
+                    converterStartInfo.CreateNoWindow = true;
+                    converterProc.StartInfo = converterStartInfo;
+                    converterProc.OutputDataReceived += ConverterProc_OutputDataReceived;
+                    converterProc.Start();
+                    converterProc.BeginOutputReadLine();
+                    converterProc.StandardInput.WriteLine(flvFile);
                     string mp4File = App.BASE_VIDEO_RECODE_PATH + ".mp4";
-                    ffmegProc.StandardInput.WriteLine(mp4File);
-                    ffmegProc.StandardInput.WriteLine("0");
+                    converterProc.StandardInput.WriteLine(mp4File);
+                    converterProc.StandardInput.WriteLine("0");
                 }
 
             }
@@ -1859,7 +1859,7 @@ namespace IxvoRix
 
         }
 
-        private void FfmegProc_OutputDataReceived(object sender, DataReceivedEventArgs e)
+        private void ConverterProc_OutputDataReceived(object sender, DataReceivedEventArgs e)
         {
             if (!string.IsNullOrEmpty(e.Data))
             {
