@@ -4,7 +4,7 @@ using jaltatro.Entity.Com;
 using jaltatro.Entity.CommonParams;
 using jaltatro.Help;
 using jaltatro.ThemeDictionary;
-using SelroTia.Deletage;
+using SelroTia.Delegate;
 using log4net;
 using System;
 using System.Linq;

@@ -1,4 +1,4 @@
-namespace SelroTia.Deletage
+namespace SelroTia.Delegate
 {
     /// <summary>
     /// 摄像头快照
