@@ -749,7 +749,7 @@ namespace LorvoTix.CommonWindow
                             questionTypeSubjectName = typeName,
                             questionTypeSubjectOrg = typeCode,
                             questionTypeSubjectOrgName = typeName,
-                            score = structureItem.Score,  //6步骤设置的大题分数
+                            score = structureItem.Score,  //设置的大题分数
                             testQuestionId = question.QuestionId,
                             testStructureId = structureItem.TestStructureId,
                             testStructureCode = structureItem.TestStructureCode,
@@ -768,7 +768,7 @@ namespace LorvoTix.CommonWindow
                             questionTypeSubject = typeCode,
                             questionTypeSubjectOrg = typeCode,
                             questionSource = 20, //固定写
-                            currQuesScore = question.Score, //6步骤设置的单体分数
+                            currQuesScore = question.Score, //设置的单体分数
                         };
                         subQuestion.questionEdit = questionEdit;
 
