@@ -451,7 +451,7 @@ namespace LorvoTix
                     MessageBox.Show("程序已打开并托盘化，或进程中还存在！");
                     if (otherHandle != 0)
                     {
-                        int result = Win32API.SendMessage(otherHandle, 74, 0, ref cds);
+                        int result = Win32API.SendMessage(otherHandle, Win32API.WM_COPYDATA, 0, ref cds);
                         if (0.Equals(result))
                         {
                             logger.Error("OnStartup：通知消息发送失败！");
@@ -468,7 +468,7 @@ namespace LorvoTix
                     if (otherHandle != 0)
                     {
                         MessageBox.Show("已打开了另一个直播，无法重复打开");
-                        int result = Win32API.SendMessage(otherHandle, 74, 0, ref cds);
+                        int result = Win32API.SendMessage(otherHandle, Win32API.WM_COPYDATA, 0, ref cds);
                         if (0.Equals(result))
                         {
                             logger.Error("OnStartup：通知消息发送失败！");
