@@ -374,7 +374,7 @@ namespace LorvoTix
         /// </summary>
         private void InitMoreButtonVisi()
         {
-            IsShowMoreButton = HasCustomFunctionButton || splLeft.ActualWidth <= 1485;
+            IsShowMoreButton = HasCustomFunctionButton || splLeft.ActualWidth <= ShowMoreButtonWidth;
         }
 
         #region 异常处理
