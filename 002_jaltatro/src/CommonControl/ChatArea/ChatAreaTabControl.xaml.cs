@@ -420,7 +420,7 @@ namespace jaltatro.CommonControl.ChatArea
             }
             if (UserRole == UserRole.Student || UserRole == UserRole.Inspector)
             {
-                if (userEntity.userRole == 20 || userEntity.userRole == 16)
+                if (userEntity.userRole == Const.USER_ROLE_STUDENT || userEntity.userRole == Const.USER_ROLE_INSPECTOR)
                 {
                     return;
                 }
