@@ -1,3 +1,4 @@
+using jaltatro.Common;
 using jaltatro.CourseSub.DeviceTest;
 using jaltatro.CourseSub.DeviceTest.DeviceUserControl;
 using jaltatro.Entity;
@@ -76,18 +77,18 @@ namespace jaltatro.CourseSub.DeviceTest
 
         private void SetUiByRoleAndMode()
         {
-            if (LiveMode == 30)
+            if (LiveMode == Const.LIVE_MODE_MEETING)
             {
                 tabAuthority.Visibility = Visibility.Collapsed;
                 tabLocalRecord.Visibility = Visibility.Collapsed;
             }
             else
             {
-                if (userRole == 15)
+                if (userRole == Const.USER_ROLE_ASSISTANT)
                 {
                     tabLocalRecord.Visibility = Visibility.Collapsed;
                 }
-                if (userRole == 20 || userRole == 16)
+                if (userRole == Const.USER_ROLE_STUDENT || userRole == Const.USER_ROLE_INSPECTOR)
                 {
                     tabLocalRecord.Visibility = Visibility.Collapsed;
                     tabAuthority.Visibility = Visibility.Collapsed;
