@@ -5,6 +5,7 @@
  * notification of their own. Equality and hashing use userCode alone, so the same user fetched
  * twice counts as one entry in lists and sets.
  */
+using jaltatro.Common;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -98,7 +99,7 @@ namespace jaltatro.Entity.Room
         {
             get
             {
-                if (userRole == 10 || userRole == 15 || userRole == 16)
+                if (userRole == Const.USER_ROLE_TEACHER || userRole == Const.USER_ROLE_ASSISTANT || userRole == Const.USER_ROLE_INSPECTOR)
                 {
                     return true;
                 }
@@ -114,15 +115,15 @@ namespace jaltatro.Entity.Room
         {
             get
             {
-                if (userRole == 10)
+                if (userRole == Const.USER_ROLE_TEACHER)
                 {
                     return "主讲";
                 }
-                if (userRole == 15)
+                if (userRole == Const.USER_ROLE_ASSISTANT)
                 {
                     return "助教";
                 }
-                if (userRole == 16)
+                if (userRole == Const.USER_ROLE_INSPECTOR)
                 {
                     return "巡视员";
                 }
