@@ -382,7 +382,7 @@ namespace LorvoTix
                 AuthenticationResultInfo authResInfo = await authHelper.StartAuthentication();
                 AuthenticationResult AuthenticationResult = authResInfo.Result;
                 string meetingText = "主讲老师";
-                if (App.AppParams.LiveMode == 30)
+                if (App.AppParams.LiveMode == Const.LIVE_MODE_MEETING)
                 {
                     meetingText = "主持人";
                 }
@@ -477,7 +477,7 @@ namespace LorvoTix
                             //检查完成，开始进入直播间
                             logger.Info("准备进入直播间");
                             this.Hide();
-                            if(App.AppParams.LiveMode == 30)
+                            if(App.AppParams.LiveMode == Const.LIVE_MODE_MEETING)
                             {
                                 Application.Current.MainWindow = new LorvoTix.Views.MeetingWindow();
                             }
