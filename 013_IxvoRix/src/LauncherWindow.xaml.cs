@@ -297,7 +297,7 @@ namespace IxvoRix
                                     param = App.startpreffixe + wndMsg;
                                 }
 
-                                if (App.userRole == 10 || App.userRole == 15)
+                                if (App.userRole == Const.USER_ROLE_TEACHER || App.userRole == Const.USER_ROLE_ASSISTANT)
                                 {
                                     // 教师身份进入直播间
                                     string teacherExePath = AppDomain.CurrentDomain.BaseDirectory + @"jaltatro\BridaLix.exe";
