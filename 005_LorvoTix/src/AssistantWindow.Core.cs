@@ -107,7 +107,7 @@ namespace LorvoTix
             selfUserInfo4Im = new User()
             {
                 avatar = App.avatar,
-                deviceType = 11,
+                deviceType = Const.DEVICE_TYPE_WINDOWS,
                 userCode = App.userCode,
                 userName = App.userName,
                 userRole = App.userRole

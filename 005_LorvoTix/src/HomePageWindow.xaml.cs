@@ -329,7 +329,7 @@ namespace LorvoTix
             selfUserInfo4Im = new jaltatro.Entity.ImMessage.User()
             {
                 avatar = App.avatar,
-                deviceType = 11,
+                deviceType = Const.DEVICE_TYPE_WINDOWS,
                 userCode = App.userCode,
                 userName = App.userName,
                 userRole = App.userRole

@@ -108,7 +108,7 @@ namespace LorvoTix
                     jaltatro.Entity.ImMessage.User u = new jaltatro.Entity.ImMessage.User()
                     {
                         avatar = App.avatar,
-                        deviceType = 11,
+                        deviceType = Const.DEVICE_TYPE_WINDOWS,
                         userCode = App.userCode,
                         userName = App.userName,
                         userRole = App.userRole

@@ -68,7 +68,7 @@ namespace LorvoTix.CommonWindow
                 selfUserInfo4Im = new User()
                 {
                     avatar = App.avatar,
-                    deviceType = 11,
+                    deviceType = Const.DEVICE_TYPE_WINDOWS,
                     userCode = App.userCode,
                     userName = App.userName,
                     userRole = App.userRole

@@ -136,7 +136,7 @@ namespace LorvoTix.Views
             meetingTools = new MeetingTools(this.Dispatcher);
             meetingTools.OnMeetingUserListChanged += MeetingTools_OnMeetingUserListChanged;
             roomService = new RoomService(null);
-            selfUserInfo4Im = new jaltatro.Entity.ImMessage.User { avatar = App.avatar, deviceType = 11, userCode = App.userCode, userName = App.userName, userRole = App.userRole };
+            selfUserInfo4Im = new jaltatro.Entity.ImMessage.User { avatar = App.avatar, deviceType = Const.DEVICE_TYPE_WINDOWS, userCode = App.userCode, userName = App.userName, userRole = App.userRole };
             messageFactory = new MessageFactory(App.timGroupId, selfUserInfo4Im);
             messageApiHelper = new MessageApiHelper(App.serverUrl, messageFactory);
             refreshUserListTimer = new DispatcherTimer();

@@ -46,7 +46,7 @@ namespace SelveVia.BWebSocket
             baseContent.user.userName = userName;
             baseContent.user.avatar = avatar;
             baseContent.user.userRole = userRole;
-            baseContent.user.deviceType = 11;
+            baseContent.user.deviceType = jaltatro.Common.Const.DEVICE_TYPE_WINDOWS;
             return baseContent;
         }
 
@@ -61,7 +61,7 @@ namespace SelveVia.BWebSocket
             device.user.userName = userName;
             device.user.avatar = avatar;
             device.user.userRole = userRole;
-            device.user.deviceType = 11;
+            device.user.deviceType = jaltatro.Common.Const.DEVICE_TYPE_WINDOWS;
             device.cam = cam;
             device.mic = mic;
 
