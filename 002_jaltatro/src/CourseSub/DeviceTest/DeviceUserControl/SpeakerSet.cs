@@ -57,7 +57,7 @@ namespace jaltatro.CourseSub.DeviceTest.DeviceUserControl
             }), null);
         }
 
-        int liveMode = 10;
+        int liveMode = Const.LIVE_MODE_LIVE;
         /// <summary> 
         /// 窗体加载 
         /// </summary> 
@@ -186,7 +186,7 @@ namespace jaltatro.CourseSub.DeviceTest.DeviceUserControl
                 logger.Info("设置扬声器为：" + currentDevice.CurrentSpeaker);
                 evnevexCatureApi.SetSpk(spk);
 
-                if (this.liveMode == 10 && TestTabWindow.IsMainTeacher && isStartClass)
+                if (this.liveMode == Const.LIVE_MODE_LIVE && TestTabWindow.IsMainTeacher && isStartClass)
                 {
                     evnevexCatureApi.StartSpk(spk);
                 }
