@@ -84,7 +84,7 @@ namespace IxvoRix.EvnevexMessageBoxStyle
             };
             if (Application.Current != null)
             {
-                return (MessageBoxResult)Application.Current.Dispatcher.Invoke(func);
+                return Application.Current.Dispatcher.Invoke(func);
             }
             else
             {
@@ -129,7 +129,7 @@ namespace IxvoRix.EvnevexMessageBoxStyle
             };
             if (Application.Current != null)
             {
-                return (MessageBoxResult)Application.Current.Dispatcher.Invoke(func);
+                return Application.Current.Dispatcher.Invoke(func);
             }
             else
             {

@@ -114,7 +114,7 @@ namespace IxvoRix.EvnevexMessageBoxStyle
             {
                 // Invoke runs the delegate synchronously on the UI thread and returns its result
                 // as object, hence the cast; the caller blocks until the dialog closes.
-                return (MessageBoxResult)Application.Current.Dispatcher.Invoke(func);
+                return Application.Current.Dispatcher.Invoke(func);
             }
             else
             {
@@ -144,7 +144,7 @@ namespace IxvoRix.EvnevexMessageBoxStyle
             };
             if (Application.Current != null)
             {
-                return (MessageBoxResult)Application.Current.Dispatcher.Invoke(func);
+                return Application.Current.Dispatcher.Invoke(func);
             }
             else
             {
@@ -176,7 +176,7 @@ namespace IxvoRix.EvnevexMessageBoxStyle
             };
             if (Application.Current != null)
             {
-                return (MessageBoxResult)Application.Current.Dispatcher.Invoke(func);
+                return Application.Current.Dispatcher.Invoke(func);
             }
             else
             {
@@ -205,7 +205,7 @@ namespace IxvoRix.EvnevexMessageBoxStyle
             };
             if (Application.Current != null)
             {
-                return (MessageBoxResult)Application.Current.Dispatcher.Invoke(func);
+                return Application.Current.Dispatcher.Invoke(func);
             }
             else
             {
@@ -241,7 +241,7 @@ namespace IxvoRix.EvnevexMessageBoxStyle
             };
             if (Application.Current != null)
             {
-                return (MessageBoxResult)Application.Current.Dispatcher.Invoke(func);
+                return Application.Current.Dispatcher.Invoke(func);
             }
             else
             {
