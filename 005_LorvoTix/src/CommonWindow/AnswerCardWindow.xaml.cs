@@ -1148,7 +1148,7 @@ namespace LorvoTix.CommonWindow
                             {
                                 if (subQuesItem.correctRate.Value > 0)
                                 {
-                                    question.Rate = Convert.ToDouble(Math.Round(Convert.ToDouble(subQuesItem.correctRate.Value), 2) * 100);
+                                    question.Rate = Math.Round(Convert.ToDouble(subQuesItem.correctRate.Value), 2) * 100;
                                 }
                             }
                             structure.SubQuestionList.Add(question);
