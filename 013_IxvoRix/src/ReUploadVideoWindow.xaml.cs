@@ -240,7 +240,7 @@ namespace IxvoRix
                             // SussTime is parsed with the current culture's date rules.
                             DateTime OldTime = Convert.ToDateTime(this.basevideolist.Videolist[i - 1].SussTime);
                             TimeSpan Ts = new TimeSpan();
-                            Ts = Convert.ToDateTime(DateTime.Now) - OldTime;
+                            Ts = DateTime.Now - OldTime;
                             // Example: an upload finished 3 days and 1 hour ago gives 3.04 and is
                             // deleted. One finished 2 days and 23 hours ago gives 2.96 and is
                             // kept.

@@ -764,7 +764,7 @@ namespace IxvoRix
                         FileType = "success";
                         IsEnd = true;
                         IsUploading = false;
-                        SussTime = Convert.ToDateTime(DateTime.Now).ToString();
+                        SussTime = DateTime.Now.ToString();
                         App.LauncherWindow?.notifyIcon.ShowBalloonTip(1000, "温馨提示", (this.VideoName+"视频上传成功"), System.Windows.Forms.ToolTipIcon.None);
                     }
                     else
