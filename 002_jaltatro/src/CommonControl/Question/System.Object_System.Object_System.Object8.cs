@@ -33,10 +33,8 @@ namespace jaltatro.CommonControl.Question
         /// <returns>适用样式</returns>
         public override DataTemplate SelectTemplate(object item, DependencyObject container)
         {
-            if (item is OptionAccuracyEntity)
+            if (item is OptionAccuracyEntity optionAccuracy)
             {
-                // The type check above means this cast is never null here.
-                OptionAccuracyEntity optionAccuracy = item as OptionAccuracyEntity;
                 // If the chosen template property was never set, null is returned for that item.
                 if (optionAccuracy.QuestionType == QuestionType.Custom)
                     return this.CustomTemplate;
