@@ -409,7 +409,7 @@ namespace CalviMex
                 short num;
                 if (short.TryParse(m.Groups[1].Value, System.Globalization.NumberStyles.HexNumber, System.Globalization.CultureInfo.InvariantCulture, out num))
                 {
-                    return ((char)num).ToString() ?? "";
+                    return ((char)num).ToString();
                 }
                 return m.Value;
             });
