@@ -445,7 +445,6 @@ namespace LorvoTix
                 EvnevexVerSubButton btn = sender as EvnevexVerSubButton;
                 if (btn != null)
                 {
-                    btn = sender as EvnevexVerSubButton;
                     if (btn.Tag.ToString().Equals("open"))
                     {
                         //打开画笔设置
