@@ -322,7 +322,7 @@ namespace LorvoTix
                             logger.Info("重新连接ws 消息");
                             ReConnectWs();
                         }
-                        if (countIp > 0 && InteractiveInfo.IsStartClass == true && InteractiveInfo.IsStartClass)
+                        if (countIp > 0 && InteractiveInfo.IsStartClass)
                         {
                             ShowToast("网络恢复，重新推流", "information");
                             logger.Info("网络恢复 上课状态：" + InteractiveInfo.IsStartClass.ToString());
