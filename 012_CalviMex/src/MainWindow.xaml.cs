@@ -340,12 +340,11 @@ namespace CalviMex
             // Runs later on the UI thread. Every report adds a new entry, so a pen reported twice
             // appears twice, and newlines are removed from the name so each row stays on one line.
             Action method = () => {
-                bool flag = false;
                 PridalinInfoEntity pridalinInfoEntity = new PridalinInfoEntity()
                 {
                     MacAddr = deviceBleMac,
                     DeviceName = deviceBleName.Replace("\n", ""),
-                    IsSelect = flag
+                    IsSelect = false
                 };
                 baseHypenlist.Add(pridalinInfoEntity);
                 tbWarn.Visibility = Visibility.Collapsed;
