@@ -482,7 +482,7 @@ namespace LorvoTix
             }
             catch (Exception ex)
             {
-                logger.Error("SetCamCap_Click:" + ex.Message, ex);
+                logger.Error("btnHelp_Click:" + ex.Message, ex);
             }
         }
 
