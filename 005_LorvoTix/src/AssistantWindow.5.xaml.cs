@@ -202,7 +202,7 @@ namespace LorvoTix
                 }
                 catch (Exception ex)
                 {
-                    logger.Error("SelveVia_MessageDelegate:" + ex.Message, ex);
+                    logger.Error("HandleMessage4UseAlreadyLogin:" + ex.Message, ex);
                 }
             }), imMessageDispatcherPriority);
         }

@@ -154,7 +154,7 @@ namespace LorvoTix
                 }
                 catch (Exception ex)
                 {
-                    logger.Error($"SelveVia_MessageDelegate:{ex.Message}", ex);
+                    logger.Error($"OnKickedOut:{ex.Message}", ex);
                 }
             }), System.Windows.Threading.DispatcherPriority.ApplicationIdle); 
         }

@@ -2074,7 +2074,7 @@ namespace LorvoTix.Views
                 }
                 catch (Exception ex)
                 {
-                    logger.Error("SelveVia_MessageDelegate:" + ex.Message, ex);
+                    logger.Error("OnKickedOut:" + ex.Message, ex);
                 }
             }), System.Windows.Threading.DispatcherPriority.ApplicationIdle);
         }
