@@ -63,7 +63,7 @@ namespace IxvoRix
         /// <summary>
         /// 上课消息：start开始录屏推流、问题数轮询和消息服务，end结束
         /// </summary>
-        private void HandleClassWsMessage1(dynamic message)
+        private void HandleClassWsMessage(dynamic message)
         {
             if (message.state == "start")
             {

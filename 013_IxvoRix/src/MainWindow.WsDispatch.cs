@@ -28,7 +28,7 @@ namespace IxvoRix
             //如果是class
             if (obj.type == "class")
             {
-                HandleClassWsMessage1(obj);
+                HandleClassWsMessage(obj);
             }
             //如果是白板
             else if (obj.type == "board")
