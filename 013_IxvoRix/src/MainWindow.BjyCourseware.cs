@@ -207,13 +207,13 @@ namespace IxvoRix
             }
             stringA = stringA + "partner_key=" + key;
             MD5CryptoServiceProvider provider = new MD5CryptoServiceProvider();
-            MainWindow.GetMD51(stringA);
+            MainWindow.GetMD5(stringA);
             App.sign = new string((from x in provider.ComputeHash(Encoding.UTF8.GetBytes(stringA)) select x.ToString("x2")).SelectMany<string, char>(delegate(string x) {
                 return x.ToArray();
             }).ToArray());
         }
 
-        public static string GetMD51(string myString)
+        public static string GetMD5(string myString)
         {
             MD5CryptoServiceProvider md5CryptoServiceProvider = new MD5CryptoServiceProvider();
             byte[] bytes = Encoding.UTF8.GetBytes(myString);
