@@ -297,21 +297,21 @@ namespace IxvoRix
                                             }
                                         }
                                     }
-                                    MainWindow.logger1.Info("辅助心跳正常App.onlineRecordId:" + App.onlineRecordId + "App.questionId:" + App.questionId);
+                                    MainWindow.staticLogger.Info("辅助心跳正常App.onlineRecordId:" + App.onlineRecordId + "App.questionId:" + App.questionId);
                                 }
                                 else
                                 {
-                                    MainWindow.logger1.Error("code=0:开启辅导失败OtoSendHeartBeat" + data.msg);
+                                    MainWindow.staticLogger.Error("code=0:开启辅导失败OtoSendHeartBeat" + data.msg);
                                 }
                             }
                         }
                         catch (System.Net.WebException ex)
                         {
-                            jaltatro.HelpWindows.HttpUtilize.WebExceptionLogger(logger1, ex, "catch开启辅导失败OtoSendHeartBeat");
+                            jaltatro.HelpWindows.HttpUtilize.WebExceptionLogger(staticLogger, ex, "catch开启辅导失败OtoSendHeartBeat");
                         }
                         catch (Exception error)
                         {
-                            MainWindow.logger1.Error("catch开启辅导失败OtoSendHeartBeat" + error.Message, error);
+                            MainWindow.staticLogger.Error("catch开启辅导失败OtoSendHeartBeat" + error.Message, error);
 
                         }
 
@@ -324,7 +324,7 @@ namespace IxvoRix
             }
             catch (Exception error)
             {
-                MainWindow.logger1.Error("catchSendHeartBeat:" + error.Message);
+                MainWindow.staticLogger.Error("catchSendHeartBeat:" + error.Message);
             }
         }
         private static void ResOpenAssist()
@@ -357,16 +357,16 @@ namespace IxvoRix
                 dynamic res = JsonConvert.DeserializeObject(httpUtilize.Post_WebClient(reqUrl, httpParams, header));
                 if (res.code == 1)
                 {
-                    MainWindow.logger1.Info("重连开启辅导成功" + res.msg);
+                    MainWindow.staticLogger.Info("重连开启辅导成功" + res.msg);
                 }
                 else
                 {
-                    MainWindow.logger1.Error("重新开启辅导失败" + res.msg);
+                    MainWindow.staticLogger.Error("重新开启辅导失败" + res.msg);
                 }
             }
             catch (Exception ex)
             {
-                MainWindow.logger1.Error("重新开启辅导失败" + ex.Message, ex);
+                MainWindow.staticLogger.Error("重新开启辅导失败" + ex.Message, ex);
             }
         }
         /// <summary>

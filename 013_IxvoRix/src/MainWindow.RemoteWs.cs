@@ -42,7 +42,7 @@ namespace IxvoRix
 
         public static string CurrentSpeakerValue = null;
 
-        private static ILog logger1 = LogManager.GetLogger("MainWindow");
+        private static ILog staticLogger = LogManager.GetLogger("MainWindow");
 
       
         /// <summary>
