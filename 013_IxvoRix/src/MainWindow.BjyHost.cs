@@ -202,7 +202,7 @@ namespace IxvoRix
             }
         }
 
-        public int CloseByjHwnd()
+        public int CloseBjyHwnd()
         {
             return NativeMethods.SendMessage(bjyHandle, WM_CLOSE, 0, 0);
         }

@@ -249,7 +249,7 @@ namespace IxvoRix
             }
             if (!isRealClose)
             {
-                bjyHost.CloseByjHwnd();
+                bjyHost.CloseBjyHwnd();
                 e.Cancel = bjyHost.IsCLoseByj();
             }
             else
