@@ -207,7 +207,7 @@ namespace IxvoRix
             return NativeMethods.SendMessage(bjyHandle, WM_CLOSE, 0, 0);
         }
 
-        public bool IsCLoseByj()
+        public bool IsBjyWindowOpen()
         {
             return NativeMethods.IsWindow(bjyHandle) != 0;
         }

@@ -250,7 +250,7 @@ namespace IxvoRix
             if (!isRealClose)
             {
                 bjyHost.CloseBjyHwnd();
-                e.Cancel = bjyHost.IsCLoseByj();
+                e.Cancel = bjyHost.IsBjyWindowOpen();
             }
             else
             {
