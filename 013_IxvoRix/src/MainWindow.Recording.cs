@@ -280,26 +280,26 @@ namespace IxvoRix
                 try {
                     string inputFlvPath = App.BASE_VIDEO_RECODE_PATH + ".flv";
                     if (File.Exists(inputFlvPath)) {
-                        Process ffmegProc = new Process();
+                        Process converterProc = new Process();
                         ProcessStartInfo psi = new ProcessStartInfo(AppDomain.CurrentDomain.BaseDirectory + @"Recoder\ConverterMap4.exe");
                         psi.RedirectStandardInput = true;
                         psi.RedirectStandardOutput = true;
                         psi.UseShellExecute = false;
                         psi.WindowStyle = ProcessWindowStyle.Hidden;
                         psi.CreateNoWindow = true;
-                        ffmegProc.StartInfo = psi;
-                        ffmegProc.OutputDataReceived += FfmegProc_OutputDataReceived;
-                        ffmegProc.EnableRaisingEvents = true;
-                        ffmegProc.Exited += (s, args) => {
-                            ffmegProc.WaitForExit();
-                            ffmegProc.Dispose();
+                        converterProc.StartInfo = psi;
+                        converterProc.OutputDataReceived += FfmegProc_OutputDataReceived;
+                        converterProc.EnableRaisingEvents = true;
+                        converterProc.Exited += (s, args) => {
+                            converterProc.WaitForExit();
+                            converterProc.Dispose();
                         };
-                        ffmegProc.Start();
-                        ffmegProc.BeginOutputReadLine();
-                        ffmegProc.StandardInput.WriteLine(inputFlvPath);
+                        converterProc.Start();
+                        converterProc.BeginOutputReadLine();
+                        converterProc.StandardInput.WriteLine(inputFlvPath);
                         string mp4Path = App.BASE_VIDEO_RECODE_PATH + ".mp4";
-                        ffmegProc.StandardInput.WriteLine(mp4Path);
-                        ffmegProc.StandardInput.WriteLine("0");
+                        converterProc.StandardInput.WriteLine(mp4Path);
+                        converterProc.StandardInput.WriteLine("0");
                         //防止网络传输问题导致无法保存视频信息
                         IsSave = false;
                         System.Threading.Tasks.Task.Delay(3000).ContinueWith(_ => this.Dispatcher.Invoke(() => {
