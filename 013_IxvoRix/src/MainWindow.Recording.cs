@@ -288,7 +288,7 @@ namespace IxvoRix
                         psi.WindowStyle = ProcessWindowStyle.Hidden;
                         psi.CreateNoWindow = true;
                         converterProc.StartInfo = psi;
-                        converterProc.OutputDataReceived += FfmegProc_OutputDataReceived;
+                        converterProc.OutputDataReceived += ConverterProc_OutputDataReceived;
                         converterProc.EnableRaisingEvents = true;
                         converterProc.Exited += (s, args) => {
                             converterProc.WaitForExit();
@@ -330,7 +330,7 @@ namespace IxvoRix
             }
         }
 
-        private void FfmegProc_OutputDataReceived(object sender, DataReceivedEventArgs e)
+        private void ConverterProc_OutputDataReceived(object sender, DataReceivedEventArgs e)
         {
             if (!string.IsNullOrEmpty(e.Data)) {
                 string strReadLine = e.Data;
