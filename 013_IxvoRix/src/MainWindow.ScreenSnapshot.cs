@@ -78,7 +78,7 @@ namespace IxvoRix
 
             try
             {
-                ImageUtils.GetPicThumbnail1(image, App.tutorDownYasuoPath, 40, "png", 700, 1754);
+                ImageUtils.SaveScaledImage(image, App.tutorDownYasuoPath, 40, "png", 700, 1754);
             }
             catch (Exception e)
             {

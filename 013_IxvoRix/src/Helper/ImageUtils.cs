@@ -15,7 +15,7 @@ namespace IxvoRix.Helper
         /// <summary>
         /// 按比例缩小到maxWidth*maxHeight以内，按format和质量保存到destFile
         /// </summary>
-        public static void GetPicThumbnail1(Image image, string destFile, long quality, string format, int maxWidth, int maxHeight)
+        public static void SaveScaledImage(Image image, string destFile, long quality, string format, int maxWidth, int maxHeight)
         {
             double scale = Math.Min(1.0, Math.Min((double)maxWidth / image.Width, (double)maxHeight / image.Height));
             using (Bitmap bmp = new Bitmap(image, (int)(image.Width * scale), (int)(image.Height * scale)))
