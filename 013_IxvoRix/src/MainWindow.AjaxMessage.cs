@@ -21,7 +21,7 @@ namespace IxvoRix
 
                dynamic data = message.data;
 
-              dynamic  state = ((dynamic)message).state;
+              dynamic  state = message.state;
 
               if (state == "city")
               {

@@ -41,8 +41,7 @@ namespace IxvoRix
                 }
                 String httpParams = "filePath=" + Uri.EscapeDataString(filePath ?? "") + "&thirdPartyCheckResult=" + Uri.EscapeDataString(thirdPartyCheckResult ?? "");
                 logger.Info("鉴黄记录日志reqUrl：" + reqUrl);
-                string resp = "";
-                resp = httpUtilize.Post_WebClient(reqUrl, httpParams, header, null, null, null);
+                string resp = httpUtilize.Post_WebClient(reqUrl, httpParams, header, null, null, null);
                 logger.Info("鉴黄记录日志resp：" + resp);
             }
             catch (Exception exception)

@@ -194,7 +194,7 @@ namespace IxvoRix
                 {
                     string lastlogintime = System.IO.File.ReadAllLines(path)[0];
                     DateTime nextTime = Convert.ToDateTime(lastlogintime);
-                    nextdate = (Convert.ToDateTime(DateTime.Today) - nextTime).Days;
+                    nextdate = (DateTime.Today - nextTime).Days;
                 }
                 if (nextdate >= 7)
                 {

@@ -216,9 +216,7 @@ namespace IxvoRix
             try
             {
                 AuthService authService = new AuthService(App.BASE_URL,isCity);
-                RoomAuthenticationEntity roomAuthenticationEntity = null;
-               
-                roomAuthenticationEntity = authService.RoomAuthentication(App.liveCourseCode, sessionid);
+                RoomAuthenticationEntity roomAuthenticationEntity = authService.RoomAuthentication(App.liveCourseCode, sessionid);
                 if (roomAuthenticationEntity.success)
                 {
                     if (isCity)

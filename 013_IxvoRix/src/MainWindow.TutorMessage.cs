@@ -49,10 +49,9 @@ namespace IxvoRix
                     //创建白板图片保存路径
                     App.WHITEBOARD_SAVE_TIMER = DateTime.Now.ToString("yyyyMMddHHmmss");
                     App.WHITEBOARD_SAVE_PATH = App.WHITEBOARD_BASE_SAVE_PATH + App.WHITEBOARD_SAVE_TIMER + "\\";
-                    string WHITEBOARD_SAVE_PATH = App.WHITEBOARD_SAVE_PATH;
-                    if (!Directory.Exists(WHITEBOARD_SAVE_PATH))
+                    if (!Directory.Exists(App.WHITEBOARD_SAVE_PATH))
                     {                        
-                        Directory.CreateDirectory(WHITEBOARD_SAVE_PATH);
+                        Directory.CreateDirectory(App.WHITEBOARD_SAVE_PATH);
                     }
 
 
