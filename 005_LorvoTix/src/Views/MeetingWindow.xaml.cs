@@ -866,6 +866,7 @@ namespace LorvoTix.Views
                     if (!isUpdateRes)
                     {
                         logger.Info("调用是否打开课件接口失败！");
+                        busyWindow?.HideBusyIndicator();
                         return;
                     }
                 }
@@ -875,6 +876,7 @@ namespace LorvoTix.Views
                     if (!isUpdateRes)
                     {
                         logger.Info("调用是否打开课件接口失败！");
+                        busyWindow?.HideBusyIndicator();
                         return;
                     }
                 }
@@ -885,6 +887,7 @@ namespace LorvoTix.Views
                 if (!upSuccess)
                 {
                     logger.Info("调用上课接口失败！");
+                    busyWindow?.HideBusyIndicator();
                     return;
                 }
 
@@ -893,6 +896,7 @@ namespace LorvoTix.Views
             catch (Exception ex)
             {
                 logger.Error("MeetingWindow menuUserControl_StartMeetingClick Error:" + ex.Message, ex);
+                busyWindow?.HideBusyIndicator();
             }
         }
 
