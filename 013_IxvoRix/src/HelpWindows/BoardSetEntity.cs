@@ -16,8 +16,8 @@ namespace IxvoRix.HelpWindows
         public double SignSize;
         public List<HyPenAssis.Helper.POINT> tabletPts = new List<HyPenAssis.Helper.POINT>();
         public List<HyPenAssis.Helper.POINT> screenPts = new List<HyPenAssis.Helper.POINT>();
-        public int handX;
-        public int handY;
+        public float handX;
+        public float handY;
         public string mode { get; set; }
     }
 }

@@ -102,8 +102,8 @@ namespace IxvoRix.HelpWindows
         {
             try
             {
-                boardSetEntity.handX = Convert.ToInt32(txtSetX.Text);
-                boardSetEntity.handY = Convert.ToInt32(txtSetY.Text);
+                boardSetEntity.handX = Convert.ToSingle(txtSetX.Text);
+                boardSetEntity.handY = Convert.ToSingle(txtSetY.Text);
                 boardSetEntity.mode ="hand";
                 System.IO.File.WriteAllText(App.SETBOARD_PATH, JsonHelper.ToJson(boardSetEntity));
                 System.Windows.MessageBox.Show("手动设置已保存！", "提示", MessageBoxButton.OK, MessageBoxImage.Asterisk);
