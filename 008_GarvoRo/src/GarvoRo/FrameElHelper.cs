@@ -762,8 +762,8 @@ namespace GarvoRo
             };
             polyline.Points.Add(new Point(polyline.Width / 2, 0));
             polyline.Points.Add(new Point(polyline.Width, polyline.Width / 2 * Math.Tan(Math.PI / 5)));
-            polyline.Points.Add(new Point(polyline.Height - polyline.Height * Math.Sin(Math.PI / 10) / 2 / Math.Cos(Math.PI / 5), polyline.Width));
-            polyline.Points.Add(new Point(polyline.Height * Math.Sin(Math.PI / 10) / 2 / Math.Cos(Math.PI / 5), polyline.Width));
+            polyline.Points.Add(new Point(polyline.Width - polyline.Width * Math.Sin(Math.PI / 10) / 2 / Math.Cos(Math.PI / 5), polyline.Width));
+            polyline.Points.Add(new Point(polyline.Width * Math.Sin(Math.PI / 10) / 2 / Math.Cos(Math.PI / 5), polyline.Width));
             polyline.Points.Add(new Point(0, polyline.Width / 2 * Math.Tan(Math.PI / 5)));
             polyline.Points.Add(new Point(polyline.Width / 2, 0));
             polyline.Stretch = Stretch.Fill;
