@@ -669,12 +669,12 @@ namespace HyPenAssis
 
                 drawCurrP = preasure;
 
-                if (drawCurrP > 30 && drawPreP < 30)//down
+                if (drawCurrP > 30 && drawPreP <= 30)//down
                 {
                     MouseMove(drawCurrX, drawCurrY, 1);
                     MouseLeftDown(drawCurrX, drawCurrY, 1);
                 }
-                else if (drawCurrP < 30 && drawPreP > 30)//up
+                else if (drawCurrP <= 30 && drawPreP > 30)//up
                 {
                     MouseLeftUp(drawCurrX, drawCurrY, 1);
                 }
@@ -724,13 +724,13 @@ namespace HyPenAssis
                         drawCurrP = preasure;
                         if (isSetting)
                         {
-                            if (drawCurrP > 30 && drawPreP < 30)//down
+                            if (drawCurrP > 30 && drawPreP <= 30)//down
                             {
                                 xSum = x;
                                 ySum = y;
                                 ptCount = 1;
                             }
-                            else if (drawCurrP < 30 && drawPreP > 30)//up
+                            else if (drawCurrP <= 30 && drawPreP > 30)//up
                             {
                                 xSum += x;
                                 ySum += y;
@@ -816,7 +816,7 @@ namespace HyPenAssis
                             pt.Y = (int)(pt.Y - imgHeight / (SignViewAreaBottom - SignViewAreaTop) * (ViewAreaTop - SignViewAreaTop)) + imgTop;
                             drawCurrX = (int)(pt.X * 65536 / Screenwidth);
                             drawCurrY = (int)(pt.Y * 65536 / Screenheight);
-                            if (drawCurrP > 30 && drawPreP < 30)//down
+                            if (drawCurrP > 30 && drawPreP <= 30)//down
                             {
                                 MouseLeftDown(drawCurrX, drawCurrY, 1);
                                 if (HasAILocate)
@@ -825,7 +825,7 @@ namespace HyPenAssis
                                     OnFirstMouseDownAfterAiLoacte?.Invoke();
                                 }
                             }
-                            else if (drawCurrP < 30 && drawPreP > 30)//up
+                            else if (drawCurrP <= 30 && drawPreP > 30)//up
                             {
                                 MouseLeftUp(drawCurrX, drawCurrY, 1);
                             }
@@ -896,11 +896,11 @@ namespace HyPenAssis
                         drawCurrY = (int)(tmp1 * 65536 / Screenheight);
                         drawCurrP = preasure;
 
-                        if (drawCurrP > 30 && drawPreP < 30)//down
+                        if (drawCurrP > 30 && drawPreP <= 30)//down
                         {
                             MouseLeftDown(drawCurrX, drawCurrY, 1);
                         }
-                        else if (drawCurrP < 30 && drawPreP > 30)//up
+                        else if (drawCurrP <= 30 && drawPreP > 30)//up
                         {
                             MouseLeftUp(drawCurrX, drawCurrY, 1);
                         }
@@ -935,12 +935,12 @@ namespace HyPenAssis
                     drawCurrY = (int)(tmp1 * 65536 / Screenheight);
                     drawCurrP = preasure;
 
-                    if (drawCurrP > 30 && drawPreP < 30)//down
+                    if (drawCurrP > 30 && drawPreP <= 30)//down
                     {
                         MouseMove(drawCurrX, drawCurrY, 1);
                         MouseLeftDown(drawCurrX, drawCurrY, 1);
                     }
-                    else if (drawCurrP < 30 && drawPreP > 30)//up
+                    else if (drawCurrP <= 30 && drawPreP > 30)//up
                     {
                         MouseLeftUp(drawCurrX, drawCurrY, 1);
                     }
@@ -959,7 +959,7 @@ namespace HyPenAssis
                     X = tmpx,
                     Y = tmpy
                 };
-                if (drawCurrP > 30 && drawPreP < 30)//down
+                if (drawCurrP > 30 && drawPreP <= 30)//down
                 {
                     OnPointStatusChange?.Invoke(new OnPointStatusChangeEventArgs()
                     {
@@ -967,7 +967,7 @@ namespace HyPenAssis
                         Status = 1
                     });
                 }
-                else if (drawCurrP < 30 && drawPreP > 30)//up
+                else if (drawCurrP <= 30 && drawPreP > 30)//up
                 {
                     OnPointStatusChange?.Invoke(new OnPointStatusChangeEventArgs()
                     {
@@ -996,12 +996,12 @@ namespace HyPenAssis
                 drawCurrX = (int)(tmp * 65536 / Screenwidth);
                 drawCurrY = (int)(tmp1 * 65536 / Screenheight);
                 drawCurrP = preasure;
-                if (drawCurrP > 30 && drawPreP < 30)//down
+                if (drawCurrP > 30 && drawPreP <= 30)//down
                 {
                     MouseMove(drawCurrX, drawCurrY, 1);
                     MouseLeftDown(drawCurrX, drawCurrY, 1);
                 }
-                else if (drawCurrP < 30 && drawPreP > 30)//up
+                else if (drawCurrP <= 30 && drawPreP > 30)//up
                 {
                     MouseLeftUp(drawCurrX, drawCurrY, 1);
                 }
